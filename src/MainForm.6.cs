@@ -1,0 +1,831 @@
+namespace CryptionTool
+{
+    using Ionic.Zip;
+    using Microsoft.Win32;
+    using System;
+    using System.Collections;
+    using System.ComponentModel;
+    using System.Data;
+    using System.Drawing;
+    using System.Globalization;
+    using System.IO;
+    using System.Management;
+    using System.Reflection;
+    using System.Security.Cryptography;
+    using System.Text;
+    using System.Text.RegularExpressions;
+    using System.Threading;
+    using System.Windows.Forms;
+    using System.Xml;
+
+    public partial class MainForm : Form
+    {
+        private void MainForm_Closing(object sender, CancelEventArgs e)
+        {
+            try
+            {
+                WriteRegisterKey("DEFAULT_ENCRYPTION_PATH", this.txtDefaultEnPath.Text);
+                WriteRegisterKey("DEFAULT_DECRYPTION_PATH", this.txtPath.Text);
+                if (!this.tabControl1.SelectedTab.Text.Equals(string.Empty))
+                {
+                    WriteRegisterKey("OPERATION_TYPE", this.tabControl1.SelectedTab.Text);
+                }
+                else
+                {
+                    WriteRegisterKey("OPERATION_TYPE", null);
+                }
+                WriteRegisterKey("RDO_ENCRYPT_SAME_PATH", this.rdoEnSamePath.Checked);
+                WriteRegisterKey("RDO_ENCRYPT_DELETE", this.rdoEnDelete.Checked);
+                WriteRegisterKey("RDO_DECRYPT_SAME_PATH", this.rdoSamePath.Checked);
+                WriteRegisterKey("RDO_DECRYPT_DELETE", this.rdoDelete.Checked);
+                WriteRegisterKey("RDO_EACH_ENCRYPTION", this.rdoEachCryption.Checked);
+                WriteRegisterKey("CHK_PACK", this.chkPack.Checked);
+                int width = this.Width;
+                int height = this.Height;
+                if (width < 0x120)
+                {
+                    width = 0x120;
+                }
+                if (height < 0x170)
+                {
+                    height = 0x170;
+                }
+                WriteRegisterKey("FORM_WIDTH", width.ToString());
+                WriteRegisterKey("FORM_HEIGHT", height.ToString());
+                int x = base.Location.X;
+                int y = base.Location.Y;
+                if (x < 0)
+                {
+                    Rectangle workingArea = Screen.PrimaryScreen.WorkingArea;
+                    x = (workingArea.Width - 0x120) / 2;
+                }
+                if (y < 0)
+                {
+                    y = (Screen.PrimaryScreen.WorkingArea.Height - 0x170) / 2;
+                }
+                WriteRegisterKey("FORM_LOCATION_X", x.ToString());
+                WriteRegisterKey("FORM_LOCATION_Y", y.ToString());
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        private void tabControl1_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            if (this.tabControl1.SelectedIndex == 0)
+            {
+                if (this.rdoEnSamePath.Checked)
+                {
+                    this.txtEncFileName.Text = this.rdoEnSamePath.Text;
+                }
+                else
+                {
+                    this.txtEncFileName.Text = this.txtDefaultEnPath.Text.Trim();
+                    if (!string.IsNullOrEmpty(this.conData.EncSavePath))
+                    {
+                        this.txtEncFileName.Text = this.conData.EncSavePath;
+                    }
+                }
+            }
+            else if (this.tabControl1.SelectedIndex == 1)
+            {
+                if (this.rdoSamePath.Checked)
+                {
+                    this.txtDecFileName.Text = this.rdoSamePath.Text;
+                }
+                else
+                {
+                    this.txtDecFileName.Text = this.txtPath.Text.Trim();
+                    if (!string.IsNullOrEmpty(this.conData.DecSavePath))
+                    {
+                        this.txtDecFileName.Text = this.conData.DecSavePath;
+                    }
+                }
+            }
+            if (this.tclEncryption.TabPages.Count > 0)
+            {
+                this.tclEncryption.TabPages[this.tclEncryption.SelectedIndex].Focus();
+            }
+        }
+
+        private void SetDefaultValues()
+        {
+            string s = null;
+            string str2 = null;
+            string str3 = null;
+            string str4 = null;
+            string strOutputType = null;
+            string str6 = null;
+            string str7 = null;
+            string str8 = null;
+            string str9 = null;
+            string str10 = null;
+            string str11 = null;
+            string str12 = null;
+            string str13 = null;
+            string str14 = null;
+            string formatType = null;
+            try
+            {
+                this.txtUser.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
+                this.txtPasswd.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
+                this.btnSelUserInfoFile.Anchor = AnchorStyles.Top | AnchorStyles.Right;
+                this.btnImportUserInfo.Anchor = AnchorStyles.Top | AnchorStyles.Right;
+                this.btnChangeUser.Anchor = AnchorStyles.Top | AnchorStyles.Right;
+                this.btnUpdate.Anchor = AnchorStyles.Top | AnchorStyles.Right;
+                this.cboUrl.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
+                this.btnSelNewCaFile.Anchor = AnchorStyles.Top | AnchorStyles.Right;
+                this.btnAdd.Anchor = AnchorStyles.Top | AnchorStyles.Right;
+                s = ReadRegisterKey("DEFAULT_ENCRYPTION_PATH");
+                str2 = ReadRegisterKey("DEFAULT_DECRYPTION_PATH");
+                if ((s != null) && !s.Equals(""))
+                {
+                    this.txtDefaultEnPath.Text = s;
+                }
+                else
+                {
+                    this.txtDefaultEnPath.Text = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+                }
+                if ((str2 != null) && !str2.Equals(""))
+                {
+                    this.txtPath.Text = str2;
+                }
+                else
+                {
+                    this.txtPath.Text = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+                }
+                str3 = ReadRegisterKey("OPERATION_TYPE");
+                string str15 = singleUserXmlDoc.DocumentElement.Attributes.GetNamedItem("USER_NAME").Value.Trim();
+                str4 = GetCurrentCategory(str15);
+                if ((str4 != null) && !str4.Equals(string.Empty))
+                {
+                    int num;
+                    for (num = 0; num < this.tclEncryption.TabPages.Count; num++)
+                    {
+                        if (this.tclEncryption.TabPages[num].Text.Equals(str4))
+                        {
+                            this.tclEncryption.Selected -= new TabControlEventHandler(this.tclEncryption_Selected);
+                            this.tclEncryption.SelectedTab = this.tclEncryption.TabPages[num];
+                            this.tclEncryption.Selected += new TabControlEventHandler(this.tclEncryption_Selected);
+                            break;
+                        }
+                    }
+                    if (num == this.tclEncryption.TabPages.Count)
+                    {
+                        this.tclEncryption.SelectedIndex = 0;
+                        this.UpdateCategoryName();
+                    }
+                }
+                else
+                {
+                    this.UpdateCategoryName();
+                }
+                if (str3 != null)
+                {
+                    for (int i = 0; i < this.tabControl1.TabPages.Count; i++)
+                    {
+                        if (this.tabControl1.TabPages[i].Text.Equals(str3))
+                        {
+                            this.tabControl1.SelectedTab = this.tabControl1.TabPages[i];
+                            break;
+                        }
+                    }
+                }
+                if (str4 == null)
+                {
+                    this.rdoOutHcf.Checked = true;
+                }
+                else
+                {
+                    strOutputType = GetOutputType(str15, str4);
+                    this.SetOutputType(strOutputType);
+                }
+                str6 = ReadRegisterKey("RDO_ENCRYPT_SAME_PATH");
+                if ((str6 != null) && str6.ToLower().Equals("true"))
+                {
+                    this.rdoEnSamePath.Checked = true;
+                }
+                else
+                {
+                    this.rdoEnModifyPath.Checked = true;
+                }
+                str7 = ReadRegisterKey("RDO_ENCRYPT_DELETE");
+                if ((str7 != null) && str7.ToLower().Equals("true"))
+                {
+                    this.rdoEnDelete.Checked = true;
+                }
+                else
+                {
+                    this.rdoEnRemain.Checked = true;
+                }
+                str8 = ReadRegisterKey("RDO_DECRYPT_SAME_PATH");
+                if ((str8 != null) && str8.ToLower().Equals("true"))
+                {
+                    this.rdoSamePath.Checked = true;
+                }
+                else
+                {
+                    this.rdoModifyPath.Checked = true;
+                }
+                str9 = ReadRegisterKey("RDO_DECRYPT_DELETE");
+                if ((str9 != null) && str9.ToLower().Equals("true"))
+                {
+                    this.rdoDelete.Checked = true;
+                }
+                else
+                {
+                    this.rdoNotDelete.Checked = true;
+                }
+                if (this.tabControl1.SelectedIndex == 0)
+                {
+                    if (this.rdoEnSamePath.Checked)
+                    {
+                        this.txtEncFileName.Text = this.rdoEnSamePath.Text;
+                    }
+                    else
+                    {
+                        this.txtEncFileName.Text = this.txtDefaultEnPath.Text;
+                        if (!string.IsNullOrEmpty(this.conData.EncSavePath))
+                        {
+                            this.txtEncFileName.Text = this.conData.EncSavePath;
+                        }
+                    }
+                }
+                else if (this.tabControl1.SelectedIndex == 1)
+                {
+                    if (this.rdoSamePath.Checked)
+                    {
+                        this.txtDecFileName.Text = this.rdoSamePath.Text;
+                    }
+                    else
+                    {
+                        this.txtDecFileName.Text = this.txtPath.Text;
+                        if (!string.IsNullOrEmpty(this.conData.DecSavePath))
+                        {
+                            this.txtDecFileName.Text = this.conData.DecSavePath;
+                        }
+                    }
+                }
+                str10 = ReadRegisterKey("FORM_WIDTH");
+                str11 = ReadRegisterKey("FORM_HEIGHT");
+                if ((str10 != null) && !str10.Trim().Equals(string.Empty))
+                {
+                    base.Width = int.Parse(str10);
+                }
+                if ((str11 != null) && !str11.Trim().Equals(string.Empty))
+                {
+                    base.Height = int.Parse(str11);
+                }
+                str12 = ReadRegisterKey("RDO_EACH_ENCRYPTION");
+                if ((str12 != null) && str12.ToLower().Equals("true"))
+                {
+                    this.rdoEachCryption.Checked = true;
+                }
+                else
+                {
+                    this.rdoOneCryption.Checked = true;
+                }
+                str13 = ReadRegisterKey("CHK_PACK");
+                if ((str13 != null) && str13.ToLower().Equals("true"))
+                {
+                    this.chkPack.Checked = true;
+                }
+                else
+                {
+                    this.chkPack.Checked = false;
+                }
+                str14 = ReadRegisterKey("CRYPTION_ALGORITHM");
+                if (str14 != null)
+                {
+                    if (this.GetAlgorithm(str14) == CryptionData.ServiceProviderEnum.DES)
+                    {
+                        this.cboSelAlgorithm.SelectedIndex = 3;
+                    }
+                    else if (this.GetAlgorithm(str14) == CryptionData.ServiceProviderEnum.RC2)
+                    {
+                        this.cboSelAlgorithm.SelectedIndex = 2;
+                    }
+                    else if (this.GetAlgorithm(str14) == CryptionData.ServiceProviderEnum.TripleDES)
+                    {
+                        this.cboSelAlgorithm.SelectedIndex = 1;
+                    }
+                    else if (this.GetAlgorithm(str14) == CryptionData.ServiceProviderEnum.Rijndael)
+                    {
+                        this.cboSelAlgorithm.SelectedIndex = 0;
+                    }
+                }
+                else
+                {
+                    this.cboSelAlgorithm.SelectedIndex = 1;
+                }
+                this.cboSelAlgorithm.SelectedText = " ";
+                formatType = ReadRegisterKey("CONVERT_TYPE");
+                if (!string.IsNullOrEmpty(formatType))
+                {
+                    if (this.cboFormat.Items.Contains(formatType))
+                    {
+                        this.cboFormat.Text = formatType;
+                    }
+                    else
+                    {
+                        this.cboFormat.SelectedIndex = 0;
+                    }
+                }
+                else
+                {
+                    this.cboFormat.SelectedIndex = 0;
+                }
+                this.cboFormat.SelectedText = " ";
+                this.btnChangeUser.Enabled = false;
+                string str17 = ReadRegisterKey("FORM_LOCATION_X");
+                string str18 = ReadRegisterKey("FORM_LOCATION_Y");
+                if ((str17 != null) && (str18 != null))
+                {
+                    base.Location = new Point(int.Parse(str17), int.Parse(str18));
+                }
+                ArrayList registerKeyValues = ReadURLs("HISTORY_URL");
+                this.SetUrls(registerKeyValues, this.cboUrl);
+                registerKeyValues = ReadURLs("KANSA_URL");
+                this.SetUrls(registerKeyValues, this.cboCansaUrl);
+                string str19 = ReadRegisterKey("KEY_FILE_DATE_FLG");
+                string str20 = ReadRegisterKey("KEY_FILE_DATE");
+                if ((str19 != null) && (str20 != null))
+                {
+                    if (str19.Equals("1"))
+                    {
+                        this.labKeyFileDate1.Text = "暗号キーファイル日時： " + str20;
+                        this.labKeyFileDate1.Visible = true;
+                        this.labKeyFileDate2.Visible = false;
+                    }
+                    else
+                    {
+                        this.labKeyFileDate2.Text = "暗号キーファイル日時： " + str20;
+                        this.labKeyFileDate2.Visible = true;
+                        this.labKeyFileDate1.Visible = false;
+                    }
+                }
+                else
+                {
+                    this.labKeyFileDate1.Visible = false;
+                    this.labKeyFileDate2.Visible = false;
+                }
+                string str21 = ReadRegisterKey("LAST_UPDATE_TIME");
+                if (str21 != null)
+                {
+                    this.label8.Visible = true;
+                    this.label8.Text = "最終問合せ日時： " + str21;
+                }
+                else
+                {
+                    this.label8.Visible = false;
+                }
+                string str22 = ReadRegisterKey("AUTO_UPDATE_FLG");
+                if ((str22 == null) || "0".Equals(str22))
+                {
+                    this.chkAutoUpdateState.Checked = false;
+                }
+                else
+                {
+                    this.chkAutoUpdateState.Checked = true;
+                }
+                string str23 = ReadRegisterKey("UPDATE_UID");
+                if (str23 == null)
+                {
+                    this.btnDelAuthUid.Enabled = false;
+                }
+                else
+                {
+                    this.btnDelAuthUid.Enabled = true;
+                }
+                this.labVersion.Text = "Version " + Assembly.GetExecutingAssembly().GetName().Version.ToString();
+                this.labVersion.Left = this.Width - this.labVersion.Width - 0x10;
+                this.ChangeAddCateControlProperty();
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        private void ChangeAddCateControlProperty()
+        {
+            string str = singleUserXmlDoc.DocumentElement.Attributes.GetNamedItem("USER_NAME").Value.Trim();
+            if ("guest".Equals(str.ToLower()) || "system".Equals(str.ToLower()))
+            {
+                this.txtNewCaFile.Enabled = false;
+                this.btnSelNewCaFile.Enabled = false;
+                this.btnAdd.Enabled = false;
+            }
+            else
+            {
+                this.txtNewCaFile.Enabled = true;
+                this.btnSelNewCaFile.Enabled = true;
+                if (this.txtNewCaFile.Text.Trim().Length > 0)
+                {
+                    this.btnAdd.Enabled = true;
+                }
+                else
+                {
+                    this.btnAdd.Enabled = false;
+                }
+            }
+        }
+
+        private string AuthenticateUser(Hashtable users, ref bool wrongFlg)
+        {
+            string str = null;
+            string str2 = null;
+            userID = null;
+            passwd = null;
+            string str3 = null;
+            CryptionData data = null;
+            DateTime time;
+            DateTime time2;
+            bool flag = false;
+            try
+            {
+                data = new CryptionData(CryptionData.ServiceProviderEnum.TripleDES, "PLACEHOLDER-24-CHAR-KEY!");
+                str = ReadRegisterKey("USER_KEYNAME");
+                str3 = ReadRegisterKey("REGISTER_TIME");
+                if (str != null)
+                {
+                    str = data.DecryptText(str);
+                }
+                if (str3 != null)
+                {
+                    str3 = data.DecryptText(str3);
+                }
+                if (str == null)
+                {
+                    this.AuthenticateUser();
+                }
+                else
+                {
+                    userID = Regex.Match(str, @"^[^\r\n]*").Value;
+                    if (Regex.IsMatch(str, @"\r\n"))
+                    {
+                        str2 = userID + Environment.NewLine + machineCode;
+                        if (!str2.Equals(str))
+                        {
+                            DeleteRegisterKey("USER_KEYNAME");
+                            this.AuthenticateUser();
+                            flag = true;
+                        }
+                    }
+                    if (!users.Contains(userID))
+                    {
+                        if (flag)
+                        {
+                            wrongFlg = true;
+                            return null;
+                        }
+                        this.AuthenticateUser();
+                        flag = true;
+                    }
+                    if (!flag && (str3 != null))
+                    {
+                        time = DateTime.ParseExact(str3, "yyyyMMddHHmmss", CultureInfo.CurrentCulture);
+                        time2 = DateTime.Now;
+                        TimeSpan span = time2 - time;
+                        if (span.Days >= 0x7fffffff)
+                        {
+                            this.AuthenticateUser();
+                        }
+                    }
+                }
+                if (userID == null)
+                {
+                    return null;
+                }
+                if (users.Contains(userID))
+                {
+                    if ((passwd != null) && !passwd.Equals(users[userID].ToString()))
+                    {
+                        wrongFlg = true;
+                        return null;
+                    }
+                }
+                else
+                {
+                    wrongFlg = true;
+                    return null;
+                }
+                WriteRegisterKey("USER_KEYNAME", data.EncryptText(userID + Environment.NewLine + machineCode));
+                WriteRegisterKey("REGISTER_TIME", data.EncryptText(DateTime.Now.ToString("yyyyMMddhhmmss")));
+                return userID;
+            }
+            catch (Exception exception)
+            {
+                throw exception;
+            }
+        }
+
+        private void AuthenticateUser()
+        {
+            string[] strArray = null;
+            LoginForm form = new LoginForm();
+            WriteRegisterKey("MAINFORM_HANDLE", Convert.ToString(((int)form.Handle)));
+            strArray = form.GetUserInfo();
+            if (strArray == null)
+            {
+                userID = null;
+                passwd = null;
+            }
+            else
+            {
+                userID = strArray[0];
+                passwd = strArray[1];
+            }
+            WriteRegisterKey("MAINFORM_HANDLE", Convert.ToString(((int)base.Handle)));
+        }
+
+        private void tclEncryption_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            if (this.tclEncryption.TabPages.Count > 0)
+            {
+                this.tclEncryption.TabPages[this.tclEncryption.SelectedIndex].Focus();
+            }
+        }
+
+        private void btnDefaultEnPath_Click(object sender, EventArgs e)
+        {
+            if (this.fbdDefaultEncryption.ShowDialog() == DialogResult.OK)
+            {
+                this.txtDefaultEnPath.Text = this.fbdDefaultEncryption.SelectedPath;
+                this.rdoEnModifyPath.Checked = true;
+            }
+        }
+
+        private void txtUserInfoFile_TextChanged(object sender, EventArgs e)
+        {
+            if (this.txtUserInfoFile.Text.Trim().Length > 0)
+            {
+                this.btnImportUserInfo.Enabled = true;
+            }
+            else
+            {
+                this.btnImportUserInfo.Enabled = false;
+            }
+        }
+
+        private void btnSetPath_Click(object sender, EventArgs e)
+        {
+            if (this.fbdDefaultEncryption.ShowDialog() == DialogResult.OK)
+            {
+                this.txtPath.Text = this.fbdDefaultEncryption.SelectedPath;
+                this.rdoModifyPath.Checked = true;
+            }
+        }
+
+        private void btnChangeUser_Click(object sender, EventArgs e)
+        {
+            try
+            {
+                userID = this.txtUser.Text;
+                passwd = this.txtPasswd.Text;
+                string text = CTMessage.MESSAGE005;
+                CTMessageBox2 box = new CTMessageBox2();
+                DialogResult result = box.Show("Dordavik Encryption", text, CTMessageBox2.BUTTON.YESNO, "q");
+                if (result.Equals(DialogResult.No))
+                {
+                    this.txtPasswd.Text = "";
+                    this.txtPasswd.Focus();
+                }
+                else
+                {
+                    Hashtable allUsers = this.GetAllUsers(this.allUsersXmlDoc);
+                    if (allUsers.Contains(userID) && passwd.Trim().Equals(allUsers[userID].ToString()))
+                    {
+                        XmlNode node = this.GetNode(this.allUsersXmlDoc, userID);
+                        this.singleUserXmlDoc.LoadXml(node.OuterXml);
+                        ArrayList registerKeyValues = this.ReadCategorySequence();
+                        this.singleUserXmlDoc = this.SortCategories(this.singleUserXmlDoc, registerKeyValues);
+                        this.dispUserXmlDoc = new XmlDocument();
+                        this.dispUserXmlDoc.LoadXml(this.singleUserXmlDoc.DocumentElement.OuterXml);
+                        XmlNode documentElement = this.dispUserXmlDoc.DocumentElement;
+                        this.RemoveInvisibleItem(ref documentElement);
+                        this.CreateEncryptionPage(this.dispUserXmlDoc);
+                        this.tclEncryption_SizeChanged(sender, e);
+                        this.tabControl1.SelectedIndex = 0;
+                        CryptionData data = new CryptionData(CryptionData.ServiceProviderEnum.TripleDES, "PLACEHOLDER-24-CHAR-KEY!");
+                        WriteRegisterKey("USER_KEYNAME", data.EncryptText(userID + Environment.NewLine + machineCode));
+                        WriteRegisterKey("REGISTER_TIME", data.EncryptText(DateTime.Now.ToString("yyyyMMddhhmmss")));
+                        this.UpdateCategorySequence("0");
+                        string str5 = this.GetCurrentCategory(userID);
+                        if ((str5 != null) && !str5.Equals(string.Empty))
+                        {
+                            int num;
+                            for (num = 0; num < this.tclEncryption.TabPages.Count; num++)
+                            {
+                                if (this.tclEncryption.TabPages[num].Text.Equals(str5))
+                                {
+                                    this.tclEncryption.Selected -= new TabControlEventHandler(this.tclEncryption_Selected);
+                                    this.tclEncryption.SelectedIndex = num;
+                                    this.tclEncryption.Selected += new TabControlEventHandler(this.tclEncryption_Selected);
+                                    break;
+                                }
+                            }
+                            if (num == this.tclEncryption.TabPages.Count)
+                            {
+                                this.tclEncryption.SelectedIndex = 0;
+                                this.UpdateCategoryName();
+                            }
+                        }
+                        if (str5 == null)
+                        {
+                            this.rdoOutHcf.Checked = true;
+                        }
+                        else
+                        {
+                            string strOutputType = this.GetOutputType(userID, str5);
+                            this.SetOutputType(strOutputType);
+                        }
+                        this.ChangeAddCateControlProperty();
+                        CTMessageBox2 box3 = new CTMessageBox2();
+                        string str6 = CTMessage.MESSAGE006;
+                        box3.Show("Dordavik Encryption", str6, CTMessageBox2.BUTTON.OK, "i");
+                        this.txtUser.Text = "";
+                        this.txtPasswd.Text = "";
+                    }
+                    else
+                    {
+                        this.txtPasswd.Text = "";
+                        CTMessageBox2 box2 = new CTMessageBox2();
+                        string str3 = CTMessage.MESSAGE007;
+                        box2.Show("Dordavik Encryption", str3, CTMessageBox2.BUTTON.OK, "e");
+                        this.txtPasswd.Focus();
+                    }
+                }
+            }
+            catch (Exception)
+            {
+                this.txtPasswd.Text = "";
+                this.txtPasswd.Focus();
+            }
+        }
+
+        private string GetMachineCode()
+        {
+            string processorID = string.Empty;
+            string str2 = string.Empty;
+            MachineCode code = new MachineCode();
+            for (processorID = code.GetProcessorID(); processorID.Equals(string.Empty); processorID = code.GetProcessorID())
+            {
+                Thread.Sleep(0x3e8);
+            }
+            for (str2 = code.GetHarddiskID(); str2.Equals(string.Empty); str2 = code.GetHarddiskID())
+            {
+                Thread.Sleep(0x3e8);
+            }
+            return (processorID + Environment.NewLine + str2);
+        }
+
+        private void cboSelAlgorithm_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            WriteRegisterKey("CRYPTION_ALGORITHM", this.cboSelAlgorithm.Text);
+        }
+
+        private void btnSelUserInfoFile_Click(object sender, EventArgs e)
+        {
+            if (this.ofdUserInfo.ShowDialog() == DialogResult.OK)
+            {
+                this.txtUserInfoFile.Text = this.ofdUserInfo.FileName;
+            }
+        }
+
+        private void btnImportUserInfo_Click(object sender, EventArgs e)
+        {
+            byte[] bytes = null;
+            byte[] buffer2 = null;
+            string info = null;
+            string typeInfo = null;
+            string endDate = null;
+            XmlDocument oriDoc = null;
+            XmlDocument doc2 = null;
+            FileStream stream = null;
+            CryptionData data = new CryptionData(CryptionData.ServiceProviderEnum.TripleDES, "PLACEHOLDER-24-CHAR-KEY!");
+            try
+            {
+                try
+                {
+                    info = this.txtUserInfoFile.Text;
+                    if (!File.Exists(info))
+                    {
+                        CTMessageBox2 box = new CTMessageBox2();
+                        string str5 = CTMessage.MESSAGE003 + Environment.NewLine + "(" + info + ")";
+                        box.Show("Dordavik Encryption", str5, CTMessageBox2.BUTTON.OK, "e");
+                        return;
+                    }
+                    stream = File.OpenRead(info);
+                    bytes = this.DecryptUserInfo(stream, info, ref typeInfo, ref endDate);
+                    if ("ZIPPEDBYHNS".Equals(typeInfo))
+                    {
+                        bytes = FileCompressor.UnpackData(bytes, ref endDate);
+                    }
+                    if (bytes == null)
+                    {
+                        CTMessageBox2 box5 = new CTMessageBox2();
+                        string str6 = CTMessage.MESSAGE008;
+                        box5.Show("Dordavik Encryption", str6, CTMessageBox2.BUTTON.OK, "e");
+                    }
+                    else
+                    {
+                        oriDoc = new XmlDocument();
+                        oriDoc.XmlResolver = null;
+                        string xmlstrtemp = Encoding.Default.GetString(bytes);
+                        oriDoc.LoadXml(xmlstrtemp);
+                        this.AddLocalProperty(oriDoc);
+                        string withoutValidPeriod01 = this.GetCatesWithoutValidPeriod01(oriDoc);
+                        if (withoutValidPeriod01 != null)
+                        {
+                            withoutValidPeriod01 = CTMessage.MESSAGE032 + Environment.NewLine + withoutValidPeriod01;
+                            CTMessageBox2 box2 = new CTMessageBox2();
+                            box2.Show("Dordavik Encryption", withoutValidPeriod01, CTMessageBox2.BUTTON.OK, "e");
+                        }
+                        else
+                        {
+                            ArrayList cates = new ArrayList();
+                            cates = this.GetCategorysFormUserDoc(oriDoc);
+                            buffer2 = ReadRegisterKey1("ADD_CATEGORY_INFO");
+                            if (buffer2 != null)
+                            {
+                                buffer2 = data.DecryptByteArray(buffer2);
+                                doc2 = new XmlDocument();
+                                doc2.Load(new MemoryStream(buffer2));
+                            }
+                            ArrayList list2 = new ArrayList();
+                            list2 = this.GetCategorysFromNewCates(doc2);
+                            ArrayList sameCates = new ArrayList();
+                            sameCates = this.GetSameCategory(cates, list2);
+                            if (sameCates.Count > 0)
+                            {
+                                string text2 = CTMessage.MESSAGE024 + Environment.NewLine + "（" + this.BuildCateNames(sameCates) + "）";
+                                CTMessageBox2 box3 = new CTMessageBox2();
+                                box3.Show("Dordavik Encryption", text2, CTMessageBox2.BUTTON.OK, "i");
+                            }
+                            else
+                            {
+                                this.ImportUser(oriDoc);
+                                DeleteRegisterKey("USER_KEYNAME");
+                                DeleteRegisterKey("XML_ENCRYPTED_FILENAME");
+                                DeleteRegisterKey("ENCRYPTIONKEY_FILEVERSION");
+                                endDate = new Regex(@"(\d{4})(\d{2})(\d{2})(\d{2})(\d{2})\d*").Replace(endDate, "$1/$2/$3 $4:$5");
+                                WriteRegisterKey("KEY_FILE_DATE", endDate);
+                                WriteRegisterKey("KEY_FILE_DATE_FLG", "1");
+                                this.labKeyFileDate1.Text = "暗号キーファイル日時： " + endDate;
+                                this.labKeyFileDate1.Visible = true;
+                                this.labKeyFileDate2.Visible = false;
+                                CTMessageBox2 box4 = new CTMessageBox2();
+                                string str7 = CTMessage.MESSAGE009;
+                                box4.Show("Dordavik Encryption", str7, CTMessageBox2.BUTTON.OK, "i");
+                                this.Close();
+                                Environment.Exit(0);
+                            }
+                        }
+                    }
+                }
+                catch (Exception)
+                {
+                    CTMessageBox2 box6 = new CTMessageBox2();
+                    string str8 = CTMessage.MESSAGE008;
+                    box6.Show("Dordavik Encryption", str8, CTMessageBox2.BUTTON.OK, "e");
+                }
+            }
+            finally
+            {
+                try
+                {
+                    if (stream != null)
+                    {
+                        stream.Close();
+                    }
+                }
+                catch (Exception)
+                {
+                }
+            }
+        }
+
+        private void ImportUser(XmlDocument selUserDoc)
+        {
+            XmlDocument doc = null;
+            byte[] buffer = null;
+            if (selUserDoc != null)
+            {
+                buffer = ReadRegisterKey1("IMPORT_USER_INFO");
+                CryptionData data = new CryptionData(CryptionData.ServiceProviderEnum.TripleDES, "PLACEHOLDER-24-CHAR-KEY!");
+                if (buffer != null)
+                {
+                    buffer = data.DecryptByteArray(buffer);
+                    doc = new XmlDocument();
+                    doc.Load(new MemoryStream(buffer));
+                }
+                doc = this.MergeNetworkXmlDocument(doc, selUserDoc);
+                MemoryStream stream = new MemoryStream();
+                XmlWriter w = new XmlTextWriter(stream, Encoding.Default);
+                doc.Save(w);
+                WriteRegisterKey("IMPORT_USER_INFO", data.EncryptByteArray(stream.ToArray()));
+            }
+        }
+    }
+}
