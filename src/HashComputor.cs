@@ -4,6 +4,11 @@ using System.Security.Cryptography;
 
 namespace CryptionTool
 {
+	public enum HashType
+	{
+		MD5, SHA1, SHA256, SHA384, SHA512, RIPEMD160
+	}
+
 	public class HashComputor
 	{
 		/// <summary>

@@ -16,21 +16,22 @@ using System.Xml;
 using System.Management;
 using System.Text;
 using System.Runtime.InteropServices;
-using Framework.Net;
-using Framework.Data;
-using Framework.Base;
-using Framework.WinForms;
-using Framework.Security;
 using Framework.Controls;
-using Framework.Plugin.Controls;
-using Framework.Plugin.WinForms;
-using Framework.GraphicControl;
-using CryptionTool.Config;
-using CryptionTool.Devices;
-using CryptionTool.Tools;
 
 namespace CryptionTool
 {
+	/// <summary>
+	/// GetWindowRect の戻り値（スクリーン座標）
+	/// </summary>
+	[StructLayout(LayoutKind.Sequential)]
+	public struct RECT
+	{
+		public int Left;
+		public int Top;
+		public int Right;
+		public int Bottom;
+	}
+
 	/// <summary>
 	/// MainForm の概略の説明です。
 	/// </summary>

@@ -4,16 +4,12 @@ using System.Collections;
 using System.Windows.Forms;
 using System.Net.NetworkInformation;
 using System.Security.Cryptography.X509Certificates;
-using System.Helpers;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
 
-using Framework.Parsing.WriteFile.EXCEL.BIFF8;
-using Framework.Parsing.InputFile.Excel.BIFF8;
 using System.Security.Cryptography.Xml;
 using System.Management;
-using CryptionTool.GlobalDifinition;
 using System.Xml;
 
 namespace CryptionTool

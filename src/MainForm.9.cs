@@ -11,7 +11,6 @@ using Framework.Controls;
 using CryptionTool;
 using System.IO;
 using System.Security.Cryptography;
-using ZipDemo;
 using Ionic.Zip;
 
 using System.Management; 
