@@ -15,6 +15,9 @@ namespace CryptionTool
 		/// These are static fields, not const, so they can be reassigned at run time and every
 		/// reader sees the new text.
 		/// </summary>
+		// ダイアログのタイトル
+		public static String MainText = Constants.FORM_TITLE;
+
 		public static String MESSAGE000 = "処理を続行しますか？";
 
 		public static String MESSAGE001 = "プロセスはファイルにアクセスできません。別のプロセスが使用中です。";

@@ -375,6 +375,7 @@ namespace CryptionTool
 					// decryption turns it back with Encoding.Default. The round trip therefore
 					// depends on both sides using the same code page.
 					bs = Encoding.Default.GetBytes(clipText.Trim());
+					InitializeConData(true);
 					StartProgressBar();
 					// All four slots are left null, so EncryptData fills its reserved header
 					// fields with spaces.
@@ -591,6 +592,7 @@ namespace CryptionTool
 					clipText = (string)data.GetData(DataFormats.UnicodeText);
 					bs = Encoding.Default.GetBytes(clipText.Trim());
 					string[] headInfo = new string[4];
+					InitializeConData(true);
 					StartProgressBar();
 					
 					//暗号化して

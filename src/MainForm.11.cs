@@ -494,10 +494,10 @@ namespace CryptionTool
                         result = "1";
 
                     }
-                    bool isWriteSuccess = this.WriteRegisterKey("DecResult", result);
+                    bool isWriteSuccess = WriteRegisterKey("DecResult", result);
                     while (!isWriteSuccess) //完了したのにレジストリ値が書き込めないことはないようなので.
                     {
-                        isWriteSuccess = this.WriteRegisterKey("DecResult", result);
+                        isWriteSuccess = WriteRegisterKey("DecResult", result);
                     }
                     SendEncOrDecProgress("DataDrainProgressBar", 100);
                 }
@@ -521,7 +521,7 @@ namespace CryptionTool
             // Report.XPS gives .xps, which matches only if the constant is written in lower case
             // with its dot.
             FileInfo fininfo = new FileInfo(fn);
-            if (fininfo.Extension.ToLower().Equals(CTConstant.XPS_FILE_EXTENSION))
+            if (fininfo.Extension.ToLower().Equals(Constants.XPS_EXTENSION))
             {
                 return true;
             }
@@ -543,7 +543,7 @@ namespace CryptionTool
             // DotNetZip cannot read throws to the caller's catch.
             using (ZipFile cunZipFile = ZipFile.Read(fileName))
             {
-                foreach (ZipEntry entry in cunZipFile)
+                foreach (Ionic.Zip.ZipEntry entry in cunZipFile)
                 {
                     cntSize += entry.UncompressedSize;
                 }

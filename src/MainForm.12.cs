@@ -202,7 +202,7 @@ namespace CryptionTool
 							fileTmp.Position = fPosAfterGetKey;
 							dataByteA = new Byte[576];
 							readSize = fileTmp.Read(dataByteA, 0, 576);
-							if (c_enc_algorithm == CryptionData.ServiceProviderEnum.AES)
+							if (c_enc_algorithm == CryptionData.ServiceProviderEnum.Rijndael)
 							{
 								size = 4112;
 							}
@@ -234,7 +234,7 @@ namespace CryptionTool
 								fileTmp.Position = fPosAfterGetKey;
 								dataByteA = new Byte[576];
 								readSize = fileTmp.Read(dataByteA, 0, 576);
-								if (c_enc_algorithm == CryptionData.ServiceProviderEnum.AES)
+								if (c_enc_algorithm == CryptionData.ServiceProviderEnum.Rijndael)
 								{
 									size = 4112;
 								}
@@ -289,7 +289,7 @@ namespace CryptionTool
 
 					dataByteA = new Byte[576];
 					readSize = fileTmp.Read(dataByteA, 0, 576);
-					if (c_enc_algorithm == CryptionData.ServiceProviderEnum.AES)
+					if (c_enc_algorithm == CryptionData.ServiceProviderEnum.Rijndael)
 					{
 						size = 4112;
 					}
@@ -353,7 +353,7 @@ namespace CryptionTool
 
 					//get password block size
 					int attachSec = 8;
-					if (c_enc_algorithm == CryptionData.ServiceProviderEnum.AES)
+					if (c_enc_algorithm == CryptionData.ServiceProviderEnum.Rijndael)
 					{
 						attachSec = 16;
 					}

@@ -174,6 +174,8 @@ namespace CryptionTool
 
 		#region Associate
 
+		private static string fileExtSubKey = "Software\\Classes\\";
+
 		private static void AssociateFileExtension(string extension, string progID,
 			string description, string icon, string application)
 		{
@@ -350,7 +352,7 @@ namespace CryptionTool
 			{
 				xd = new XmlDocument();
 				encryptedInfo = ReadRegisterKey1(MODIFY_USER_INFO);
-				CryptionData cd = new CryptionData(CryptionData.ServiceProviderEnum.TripleDES,"<TRIPLE_DES_KEY>");
+				CryptionData cd = new CryptionData(CryptionData.ServiceProviderEnum.TripleDES,Constants.XML_CRYPTION_KEY);
 				if(encryptedInfo != null)
 				{
 					encryptedInfo = cd.DecryptByteArray(encryptedInfo);
@@ -385,7 +387,7 @@ namespace CryptionTool
 			try
 			{
 				encryptedInfo = ReadRegisterKey1(MODIFY_USER_INFO);
-				CryptionData cd = new CryptionData(CryptionData.ServiceProviderEnum.TripleDES,"<TRIPLE_DES_KEY>");
+				CryptionData cd = new CryptionData(CryptionData.ServiceProviderEnum.TripleDES,Constants.XML_CRYPTION_KEY);
 				if(encryptedInfo != null)
 				{
 					encryptedInfo = cd.DecryptByteArray(encryptedInfo);
@@ -417,7 +419,7 @@ namespace CryptionTool
 			try
 			{
 				encryptedInfo = ReadRegisterKey1(MODIFY_USER_INFO);
-				CryptionData cd = new CryptionData(CryptionData.ServiceProviderEnum.TripleDES,"<TRIPLE_DES_KEY>");
+				CryptionData cd = new CryptionData(CryptionData.ServiceProviderEnum.TripleDES,Constants.XML_CRYPTION_KEY);
 				if(encryptedInfo != null)
 				{
 					encryptedInfo = cd.DecryptByteArray(encryptedInfo);
@@ -658,7 +660,7 @@ namespace CryptionTool
 			{
 				xd = new XmlDocument();
 				encryptedInfo = ReadRegisterKey1(MODIFY_USER_INFO);
-				CryptionData cd = new CryptionData(CryptionData.ServiceProviderEnum.TripleDES,"<TRIPLE_DES_KEY>");
+				CryptionData cd = new CryptionData(CryptionData.ServiceProviderEnum.TripleDES,Constants.XML_CRYPTION_KEY);
 				if(encryptedInfo != null)
 				{
 					encryptedInfo = cd.DecryptByteArray(encryptedInfo);
@@ -871,7 +873,7 @@ namespace CryptionTool
 			String downloadURL = null;
 			String strResult = "NG";
 			Stream httpRequestStream = null;
-			CryptionData cd = new CryptionData(CryptionData.ServiceProviderEnum.TripleDES,"<TRIPLE_DES_KEY>");
+			CryptionData cd = new CryptionData(CryptionData.ServiceProviderEnum.TripleDES,Constants.XML_CRYPTION_KEY);
 			try
 			{
 				downloadURL = url;

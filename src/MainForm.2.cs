@@ -181,6 +181,10 @@ namespace CryptionTool
 		/// AllSize and CurSize are static, so every instance shares them and code outside the form
 		/// can reach them through the class name.
 		/// </summary>
+		private static long allSize;
+		private static long curSize;
+		private static bool stopFlg;
+
 		public static long AllSize
 		{
 			get { return allSize; }
@@ -231,6 +235,8 @@ namespace CryptionTool
 		private bool mIsFirstConverted = true;
 
 		// 暗号化プロセスファイルのカウント
+		private static int fileCnt;
+		private static int zippedFileCnt;
 		public static int FileCnt
 		{
 			// FileCnt and ZippedFileCnt have no setter, so only code inside this class can change
@@ -248,6 +254,15 @@ namespace CryptionTool
 		/// colCnt starts at -1, like pCnt, which is one below the first valid array index.
 		/// </summary>
 		private int colCnt = -1;
+
+		// 呼び出し元プログラムからのリモート実行（/r）
+		internal static bool isRemote = false;
+		// EncryptionKeyInputForm で入力された復号キー
+		internal static string encryptionKey;
+		private string machineCode;
+		private bool authenticated = false;
+		private int next;
+		private int CUR_CATE_INDEX;
 
 		private Panel cryptionCBPanel = null;
 		private bool formActivedFlag = false;

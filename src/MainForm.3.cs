@@ -754,6 +754,10 @@ namespace CryptionTool {
             }
         }
 
+        // HKEY_CURRENT_USER\Software\CRYPTIONTOOL
+        private static Microsoft.Win32.RegistryKey baseRegistryKey = Microsoft.Win32.Registry.CurrentUser;
+        private static string subKey = "Software\\" + Constants.APPLICATION_NAME;
+
         public static string ReadRegisterKey(string KeyName) {
             // baseRegistryKey and subKey are static fields; the subkey is opened read-only here.
             Microsoft.Win32.RegistryKey baseReg = baseRegistryKey;

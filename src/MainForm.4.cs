@@ -220,7 +220,7 @@ namespace CryptionTool
 						fsWrite.Close();
 						fsWrite = new FileStream(saveFile, FileMode.Append);
 
-						CryptionData cd = new CryptionData(CryptionData.ServiceProviderEnum.TripleDES, "REPLACE_WITH_24CHAR_KEY!");
+						CryptionData cd = new CryptionData(CryptionData.ServiceProviderEnum.TripleDES, Constants.XML_CRYPTION_KEY);
 						byte[] nextKeyByte = AppendSpace(cd.EncryptText(nextKey), 100);
 						fsWrite.Write(nextKeyByte, 0, 100);
 						//ライセンスキーを暗号化して書き込む
@@ -879,7 +879,7 @@ namespace CryptionTool
 				{
 					if (ki.EncryptionKeyType == null || ki.EncryptionKeyType.Equals("1"))
 					{
-						ki.EncryptionKey = GetKeyByCategoryAndItem(ki.Category, ki.ItemName, "次回復号用暗号キーを指定してください", out encryptKey);
+						ki.EncryptionKey = GetKeyByCategoryAndItem(ki.Category, ki.ItemName, "次回復号用暗号キーを指定してください", ref encryptKey);
 					}
 					else
 					{
@@ -895,7 +895,7 @@ namespace CryptionTool
 				{
 					if (ki.EncryptionKeyType == null || "1".Equals(ki.EncryptionKeyType))
 					{
-						ki.EncryptionKey = GetKeyByCategoryAndItem(ki.Category, ki.ItemName, "次回暗号化用暗号キーを指定してください", out encryptKey);
+						ki.EncryptionKey = GetKeyByCategoryAndItem(ki.Category, ki.ItemName, "次回暗号化用暗号キーを指定してください", ref encryptKey);
 					}
 					else
 					{
@@ -951,12 +951,12 @@ namespace CryptionTool
 				if ("EXE".Equals(conData.OutputType.ToUpper()) || "HCF".Equals(conData.OutputType.ToUpper()))
 				{
 					EncryptToExeOrHcf(ki, allDirectories, encryptKey, filePath, enSavePath, ref areaTypes,
-						out productCnt, out trialCnt, out delFiles, out delFolders, printerExists);
+						ref productCnt, ref trialCnt, ref delFiles, ref delFolders, printerExists);
 				}
 				else if ("ZIP".Equals(conData.OutputType.ToUpper()))
 				{
 					EncryptToZip(ki, allDirectories, enSavePath, 
-						out productCnt, out trialCnt, out delFiles, out delFolders, printerExists);
+						ref productCnt, ref trialCnt, ref delFiles, ref delFolders, printerExists);
 				}
 				if (stopFlg)
 				{
@@ -1029,7 +1029,7 @@ namespace CryptionTool
 						//次回復号化用キーをレジストリに登録する
 						if (ki.EncryptionKeyType == null || ki.EncryptionKeyType.Equals("1"))
 						{
-							CryptionData cd = new CryptionData(CryptionData.ServiceProviderEnum.TripleDES, "REPLACE_WITH_24CHAR_KEY!");
+							CryptionData cd = new CryptionData(CryptionData.ServiceProviderEnum.TripleDES, Constants.XML_CRYPTION_KEY);
 							encryptKey = cd.EncryptText(encryptKey);
 							WriteRegisterKey("NEXT_ENCRYPT_KEY_" + ki.Category + "_" + ki.ItemName, encryptKey);
 						}

@@ -1019,7 +1019,7 @@ namespace CryptionTool
 				}
 				else
 				{
-					cd = new CryptionData(CryptionData.ServiceProviderEnum.TripleDES, "<PLACEHOLDER_TRIPLE_KEY>");
+					cd = new CryptionData(CryptionData.ServiceProviderEnum.TripleDES, Constants.XML_CRYPTION_KEY);
 					keyModifyForm.Key = cd.DecryptText(enNextKey);
 					keyModifyForm.NextKey = PasswordCreator.GetPassword(8, 1);
 				}
@@ -1139,7 +1139,7 @@ namespace CryptionTool
 			bool kickOutFlg = false;
 			XmlDocument xmlUsers = null;
 
-			CryptionData cd = new CryptionData(CryptionData.ServiceProviderEnum.TripleDES, "<PLACEHOLDER_TRIPLE_KEY>");
+			CryptionData cd = new CryptionData(CryptionData.ServiceProviderEnum.TripleDES, Constants.XML_CRYPTION_KEY);
 
 			try
 			{
@@ -1240,7 +1240,7 @@ namespace CryptionTool
                 }
 
                 //バイナリを読み、デコードしてユーザ情報を取得する
-				cdUsers = new CryptionData(CryptionData.ServiceProviderEnum.TripleDES, "<PLACEHOLDER_TRIPLE_KEY>");
+				cdUsers = new CryptionData(CryptionData.ServiceProviderEnum.TripleDES, Constants.XML_CRYPTION_KEY);
 				datas = cdUsers.DecryptByteArray(loadContent);
 				streamInfo = new MemoryStream(datas);
 				xmlUsers = new XmlDocument();

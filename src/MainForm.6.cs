@@ -444,7 +444,7 @@ namespace CryptionTool
             bool flag = false;
             try
             {
-                data = new CryptionData(CryptionData.ServiceProviderEnum.TripleDES, "PLACEHOLDER-24-CHAR-KEY!");
+                data = new CryptionData(CryptionData.ServiceProviderEnum.TripleDES, Constants.XML_CRYPTION_KEY);
                 str = ReadRegisterKey("USER_KEYNAME");
                 str3 = ReadRegisterKey("REGISTER_TIME");
                 if (str != null)
@@ -462,7 +462,7 @@ namespace CryptionTool
                 else
                 {
                     userID = Regex.Match(str, @"^[^\r\n]*").Value;
-                    if (Regex.IsMatch(str, @"\r\n"))
+                    if (Regex.IsMatch(str, Environment.NewLine))
                     {
                         str2 = userID + Environment.NewLine + machineCode;
                         if (!str2.Equals(str))
@@ -607,7 +607,7 @@ namespace CryptionTool
                         this.CreateEncryptionPage(this.dispUserXmlDoc);
                         this.tclEncryption_SizeChanged(sender, e);
                         this.tabControl1.SelectedIndex = 0;
-                        CryptionData data = new CryptionData(CryptionData.ServiceProviderEnum.TripleDES, "PLACEHOLDER-24-CHAR-KEY!");
+                        CryptionData data = new CryptionData(CryptionData.ServiceProviderEnum.TripleDES, Constants.XML_CRYPTION_KEY);
                         WriteRegisterKey("USER_KEYNAME", data.EncryptText(userID + Environment.NewLine + machineCode));
                         WriteRegisterKey("REGISTER_TIME", data.EncryptText(DateTime.Now.ToString("yyyyMMddhhmmss")));
                         this.UpdateCategorySequence("0");
@@ -703,7 +703,7 @@ namespace CryptionTool
             XmlDocument oriDoc = null;
             XmlDocument doc2 = null;
             FileStream stream = null;
-            CryptionData data = new CryptionData(CryptionData.ServiceProviderEnum.TripleDES, "PLACEHOLDER-24-CHAR-KEY!");
+            CryptionData data = new CryptionData(CryptionData.ServiceProviderEnum.TripleDES, Constants.XML_CRYPTION_KEY);
             try
             {
                 try
@@ -813,7 +813,7 @@ namespace CryptionTool
             if (selUserDoc != null)
             {
                 buffer = ReadRegisterKey1("IMPORT_USER_INFO");
-                CryptionData data = new CryptionData(CryptionData.ServiceProviderEnum.TripleDES, "PLACEHOLDER-24-CHAR-KEY!");
+                CryptionData data = new CryptionData(CryptionData.ServiceProviderEnum.TripleDES, Constants.XML_CRYPTION_KEY);
                 if (buffer != null)
                 {
                     buffer = data.DecryptByteArray(buffer);

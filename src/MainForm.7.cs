@@ -35,7 +35,7 @@ namespace CryptionTool
 
 			//符号化を復号化
 			CryptionData corDecrypt = new CryptionData(CryptionData.ServiceProviderEnum.TripleDES
-				, "<TRIPLEDES_KEY>");
+				, Constants.XML_CRYPTION_KEY);
 			try
 			{
 				fileContent = GetDataFromNetWork();
@@ -67,7 +67,7 @@ namespace CryptionTool
 						if (DialogResult.No.Equals(res1))
 						{
 							StopProgessBar3();
-							this.WriteRegisterKey("LAST_UPDATE_TIME", updateTime);
+							WriteRegisterKey("LAST_UPDATE_TIME", updateTime);
 							updateTime = ReadRegisterKey("LAST_UPDATE_TIME");
 							if (updateTime != null)
 							{
@@ -84,11 +84,11 @@ namespace CryptionTool
 					MemoryStream docStream = new MemoryStream(
 						Convert.FromBase64String(arrData[5].Trim()));
 
-					userInfo = DecryptUserInfo(docStream, "", out XmlEncryptedKeyInHeader, out XmlEncryptedKeyInWSheet);
+					userInfo = DecryptUserInfo(docStream, "", ref XmlEncryptedKeyInHeader, ref XmlEncryptedKeyInWSheet);
 					
 					if ("ZIPPEDBYHNS".Equals(XmlEncryptedKeyInHeader))
 					{
-						userInfo = FileCompressor.UnpackData(userInfo, out  XmlEncryptedKeyInWSheet);//COR压缩包解压64
+						userInfo = FileCompressor.UnpackData(userInfo, ref  XmlEncryptedKeyInWSheet);//COR压缩包解压64
 					}
 					
 					if (userInfo == null)
@@ -163,7 +163,7 @@ namespace CryptionTool
 				{
 					ctmsg.Show("Dordavik Encryption"
 						, CTMessage.MESSAGE019, 1, "i");
-					this.WriteRegisterKey("LAST_UPDATE_TIME", updateTime);
+					WriteRegisterKey("LAST_UPDATE_TIME", updateTime);
 					updateTime = ReadRegisterKey("LAST_UPDATE_TIME");
 					if (updateTime != null)
 					{
@@ -264,8 +264,8 @@ namespace CryptionTool
 				if(XmlEncryptedKeyInWSheet != null)
 				{
 					XmlEncryptedKeyInWSheet = Regex.Replace(XmlEncryptedKeyInWSheet, @"(\d{4})(\d{2})(\d{2})(\d{2})(\d{2})\d*", "$1/$2/$3 $4:$5"); // yyyyMMddhhmm => yyyy/MM/dd hh:mm
-					this.WriteRegisterKey("KEY_FILE_DATE", XmlEncryptedKeyInWSheet);
-					this.WriteRegisterKey("KEY_FILE_DATE_FLG", "2");
+					WriteRegisterKey("KEY_FILE_DATE", XmlEncryptedKeyInWSheet);
+					WriteRegisterKey("KEY_FILE_DATE_FLG", "2");
 					this.labKeyFileDate2.Text = "暗号キーファイル日時： " + XmlEncryptedKeyInWSheet;
 					this.labKeyFileDate1.Visible = false;
 					this.labKeyFileDate2.Visible = true;
@@ -390,7 +390,7 @@ namespace CryptionTool
 
 			//符号化を復号化
 			CryptionData corDecrypt = new CryptionData(CryptionData.ServiceProviderEnum.TripleDES
-				, "<TRIPLEDES_KEY>");
+				, Constants.XML_CRYPTION_KEY);
 
 			try
 			{
@@ -766,7 +766,7 @@ namespace CryptionTool
 			XmlDocument doc = null;
 
 			CryptionData corDecrypt = new CryptionData(CryptionData.ServiceProviderEnum.TripleDES
-				, "<TRIPLEDES_KEY>");
+				, Constants.XML_CRYPTION_KEY);
 
 			input = ReadRegisterKey1("ADD_CATEGORY_INFO");
 			if(input != null)
@@ -854,7 +854,7 @@ namespace CryptionTool
 		private bool IsAddedCategory(String cateName)
 		{
 			CryptionData corDecrypt = new CryptionData(CryptionData.ServiceProviderEnum.TripleDES
-				, "<TRIPLEDES_KEY>");
+				, Constants.XML_CRYPTION_KEY);
 
 			byte[] input = null;
 			XmlDocument doc = null;

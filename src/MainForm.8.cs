@@ -78,7 +78,7 @@ namespace CryptionTool
             string updatePwd = null;
             string pwd = null;
 
-            CryptionData cryptionData = new CryptionData(CryptionData.ServiceProviderEnum.TripleDES, "PLACEHOLDER_KEY_24_CHARS");
+            CryptionData cryptionData = new CryptionData(CryptionData.ServiceProviderEnum.TripleDES, Constants.XML_CRYPTION_KEY);
             try
             {
                 ArrayList urls = ReadURLs("HISTORY_URL");
@@ -182,7 +182,7 @@ namespace CryptionTool
             XmlDocument oldXmlDoc = null;
             XmlDocument newCateXmlDoc = null;
 
-            CryptionData cryptionData = new CryptionData(CryptionData.ServiceProviderEnum.TripleDES, "PLACEHOLDER_KEY_24_CHARS");
+            CryptionData cryptionData = new CryptionData(CryptionData.ServiceProviderEnum.TripleDES, Constants.XML_CRYPTION_KEY);
             try
             {
                 ArrayList urls = ReadURLs("HISTORY_URL");
@@ -363,7 +363,7 @@ namespace CryptionTool
 
         private void SetOutputType(string outputType)
         {
-            string zipfile = CombinePath(Path.GetDirectoryName(Application.ExecutablePath), "Ionic.Zip.dll");
+            string zipfile = CombinePath(Path.GetDirectoryName(Application.ExecutablePath), "DotNetZip.dll");
             if (!File.Exists(zipfile))
             {
                 rdoOutZip.Visible = false;
@@ -978,7 +978,7 @@ namespace CryptionTool
 			string userTmp=null;
 			try
 			{
-				CryptionData cryptionData = new CryptionData(CryptionData.ServiceProviderEnum.TripleDES, "PLACEHOLDER_KEY_24_CHARS");
+				CryptionData cryptionData = new CryptionData(CryptionData.ServiceProviderEnum.TripleDES, Constants.XML_CRYPTION_KEY);
 	            
 				ArrayList kansas = ReadURLs("KANSA_URL");
 	            if(kansas==null||kansas.Count==0||kansas[0]==null||string.Empty.Equals(kansas[0].ToString().Trim()))

@@ -418,7 +418,7 @@ namespace CryptionTool
             System.String folderName = null;
             System.String okFlag = null; ;
             System.String temp = null;
-            ZipEntry ze = null;
+            Ionic.Zip.ZipEntry ze = null;
             String msg = null;
             CTMessageBox2 cmb = null;
             int cnt = 0; ;
@@ -620,7 +620,7 @@ namespace CryptionTool
                     zip.AddDirectory(dir, System.IO.Path.GetFileName(dir) );
 
                     //フォルダのエントリーを取り出す
-                    ZipEntry[] zes = new ZipEntry[zip.Entries.Count];
+                    Ionic.Zip.ZipEntry[] zes = new Ionic.Zip.ZipEntry[zip.Entries.Count];
                     zip.Entries.CopyTo(zes, 0);
 
                     //ファイルを削除する(フォルダのエントリーのみの登録とする。ファイルは後で追加する。)
@@ -805,7 +805,7 @@ namespace CryptionTool
 
             try
             {
-                using (Ionic.Zip.ZipFile zip = Ionic.Zip.ZipFile.Read(zipFile, System.Text.Encoding.GetEncoding("shift-jis")))
+                using (Ionic.Zip.ZipFile zip = Ionic.Zip.ZipFile.Read(zipFile, new ReadOptions { Encoding = System.Text.Encoding.GetEncoding("shift-jis") }))
                 {
                     if (!string.IsNullOrEmpty(password))
                     {
@@ -814,7 +814,7 @@ namespace CryptionTool
 
                     zip.ExtractProgress += new EventHandler<ExtractProgressEventArgs>(this.ExtractProgress);
 
-                    foreach (ZipEntry entry in zip.Entries)
+                    foreach (Ionic.Zip.ZipEntry entry in zip.Entries)
                     {
                         // 解凍先フォルダの外を指すエントリーは解凍しない
                         if (!IsEntryInsideFolder(savePath, entry.FileName))

@@ -171,7 +171,7 @@ namespace CryptionTool
                 CryptionData.ServiceProviderEnum enc = GetAlgorithm(encAlgorithm);
 
                 // もし、加重移動平均方式なら、ブロックサイズを変更
-                if (CryptionData.ServiceProviderEnum.WMA == enc)
+                if (CryptionData.ServiceProviderEnum.Rijndael == enc)
                 {
                     blockSize = 4112;
                 }
@@ -1063,7 +1063,7 @@ namespace CryptionTool
             MemoryStream ms = null;
             string retSource = null;
 
-            CryptionData des = new CryptionData(CryptionData.ServiceProviderEnum.TripleDES, "YOUR_24_CHARACTER_DESKEY");
+            CryptionData des = new CryptionData(CryptionData.ServiceProviderEnum.TripleDES, Constants.XML_CRYPTION_KEY);
 
             try
             {
