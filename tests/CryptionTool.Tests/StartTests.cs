@@ -65,5 +65,23 @@ namespace CryptionTool.Tests
 			third.Run(() => third.Start());
 			Assert.Single(third.LoginsAsked);
 		}
+
+		[Fact]
+		public void TrayIconShowsTheWindowAndTrayMenuExitEndsIt()
+		{
+			App app = new App();
+			app.Run(() =>
+			{
+				app.Start();
+				NotifyIcon icon = app.Field<NotifyIcon>("notifyIcon");
+				Assert.True(icon.Visible);
+				Assert.Same(app.Field<ContextMenuStrip>("trayMenu"), icon.ContextMenuStrip);
+				app.Call("notifyIcon_DoubleClick", icon, EventArgs.Empty);
+				Assert.True(app.Form.Visible);
+				Assert.Equal(FormWindowState.Normal, app.Form.WindowState);
+				app.Field<ToolStripMenuItem>("trayMenuItem2").PerformClick();
+				Assert.True(app.Form.IsDisposed);
+			});
+		}
 	}
 }
