@@ -482,7 +482,7 @@ namespace CryptionTool
 										if (fileName != null)
 										{
 											successCnt++;
-											alFiles.Add(entry.Key.ToString());
+											alFiles.Add(files[i]);
 											alEnFiles.Add(alignedName);
 											resultFiles.Add(alignedName);
 											if (focusChg)
@@ -557,7 +557,7 @@ namespace CryptionTool
 										if (fileName != null)
 										{
 											successCnt++;
-											alFiles.Add(entry.Key.ToString());
+											alFiles.Add(files[i]);
 											alEnFiles.Add(alignedName);
 											resultFiles.Add(alignedName);
 										}
