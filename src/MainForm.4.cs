@@ -331,7 +331,7 @@ namespace CryptionTool
             String version = "";
             HashComputor hashcomputor;
 
-            if (this.rdoOutHcf.Checked)
+            if ("HCF".Equals(conData.OutputType.ToUpper()))
             {
                 buffer = System.Text.Encoding.Default.GetBytes("<FILE VERSION>");
                 fsWrite.Write(buffer, 0, buffer.Length);
@@ -482,7 +482,7 @@ namespace CryptionTool
 				}
 			}
 
-            if (this.rdoOutExe.Checked)
+            if ("EXE".Equals(conData.OutputType.ToUpper()))
             {
                 //fileDataSize分をバッファに足す
                 buffer = Encoding.Default.GetBytes(fileDataSize.ToString() + new string(' ', 10 - fileDataSize.ToString().Length));

@@ -897,7 +897,7 @@ namespace CryptionTool
             string root = System.IO.Path.GetFullPath(string.IsNullOrEmpty(folder) ? "." : folder);
             if (!root.EndsWith("\\"))
             {
-                root = root + "\\";
+                root = System.IO.Path.GetFullPath(root + "\\");
             }
             string target = System.IO.Path.GetFullPath(System.IO.Path.Combine(root, entryName.Replace('/', '\\')));
             return target.StartsWith(root, StringComparison.OrdinalIgnoreCase);
