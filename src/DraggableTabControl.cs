@@ -87,41 +87,12 @@ namespace CryptionTool
                     int overIndex = FindIndex(over);
                     
 
-                    //違っていれば配列操作により入れ替える
+                    //違っていれば、掴んだTabPageを抜いて over の位置に差し込む
+                    //（間のTabPageは前後にずれる）
                     if (draggedIndex != overIndex)
                     {
-                        //元の配列を記憶（clone じゃ駄目です・・）
-                        //（TabPageの参照をコピー）
-
-                        TabPage[] back = new TabPage[this.TabPages.Count];
-
-                        for (int i = 0; i < this.TabPages.Count; i++)
-                        {
-                            back[i] = this.TabPages[i];
-                        }
-
-                        //(drag, over) == (1, 3) ならば
-                        //[2]→[1], [3]→[2] と後ろにずらして
-                        //[3] = [1] とすれば置換できる。
-
-                        if (draggedIndex > overIndex)
-                        {
-                            this.TabPages[overIndex] = back[draggedIndex];
-
-                            for (int i = 0; i < draggedIndex - overIndex; i++)
-                            {
-                                this.TabPages[overIndex + 1 + i] = back[overIndex + i];
-                            }
-                        }
-                        else
-                        {
-                            this.TabPages[overIndex] = back[draggedIndex];
-
-                            for (int i = 0; i < overIndex - draggedIndex; i++)
-                            {
-                                this.TabPages[draggedIndex + i] = back[draggedIndex + 1 + i];
-                            }
-                        }
+                        this.TabPages.Remove(dragged);
+                        this.TabPages.Insert(overIndex, dragged);
 
                         this.SelectedTab = dragged;
 						

@@ -75,6 +75,9 @@ namespace CryptionTool
 				initHeight = new int[categoryCnt];
 				encryptionTabPages = new TabPage[categoryCnt];
 
+				// As in DeleteEncryptionPage: selecting the first page added must not reach
+				// tclEncryption_Selected, which would save it as the user's current category.
+				tclEncryption.Selected -=new TabControlEventHandler(tclEncryption_Selected);
 				for (int i=0 ; i<categoryCnt ; i++)
 				{
 					encryptionTabPages[i] = new TabPage(categories[i]);
@@ -87,6 +90,7 @@ namespace CryptionTool
 					colCnt = -1;
 					DrawOnePage(encryptionTabPages[i], categories[i], GetColor(), i);
 				}
+				tclEncryption.Selected +=new TabControlEventHandler(tclEncryption_Selected);
 				SetItemNameFromRegister();
 				SaveAllNodes();
 			}

@@ -316,7 +316,7 @@ namespace CryptionTool
                 {
                     return null;
                 }
-                splt = Regex.Split(cateNames, "\\r\\n");
+                splt = Regex.Split(cateNames, Environment.NewLine);
                 arrCates = new ArrayList(splt);
                 for (int i = 0; i < arrCates.Count; i++)
                 {
@@ -413,7 +413,7 @@ namespace CryptionTool
                 else
                 {
 
-                    splt = Regex.Split(cateNames, "\\r\\n");
+                    splt = Regex.Split(cateNames, Environment.NewLine);
                     arrCates = new ArrayList(splt);
                     if (!Regex.IsMatch(arrCates[0].ToString(), "\\t"))
                     {
@@ -492,7 +492,7 @@ namespace CryptionTool
                 }
                 else
                 {
-                    splt = Regex.Split(cateSequence, "\\r\\n");
+                    splt = Regex.Split(cateSequence, Environment.NewLine);
                     arrSequence = new ArrayList(splt);
                     int i = 0;
                     for (i = 0; i < arrSequence.Count; i++)
@@ -608,7 +608,7 @@ namespace CryptionTool
                 cateSequence = ReadRegisterKey("CATEGORY_SEQUENCE");
                 if (!string.IsNullOrEmpty(cateSequence))
                 {
-                    splt = Regex.Split(cateSequence, "\\r\\n");
+                    splt = Regex.Split(cateSequence, Environment.NewLine);
                     for (int i = 0; i < splt.Length; i++)
                     {
                         if (Regex.IsMatch(splt[i], "\\t" + user + "$"))
@@ -655,7 +655,7 @@ namespace CryptionTool
                 cateSequence = ReadRegisterKey("CATEGORY_SEQUENCE");
                 if (!string.IsNullOrEmpty(cateSequence))
                 {
-                    splt = Regex.Split(cateSequence, "\\r\\n");
+                    splt = Regex.Split(cateSequence, Environment.NewLine);
                     for (int i = 0; i < splt.Length; i++)
                     {
                         if (Regex.IsMatch(splt[i], "\\t" + user + "$"))
