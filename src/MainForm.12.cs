@@ -856,7 +856,7 @@ namespace CryptionTool
 				}
 			}
 		}
-		private static bool IsPathUnder(string baseDir, string path)
+		internal static bool IsPathUnder(string baseDir, string path)
 		{
 			string basePart = string.IsNullOrEmpty(baseDir) ? "." : baseDir;
 			string fullBase = Path.GetFullPath(basePart).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
