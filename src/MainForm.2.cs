@@ -177,14 +177,14 @@ namespace CryptionTool
 			string lpWindowName		// タイトル
 			);
 
-		/// <summary>
-		/// AllSize and CurSize are static, so every instance shares them and code outside the form
-		/// can reach them through the class name.
-		/// </summary>
 		private static long allSize;
 		private static long curSize;
 		private static bool stopFlg;
 
+		/// <summary>
+		/// AllSize and CurSize are static, so every instance shares them and code outside the form
+		/// can reach them through the class name.
+		/// </summary>
 		public static long AllSize
 		{
 			get { return allSize; }
