@@ -124,6 +124,19 @@ namespace CryptionTool.Tests
 			catch (TargetInvocationException e) { throw e.InnerException; }
 		}
 
+		/// <summary>Shows the window from the tray, as its menu item 表示 does.</summary>
+		public void ShowWindow()
+		{
+			Call("trayMenuItem1_Click", Form, EventArgs.Empty);
+			Pump();
+		}
+
+		/// <summary>Right-click on the item's panel, which is what opens the panel menu.</summary>
+		public void RightClick(string item)
+		{
+			Call("PanelArea_MouseDown", Panel(item), new MouseEventArgs(MouseButtons.Right, 1, 5, 5, 0));
+		}
+
 		/// <summary>Drops files on the item panel with that label, as a drag from the file manager does.</summary>
 		public void DropOnItem(string item, params string[] files)
 		{

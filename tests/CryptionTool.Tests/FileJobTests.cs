@@ -246,7 +246,7 @@ namespace CryptionTool.Tests
 			{
 				app.Start();
 				Clipboard.SetText("  secret text  ");
-				RightClick(app, "Memo");
+				app.RightClick("Memo");
 				app.Call("miEncryption_Click", null, EventArgs.Empty);
 				string block = Clipboard.GetText();
 				Assert.StartsWith("[ENCRYPTION CONTENT START FLAG]", block);
@@ -279,7 +279,7 @@ namespace CryptionTool.Tests
 				app.Start();
 				Encrypt(app, delete: true);
 				Clipboard.SetDataObject(new DataObject(DataFormats.FileDrop, new[] { file }));
-				RightClick(app, "Shared");
+				app.RightClick("Shared");
 				app.Call("miEncryption_Click", null, EventArgs.Empty);
 				Assert.True(File.Exists(hcf));
 				Assert.False(File.Exists(file));
@@ -292,12 +292,6 @@ namespace CryptionTool.Tests
 		}
 
 		// ---- helpers ----
-
-		/// <summary>Right-click on the item's panel, which is what opens the panel menu.</summary>
-		private static void RightClick(App app, string item)
-		{
-			app.Call("PanelArea_MouseDown", app.Panel(item), new MouseEventArgs(MouseButtons.Right, 1, 5, 5, 0));
-		}
 
 		/// <summary>The key the program uses to encrypt in that item today.</summary>
 		private static string KeyOf(App app, string category, string item)

@@ -98,8 +98,7 @@ namespace CryptionTool.Tests
 		/// <summary>Shows the window from the tray (menu 表示) and clicks an output radio button for the selected category.</summary>
 		private static void Choose(App app, string radio)
 		{
-			app.Call("trayMenuItem1_Click", app.Form, EventArgs.Empty);
-			app.Pump();
+			app.ShowWindow();
 			app.Field<RadioButton>("rdoEnSamePath").Checked = true;
 			app.Field<RadioButton>(radio).PerformClick();
 			Assert.True(app.Field<RadioButton>(radio).Checked);

@@ -33,7 +33,7 @@ namespace CryptionTool.Tests
 				app.Run(() =>
 				{
 					app.Start();
-					Show(app);
+					app.ShowWindow();
 					app.Field<TextBox>("txtDefaultEnPath").Text = enc;
 					app.Field<TextBox>("txtPath").Text = dec;
 					app.Field<RadioButton>("rdoEnDelete").Checked = true;
@@ -216,7 +216,7 @@ namespace CryptionTool.Tests
 			app.Run(() =>
 			{
 				app.Start();
-				app.Call("PanelArea_MouseDown", app.Panel("Quotes"), new MouseEventArgs(MouseButtons.Right, 1, 5, 5, 0));
+				app.RightClick("Quotes");
 				Assert.True(app.Field<MenuItem>("miExeEdit").Enabled);
 				OnDialog<ExeEncryptionKeyForm>(f =>
 				{
@@ -246,7 +246,7 @@ namespace CryptionTool.Tests
 			app.Run(() =>
 			{
 				app.Start();
-				Show(app);
+				app.ShowWindow();
 				DraggableTabControl tabs = app.Field<DraggableTabControl>("tclEncryption");
 				ClickTab(app, "Sales", MouseButtons.Left);
 				System.Drawing.Point over = tabs.PointToScreen(Center(tabs.GetTabRect(1)));
@@ -270,7 +270,7 @@ namespace CryptionTool.Tests
 			app.Run(() =>
 			{
 				app.Start();
-				Show(app);
+				app.ShowWindow();
 				TabControl tabs = app.Field<TabControl>("tclEncryption");
 				tabs.SelectedIndex = 1;
 				app.Field<RadioButton>("rdoOutExe").PerformClick();
@@ -301,13 +301,6 @@ namespace CryptionTool.Tests
 		private static string[] Tabs(App app)
 		{
 			return app.Field<TabControl>("tclEncryption").TabPages.Cast<TabPage>().Select(p => p.Text).ToArray();
-		}
-
-		/// <summary>Shows the window from the tray, as its menu item 表示 does.</summary>
-		private static void Show(App app)
-		{
-			app.Call("trayMenuItem1_Click", app.Form, EventArgs.Empty);
-			app.Pump();
 		}
 
 		private static void ChangeUser(App app, string user, string password)
