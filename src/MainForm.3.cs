@@ -45,7 +45,7 @@ namespace CryptionTool {
                         // KEY_START_DATE and KEY_END_DATE, which must use the same eight-digit
                         // form.
                         curDate=DateTime.Now.ToString("yyyyMMdd");
-                        RecursionSearchEncryptionKey(xn,ni,curDate,ref retKi,exitFlg);
+                        RecursionSearchEncryptionKey(xn,ni,curDate,ref retKi,ref exitFlg);
 
                         // These copies run after the search whether or not an in-range key was
                         // found.
@@ -68,7 +68,7 @@ namespace CryptionTool {
             }
             return retKi;
         }
-        private void RecursionSearchEncryptionKey(XmlNode xn,NodeInfo ni,string curDate,ref KeyInfo ki,bool exitFlg) {
+        private void RecursionSearchEncryptionKey(XmlNode xn,NodeInfo ni,string curDate,ref KeyInfo ki,ref bool exitFlg) {
             if(exitFlg) return;
             // Descends only through ITEM elements, because the recursive call sits inside the ITEM
             // check; KEY_INFO and other children are read but never recursed into.
@@ -135,7 +135,8 @@ namespace CryptionTool {
                         }
                         // Runs for every ITEM, including a matching one with no in-range key, so
                         // nested ITEM elements with the same ITEM_NAME are searched as well.
-                        RecursionSearchEncryptionKey(xnLeaf,ni,curDate,ref ki,exitFlg);
+                        RecursionSearchEncryptionKey(xnLeaf,ni,curDate,ref ki,ref exitFlg);
+                        if(exitFlg) return;
                     }
                 }
             }
@@ -162,7 +163,7 @@ namespace CryptionTool {
                     if(GetPropertyValue(xn,"CATEGORY_NAME").Equals(ki.Category)) {
                         validPeriod=GetPropertyValue(xn,"VALID_PERIOD");
                         if(validPeriod==null) validPeriod="0";
-                        RecursionSearchDecryptionKey(xn,ki,ref retKi,exitFlg);
+                        RecursionSearchDecryptionKey(xn,ki,ref retKi,ref exitFlg);
 
                         // ValidPeriod is set even when no KEY_INFO matched; the null check after
                         // the try decides what the caller receives.
@@ -202,7 +203,7 @@ namespace CryptionTool {
                         validPeriod = GetPropertyValue(xn, "VALID_PERIOD");
                         if(validPeriod == null)
                             validPeriod = "0";
-                        RecursionSearchDecryptionKey(xn, ki, ref retKi, exitFlg);
+                        RecursionSearchDecryptionKey(xn, ki, ref retKi, ref exitFlg);
 
                         retKi.ValidPeriod = validPeriod;
                         break;
@@ -215,7 +216,7 @@ namespace CryptionTool {
         }
         /// <summary>復号化キー取得
         /// </summary>
-        private void RecursionSearchDecryptionKey(XmlNode xn,KeyInfo ki,ref KeyInfo retKi,bool exitFlg) {
+        private void RecursionSearchDecryptionKey(XmlNode xn,KeyInfo ki,ref KeyInfo retKi,ref bool exitFlg) {
             if(exitFlg) return;
             if(xn.HasChildNodes) {
                 XmlNodeList xnl = xn.ChildNodes;
@@ -288,7 +289,8 @@ namespace CryptionTool {
                         }
                         // As in the encryption search, nested ITEM elements are searched even
                         // below a matching item that had no KEY_INFO with the same start date.
-                        RecursionSearchDecryptionKey(xnLeaf,ki,ref retKi,exitFlg);
+                        RecursionSearchDecryptionKey(xnLeaf,ki,ref retKi,ref exitFlg);
+                        if(exitFlg) return;
                     }
                 }
             }
@@ -619,8 +621,10 @@ namespace CryptionTool {
         private void RemoveInvisibleItem(ref XmlNode xmlNode) {
             XmlNode cNode=null;
             // Children are handled first, so nested items that are not visible are dealt with
-            // before their own parent is removed or flattened.
-            XmlNodeList list=xmlNode.ChildNodes;
+            // before their own parent is removed or flattened. SelectNodes gives a list that does
+            // not follow the tree, so children a removed item prepends do not shift the siblings
+            // still to be visited.
+            XmlNodeList list=xmlNode.SelectNodes("*");
             for(int i=list.Count-1; i>=0; i--){//20151110 xmlNodeの上点だけではだめ→逆順にすればOK。
                 cNode=list.Item(i);
                 RemoveInvisibleItem(ref cNode);
@@ -748,9 +752,12 @@ namespace CryptionTool {
             } catch (IOException e) {
                 throw e;
             } finally {
-                // Flush and Close run in finally, after a successful or failed Write.
-                fileStream.Flush();
-                fileStream.Close();
+                // Flush and Close run in finally, after a successful or failed Write; a stream that
+                // could not be opened is null.
+                if(fileStream != null) {
+                    fileStream.Flush();
+                    fileStream.Close();
+                }
             }
         }
 
@@ -772,6 +779,8 @@ namespace CryptionTool {
                 return (String)key.GetValue(KeyName.ToUpper());
             } catch (Exception ) {
                 return null;
+            } finally {
+                key.Close();
             }
         }
 
@@ -787,6 +796,8 @@ namespace CryptionTool {
                 return (byte[])key.GetValue(KeyName.ToUpper());
             } catch (Exception ) {
                 return null;
+            } finally {
+                key.Close();
             }
         }
 

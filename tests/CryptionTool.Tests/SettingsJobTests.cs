@@ -93,7 +93,8 @@ namespace CryptionTool.Tests
 			{
 				string xml = Path.Combine(dir, "users.xml");
 				File.WriteAllText(xml, "<?xml version=\"1.0\" encoding=\"utf-8\"?><USERS><USER USER_NAME=\"hanako\" PASSWORD=\"hanako-pw\">"
-					+ "<CATEGORY CATEGORY_NAME=\"Research\" VALID_PERIOD=\"0\"><ITEM ITEM_NAME=\"Lab\">" + Key + "</ITEM></CATEGORY></USER></USERS>", new UTF8Encoding(false));
+					+ "<CATEGORY CATEGORY_NAME=\"Research\" VALID_PERIOD=\"0\"><ITEM ITEM_NAME=\"Lab\">" + Key + "</ITEM><ITEM ITEM_NAME=\"Old\" VISIBLE=\"false\">" + Key + "</ITEM>"
+					+ "<ITEM ITEM_NAME=\"Group\" VISIBLE=\"false\"><ITEM ITEM_NAME=\"Bench\">" + Key + "</ITEM></ITEM></CATEGORY></USER></USERS>", new UTF8Encoding(false));
 				App app = new App { User = "SYSTEM", Password = "system-pw" };
 				app.Run(() =>
 				{
@@ -111,6 +112,7 @@ namespace CryptionTool.Tests
 				{
 					hanako.Start();
 					Assert.Equal(new[] { "Research" }, Tabs(hanako));
+					Assert.Equal(new[] { "Bench", "Lab" }, hanako.Field<Label[]>("labSet").Where(l => l != null).Select(l => l.Text)); // invisible items go, their children stay
 				});
 			}
 			finally { Directory.Delete(dir, true); }
