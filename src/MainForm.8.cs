@@ -109,6 +109,7 @@ namespace CryptionTool
 
                 if (!"ok".Equals(rs.StatusCode.ToString().ToLower()))
                 {
+                    rs.Close();
                     updateUid = ReadRegisterKey("UPDATE_UID");
                     updatePwd = ReadRegisterKey("UPDATE_PWD");
                     if (updateUid == null || updatePwd == null)
@@ -132,10 +133,12 @@ namespace CryptionTool
 
                     if ("unauthorized".Equals(rs.StatusCode.ToString().ToLower()))
                     {
+                        rs.Close();
                         return null;
                     }
                     if (!"ok".Equals(rs.StatusCode.ToString().ToLower()))
                     {
+                        rs.Close();
                         return null;
                     }
                 }
@@ -320,9 +323,9 @@ namespace CryptionTool
                 arrCates = new ArrayList(splt);
                 for (int i = 0; i < arrCates.Count; i++)
                 {
-                    if (Regex.IsMatch(arrCates[i].ToString(), "\\t" + curUser + "$"))
+                    if (Regex.IsMatch(arrCates[i].ToString(), "\\t" + Regex.Escape(curUser) + "$"))
                     {
-                        return Regex.Match(arrCates[i].ToString(), "^\\w*").Value;
+                        return Regex.Match(arrCates[i].ToString(), "^[^\\t]*").Value;
                     }
                 }
 
@@ -422,7 +425,7 @@ namespace CryptionTool
                     int i = 0;
                     for (i = 0; i < arrCates.Count; i++)
                     {
-                        if (Regex.IsMatch(arrCates[i].ToString(), "\\t" + curUser + "$"))
+                        if (Regex.IsMatch(arrCates[i].ToString(), "\\t" + Regex.Escape(curUser) + "$"))
                         {
                             arrCates[i] = curCate + "\t" + curUser;
                             break;
@@ -497,7 +500,7 @@ namespace CryptionTool
                     int i = 0;
                     for (i = 0; i < arrSequence.Count; i++)
                     {
-                        if (Regex.IsMatch(arrSequence[i].ToString(), "\\t" + curUser + "$"))
+                        if (Regex.IsMatch(arrSequence[i].ToString(), "\\t" + Regex.Escape(curUser) + "$"))
                         {
                             if ("0".Equals(updateFlg))
                             {
@@ -611,9 +614,9 @@ namespace CryptionTool
                     splt = Regex.Split(cateSequence, Environment.NewLine);
                     for (int i = 0; i < splt.Length; i++)
                     {
-                        if (Regex.IsMatch(splt[i], "\\t" + user + "$"))
+                        if (Regex.IsMatch(splt[i], "\\t" + Regex.Escape(user) + "$"))
                         {
-                            outputType = Regex.Match(splt[i], "\\b" + category + "/\\d\\b").Value;
+                            outputType = Regex.Match(splt[i], "(?<![^\\t])" + Regex.Escape(category) + "/\\d\\b").Value;
                             outputType = Regex.Match(outputType, "\\d$").Value;
                             break;
                         }
@@ -658,9 +661,9 @@ namespace CryptionTool
                     splt = Regex.Split(cateSequence, Environment.NewLine);
                     for (int i = 0; i < splt.Length; i++)
                     {
-                        if (Regex.IsMatch(splt[i], "\\t" + user + "$"))
+                        if (Regex.IsMatch(splt[i], "\\t" + Regex.Escape(user) + "$"))
                         {
-                            splt[i] = Regex.Replace(splt[i], "\\b(" + category + "/)(\\d)\\b", "${1}" + outputType);
+                            splt[i] = Regex.Replace(splt[i], "(?<![^\\t])(" + Regex.Escape(category) + "/)(\\d)\\b", "${1}" + outputType);
                             break;
                         }
                     }
@@ -1041,6 +1044,7 @@ namespace CryptionTool
 					if(uid!=null && paswd!=null)
 					{
 						nwc=new NetworkCredential(cryptionData.DecryptText(uid), cryptionData.DecryptText(paswd));
+						rs.Close();
 						//Send Request
 						rs=GetWebResponse(rq, nwc.GetCredential(new Uri(kansaUrl), string.Empty));
 					}
@@ -1053,6 +1057,7 @@ namespace CryptionTool
 					
 					if(user==null||user.Length!=2)
 					{
+						rs.Close();
 						return "CANCEL";
 					}
 					
@@ -1074,6 +1079,7 @@ namespace CryptionTool
 					if(uid!=null && paswd!=null)
 					{
 						nwc=new NetworkCredential(uid, paswd);
+						rs.Close();
 						rs=GetWebResponse(rq, nwc.GetCredential(new Uri(kansaUrl), string.Empty));
 					}
 					WriteRegisterKey("KANSA_USER",cryptionData.EncryptText(uid));

@@ -1087,6 +1087,7 @@ namespace CryptionTool
 
                 if (!HttpStatusCode.OK.ToString().ToLower().Equals(httpWebResponse.StatusCode.ToString().ToLower()))
                 {
+                    httpWebResponse.Close();
                     // get user info 
                     string uid = ReadRegisterKey("UPDATE_UID");
                     string pwd = ReadRegisterKey("UPDATE_PWD");
@@ -1109,6 +1110,7 @@ namespace CryptionTool
 
                         if (!HttpStatusCode.OK.ToString().ToLower().Equals(httpWebResponse.StatusCode.ToString().ToLower()))
                         {
+                            httpWebResponse.Close();
                             CTMessageBox2 MessageBox2 = new CTMessageBox2();
                             DialogResult ret = MessageBox2.Show("Korkamuy Encryption", CTMessage.MESSAGE030, 2, "q");
                             if (ret.Equals(DialogResult.Yes))
@@ -1149,6 +1151,7 @@ namespace CryptionTool
 
                         if (HttpStatusCode.Unauthorized.ToString().ToLower().Equals(httpWebResponse.StatusCode.ToString().ToLower()))
                         {
+                            httpWebResponse.Close();
                             CTMessageBox2 MessageBox2 = new CTMessageBox2();
                             MessageBox2.Show("Korkamuy Encryption", CTMessage.MESSAGE007, 1, "e");
 
@@ -1158,6 +1161,7 @@ namespace CryptionTool
 
                         if (!HttpStatusCode.OK.ToString().ToLower().Equals(httpWebResponse.StatusCode.ToString().ToLower()))
                         {
+                            httpWebResponse.Close();
                             throw new Exception();
                         }
 
