@@ -21,10 +21,10 @@ namespace CryptionTool
 			string Model = string.Empty;
 
 			try{
-				ManagementClass MC = new ManagementClass("Win32_DiskDrive");
-				ManagementObjectCollection MOC = MC.GetInstances();
-
+				using(ManagementClass MC = new ManagementClass("Win32_DiskDrive"))
+				using(ManagementObjectCollection MOC = MC.GetInstances())
 				foreach(ManagementObject MO in MOC)
+				using(MO)
 				{
 					// The raw value is cast, so a drive that reports no model yields null rather
 					// than an empty string.
@@ -46,9 +46,10 @@ namespace CryptionTool
 			string cpuInfo = string.Empty;//CPU序列号
 
 			try{
-				ManagementClass mc = new ManagementClass("Win32_Processor");
-				ManagementObjectCollection moc = mc.GetInstances();
+				using(ManagementClass mc = new ManagementClass("Win32_Processor"))
+				using(ManagementObjectCollection moc = mc.GetInstances())
 				foreach (ManagementObject mo in moc)
+				using(mo)
 				{
 					if (cpuInfo == string.Empty)
 					{

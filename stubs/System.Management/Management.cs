@@ -32,23 +32,26 @@ namespace System.Management
 		}
 	}
 
-	public class ManagementObject
+	public class ManagementObject : IDisposable
 	{
+		public void Dispose() { }
 		internal ManagementObject(Dictionary<string, object> values) { Properties = new PropertyDataCollection(values); }
 		public PropertyDataCollection Properties { get; private set; }
 		public object this[string name] { get { return Properties[name].Value; } }
 	}
 
-	public class ManagementObjectCollection : IEnumerable
+	public class ManagementObjectCollection : IEnumerable, IDisposable
 	{
+		public void Dispose() { }
 		private readonly List<ManagementObject> items;
 		internal ManagementObjectCollection(List<ManagementObject> items) { this.items = items; }
 		public int Count { get { return items.Count; } }
 		public IEnumerator GetEnumerator() { return items.GetEnumerator(); }
 	}
 
-	public class ManagementClass
+	public class ManagementClass : IDisposable
 	{
+		public void Dispose() { }
 		private readonly string className;
 		public ManagementClass(string path) { className = path; }
 
