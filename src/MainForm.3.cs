@@ -311,10 +311,10 @@ namespace CryptionTool {
                 XmlNode systemNode = xmlDoc.DocumentElement;
                 XmlNodeList xnl = systemNode.ChildNodes;
                 foreach(XmlNode xn in xnl) {
-                    // There is no break, so every category element with this name is searched and
-                    // a later one can overwrite arrNi.
+                    // There is no break, so every category element with this name is searched until
+                    // one holds the item; exitFlg then ends the search in the later ones.
                     if(GetPropertyValue(xn,"CATEGORY_NAME").Equals(ni.Category)) {
-                        RecursionSearchChildNodes(xn,ni,ref arrNi,exitFlg);
+                        RecursionSearchChildNodes(xn,ni,ref arrNi,ref exitFlg);
                     }
                 }
             } catch (Exception ) {
@@ -325,7 +325,7 @@ namespace CryptionTool {
             return arrNi;
         }
         //子ノードのItemNameのリストを取得
-        private void RecursionSearchChildNodes(XmlNode xn,NodeInfo ni,ref NodeInfo[] arrNi,bool exitFlg) {
+        private void RecursionSearchChildNodes(XmlNode xn,NodeInfo ni,ref NodeInfo[] arrNi,ref bool exitFlg) {
             if(exitFlg) return;
             if(xn.HasChildNodes) {
                 int j;
@@ -368,7 +368,8 @@ namespace CryptionTool {
                             exitFlg=true;
                             return;
                         }
-                        RecursionSearchChildNodes(xnLeaf,ni,ref arrNi,exitFlg);
+                        RecursionSearchChildNodes(xnLeaf,ni,ref arrNi,ref exitFlg);
+                        if(exitFlg) return;
                     }
                 }
             }
