@@ -39,8 +39,9 @@ namespace CryptionTool
 			System.IO.Stream newZip = null;
 			byte method = 0;
 			ZipEntry entry = null;
-			short count = 0;
+			int count = 0;
 			String logFilePath = null;
+			bool packed = false;
 
 			try 
 			{
@@ -71,7 +72,7 @@ namespace CryptionTool
 				for (int i = 0; i < alFiles.Count; i++) 
 				{
 					// Checked before each item. Returning here skips CloseHeaders, and the finally
-					// only closes the stream.
+					// closes the stream and deletes the partial file.
 					if(MainForm.StopFlg){
 						return;
 					}
@@ -159,15 +160,17 @@ namespace CryptionTool
 					}
 					newZip.Flush();
 					// count covers folders as well as files, and it is passed to CloseHeaders as
-					// the total number of entries.
+					// the total number of entries, which the header's short holds up to 32767.
 					count++;
 				}
 			
 				// CloseHeaders runs only when at least one entry was added. Any exception in this
-				// try ends packing silently: the caller gets no signal, and the partly written
-				// file is left on disk.
+				// try ends packing without a message, and every early return also ends it: the
+				// finally then deletes the partly written file, so the caller's encryption of it
+				// fails.
 				if (count > 0)
-					writer.CloseHeaders(count);
+					writer.CloseHeaders((short)Math.Min(count, short.MaxValue));
+				packed = true;
 			} 
 			catch (Exception) 
 			{ 
@@ -176,6 +179,9 @@ namespace CryptionTool
 			{
 				if(newZip != null){
 					newZip.Close();
+					if(!packed){
+						File.Delete(zipName);
+					}
 				}
 			}
 		}
@@ -325,7 +331,7 @@ namespace CryptionTool
 			
 			try
 			{	
-				streamHugeFile = new FileStream(zipFile, FileMode.Open);
+				streamHugeFile = new FileStream(zipFile, FileMode.Open, FileAccess.Read);
 				reader = new ZipReader(streamHugeFile, Path.GetFileNameWithoutExtension(zipFile));
 				System.Collections.Generic.List<ZipEntry> entries = reader.GetAllEntries();
 				// suCnt and medFiles are handed to ExtractAll by reference. Returning true means
@@ -411,7 +417,7 @@ namespace CryptionTool
 			try
 			{
 				System.Collections.ArrayList allFile = new ArrayList();
-				streamHugeFile = new FileStream(zipFile, FileMode.Open);
+				streamHugeFile = new FileStream(zipFile, FileMode.Open, FileAccess.Read);
                 reader = new ZipReader(streamHugeFile, Path.GetFileNameWithoutExtension(zipFile));
                 System.Collections.Generic.List<ZipEntry> entries = reader.GetAllEntries();
 				for(int i = 0;i<entries.Count;i++){
@@ -448,7 +454,7 @@ namespace CryptionTool
 			{
 				for(int j = 0;j<zipFiles.Length;j++){
 					String zipFile = zipFiles[j];
-					streamHugeFile = new FileStream(zipFile, FileMode.Open);
+					streamHugeFile = new FileStream(zipFile, FileMode.Open, FileAccess.Read);
                     reader = new ZipReader(streamHugeFile, Path.GetFileNameWithoutExtension(zipFile));
                     System.Collections.Generic.List<ZipEntry> entries = reader.GetAllEntries();
 					for(int i = 0;i<entries.Count;i++){

@@ -98,6 +98,21 @@ namespace CryptionTool.Tests
 		}
 
 		[Fact]
+		public void ArchiveThatAnotherReaderHoldsOpenIsStillListedAndUnpacked()
+		{
+			string zip = Path.Combine(root, "a.pack");
+			FileCompressor.PackDirectory(zip, MakeTree(), 0, new Hashtable(), null, prog);
+			ArrayList unpacked = new ArrayList(), kept = new ArrayList();
+
+			using (File.OpenRead(zip))
+			{
+				Assert.Equal(3, FileCompressor.GetFileInfo(zip).Length);
+				Assert.True(FileCompressor.UnpackZipFile(zip, Path.Combine(root, "out"), prog, ref unpacked, ref kept));
+			}
+			Assert.Equal(3, unpacked.Count);
+		}
+
+		[Fact]
 		public void GetFileInfo_ListsFilesOnly()
 		{
 			string zip = Path.Combine(root, "a.pack");
