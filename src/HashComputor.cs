@@ -21,8 +21,10 @@ namespace CryptionTool
 		{
 			try 
 			{
-				HashAlgorithm hasher = InitializeHasher (hashType);
-				return hasher.ComputeHash (con);
+				using (HashAlgorithm hasher = InitializeHasher (hashType))
+				{
+					return hasher.ComputeHash (con);
+				}
 			} 
 			catch (Exception) 
 			{
@@ -40,8 +42,10 @@ namespace CryptionTool
 		{
 			try 
 			{
-				HashAlgorithm hasher = InitializeHasher (hashType);
-				return Convert.ToBase64String (hasher.ComputeHash (con));
+				using (HashAlgorithm hasher = InitializeHasher (hashType))
+				{
+					return Convert.ToBase64String (hasher.ComputeHash (con));
+				}
 			} 
 			catch (Exception) 
 			{
@@ -61,8 +65,10 @@ namespace CryptionTool
 			{
 				using (FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read)) 
 				{
-					HashAlgorithm hasher = InitializeHasher (hashType);
-					return Convert.ToBase64String (hasher.ComputeHash (fs));
+					using (HashAlgorithm hasher = InitializeHasher (hashType))
+					{
+						return Convert.ToBase64String (hasher.ComputeHash (fs));
+					}
 				}
 			} 
 			catch (Exception) 

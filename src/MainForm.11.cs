@@ -332,6 +332,7 @@ namespace CryptionTool
                         outBaseDir = (String)decZipRootFiles[j];
                         // Zipファイル復号
                         FileCompressor.UnpackZipFile((String)decZipFile[j], (String)decZipBasePath[j], this.prog2, ref unpackFiles, ref decNotDeleteFile);
+                        System.IO.File.Delete((String)decZipFile[j]); // 復号済みの一時ファイルを削除
                         decryptSuccessCntInFile = unpackFiles.Count;
                         // Entries that were not unpacked are failures. An archive of 5 entries
                         // with 3 unpacked adds 2 to decryptionFailureCnt, and its root is then
@@ -472,8 +473,9 @@ namespace CryptionTool
             catch (System.Exception)
             {
                 // Any exception ends the run with the generic message, and the counts gathered so
-                // far are not shown. The finally block still reports the result to a remote
-                // caller.
+                // far are not shown. It counts as a failure, so the finally block reports an
+                // unfinished run to a remote caller as failed.
+                decryptionFailureCnt++;
                 String message = CTMessage.MESSAGE204;
                 CTMessageBox2 box2 = new CTMessageBox2();
                 box2.Show(CTMessage.MainText, message, CTMessageBox2.BTN_OK, CTMessageBox.IMG_ERROR);
@@ -722,6 +724,7 @@ namespace CryptionTool
                         rootFile = (String)decZipRootFiles[j];
                         // Zipファイル復号
                         FileCompressor.UnpackZipFile((String)decZipFile[j], (String)decZipBasePath[j], this.prog2, ref unpackFiles, ref decNotDeleteFile);
+                        System.IO.File.Delete((String)decZipFile[j]); // 復号済みの一時ファイルを削除
                         decryptSuccessCntInFile = unpackFiles.Count;
                         decryptFailCntInFile = zippedFileCnt - decryptSuccessCntInFile;
 

@@ -839,6 +839,11 @@ namespace CryptionTool
 				{
 					fileOut.Close();
 				}
+				// 中止・例外で解凍待ちに入らなかった一時ファイルを削除する
+				if (ZipFileTmp != null && !decZipFile.Contains(ZipFileTmp))
+				{
+					File.Delete(ZipFileTmp);
+				}
 				if (File.Exists(outPath) && !isSkipFile && !isRuuningFile && !stopFlg)
 				{
 				File.SetCreationTime(outPath, createDateTime);
@@ -971,7 +976,7 @@ namespace CryptionTool
 
 			for (int i = 0; i < len; i++)
 			{
-				ret = ver1s[i].CompareTo(ver2s[i]);
+				ret = int.Parse(ver1s[i]).CompareTo(int.Parse(ver2s[i]));
 				if (ret < 0)
 				{
 					return -1;

@@ -278,6 +278,15 @@ namespace CryptionTool
 			}
 			catch (Exception e)
 			{
+				// 書きかけの暗号ファイルを残さない
+				if (fsWrite != null)
+				{
+					fsWrite.Close();
+					File.Delete(saveFile);
+				}
+				mbox = new CTMessageBox2();
+				msg = CTMessage.MESSAGE103 + Environment.NewLine + "(" + saveFile + ")";
+				mbox.Show("Korkamuy Encryption", msg, 1, "e");
 				return null;
 			}
 			finally
@@ -746,6 +755,7 @@ namespace CryptionTool
 								if (tmpFile == null)
 								{
 									sb.Append(directories[j] + Environment.NewLine);
+									failtureCnt++;
 								}
 								convertedFiles.Add(directories[j], tmpFile);
 								if (fileLength > 0 && mIsFirstConverted)
@@ -786,6 +796,8 @@ namespace CryptionTool
 			}
 			catch (Exception e)
 			{
+				CTMessageBox2 box = new CTMessageBox2();
+				box.Show("Korkamuy Encryption", CTMessage.MESSAGE103, 1, "e");
 				return false;
 			}
 		}

@@ -182,6 +182,7 @@ namespace CryptionTool
 										else
 										{
 											failureCnt++;
+											continue;
 										}
 									}
 									else
@@ -211,7 +212,7 @@ namespace CryptionTool
 									alFiles.Add(entry.Key.ToString());
 									alEnFiles.Add(alignedName);
 									resultFiles.Add(alignedName);
-									if (focusChg)
+									if (focusChg && ni != null)
 									{
 										//狂乱処理対象ファイルが複合化された場合、出力先情報を収集する
 										areaChangeInfo.Add(BuildAreaChangeInfo1(entry.Key.ToString(), ni.Category, ni.ItemName, ki.Category, ki.ItemName));
@@ -268,6 +269,7 @@ namespace CryptionTool
 								}
 								else
 								{
+									pressFlg = false;
 									fileToBeEncrypted = entry.Key.ToString();
 									if (htConvFiles.ContainsKey(fileToBeEncrypted))
 									{
@@ -413,6 +415,7 @@ namespace CryptionTool
 										curSize = cursizeTemp;
 										if (!decrypted)
 										{
+											failureCnt++;
 											continue;
 										}
 										tempFiles = Directory.GetFileSystemEntries(tempBasePath);
@@ -455,6 +458,7 @@ namespace CryptionTool
 												else
 												{
 													failureCnt++;
+													continue;
 												}
 											}
 											else
@@ -485,7 +489,7 @@ namespace CryptionTool
 											alFiles.Add(files[i]);
 											alEnFiles.Add(alignedName);
 											resultFiles.Add(alignedName);
-											if (focusChg)
+											if (focusChg && ni != null)
 											{
 												//狂乱処理対象ファイルが複合化された場合、出力先情報を収集する
 												areaChangeInfo.Add(BuildAreaChangeInfo1(entry.Key.ToString(), ni.Category, ni.ItemName, ki.Category, ki.ItemName));
@@ -547,9 +551,14 @@ namespace CryptionTool
 										}
 										else
 										{
+											pressFlg = false;
 											fileToBeEncrypted = files[i];
 											if (htConvFiles.ContainsKey(fileToBeEncrypted))
 											{
+												if (htConvFiles[fileToBeEncrypted] == null)
+												{
+													continue;
+												}
 												fileToBeEncrypted = htConvFiles[fileToBeEncrypted].ToString();
 											}
 										}

@@ -42,7 +42,7 @@ namespace CryptionTool
                     file_info = file_info + "\t" + filename.Name;
                     file_info = file_info + "\t" + Convert.ToString(filename.Length);
                     file_info = file_info + "\t" + creator;
-                    file_info = file_info + "\t" + filename.CreationTime.ToString("yyyy-MM-dd hh:mm:ss");
+                    file_info = file_info + "\t" + filename.CreationTime.ToString("yyyy-MM-dd HH:mm:ss");
 
                     files_info.Add(file_info);
                 }
@@ -872,8 +872,8 @@ namespace CryptionTool
             {
                 try
                 {
-                    // 解凍先ファイル削除
-                    if (path != null && System.IO.File.Exists(path))
+                    // 解凍先ファイル削除 (元のファイルがテンプに残っている時だけ)
+                    if (tempPath != null && System.IO.File.Exists(tempPath) && System.IO.File.Exists(path))
                     {
                         System.IO.File.Delete(path);
                     }

@@ -46,6 +46,23 @@ namespace CryptionTool.Tests
 		}
 
 		[Fact]
+		public void FolderWhoseOnlyFileIsHeldOpenIsReportedAsNotEncryptedAndLeavesNoOutput()
+		{
+			string src = Tree("held", "a.txt"), outDir = Dir("out");
+			App app = new App();
+			using (new FileStream(Path.Combine(src, "a.txt"), FileMode.Open, FileAccess.ReadWrite, FileShare.None)) // another program has it open
+			app.Run(() =>
+			{
+				app.Start();
+				Encrypt(app, samePath: false, outDir: outDir, perFile: false);
+				app.DropOnItem("Shared", src);
+				Assert.Contains(app.Shown, s => s.StartsWith(CTMessage.MESSAGE001));
+				Assert.Contains(CTMessage.MESSAGE107 + "1", app.Shown.Last());
+			});
+			Assert.Empty(Directory.GetFileSystemEntries(outDir));
+		}
+
+		[Fact]
 		public void PerFileEncryptionBesideTheOriginalsDeletesThemAndDecryptingTheFolderRestoresThem()
 		{
 			string src = Tree("src", "a.txt", "sub/b.bin"), copy = Tree("copy", "a.txt", "sub/b.bin");
@@ -64,6 +81,26 @@ namespace CryptionTool.Tests
 			File.Delete(Path.Combine(src, "a_txt.HCF"));
 			File.Delete(Path.Combine(src, "sub", "b_bin.HCF"));
 			Same(copy, src);
+		}
+
+		[Fact]
+		public void PlainFileEncryptedAfterAPackedHcfOfTheSameFolderDecryptsBack()
+		{
+			string inner = Tree("inner", "x.txt"), mix = Dir("mix"), plain = Write("mix/sub/plain.txt", 5000);
+			byte[] original = File.ReadAllBytes(plain);
+			App app = new App();
+			app.Run(() =>
+			{
+				app.Start();
+				Encrypt(app, perFile: false);
+				app.DropOnItem("Shared", inner);
+				File.Move(inner + ".HCF", Path.Combine(mix, "inner.HCF")); // a pack, listed before sub/plain.txt
+				Encrypt(app, delete: true);
+				app.DropOnItem("Shared", mix);
+				DecryptTo(app, null);
+				app.Decrypt(Path.Combine(mix, "sub", "plain_txt.HCF"));
+			});
+			Assert.Equal(original, File.ReadAllBytes(plain));
 		}
 
 		[Fact]
@@ -202,6 +239,29 @@ namespace CryptionTool.Tests
 		}
 
 		[Fact]
+		public void FileOfANewerToolVersionWithATwoDigitPartIsRefused()
+		{
+			string file = Write("v.txt", 100), hcf = Path.Combine(dir, "v_txt.HCF");
+			Version v = typeof(MainForm).Assembly.GetName().Version;
+			byte[] block = System.Text.Encoding.ASCII.GetBytes("<FILE VERSION>" + v.Major + "." + (v.Minor + 10) + ".0.0</FILE VERSION>");
+			App app = new App();
+			app.Run(() =>
+			{
+				app.Start();
+				Encrypt(app, delete: true);
+				app.DropOnItem("Shared", file);
+				byte[] all = File.ReadAllBytes(hcf); // the version block is followed by its MD5 (formats.md §2)
+				int end = System.Text.Encoding.ASCII.GetString(all, 0, 100).IndexOf("</FILE VERSION>") + 15 + 16;
+				File.WriteAllBytes(hcf, all.Take(14).Concat(block).Concat(System.Security.Cryptography.MD5.Create().ComputeHash(block)).Concat(all.Skip(end)).ToArray());
+
+				DecryptTo(app, null);
+				app.Decrypt(hcf);
+				Assert.Contains(app.Shown, s => s.StartsWith(CTMessage.MESSAGE232));
+			});
+			Assert.False(File.Exists(file));
+		}
+
+		[Fact]
 		public void StopDuringEncryptionRemovesThePartialOutput()
 		{
 			string file = Write("big.bin", 40 << 20), outDir = Dir("out");
@@ -218,6 +278,38 @@ namespace CryptionTool.Tests
 			});
 			Assert.Empty(Directory.GetFileSystemEntries(outDir));
 			Assert.Empty(app.Shown); // no summary
+		}
+
+		[Fact]
+		public void DecryptingAPackLeavesNoDecryptedTempFile_AlsoWhenStopped()
+		{
+			string name = "pk" + Guid.NewGuid().ToString("N"), hcf = Path.Combine(dir, name + ".HCF"), back = Dir("back");
+			Write(name + "/big.bin", 1 << 20);
+			Func<bool> packInTemp = () => Directory.GetFiles(Path.GetTempPath(), "tmp*.tmp").Any(f =>
+			{
+				byte[] head = new byte[200]; // the pack's first entry is the folder: its name is near the start
+				try { using (FileStream fs = File.OpenRead(f)) return System.Text.Encoding.ASCII.GetString(head, 0, fs.Read(head, 0, 200)).Contains(name); }
+				catch (IOException) { return false; }
+			});
+			App app = new App();
+			app.Run(() =>
+			{
+				app.Start();
+				Encrypt(app, perFile: false);
+				app.DropOnItem("Shared", Path.Combine(dir, name));
+				DecryptTo(app, back);
+				app.Decrypt(hcf);
+				Assert.True(File.Exists(Path.Combine(back, name, "big.bin")));
+				Assert.False(packInTemp());
+
+				MainForm.CurSize = 0;
+				Timer stop = new Timer { Interval = 10 };
+				stop.Tick += (s, e) => { if (MainForm.CurSize > 0) { stop.Stop(); app.Call("btnStopDec_Click", s, e); } };
+				stop.Start();
+				app.Decrypt(hcf);
+				Assert.False(stop.Enabled);
+				Assert.False(packInTemp());
+			});
 		}
 
 		[Fact]

@@ -74,6 +74,27 @@ namespace CryptionTool.Tests
 		}
 
 		[Fact]
+		public void ZipWhoseLaterEntryCannotBeOpenedKeepsTheFileItsFirstEntryOverwrote()
+		{
+			string a = Write("a.txt", 300), zip = Path.Combine(dir, "two.zip");
+			using (Ionic.Zip.ZipFile z = new Ionic.Zip.ZipFile())
+			{
+				z.AddEntry("a.txt", new byte[] { 1, 2, 3 });
+				z.Password = "pw"; // only for the entries added after this
+				z.AddEntry("b.txt", new byte[] { 4, 5, 6 });
+				z.Save(zip);
+			}
+			App app = new App(); // overwrites a.txt when asked, and cancels the key prompt
+			app.Run(() =>
+			{
+				app.Start();
+				app.Decrypt(zip);
+				Assert.Contains("EncryptionKeyInputForm", app.Shown);
+			});
+			Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(a));
+		}
+
+		[Fact]
 		public void CommandLineOutputTypeWritesExeAndZipWhateverTheCategoryRadioSays()
 		{
 			string a = Write("a.txt", 5000), c = Write("c.txt", 300);
