@@ -92,7 +92,6 @@ namespace CryptionTool
 					}
 
 					//排他用
-					mMutex = new Mutex(false);
 					// A zero timeout means this never blocks; if the wait fails, nothing is
 					// encrypted.
 					if(mMutex.WaitOne(0,false))
@@ -115,6 +114,7 @@ namespace CryptionTool
                                     CTMessageBox2 cm1 = new CTMessageBox2();
                                     cm1.Show("Dordavik Encryption", "指定したOfficeドキュメント変換フォーマットをサポートしません。",
                                             MessageBoxButtons.OK, MessageBoxTypes.Error);
+                                    mMutex.Release();
                                     return;
                                 }
                             }
@@ -122,8 +122,8 @@ namespace CryptionTool
 
                         // Mode "0" is used for plain encryption, while the mail path passes "1".
                         EncryptFilesAndDirectories(ki, (string[])files.ToArray(typeof(string)),"0");
+						mMutex.Release();
 					}
-					mMutex.Close();
 				}
 				else
 				{
@@ -408,13 +408,12 @@ namespace CryptionTool
 					// Files copied to the clipboard go through the same file encryption as the
 					// command line, with mode "0".
 					string[] files = (string[])data.GetData(DataFormats.FileDrop);
-					mMutex = new Mutex(false);
 					if(mMutex.WaitOne(0,false))
 					{
 						InitializeConData(true);
 						EncryptFilesAndDirectories(ki, files,"0");
+						mMutex.Release();
 					}
-					mMutex.Close();
 				}
 			}
 			catch(Exception)
@@ -435,13 +434,12 @@ namespace CryptionTool
 			// The list is cleared first, so the check after encryption sees only files produced by
 			// this call.
 			encryptedFiles = null;
-			mMutex = new Mutex(false);
 			if(mMutex.WaitOne(0,false))
 			{
 				InitializeConData(true);
 				EncryptFilesAndDirectories(ki, files,"1");
+				mMutex.Release();
 			}
-			mMutex.Close();
 
 			// When nothing was produced, for example because the mutex wait failed, no mail is
 			// started.

@@ -121,13 +121,12 @@ namespace CryptionTool
 		private void CBEncryptionForEmail1(KeyInfo ki,string[] files)
 		{
 			encryptedFiles = null;
-			mMutex = new Mutex(false);
 			if(mMutex.WaitOne(0, false))
 			{
 				InitializeConData(true);
 				EncryptFilesAndDirectories(ki,files,"1");
+				mMutex.Release();
 			}
-			mMutex.Close();
 
 			IntPtr hwnd = (IntPtr)Convert.ToInt32(ReadRegisterKey("MAINFORM_HANDLE"));
 			ShowWindow(hwnd,5); 

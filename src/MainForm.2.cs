@@ -329,7 +329,9 @@ namespace CryptionTool
 		private Panel decryption;
 
 		//Mainフォーム処理開始時に多重起動を防ぐM
-		private Mutex mMutex;
+		// A semaphore, not a mutex: every run is on the UI thread, and a mutex lets the thread
+		// that holds it in again.
+		private Semaphore mMutex = new Semaphore(1, 1);
 
 		private Hashtable allPrinters = new Hashtable();
 		#endregion

@@ -635,14 +635,13 @@ namespace CryptionTool
 				}
 				else if (e.Data.GetDataPresent(DataFormats.FileDrop))
 				{
-					mMutex = new Mutex(false);
 					if (mMutex.WaitOne(0, false))
 					{
                         InitializeConData(true);
 						files = (string[])e.Data.GetData(DataFormats.FileDrop);
 						EncryptFilesAndDirectories(ki, files, "0");
+						mMutex.Release();
 					}
-					mMutex.Close();
 				}
 			}
 			catch (Exception ex)
