@@ -140,6 +140,9 @@ namespace CryptionTool
 			}
 			catch(Exception)
 			{
+				CTMessageBox2 cm1 = new CTMessageBox2();
+				string s = isEnc ? CTMessage.MESSAGE103 : CTMessage.MESSAGE204;
+				cm1.Show("Dordavik Encryption", s, MessageBoxButtons.OK, MessageBoxTypes.Error);
 			}
 			finally
 			{
@@ -372,9 +375,14 @@ namespace CryptionTool
 				{
 					clipText = (string)data.GetData(System.Windows.Forms.DataFormats.UnicodeText);
 					// The trimmed text is turned into bytes with the system ANSI code page, and
-					// decryption turns it back with Encoding.Default. The round trip therefore
-					// depends on both sides using the same code page.
+					// decryption turns it back with Encoding.Default. Text the code page cannot
+					// hold is written as UTF-8 behind a byte order mark instead, which decryption
+					// recognises.
 					bs = Encoding.Default.GetBytes(clipText.Trim());
+					if(!Encoding.Default.GetString(bs).Equals(clipText.Trim()))
+					{
+						bs = Encoding.UTF8.GetBytes("\uFEFF" + clipText.Trim());
+					}
 					InitializeConData(true);
 					StartProgressBar();
 					// All four slots are left null, so EncryptData fills its reserved header
@@ -418,6 +426,7 @@ namespace CryptionTool
 			}
 			catch(Exception)
 			{
+				StopProgressBar();
 				CTMessageBox2 cm1 = new CTMessageBox2();
 				string s = CTMessage.MESSAGE103;
 				cm1.Show("Dordavik Encryption", s, MessageBoxButtons.OK, MessageBoxTypes.Error);
@@ -589,6 +598,10 @@ namespace CryptionTool
 				{
 					clipText = (string)data.GetData(DataFormats.UnicodeText);
 					bs = Encoding.Default.GetBytes(clipText.Trim());
+					if(!Encoding.Default.GetString(bs).Equals(clipText.Trim()))
+					{
+						bs = Encoding.UTF8.GetBytes("\uFEFF" + clipText.Trim());
+					}
 					string[] headInfo = new string[4];
 					InitializeConData(true);
 					StartProgressBar();
@@ -620,6 +633,7 @@ namespace CryptionTool
 			}
 			catch(Exception)
 			{
+				StopProgressBar();
 				CTMessageBox2 cm1 = new CTMessageBox2();
 				string s = CTMessage.MESSAGE103;
 				cm1.Show("Dordavik Encryption", s, MessageBoxButtons.OK, MessageBoxTypes.Error);
@@ -966,8 +980,16 @@ namespace CryptionTool
 				if(validLimit.Equals("0") || compareFlag >= 0)
 				{
 					// The bytes are decoded with Encoding.Default, the same code page used to
-					// encode them for encryption.
-					plainText = Encoding.Default.GetString(contentByte);
+					// encode them for encryption, unless they start with the UTF-8 byte order
+					// mark written for text the code page cannot hold.
+					if(contentByte.Length >= 3 && contentByte[0] == 0xEF && contentByte[1] == 0xBB && contentByte[2] == 0xBF)
+					{
+						plainText = Encoding.UTF8.GetString(contentByte,3,contentByte.Length - 3);
+					}
+					else
+					{
+						plainText = Encoding.Default.GetString(contentByte);
+					}
                     return plainText;
 				}
 				else
