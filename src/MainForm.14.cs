@@ -46,10 +46,17 @@ namespace CryptionTool
 				Process.Start(smtpUrl);
 
 				IntPtr hwnd = IntPtr.Zero;
-				while(hwnd == IntPtr.Zero)
+				for(int wait = 0;hwnd == IntPtr.Zero && wait < 60000;wait += 500)
 				{
 					Thread.Sleep(500);
 					hwnd = FindWindowA(null,subject);
+				}
+				if(hwnd == IntPtr.Zero)
+				{
+					CTMessageBox2 ctMsg = new CTMessageBox2();
+					string outMessage = CTMessage.MESSAGE110;
+					ctMsg.Show("Dordavik Encryption",outMessage,1,"e");
+					return;
 				}
 
 				InsertMailFiles insertMailFiles = new InsertMailFiles();
@@ -90,10 +97,17 @@ namespace CryptionTool
 				Process.Start(smtpUrl);
 
 				IntPtr hwnd = IntPtr.Zero;
-				while(hwnd == IntPtr.Zero)
+				for(int wait = 0;hwnd == IntPtr.Zero && wait < 60000;wait += 500)
 				{
 					Thread.Sleep(500);
 					hwnd = FindWindowA(null,subject);
+				}
+				if(hwnd == IntPtr.Zero)
+				{
+					CTMessageBox2 ctMsg = new CTMessageBox2();
+					string outMessage = CTMessage.MESSAGE110;
+					ctMsg.Show("Dordavik Encryption",outMessage,1,"e");
+					return;
 				}
 				
 				Clipboard.SetDataObject(body);
@@ -153,11 +167,18 @@ namespace CryptionTool
 			Process.Start(smtpUrl);
 
 			IntPtr hwnd = IntPtr.Zero;
-			while(hwnd == IntPtr.Zero)
+			for(int wait = 0;hwnd == IntPtr.Zero && wait < 60000;wait += 200)
 			{
 				Application.DoEvents();
 				Thread.Sleep(200);
 				hwnd = FindWindowA(null,subject);
+			}
+			if(hwnd == IntPtr.Zero)
+			{
+				CTMessageBox2 ctMsg = new CTMessageBox2();
+				string outMessage = CTMessage.MESSAGE110;
+				ctMsg.Show("Dordavik Encryption",outMessage,1,"e");
+				return;
 			}
 
 			InsertMailFiles insertMailFiles = new InsertMailFiles();
