@@ -186,6 +186,8 @@ namespace CryptionTool
 			// labelから文字列の幅と高さを取得する
 			Graphics g = this.label2.CreateGraphics();
 			drawSize = g.MeasureString(msg, f);
+			g.Dispose();
+			f.Dispose();
 
 			// 文字列の切上げた値を返す
 			return (int)Math.Ceiling(drawSize.Width);

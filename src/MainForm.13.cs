@@ -918,6 +918,8 @@ namespace CryptionTool
 				g = this.oldPanel.CreateGraphics();
 				p = new Pen(this.oldPanel.BackColor, bw);
 				g.DrawRectangle(p, 0, 0, this.oldPanel.Size.Width, this.oldPanel.Size.Height);
+				p.Dispose();
+				g.Dispose();
 			}
 
 			// oldPanel remembers the highlighted panel so that the next call or clearBorderStyle
@@ -927,6 +929,8 @@ namespace CryptionTool
 			g = newPanel.CreateGraphics();
 			p = new Pen(this.selectedColor, bw);
 			g.DrawRectangle(p, 0, 0, newPanel.Size.Width, newPanel.Size.Height);
+			p.Dispose();
+			g.Dispose();
 
 			this.borderFlag = true;
 		}
@@ -947,6 +951,8 @@ namespace CryptionTool
 				g = this.oldPanel.CreateGraphics();
 				p = new Pen(this.oldPanel.BackColor, bw);
 				g.DrawRectangle(p, 0, 0, this.oldPanel.Size.Width, this.oldPanel.Size.Height);
+				p.Dispose();
+				g.Dispose();
 			}
 
 			this.borderFlag = false;

@@ -202,24 +202,28 @@ namespace CryptionTool
 			// Create necessary subkeys and assign values.
 			RegistryKey key = Registry.CurrentUser.CreateSubKey(fileExtSubKey + extension);
 			key.SetValue("", progID);
+			key.Close();
 			if (progID != null && progID.Length > 0)
 				using (key = Registry.CurrentUser.CreateSubKey(fileExtSubKey + progID))
 				{
 					if (description != null)
 						key.SetValue("", description);
 					if (icon != null)
-						key.CreateSubKey("DefaultIcon").SetValue("", ToShortPathName(icon));
+						using (RegistryKey subKey = key.CreateSubKey("DefaultIcon"))
+							subKey.SetValue("", ToShortPathName(icon));
 					if (application != null)
-						key.CreateSubKey("Shell\\Open\\Command").SetValue("",
-							ToShortPathName(application) + " \"%1\"");
+						using (RegistryKey subKey = key.CreateSubKey("Shell\\Open\\Command"))
+							subKey.SetValue("", ToShortPathName(application) + " \"%1\"");
 				}
 		}
 
 		private static bool IsAssociated(string extension)
 		{
-			if (Registry.CurrentUser.OpenSubKey(fileExtSubKey + extension,false) == null)
+			RegistryKey key = Registry.CurrentUser.OpenSubKey(fileExtSubKey + extension,false);
+			if (key == null)
 				return false;
 
+			key.Close();
 			return true;
 		}
 
@@ -311,6 +315,8 @@ namespace CryptionTool
 			}
 			catch(Exception)
 			{
+				CTMessageBox2 ctMsg = new CTMessageBox2();
+				ctMsg.Show("Dordavik Encryption",CTMessage.MESSAGE011,1,"e");
 			}
 		}
 		#endregion
@@ -915,6 +921,7 @@ namespace CryptionTool
 					return "DN";
 				if(!"ok".Equals(httpRES.StatusCode.ToString().ToLower()))
 				{
+					httpRES.Close();
 					uid = ReadRegisterKey("UPDATE_UID");
 					pwd = ReadRegisterKey("UPDATE_PWD");
 					if(uid == null || pwd == null)
@@ -936,7 +943,10 @@ namespace CryptionTool
 					if(httpRES == null)
 						return "DN";
 					if(!"ok".Equals(httpRES.StatusCode.ToString().ToLower()))
+					{
+						httpRES.Close();
 						return "DN";
+					}
 				}
 				strResult = httpRES.GetResponseHeader("AUTH_RESULT");
 				if(strResult == null || strResult.Trim().Equals(""))
