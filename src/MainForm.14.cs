@@ -46,10 +46,17 @@ namespace CryptionTool
 				Process.Start(smtpUrl);
 
 				IntPtr hwnd = IntPtr.Zero;
-				while(hwnd == IntPtr.Zero)
+				for(int wait = 0;hwnd == IntPtr.Zero && wait < 60000;wait += 500)
 				{
 					Thread.Sleep(500);
 					hwnd = FindWindowA(null,subject);
+				}
+				if(hwnd == IntPtr.Zero)
+				{
+					CTMessageBox2 ctMsg = new CTMessageBox2();
+					string outMessage = CTMessage.MESSAGE110;
+					ctMsg.Show("Dordavik Encryption",outMessage,1,"e");
+					return;
 				}
 
 				InsertMailFiles insertMailFiles = new InsertMailFiles();
@@ -90,10 +97,17 @@ namespace CryptionTool
 				Process.Start(smtpUrl);
 
 				IntPtr hwnd = IntPtr.Zero;
-				while(hwnd == IntPtr.Zero)
+				for(int wait = 0;hwnd == IntPtr.Zero && wait < 60000;wait += 500)
 				{
 					Thread.Sleep(500);
 					hwnd = FindWindowA(null,subject);
+				}
+				if(hwnd == IntPtr.Zero)
+				{
+					CTMessageBox2 ctMsg = new CTMessageBox2();
+					string outMessage = CTMessage.MESSAGE110;
+					ctMsg.Show("Dordavik Encryption",outMessage,1,"e");
+					return;
 				}
 				
 				Clipboard.SetDataObject(body);
@@ -121,13 +135,12 @@ namespace CryptionTool
 		private void CBEncryptionForEmail1(KeyInfo ki,string[] files)
 		{
 			encryptedFiles = null;
-			mMutex = new Mutex(false);
 			if(mMutex.WaitOne(0, false))
 			{
 				InitializeConData(true);
 				EncryptFilesAndDirectories(ki,files,"1");
+				mMutex.Release();
 			}
-			mMutex.Close();
 
 			IntPtr hwnd = (IntPtr)Convert.ToInt32(ReadRegisterKey("MAINFORM_HANDLE"));
 			ShowWindow(hwnd,5); 
@@ -154,11 +167,18 @@ namespace CryptionTool
 			Process.Start(smtpUrl);
 
 			IntPtr hwnd = IntPtr.Zero;
-			while(hwnd == IntPtr.Zero)
+			for(int wait = 0;hwnd == IntPtr.Zero && wait < 60000;wait += 200)
 			{
 				Application.DoEvents();
 				Thread.Sleep(200);
 				hwnd = FindWindowA(null,subject);
+			}
+			if(hwnd == IntPtr.Zero)
+			{
+				CTMessageBox2 ctMsg = new CTMessageBox2();
+				string outMessage = CTMessage.MESSAGE110;
+				ctMsg.Show("Dordavik Encryption",outMessage,1,"e");
+				return;
 			}
 
 			InsertMailFiles insertMailFiles = new InsertMailFiles();
@@ -182,24 +202,28 @@ namespace CryptionTool
 			// Create necessary subkeys and assign values.
 			RegistryKey key = Registry.CurrentUser.CreateSubKey(fileExtSubKey + extension);
 			key.SetValue("", progID);
+			key.Close();
 			if (progID != null && progID.Length > 0)
 				using (key = Registry.CurrentUser.CreateSubKey(fileExtSubKey + progID))
 				{
 					if (description != null)
 						key.SetValue("", description);
 					if (icon != null)
-						key.CreateSubKey("DefaultIcon").SetValue("", ToShortPathName(icon));
+						using (RegistryKey subKey = key.CreateSubKey("DefaultIcon"))
+							subKey.SetValue("", ToShortPathName(icon));
 					if (application != null)
-						key.CreateSubKey("Shell\\Open\\Command").SetValue("",
-							ToShortPathName(application) + " \"%1\"");
+						using (RegistryKey subKey = key.CreateSubKey("Shell\\Open\\Command"))
+							subKey.SetValue("", ToShortPathName(application) + " \"%1\"");
 				}
 		}
 
 		private static bool IsAssociated(string extension)
 		{
-			if (Registry.CurrentUser.OpenSubKey(fileExtSubKey + extension,false) == null)
+			RegistryKey key = Registry.CurrentUser.OpenSubKey(fileExtSubKey + extension,false);
+			if (key == null)
 				return false;
 
+			key.Close();
 			return true;
 		}
 
@@ -291,6 +315,8 @@ namespace CryptionTool
 			}
 			catch(Exception)
 			{
+				CTMessageBox2 ctMsg = new CTMessageBox2();
+				ctMsg.Show("Dordavik Encryption",CTMessage.MESSAGE011,1,"e");
 			}
 		}
 		#endregion
@@ -895,6 +921,7 @@ namespace CryptionTool
 					return "DN";
 				if(!"ok".Equals(httpRES.StatusCode.ToString().ToLower()))
 				{
+					httpRES.Close();
 					uid = ReadRegisterKey("UPDATE_UID");
 					pwd = ReadRegisterKey("UPDATE_PWD");
 					if(uid == null || pwd == null)
@@ -916,7 +943,10 @@ namespace CryptionTool
 					if(httpRES == null)
 						return "DN";
 					if(!"ok".Equals(httpRES.StatusCode.ToString().ToLower()))
+					{
+						httpRES.Close();
 						return "DN";
+					}
 				}
 				strResult = httpRES.GetResponseHeader("AUTH_RESULT");
 				if(strResult == null || strResult.Trim().Equals(""))
