@@ -1000,7 +1000,7 @@ namespace CryptionTool
 
 				for(int i = 0; i < arrSeqsPerUser.Length; ++i)
 				{
-					if (Regex.IsMatch(arrSeqsPerUser[i], @"\t" + userName + "$"))
+					if (Regex.IsMatch(arrSeqsPerUser[i], @"\t" + Regex.Escape(userName) + "$"))
 					{
 						arrSeq = Regex.Split(arrSeqsPerUser[i], "\t");
 						arrCate = new ArrayList(arrSeq);
