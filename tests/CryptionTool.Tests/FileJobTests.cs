@@ -1,7 +1,7 @@
 /*
  * Encrypting files and folders to HCF by a drop on an item panel, and getting them back through the
- * decryption panel (jobs 5 and 11); the command line (8), clipboard text and file lists (9, 10) and
- * the stop button (25), all through the main window as a user drives it.
+ * decryption panel; the command line, clipboard text and file lists and the stop button, all
+ * through the main window as a user drives it.
  */
 using System;
 using System.IO;

@@ -1,6 +1,6 @@
 /*
- * EXE and ZIP output (jobs 6 and 7), chosen with the category's output radio button as a user does,
- * or with /o on the command line (job 8). The keys come from KeyModifyForm, which App answers with
+ * EXE and ZIP output, chosen with the category's output radio button as a user does,
+ * or with /o on the command line. The keys come from KeyModifyForm, which App answers with
  * OK: the key it offers is the stored next key of the item (NEXT_ENCRYPT_KEY_<category>_<item>),
  * so the key a run uses is read from the registry after the run before it.
  * The restart of the per-category choice is in SettingsJobTests.OutputTypeIsKeptPerCategoryOverTabSwitchesAndARestart.

@@ -1,6 +1,6 @@
 /*
- * Jobs 12, 18 and 20 against the stand-in server (stubs/StandInServer), run as its own process on a
- * free loopback port: key-file update, authorisation before encryption/decryption, and the audit.
+ * Key-file update, authorisation and audit against the stand-in server (stubs/StandInServer), run as its own process on a
+ * free loopback port; authorisation is asked before encryption and decryption.
  * The key file the server hands out is made by the program itself (SYSTEM, HCF, dropped on USERS).
  */
 using System;

@@ -1,7 +1,7 @@
 /*
- * Settings jobs through the main window: settings kept over a restart (15), change user (16),
- * key-file import (17), category files (19), plain-text extensions (21), an item's key settings
- * (22), tab order (23) and output type per category (24).
+ * Settings through the main window: settings kept over a restart, change user, key-file import,
+ * category files, plain-text extensions, an item's key settings, tab order and output type per
+ * category.
  */
 using System;
 using System.Collections;
