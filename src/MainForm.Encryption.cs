@@ -57,7 +57,7 @@ namespace CryptionTool
                     {
                         if (ki.EncrypedExeFileId == null || "1".Equals(ki.EncrypedExeFileId))
                         {
-                            saveFile = Path.ChangeExtension(saveFile, ".EXE");
+                            saveFile = Path.ChangeExtension(saveFile, Constants.FILENAME_SUFFIX01);
                         }
                     }
 					
@@ -68,7 +68,7 @@ namespace CryptionTool
 				showInfo[2] = File.GetLastWriteTime(readFile).ToString("yyyyMMddHHmmss");
 				if (packFlag)
 				{
-					showInfo[3] = "ZIPPEDBYHNS";
+					showInfo[3] = Constants.ZIP_FLAG;
 				}
 				else
 				{
@@ -327,12 +327,12 @@ namespace CryptionTool
 			{
 				headInfo[2] = new string(' ', 14);
 			}
-			if (headInfo[3] == null || !headInfo[3].Equals("ZIPPEDBYHNS"))
+			if (headInfo[3] == null || !headInfo[3].Equals(Constants.ZIP_FLAG))
 			{
-				headInfo[3] = new string(' ', "ZIPPEDBYHNS".Length);
+				headInfo[3] = new string(' ', Constants.ZIP_FLAG.Length);
 			}
 
-			buffer = Encoding.Default.GetBytes("ENCRYPTEDBYHNS");
+			buffer = Encoding.Default.GetBytes(Constants.ENCRYPT_FLAG);
 			fsWrite.Write(buffer, 0, buffer.Length);
 			fsWrite.Flush();
 			fileDataSize = fileDataSize + buffer.Length;
@@ -342,7 +342,7 @@ namespace CryptionTool
 
             if ("HCF".Equals(conData.OutputType.ToUpper()))
             {
-                buffer = System.Text.Encoding.Default.GetBytes("<FILE VERSION>");
+                buffer = System.Text.Encoding.Default.GetBytes(Constants.FILE_VERSION_B);
                 fsWrite.Write(buffer, 0, buffer.Length);
                 fsWrite.Flush();
                 fileDataSize = fileDataSize + buffer.Length;
@@ -355,12 +355,12 @@ namespace CryptionTool
                 fsWrite.Flush();
                 fileDataSize = fileDataSize + buffer.Length;
 
-                buffer = System.Text.Encoding.Default.GetBytes("</FILE VERSION>");
+                buffer = System.Text.Encoding.Default.GetBytes(Constants.FILE_VERSION_E);
                 fsWrite.Write(buffer, 0, buffer.Length);
                 fsWrite.Flush();
                 fileDataSize = fileDataSize + buffer.Length;
 
-                captionString = "<FILE VERSION>" + version + "</FILE VERSION>";
+                captionString = Constants.FILE_VERSION_B + version + Constants.FILE_VERSION_E;
                 hashcomputor = new HashComputor();
                 buffer = hashcomputor.GetHash(HashType.MD5, System.Text.Encoding.Default.GetBytes(captionString));
                 fsWrite.Write(buffer, 0, buffer.Length);
@@ -368,12 +368,12 @@ namespace CryptionTool
                 fileDataSize = fileDataSize + buffer.Length;
             }
 
-			buffer = AppendSpace(ki.Category, 100);
+			buffer = AppendSpace(ki.Category, Constants.CATEGORY_NAME_LENGTH);
 			fsWrite.Write(buffer, 0, buffer.Length);
 			fsWrite.Flush();
 			fileDataSize = fileDataSize + buffer.Length;
 
-			buffer = AppendSpace(ki.ItemName, 100);
+			buffer = AppendSpace(ki.ItemName, Constants.ITEM_NAME_LENGTH);
 			fsWrite.Write(buffer, 0, buffer.Length);
 			fsWrite.Flush();
 			fileDataSize = fileDataSize + buffer.Length;
@@ -383,7 +383,7 @@ namespace CryptionTool
 			fsWrite.Flush();
 			fileDataSize = fileDataSize + buffer.Length;
 
-			buffer = AppendSpace(conData.Algorithm, 10);
+			buffer = AppendSpace(conData.Algorithm, Constants.ALGORITHM_TYPE_LENGTH);
 			fsWrite.Write(buffer, 0, buffer.Length);
 			fsWrite.Flush();
 			fileDataSize = fileDataSize + buffer.Length;
@@ -392,7 +392,7 @@ namespace CryptionTool
 
 			if (authenticated)
 			{
-				buffer = Encoding.Default.GetBytes("AU");
+				buffer = Encoding.Default.GetBytes(Constants.AUTH_FLAG);
 				outMs.Write(buffer, 0, buffer.Length);
 				outMs.Flush();
 			}
@@ -409,7 +409,7 @@ namespace CryptionTool
 			outMs.Write(buffer, 0, buffer.Length);
 			outMs.Flush();
 
-			buffer = AppendSpace(headInfo[0], 512);
+			buffer = AppendSpace(headInfo[0], Constants.FILENAME_LENGTH);
 			outMs.Write(buffer, 0, buffer.Length);
 			outMs.Flush();
 
@@ -421,7 +421,7 @@ namespace CryptionTool
 			outMs.Write(buffer, 0, buffer.Length);
 			outMs.Flush();
 
-			buffer = AppendSpace(headInfo[3], "ZIPPEDBYHNS".Length);
+			buffer = AppendSpace(headInfo[3], Constants.ZIP_FLAG.Length);
 			outMs.Write(buffer, 0, buffer.Length);
 			outMs.Flush();
 
@@ -452,13 +452,13 @@ namespace CryptionTool
 					resultFiles.Add(saveFile);
 					return false;
 				}
-				buffer = new byte[4096];
+				buffer = new byte[Constants.ENCRYPTION_BLOCK_SIZE];
 				readLength = fsRead.Read(buffer, 0, buffer.Length);
 				if (readLength == 0)
 				{
 					break;
 				}
-				else if (readLength < 4096)
+				else if (readLength < Constants.ENCRYPTION_BLOCK_SIZE)
 				{
 					reBuffer = new byte[readLength];
 					Array.Copy(buffer, 0, reBuffer, 0, readLength);
@@ -487,7 +487,7 @@ namespace CryptionTool
 				encryptedBuffer = null;
 				if (isRemote)
 				{
-					SendEncOrDecProgress("DataDrainProgressBar", prog);
+					SendEncOrDecProgress(Constants.PROG_TITLE, prog);
 				}
 			}
 
@@ -547,7 +547,7 @@ namespace CryptionTool
 
 			if ("EXE".Equals(conData.OutputType.ToUpper()))
 			{
-				string tmp = Regex.Replace(Path.GetFileName(file), "\\.", "_") + ".EXE";
+				string tmp = Regex.Replace(Path.GetFileName(file), "\\.", "_") + Constants.FILENAME_SUFFIX01;
 				if (tmp == null)
 				{
 					return null;
@@ -557,9 +557,9 @@ namespace CryptionTool
 			else if ("HCF".Equals(conData.OutputType.ToUpper()))
 			{
 				saveFile = Path.GetFileName(file);
-				if (!saveFile.EndsWith(".HCF"))
+				if (!saveFile.EndsWith(Constants.FILENAME_SUFFIX02))
 				{
-					saveFile = Regex.Replace(saveFile, "\\.", "_") + ".HCF";
+					saveFile = Regex.Replace(saveFile, "\\.", "_") + Constants.FILENAME_SUFFIX02;
 				}
 				if (!string.IsNullOrEmpty(conData.Filename))
 				{
@@ -571,7 +571,7 @@ namespace CryptionTool
 			else if ("ZIP".Equals(conData.OutputType.ToUpper()))
 			{
 				saveFile = Path.GetFileName(file);
-				saveFile = Regex.Replace(saveFile, "\\.", "_") + ".ZIP";
+				saveFile = Regex.Replace(saveFile, "\\.", "_") + Constants.FILENAME_SUFFIX03;
 				saveFile = CombinePath(savePath, saveFile);
 			}
 			return saveFile;
@@ -697,7 +697,7 @@ namespace CryptionTool
 						if (fileLength > 0 && mIsFirstConverted)
 						{
                             prog1.Position = 0;
-                            prog1.Text = "ドキュメント変換中・・・" + prog1.Position.ToString() + "%";
+                            prog1.Text = Constants.CONVERTING_INFO + prog1.Position.ToString() + "%";
                             prog1.Refresh();
 							this.Update();
 						}
@@ -721,7 +721,7 @@ namespace CryptionTool
 						if (fileLength > 0 && mIsFirstConverted)
 						{
                             prog1.Position = 100;
-                            prog1.Text = "ドキュメント変換中・・・" + prog1.Position.ToString() + "%";
+                            prog1.Text = Constants.CONVERTING_INFO + prog1.Position.ToString() + "%";
                             mIsFirstConverted = false;
 						}
 					}
@@ -732,7 +732,7 @@ namespace CryptionTool
 						if (fileLength > 0 && mIsFirstConverted)
 						{
                             prog1.Position = 0;
-                            prog1.Text = "ドキュメント変換中・・・" + prog1.Position.ToString() + "%";
+                            prog1.Text = Constants.CONVERTING_INFO + prog1.Position.ToString() + "%";
                             prog1.Refresh();
 							this.Update();
 						}
@@ -760,7 +760,7 @@ namespace CryptionTool
 								if (fileLength > 0 && mIsFirstConverted)
 								{
                                     prog1.Position = prog1.Position + 100/fileLength;
-                                    prog1.Text = "ドキュメント変換中・・・" + prog1.Position.ToString() + "%";
+                                    prog1.Text = Constants.CONVERTING_INFO + prog1.Position.ToString() + "%";
 								}
 							}
 							this.Update();
@@ -769,7 +769,7 @@ namespace CryptionTool
 					if (fileLength > 0 && mIsFirstConverted)
 					{
                         prog1.Position = 100;
-                        prog1.Text = "ドキュメント変換中・・・" + prog1.Position.ToString() + "%";
+                        prog1.Text = Constants.CONVERTING_INFO + prog1.Position.ToString() + "%";
 						mIsFirstConverted = false;
 					}
 				}
@@ -819,7 +819,7 @@ namespace CryptionTool
 			try
 			{
 				#region DocConvertment
-				if (!"変換しない".Equals(conData.TransformType))
+				if (!Constants.NOT_CONVERT.Equals(conData.TransformType))
 				{
 					FileConvertion object1 = new FileConvertion(conData.TransformType, allPrinters);
 					printerExists = object1.CheckPrinterExists();
@@ -890,7 +890,7 @@ namespace CryptionTool
 				{
 					if (ki.EncryptionKeyType == null || ki.EncryptionKeyType.Equals("1"))
 					{
-						ki.EncryptionKey = GetKeyByCategoryAndItem(ki.Category, ki.ItemName, "次回復号用暗号キーを指定してください", ref encryptKey);
+						ki.EncryptionKey = GetKeyByCategoryAndItem(ki.Category, ki.ItemName, Constants.EXE_PASSWORD_TITLE, ref encryptKey);
 					}
 					else
 					{
@@ -906,7 +906,7 @@ namespace CryptionTool
 				{
 					if (ki.EncryptionKeyType == null || "1".Equals(ki.EncryptionKeyType))
 					{
-						ki.EncryptionKey = GetKeyByCategoryAndItem(ki.Category, ki.ItemName, "次回暗号化用暗号キーを指定してください", ref encryptKey);
+						ki.EncryptionKey = GetKeyByCategoryAndItem(ki.Category, ki.ItemName, Constants.ZIP_PASSWORD_TITLE, ref encryptKey);
 					}
 					else
 					{
@@ -944,7 +944,7 @@ namespace CryptionTool
 					box.Show("Korkamuy Encryption", CTMessage.MESSAGE112, 1, "e");
 					if (isRemote)
 					{
-						IntPtr ptrWnd = FindWindow(null, "DataDrain");
+						IntPtr ptrWnd = FindWindow(null, Constants.DATADRAIN_TITLE);
 
 						PostMessage(ptrWnd, WM_USER_RESULT, 0, 0);
 					}
@@ -994,11 +994,11 @@ namespace CryptionTool
 				//ファイル・フォルダ情報を保存する
 				if (NeedCansa(ki.Category))
 				{
-					string savePath = SaveKansaFileInfos("savefileinfo", ki.EncryptionKey, delFolders);
-					if (!"OK".Equals(savePath))
+					string savePath = SaveKansaFileInfos(Constants.SAVE_FILE_INFO, ki.EncryptionKey, delFolders);
+					if (!Constants.TOCLIENT_SUCCESS_FLAG.Equals(savePath))
 					{
 						DeleteFile(delFolders);
-						if (!"CANCEL".Equals(savePath) && !isRemote)
+						if (!Constants.CANCEL.Equals(savePath) && !isRemote)
 						{
 							cbox = new CTMessageBox2();
 							cbox.Show("Korkamuy Encryption", savePath, 1, "i");
@@ -1042,7 +1042,7 @@ namespace CryptionTool
 						{
 							CryptionData cd = new CryptionData(CryptionData.ServiceProviderEnum.TripleDES, Constants.XML_CRYPTION_KEY);
 							encryptKey = cd.EncryptText(encryptKey);
-							WriteRegisterKey("NEXT_ENCRYPT_KEY_" + ki.Category + "_" + ki.ItemName, encryptKey);
+							WriteRegisterKey(Constants.ITEMNAME_PRIFIX + ki.Category + "_" + ki.ItemName, encryptKey);
 						}
 
 					}
