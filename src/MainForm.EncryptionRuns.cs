@@ -143,7 +143,7 @@ namespace CryptionTool
 									continue;
 								}
 								tempFiles = Directory.GetFileSystemEntries(tempBasePath);
-								if (!"変換しない".Equals(quality))
+								if (!Constants.NOT_CONVERT.Equals(quality))
 								{
 									if (hasPrinter)
 									{
@@ -226,7 +226,7 @@ namespace CryptionTool
 							}
 							else
 							{
-								if (!"変換しない".Equals(quality))
+								if (!Constants.NOT_CONVERT.Equals(quality))
 								{
 									if (hasPrinter)
 									{
@@ -419,7 +419,7 @@ namespace CryptionTool
 											continue;
 										}
 										tempFiles = Directory.GetFileSystemEntries(tempBasePath);
-										if (!"変換しない".Equals(quality))
+										if (!Constants.NOT_CONVERT.Equals(quality))
 										{
 											if (hasPrinter)
 											{
@@ -504,7 +504,7 @@ namespace CryptionTool
 									}
 									else
 									{
-										if (!"変換しない".Equals(quality))
+										if (!Constants.NOT_CONVERT.Equals(quality))
 										{
 											if (hasPrinter)
 											{
@@ -596,7 +596,7 @@ namespace CryptionTool
 							{
 								// 保存先のフルパスファイル名を取得する
 								alignedName = GetFileName(entry.Key.ToString(), entry.Value.ToString(), savePath);
-								if (!"変換しない".Equals(quality))
+								if (!Constants.NOT_CONVERT.Equals(quality))
 								{
 									if (hasPrinter)
 									{
@@ -1018,7 +1018,7 @@ namespace CryptionTool
 
 			try
 			{
-				enNextKey = ReadRegisterKey("NEXT_ENCRYPT_KEY_" + 
+				enNextKey = ReadRegisterKey(Constants.ITEMNAME_PRIFIX + 
 					catagoryName + "_" + itemName);
 				keyModifyForm = new KeyModifyForm(title);
 				if (enNextKey == null)
@@ -1083,9 +1083,9 @@ namespace CryptionTool
 					start += 14;
 				}
 				ni = new NodeInfo();
-				ni.Category = GetStringFromByte(catAndItemBytes, start, 100);
-				start += 100;
-				ni.ItemName = GetStringFromByte(catAndItemBytes, start, 100);
+				ni.Category = GetStringFromByte(catAndItemBytes, start, Constants.CATEGORY_NAME_LENGTH);
+				start += Constants.CATEGORY_NAME_LENGTH;
+				ni.ItemName = GetStringFromByte(catAndItemBytes, start, Constants.ITEM_NAME_LENGTH);
 				if (string.Empty.Equals(ni.Category))
 				{
 					ni.Category = " ";
@@ -1220,7 +1220,7 @@ namespace CryptionTool
 				this.Hide();
 				this.ShowInTaskbar = false;
 				//自アプリケーションのハンドルをレジストリに記憶する
-				WriteRegisterKey("MAINFORM_HANDLE", 
+				WriteRegisterKey(Constants.MAINFORM_HANDLEKEY, 
 					Convert.ToString((int)this.Handle));
 			}
 			catch (Exception)
@@ -1258,7 +1258,7 @@ namespace CryptionTool
 
 				//導入されたバージョンになっていないならば、
 				//レジストリに書き込んでいるデータを合併する
-				byte[] localData = ReadRegisterKey1("IMPORT_USER_INFO");
+				byte[] localData = ReadRegisterKey1(Constants.IMPORT_USER_INFO);
 				if (localData != null)
 				{
 					localData = cdUsers.DecryptByteArray(localData);
@@ -1269,7 +1269,7 @@ namespace CryptionTool
 					xmlUsers = this.MergeLocalXmlDocument(xmlUsers, xmlTemp2);
 				}
 
-				byte[] newCategories = ReadRegisterKey1("ADD_CATEGORY_INFO");
+				byte[] newCategories = ReadRegisterKey1(Constants.ADD_CATEGORY_INFO);
 				if (newCategories != null)
 				{
 					newCategories = cdUsers.DecryptByteArray(newCategories);
