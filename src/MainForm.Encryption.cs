@@ -664,12 +664,12 @@ namespace CryptionTool
 		/// <summary>
 		/// 指定したファイルとディレクトリ（直下の）を関連付けられたプリンタを使って変換する
 		/// </summary>
-		private bool ConvertDocuments(string basePath, string conBasePath, string[] files, ref Hashtable convertedFiles, string format, ref int failtureCnt)
+		private bool ConvertDocuments(string basePath, string conBasePath, string[] files, ref Hashtable convertedFiles, string format, ref int failureCnt)
 		{
 			string tmpFile = null;
-			string[] directories = null;
+			string[] dirFiles = null;
 			IAsyncResult ar = null;
-			int fileLength = 0;
+			int docCount = 0;
 
 			try
 			{
@@ -680,9 +680,9 @@ namespace CryptionTool
 
 				StringBuilder sb = new StringBuilder();
 
-				FileConvertion obj = new FileConvertion(format, allPrinters);
-				obj.SetPlainTextType(plainTextType);
-				AsyncEventHandler aeh = new AsyncEventHandler(obj.ConvertOneFile);
+				FileConvertion fileConvertor = new FileConvertion(format, allPrinters);
+				fileConvertor.SetPlainTextType(plainTextType);
+				AsyncEventHandler aeh = new AsyncEventHandler(fileConvertor.ConvertOneFile);
 
 				for (int i = 0; i < files.Length; i++)
 				{
@@ -693,8 +693,8 @@ namespace CryptionTool
 
 					if (File.Exists(files[i]))
 					{
-						fileLength = CheckConvertedDocument(new string[] { files[i] });
-						if (fileLength > 0 && mIsFirstConverted)
+						docCount = CheckConvertedDocument(new string[] { files[i] });
+						if (docCount > 0 && mIsFirstConverted)
 						{
                             prog1.Position = 0;
                             prog1.Text = Constants.CONVERTING_INFO + prog1.Position.ToString() + "%";
@@ -713,12 +713,12 @@ namespace CryptionTool
 							if (tmpFile == null)//失敗
 							{
 								sb.Append(files[i] + Environment.NewLine);
-								failtureCnt++;
+								failureCnt++;
 							}
 							convertedFiles.Add(files[i], tmpFile);
 						}
 						this.Update();
-						if (fileLength > 0 && mIsFirstConverted)
+						if (docCount > 0 && mIsFirstConverted)
 						{
                             prog1.Position = 100;
                             prog1.Text = Constants.CONVERTING_INFO + prog1.Position.ToString() + "%";
@@ -727,22 +727,22 @@ namespace CryptionTool
 					}
 					else if (Directory.Exists(files[i]))
 					{
-						directories = GetAllFiles(new string[] { files[i] });
-						fileLength = CheckConvertedDocument(directories);
-						if (fileLength > 0 && mIsFirstConverted)
+						dirFiles = GetAllFiles(new string[] { files[i] });
+						docCount = CheckConvertedDocument(dirFiles);
+						if (docCount > 0 && mIsFirstConverted)
 						{
                             prog1.Position = 0;
                             prog1.Text = Constants.CONVERTING_INFO + prog1.Position.ToString() + "%";
                             prog1.Refresh();
 							this.Update();
 						}
-						for (int j = 0; j < directories.Length; j++)
+						for (int j = 0; j < dirFiles.Length; j++)
 						{
 							if (stopFlg)
 							{
 								return false;
 							}
-							ar = aeh.BeginInvoke(basePath, conBasePath, directories[j], out tmpFile, null, null);
+							ar = aeh.BeginInvoke(basePath, conBasePath, dirFiles[j], out tmpFile, null, null);
 							while (!ar.IsCompleted)
 							{
 								Application.DoEvents();
@@ -753,20 +753,20 @@ namespace CryptionTool
 							{
 								if (tmpFile == null)
 								{
-									sb.Append(directories[j] + Environment.NewLine);
-									failtureCnt++;
+									sb.Append(dirFiles[j] + Environment.NewLine);
+									failureCnt++;
 								}
-								convertedFiles.Add(directories[j], tmpFile);
-								if (fileLength > 0 && mIsFirstConverted)
+								convertedFiles.Add(dirFiles[j], tmpFile);
+								if (docCount > 0 && mIsFirstConverted)
 								{
-                                    prog1.Position = prog1.Position + 100/fileLength;
+                                    prog1.Position = prog1.Position + 100/docCount;
                                     prog1.Text = Constants.CONVERTING_INFO + prog1.Position.ToString() + "%";
 								}
 							}
 							this.Update();
 						}
 					}
-					if (fileLength > 0 && mIsFirstConverted)
+					if (docCount > 0 && mIsFirstConverted)
 					{
                         prog1.Position = 100;
                         prog1.Text = Constants.CONVERTING_INFO + prog1.Position.ToString() + "%";
