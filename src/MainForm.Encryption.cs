@@ -195,8 +195,8 @@ namespace CryptionTool
 
                 if ("EXE".Equals(conData.OutputType.ToUpper()))
 				{
-					Assembly ass = Assembly.GetExecutingAssembly();
-					string[] resourceArray = ass.GetManifestResourceNames();
+					Assembly assembly = Assembly.GetExecutingAssembly();
+					string[] resourceArray = assembly.GetManifestResourceNames();
 					ArrayList l = new ArrayList();
 
 					Stream reader = null;
@@ -204,7 +204,7 @@ namespace CryptionTool
 					{
 						if (resourceArray[i].Trim().ToUpper().EndsWith(".EXE"))
 						{
-							reader = ass.GetManifestResourceStream(resourceArray[i]);
+							reader = assembly.GetManifestResourceStream(resourceArray[i]);
 							break;
 						}
 					}
@@ -821,8 +821,8 @@ namespace CryptionTool
 				#region DocConvertment
 				if (!Constants.NOT_CONVERT.Equals(conData.TransformType))
 				{
-					FileConvertion object1 = new FileConvertion(conData.TransformType, allPrinters);
-					printerExists = object1.CheckPrinterExists();
+					FileConvertion fileConvertor = new FileConvertion(conData.TransformType, allPrinters);
+					printerExists = fileConvertor.CheckPrinterExists();
 					if (!printerExists)
 					{
 						printerExists = false;
@@ -994,14 +994,14 @@ namespace CryptionTool
 				//ファイル・フォルダ情報を保存する
 				if (NeedCansa(ki.Category))
 				{
-					string savePath = SaveKansaFileInfos(Constants.SAVE_FILE_INFO, ki.EncryptionKey, delFolders);
-					if (!Constants.TOCLIENT_SUCCESS_FLAG.Equals(savePath))
+					string saveResult = SaveKansaFileInfos(Constants.SAVE_FILE_INFO, ki.EncryptionKey, delFolders);
+					if (!Constants.TOCLIENT_SUCCESS_FLAG.Equals(saveResult))
 					{
 						DeleteFile(delFolders);
-						if (!Constants.CANCEL.Equals(savePath) && !isRemote)
+						if (!Constants.CANCEL.Equals(saveResult) && !isRemote)
 						{
 							cbox = new CTMessageBox2();
-							cbox.Show("Korkamuy Encryption", savePath, 1, "i");
+							cbox.Show("Korkamuy Encryption", saveResult, 1, "i");
 						}
 						trialCnt = productCnt + trialCnt;
 						productCnt = 0;
