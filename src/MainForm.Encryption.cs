@@ -104,7 +104,7 @@ namespace CryptionTool
                             msg = CTMessage.MESSAGE016 + Environment.NewLine + "(" + readFile + ")";
                             mbox = new CTMessageBox2();
                             mbox.Show("Korkamuy Encryption", msg, 1, "e");
-                            return null; ;
+                            return null;
                         }
 
                     }
@@ -131,7 +131,7 @@ namespace CryptionTool
                             msg = CTMessage.MESSAGE001 + Environment.NewLine + "(" + readFile + ")";
                             mbox = new CTMessageBox2();
                             mbox.Show("Korkamuy Encryption", msg, 1, "e");
-                            return null; ;
+                            return null;
                         }
                     }
                 }
@@ -611,7 +611,7 @@ namespace CryptionTool
 				//選択されているノードを取得する
 				for (int i = 0; i < pSet.Length; i++)
 				{
-					if ((Object)sender == (Object)pSet[i])
+					if (sender == pSet[i])
 					{
 						ni = (NodeInfo)allNodes[i];
 						break;
@@ -1051,8 +1051,7 @@ namespace CryptionTool
 			catch (Exception e)
 			{
                 cbox = new CTMessageBox2();
-                string msg = CTMessage.MESSAGE103;
-                cbox.Show("Korkamuy Encryption", msg, 1, "e");
+                cbox.Show("Korkamuy Encryption", CTMessage.MESSAGE103, 1, "e");
             }
 			finally
 			{
