@@ -1016,7 +1016,7 @@ namespace CryptionTool
 				{
 					if (areaTypes.Count > 0 && rdoOutHcf.Checked && !isRemote)
 					{
-						string areainfo = BuildAreaChangeInfo2(areaTypes);
+						string areainfo = BuildAreaChangeMessage(areaTypes);
 						CTMessageBox3 msbox3 = new CTMessageBox3();
 						msbox3.Show(areainfo);
 					}

@@ -215,7 +215,7 @@ namespace CryptionTool
 									if (focusChg && ni != null)
 									{
 										//狂乱処理対象ファイルが複合化された場合、出力先情報を収集する
-										areaChangeInfo.Add(BuildAreaChangeInfo1(entry.Key.ToString(), ni.Category, ni.ItemName, ki.Category, ki.ItemName));
+										areaChangeInfo.Add(BuildFileAreaChangeInfo(entry.Key.ToString(), ni.Category, ni.ItemName, ki.Category, ki.ItemName));
 									}
 								}
 								else
@@ -492,7 +492,7 @@ namespace CryptionTool
 											if (focusChg && ni != null)
 											{
 												//狂乱処理対象ファイルが複合化された場合、出力先情報を収集する
-												areaChangeInfo.Add(BuildAreaChangeInfo1(entry.Key.ToString(), ni.Category, ni.ItemName, ki.Category, ki.ItemName));
+												areaChangeInfo.Add(BuildFileAreaChangeInfo(entry.Key.ToString(), ni.Category, ni.ItemName, ki.Category, ki.ItemName));
 											}
 										}
 										else
@@ -660,7 +660,7 @@ namespace CryptionTool
 			}
 		}
 
-		private string BuildAreaChangeInfo1(string file, string cate1, string item1, string cate2, string item2)
+		private string BuildFileAreaChangeInfo(string file, string cate1, string item1, string cate2, string item2)
 		{
 			string dest = null;
 			dest = file + Environment.NewLine;
@@ -672,7 +672,7 @@ namespace CryptionTool
 			return dest;
 		}
 
-		private string BuildAreaChangeInfo2(ArrayList list)
+		private string BuildAreaChangeMessage(ArrayList list)
 		{
 			string str = null;
 			str = CTMessage.MESSAGE117 + Environment.NewLine + Environment.NewLine;
