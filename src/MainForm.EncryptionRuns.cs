@@ -33,7 +33,7 @@ namespace CryptionTool
 			string tempBasePath = null;
 			string tempSavePath = null;
 			string msgText = null;
-			string quality = null;
+			string transformType = null;
 			string[] tempFiles = null;
 			Hashtable htConvFiles = null;
 			NodeInfo ni = null;
@@ -65,7 +65,7 @@ namespace CryptionTool
 				}
 
 				// 変換後のキーワード
-				quality = conData.TransformType;
+				transformType = conData.TransformType;
 				
 				// 変換後、変換前のファイル格納変数
 				htConvFiles = new Hashtable();
@@ -143,13 +143,13 @@ namespace CryptionTool
 									continue;
 								}
 								tempFiles = Directory.GetFileSystemEntries(tempBasePath);
-								if (!Constants.NOT_CONVERT.Equals(quality))
+								if (!Constants.NOT_CONVERT.Equals(transformType))
 								{
 									if (hasPrinter)
 									{
 										tempSavePath = GetTempBasePath();
 										// Office Doc zToConvert PDF or XPS.
-										if(!ConvertDocuments(tempBasePath, tempSavePath, tempFiles, ref htConvFiles, quality, ref failureCnt))
+										if(!ConvertDocuments(tempBasePath, tempSavePath, tempFiles, ref htConvFiles, transformType, ref failureCnt))
 										{
 											stopFlg = true;
 											return;
@@ -226,14 +226,14 @@ namespace CryptionTool
 							}
 							else
 							{
-								if (!Constants.NOT_CONVERT.Equals(quality))
+								if (!Constants.NOT_CONVERT.Equals(transformType))
 								{
 									if (hasPrinter)
 									{
 										tempSavePath = GetTempBasePath();
 										// Office Doc zToConvert PDF or XPS.
 										string[] tempFiles1 = {entry.Key.ToString()};
-										if(!ConvertDocuments(basePath, tempSavePath, tempFiles1, ref htConvFiles, quality, ref failureCnt))
+										if(!ConvertDocuments(basePath, tempSavePath, tempFiles1, ref htConvFiles, transformType, ref failureCnt))
 										{
 											stopFlg = true;
 											return;
@@ -419,13 +419,13 @@ namespace CryptionTool
 											continue;
 										}
 										tempFiles = Directory.GetFileSystemEntries(tempBasePath);
-										if (!Constants.NOT_CONVERT.Equals(quality))
+										if (!Constants.NOT_CONVERT.Equals(transformType))
 										{
 											if (hasPrinter)
 											{
 												tempSavePath = GetTempBasePath();
 												// Office Doc zToConvert PDF or XPS
-												if(!ConvertDocuments(tempBasePath, tempSavePath, tempFiles, ref htConvFiles, quality, ref failureCnt))
+												if(!ConvertDocuments(tempBasePath, tempSavePath, tempFiles, ref htConvFiles, transformType, ref failureCnt))
 												{
 													stopFlg = true;
 													return;
@@ -504,14 +504,14 @@ namespace CryptionTool
 									}
 									else
 									{
-										if (!Constants.NOT_CONVERT.Equals(quality))
+										if (!Constants.NOT_CONVERT.Equals(transformType))
 										{
 											if (hasPrinter)
 											{
 												tempSavePath = GetTempBasePath();
 												// Office Doc zToConvert PDF OR XPS
 												string[] tempFiles1 = { files[i] };
-												if(!ConvertDocuments(basePath, tempSavePath, tempFiles1, ref htConvFiles, quality, ref failureCnt))
+												if(!ConvertDocuments(basePath, tempSavePath, tempFiles1, ref htConvFiles, transformType, ref failureCnt))
 												{
 													stopFlg = true;
 													return;
@@ -596,14 +596,14 @@ namespace CryptionTool
 							{
 								// 保存先のフルパスファイル名を取得する
 								alignedName = GetFileName(entry.Key.ToString(), entry.Value.ToString(), savePath);
-								if (!Constants.NOT_CONVERT.Equals(quality))
+								if (!Constants.NOT_CONVERT.Equals(transformType))
 								{
 									if (hasPrinter)
 									{
 										tempSavePath = GetTempBasePath();
 										// Office Doc zToConvert PDF.
 										string[] tempFiles1 = { entry.Key.ToString() };
-										if(!ConvertDocuments(basePath, tempSavePath, tempFiles1, ref htConvFiles, quality, ref failureCnt))
+										if(!ConvertDocuments(basePath, tempSavePath, tempFiles1, ref htConvFiles, transformType, ref failureCnt))
 										{
 											stopFlg = true;
 											return;
@@ -864,7 +864,7 @@ namespace CryptionTool
 			string updatedUrl = null;
 			string[] files = null;
 			CTMessageBox2 ctMsgBox = null;
-			string[] categories = null;
+			string[] entries = null;
 
 			// EXE/ZIPの暗号化は認証を行わない
 			if ("EXE".Equals(conData.OutputType.ToUpper()) || "ZIP".Equals(conData.OutputType.ToUpper()))
@@ -887,9 +887,9 @@ namespace CryptionTool
 				return -1;
 			}
 
-			categories = new string[htFiles.Count];
-			htFiles.Keys.CopyTo(categories, 0);
-			files = GetAllFiles(categories);
+			entries = new string[htFiles.Count];
+			htFiles.Keys.CopyTo(entries, 0);
+			files = GetAllFiles(entries);
 			string strAuth = Authentication(updatedUrl, keyInfo.Category, keyInfo.ItemName, files, "02");
 
 			if ("DN".Equals(strAuth))
@@ -1005,12 +1005,12 @@ namespace CryptionTool
 		/// <summary>
 		/// キー修正画面を作る
 		/// </summary>
-		/// <param name="catagoryName"></param>
+		/// <param name="categoryName"></param>
 		/// <param name="itemName"></param>
 		/// <param name="title"></param>
 		/// <param name="nextKey"></param>
 		/// <returns></returns>
-		private string GetKeyByCategoryAndItem(string catagoryName, string itemName, string title, ref string nextKey)
+		private string GetKeyByCategoryAndItem(string categoryName, string itemName, string title, ref string nextKey)
 		{
 			CryptionData cd = null;
 			string enNextKey = null;
@@ -1019,7 +1019,7 @@ namespace CryptionTool
 			try
 			{
 				enNextKey = ReadRegisterKey(Constants.ITEMNAME_PRIFIX + 
-					catagoryName + "_" + itemName);
+					categoryName + "_" + itemName);
 				keyModifyForm = new KeyModifyForm(title);
 				if (enNextKey == null)
 				{
@@ -1237,7 +1237,7 @@ namespace CryptionTool
 			CryptionData cdUsers = null;
 			MemoryStream streamInfo = null;
 			XmlDocument xmlUsers = null;
-            XmlDocument xmlTemp2 = null;
+            XmlDocument xmlTemp = null;
 
             byte[] loadContent = null;
             try
@@ -1262,11 +1262,11 @@ namespace CryptionTool
 				if (localData != null)
 				{
 					localData = cdUsers.DecryptByteArray(localData);
-					xmlTemp2 = new XmlDocument();
+					xmlTemp = new XmlDocument();
 					streamInfo = new MemoryStream(localData);
-					xmlTemp2.Load(streamInfo);
+					xmlTemp.Load(streamInfo);
 					//xmlTempの情報を優先して、２つのXmlDocument合併する
-					xmlUsers = this.MergeLocalXmlDocument(xmlUsers, xmlTemp2);
+					xmlUsers = this.MergeLocalXmlDocument(xmlUsers, xmlTemp);
 				}
 
 				byte[] newCategories = ReadRegisterKey1(Constants.ADD_CATEGORY_INFO);
