@@ -707,8 +707,8 @@ namespace CryptionTool
 			string[] files = null;
 			string fileSource = null;
 			string tempBasePath = null;
-			ArrayList files2 = new ArrayList();
-            ArrayList directories2 = new ArrayList();
+			ArrayList targetFiles = new ArrayList();
+            ArrayList targetDirectories = new ArrayList();
 
 			if (htFiles == null || htFiles.Count == 0)
 			{
@@ -741,11 +741,11 @@ namespace CryptionTool
             if (!"1".Equals(conData.CompressFolder))
             {
                 //全ファイルをファイルエントリにして取得する
-                files2 = ArrayList.Adapter(GetAllFiles(files));
+                targetFiles = ArrayList.Adapter(GetAllFiles(files));
             }
             else
             {
-                GetFilesAndDirectories(files, ref files2, ref directories2);
+                GetFilesAndDirectories(files, ref targetFiles, ref targetDirectories);
             }
 			
 			if (fileCnt > 1)
@@ -758,12 +758,12 @@ namespace CryptionTool
 			}
 
 			// 暗号化処理
-			for (int i = 0; i < files2.Count; i++)
+			for (int i = 0; i < targetFiles.Count; i++)
 			{
 				try
 				{
                     if (stopFlg) return;
-					if (IsEncryptedFile(files2[i].ToString()))
+					if (IsEncryptedFile(targetFiles[i].ToString()))
 					{
 						tempBasePath = GetTempBasePath();
 						if (!Directory.Exists(tempBasePath))
@@ -773,7 +773,7 @@ namespace CryptionTool
 						// 複合化処理を実行する
 						allsizeTemp = allSize;
 						cursizeTemp = curSize;
-						bool decrypted = DecryptOneFileForTempUse(files2[i].ToString(), fileSource, tempBasePath, false, null);
+						bool decrypted = DecryptOneFileForTempUse(targetFiles[i].ToString(), fileSource, tempBasePath, false, null);
 						allSize = allsizeTemp;
 						curSize = cursizeTemp;
 						if (!decrypted)
@@ -781,13 +781,13 @@ namespace CryptionTool
 							continue;
 						}
 						files = Directory.GetFileSystemEntries(tempBasePath);
-						string alignedName = GetFileName(files2[i].ToString(), fileSource, savePath);
+						string alignedName = GetFileName(targetFiles[i].ToString(), fileSource, savePath);
 						if (File.Exists(files[0]))
 						{
 							if (CompressFileToZipArchive(files[0], tempBasePath, alignedName, ki.EncryptionKey, hasPrinter))
 							{
 								successCnt++;
-								alFiles.Add(files2[i].ToString());
+								alFiles.Add(targetFiles[i].ToString());
 								alEnFiles.Add(alignedName);
 								resultFiles.Add(alignedName);
 							}
@@ -801,7 +801,7 @@ namespace CryptionTool
 							if (CompressDirectoryToZipArchive(files[0], tempBasePath, alignedName, ki.EncryptionKey, hasPrinter))
 							{
 								successCnt++;
-								alFiles.Add(files2[i].ToString());
+								alFiles.Add(targetFiles[i].ToString());
 								alEnFiles.Add(alignedName);
 								resultFiles.Add(alignedName);
 							}
@@ -813,11 +813,11 @@ namespace CryptionTool
 						continue;
 					}
 
-					string alignedName1 = GetFileName(files2[i].ToString(), fileSource, savePath);
-					if (CompressFileToZipArchive(files2[i].ToString(), fileSource, alignedName1, ki.EncryptionKey, hasPrinter))
+					string alignedName1 = GetFileName(targetFiles[i].ToString(), fileSource, savePath);
+					if (CompressFileToZipArchive(targetFiles[i].ToString(), fileSource, alignedName1, ki.EncryptionKey, hasPrinter))
 					{
 						successCnt++;
-						alFiles.Add(files2[i].ToString());
+						alFiles.Add(targetFiles[i].ToString());
 						alEnFiles.Add(alignedName1);
 						resultFiles.Add(alignedName1);
 					}
@@ -838,15 +838,15 @@ namespace CryptionTool
 			}
 
 			// フォルダの暗号処理
-			for (int i = 0; i < directories2.Count; i++)
+			for (int i = 0; i < targetDirectories.Count; i++)
 			{
                 if (stopFlg) return;
 
-				string alignedName = GetFileName(directories2[i].ToString(), fileSource, savePath);
-				if (CompressDirectoryToZipArchive(directories2[i].ToString(), fileSource, alignedName, ki.EncryptionKey, hasPrinter))
+				string alignedName = GetFileName(targetDirectories[i].ToString(), fileSource, savePath);
+				if (CompressDirectoryToZipArchive(targetDirectories[i].ToString(), fileSource, alignedName, ki.EncryptionKey, hasPrinter))
 				{
 					successCnt++;
-					alFiles.Add(directories2[i].ToString());
+					alFiles.Add(targetDirectories[i].ToString());
 					alEnFiles.Add(alignedName);
 					resultFiles.Add(alignedName);
 				}
