@@ -57,7 +57,7 @@ namespace CryptionTool
                     {
                         if (ki.EncrypedExeFileId == null || "1".Equals(ki.EncrypedExeFileId))
                         {
-                            saveFile = Path.ChangeExtension(saveFile, ".EXE");
+                            saveFile = Path.ChangeExtension(saveFile, Constants.FILENAME_SUFFIX01);
                         }
                     }
 					
@@ -68,7 +68,7 @@ namespace CryptionTool
 				showInfo[2] = File.GetLastWriteTime(readFile).ToString("yyyyMMddHHmmss");
 				if (packFlag)
 				{
-					showInfo[3] = "ZIPPEDBYHNS";
+					showInfo[3] = Constants.ZIP_FLAG;
 				}
 				else
 				{
@@ -104,7 +104,7 @@ namespace CryptionTool
                             msg = CTMessage.MESSAGE016 + Environment.NewLine + "(" + readFile + ")";
                             mbox = new CTMessageBox2();
                             mbox.Show("Korkamuy Encryption", msg, 1, "e");
-                            return null; ;
+                            return null;
                         }
 
                     }
@@ -131,7 +131,7 @@ namespace CryptionTool
                             msg = CTMessage.MESSAGE001 + Environment.NewLine + "(" + readFile + ")";
                             mbox = new CTMessageBox2();
                             mbox.Show("Korkamuy Encryption", msg, 1, "e");
-                            return null; ;
+                            return null;
                         }
                     }
                 }
@@ -195,8 +195,8 @@ namespace CryptionTool
 
                 if ("EXE".Equals(conData.OutputType.ToUpper()))
 				{
-					Assembly ass = Assembly.GetExecutingAssembly();
-					string[] resourceArray = ass.GetManifestResourceNames();
+					Assembly assembly = Assembly.GetExecutingAssembly();
+					string[] resourceArray = assembly.GetManifestResourceNames();
 					ArrayList l = new ArrayList();
 
 					Stream reader = null;
@@ -204,7 +204,7 @@ namespace CryptionTool
 					{
 						if (resourceArray[i].Trim().ToUpper().EndsWith(".EXE"))
 						{
-							reader = ass.GetManifestResourceStream(resourceArray[i]);
+							reader = assembly.GetManifestResourceStream(resourceArray[i]);
 							break;
 						}
 					}
@@ -327,12 +327,12 @@ namespace CryptionTool
 			{
 				headInfo[2] = new string(' ', 14);
 			}
-			if (headInfo[3] == null || !headInfo[3].Equals("ZIPPEDBYHNS"))
+			if (headInfo[3] == null || !headInfo[3].Equals(Constants.ZIP_FLAG))
 			{
-				headInfo[3] = new string(' ', "ZIPPEDBYHNS".Length);
+				headInfo[3] = new string(' ', Constants.ZIP_FLAG.Length);
 			}
 
-			buffer = Encoding.Default.GetBytes("ENCRYPTEDBYHNS");
+			buffer = Encoding.Default.GetBytes(Constants.ENCRYPT_FLAG);
 			fsWrite.Write(buffer, 0, buffer.Length);
 			fsWrite.Flush();
 			fileDataSize = fileDataSize + buffer.Length;
@@ -342,7 +342,7 @@ namespace CryptionTool
 
             if ("HCF".Equals(conData.OutputType.ToUpper()))
             {
-                buffer = System.Text.Encoding.Default.GetBytes("<FILE VERSION>");
+                buffer = System.Text.Encoding.Default.GetBytes(Constants.FILE_VERSION_B);
                 fsWrite.Write(buffer, 0, buffer.Length);
                 fsWrite.Flush();
                 fileDataSize = fileDataSize + buffer.Length;
@@ -355,12 +355,12 @@ namespace CryptionTool
                 fsWrite.Flush();
                 fileDataSize = fileDataSize + buffer.Length;
 
-                buffer = System.Text.Encoding.Default.GetBytes("</FILE VERSION>");
+                buffer = System.Text.Encoding.Default.GetBytes(Constants.FILE_VERSION_E);
                 fsWrite.Write(buffer, 0, buffer.Length);
                 fsWrite.Flush();
                 fileDataSize = fileDataSize + buffer.Length;
 
-                captionString = "<FILE VERSION>" + version + "</FILE VERSION>";
+                captionString = Constants.FILE_VERSION_B + version + Constants.FILE_VERSION_E;
                 hashcomputor = new HashComputor();
                 buffer = hashcomputor.GetHash(HashType.MD5, System.Text.Encoding.Default.GetBytes(captionString));
                 fsWrite.Write(buffer, 0, buffer.Length);
@@ -368,12 +368,12 @@ namespace CryptionTool
                 fileDataSize = fileDataSize + buffer.Length;
             }
 
-			buffer = AppendSpace(ki.Category, 100);
+			buffer = AppendSpace(ki.Category, Constants.CATEGORY_NAME_LENGTH);
 			fsWrite.Write(buffer, 0, buffer.Length);
 			fsWrite.Flush();
 			fileDataSize = fileDataSize + buffer.Length;
 
-			buffer = AppendSpace(ki.ItemName, 100);
+			buffer = AppendSpace(ki.ItemName, Constants.ITEM_NAME_LENGTH);
 			fsWrite.Write(buffer, 0, buffer.Length);
 			fsWrite.Flush();
 			fileDataSize = fileDataSize + buffer.Length;
@@ -383,7 +383,7 @@ namespace CryptionTool
 			fsWrite.Flush();
 			fileDataSize = fileDataSize + buffer.Length;
 
-			buffer = AppendSpace(conData.Algorithm, 10);
+			buffer = AppendSpace(conData.Algorithm, Constants.ALGORITHM_TYPE_LENGTH);
 			fsWrite.Write(buffer, 0, buffer.Length);
 			fsWrite.Flush();
 			fileDataSize = fileDataSize + buffer.Length;
@@ -392,7 +392,7 @@ namespace CryptionTool
 
 			if (authenticated)
 			{
-				buffer = Encoding.Default.GetBytes("AU");
+				buffer = Encoding.Default.GetBytes(Constants.AUTH_FLAG);
 				outMs.Write(buffer, 0, buffer.Length);
 				outMs.Flush();
 			}
@@ -409,7 +409,7 @@ namespace CryptionTool
 			outMs.Write(buffer, 0, buffer.Length);
 			outMs.Flush();
 
-			buffer = AppendSpace(headInfo[0], 512);
+			buffer = AppendSpace(headInfo[0], Constants.FILENAME_LENGTH);
 			outMs.Write(buffer, 0, buffer.Length);
 			outMs.Flush();
 
@@ -421,7 +421,7 @@ namespace CryptionTool
 			outMs.Write(buffer, 0, buffer.Length);
 			outMs.Flush();
 
-			buffer = AppendSpace(headInfo[3], "ZIPPEDBYHNS".Length);
+			buffer = AppendSpace(headInfo[3], Constants.ZIP_FLAG.Length);
 			outMs.Write(buffer, 0, buffer.Length);
 			outMs.Flush();
 
@@ -452,13 +452,13 @@ namespace CryptionTool
 					resultFiles.Add(saveFile);
 					return false;
 				}
-				buffer = new byte[4096];
+				buffer = new byte[Constants.ENCRYPTION_BLOCK_SIZE];
 				readLength = fsRead.Read(buffer, 0, buffer.Length);
 				if (readLength == 0)
 				{
 					break;
 				}
-				else if (readLength < 4096)
+				else if (readLength < Constants.ENCRYPTION_BLOCK_SIZE)
 				{
 					reBuffer = new byte[readLength];
 					Array.Copy(buffer, 0, reBuffer, 0, readLength);
@@ -487,7 +487,7 @@ namespace CryptionTool
 				encryptedBuffer = null;
 				if (isRemote)
 				{
-					SendEncOrDecProgress("DataDrainProgressBar", prog);
+					SendEncOrDecProgress(Constants.PROG_TITLE, prog);
 				}
 			}
 
@@ -547,7 +547,7 @@ namespace CryptionTool
 
 			if ("EXE".Equals(conData.OutputType.ToUpper()))
 			{
-				string tmp = Regex.Replace(Path.GetFileName(file), "\\.", "_") + ".EXE";
+				string tmp = Regex.Replace(Path.GetFileName(file), "\\.", "_") + Constants.FILENAME_SUFFIX01;
 				if (tmp == null)
 				{
 					return null;
@@ -557,9 +557,9 @@ namespace CryptionTool
 			else if ("HCF".Equals(conData.OutputType.ToUpper()))
 			{
 				saveFile = Path.GetFileName(file);
-				if (!saveFile.EndsWith(".HCF"))
+				if (!saveFile.EndsWith(Constants.FILENAME_SUFFIX02))
 				{
-					saveFile = Regex.Replace(saveFile, "\\.", "_") + ".HCF";
+					saveFile = Regex.Replace(saveFile, "\\.", "_") + Constants.FILENAME_SUFFIX02;
 				}
 				if (!string.IsNullOrEmpty(conData.Filename))
 				{
@@ -571,7 +571,7 @@ namespace CryptionTool
 			else if ("ZIP".Equals(conData.OutputType.ToUpper()))
 			{
 				saveFile = Path.GetFileName(file);
-				saveFile = Regex.Replace(saveFile, "\\.", "_") + ".ZIP";
+				saveFile = Regex.Replace(saveFile, "\\.", "_") + Constants.FILENAME_SUFFIX03;
 				saveFile = CombinePath(savePath, saveFile);
 			}
 			return saveFile;
@@ -611,7 +611,7 @@ namespace CryptionTool
 				//選択されているノードを取得する
 				for (int i = 0; i < pSet.Length; i++)
 				{
-					if ((Object)sender == (Object)pSet[i])
+					if (sender == pSet[i])
 					{
 						ni = (NodeInfo)allNodes[i];
 						break;
@@ -664,12 +664,12 @@ namespace CryptionTool
 		/// <summary>
 		/// 指定したファイルとディレクトリ（直下の）を関連付けられたプリンタを使って変換する
 		/// </summary>
-		private bool ConvertDocuments(string basePath, string conBasePath, string[] files, ref Hashtable convertedFiles, string format, ref int failtureCnt)
+		private bool ConvertDocuments(string basePath, string conBasePath, string[] files, ref Hashtable convertedFiles, string format, ref int failureCnt)
 		{
 			string tmpFile = null;
-			string[] directories = null;
+			string[] dirFiles = null;
 			IAsyncResult ar = null;
-			int fileLength = 0;
+			int docCount = 0;
 
 			try
 			{
@@ -680,9 +680,9 @@ namespace CryptionTool
 
 				StringBuilder sb = new StringBuilder();
 
-				FileConvertion obj = new FileConvertion(format, allPrinters);
-				obj.SetPlainTextType(plainTextType);
-				AsyncEventHandler aeh = new AsyncEventHandler(obj.ConvertOneFile);
+				FileConvertion fileConvertor = new FileConvertion(format, allPrinters);
+				fileConvertor.SetPlainTextType(plainTextType);
+				AsyncEventHandler aeh = new AsyncEventHandler(fileConvertor.ConvertOneFile);
 
 				for (int i = 0; i < files.Length; i++)
 				{
@@ -693,11 +693,11 @@ namespace CryptionTool
 
 					if (File.Exists(files[i]))
 					{
-						fileLength = CheckConvertedDocument(new string[] { files[i] });
-						if (fileLength > 0 && mIsFirstConverted)
+						docCount = CheckConvertedDocument(new string[] { files[i] });
+						if (docCount > 0 && mIsFirstConverted)
 						{
                             prog1.Position = 0;
-                            prog1.Text = "ドキュメント変換中・・・" + prog1.Position.ToString() + "%";
+                            prog1.Text = Constants.CONVERTING_INFO + prog1.Position.ToString() + "%";
                             prog1.Refresh();
 							this.Update();
 						}
@@ -713,36 +713,36 @@ namespace CryptionTool
 							if (tmpFile == null)//失敗
 							{
 								sb.Append(files[i] + Environment.NewLine);
-								failtureCnt++;
+								failureCnt++;
 							}
 							convertedFiles.Add(files[i], tmpFile);
 						}
 						this.Update();
-						if (fileLength > 0 && mIsFirstConverted)
+						if (docCount > 0 && mIsFirstConverted)
 						{
                             prog1.Position = 100;
-                            prog1.Text = "ドキュメント変換中・・・" + prog1.Position.ToString() + "%";
+                            prog1.Text = Constants.CONVERTING_INFO + prog1.Position.ToString() + "%";
                             mIsFirstConverted = false;
 						}
 					}
 					else if (Directory.Exists(files[i]))
 					{
-						directories = GetAllFiles(new string[] { files[i] });
-						fileLength = CheckConvertedDocument(directories);
-						if (fileLength > 0 && mIsFirstConverted)
+						dirFiles = GetAllFiles(new string[] { files[i] });
+						docCount = CheckConvertedDocument(dirFiles);
+						if (docCount > 0 && mIsFirstConverted)
 						{
                             prog1.Position = 0;
-                            prog1.Text = "ドキュメント変換中・・・" + prog1.Position.ToString() + "%";
+                            prog1.Text = Constants.CONVERTING_INFO + prog1.Position.ToString() + "%";
                             prog1.Refresh();
 							this.Update();
 						}
-						for (int j = 0; j < directories.Length; j++)
+						for (int j = 0; j < dirFiles.Length; j++)
 						{
 							if (stopFlg)
 							{
 								return false;
 							}
-							ar = aeh.BeginInvoke(basePath, conBasePath, directories[j], out tmpFile, null, null);
+							ar = aeh.BeginInvoke(basePath, conBasePath, dirFiles[j], out tmpFile, null, null);
 							while (!ar.IsCompleted)
 							{
 								Application.DoEvents();
@@ -753,23 +753,23 @@ namespace CryptionTool
 							{
 								if (tmpFile == null)
 								{
-									sb.Append(directories[j] + Environment.NewLine);
-									failtureCnt++;
+									sb.Append(dirFiles[j] + Environment.NewLine);
+									failureCnt++;
 								}
-								convertedFiles.Add(directories[j], tmpFile);
-								if (fileLength > 0 && mIsFirstConverted)
+								convertedFiles.Add(dirFiles[j], tmpFile);
+								if (docCount > 0 && mIsFirstConverted)
 								{
-                                    prog1.Position = prog1.Position + 100/fileLength;
-                                    prog1.Text = "ドキュメント変換中・・・" + prog1.Position.ToString() + "%";
+                                    prog1.Position = prog1.Position + 100/docCount;
+                                    prog1.Text = Constants.CONVERTING_INFO + prog1.Position.ToString() + "%";
 								}
 							}
 							this.Update();
 						}
 					}
-					if (fileLength > 0 && mIsFirstConverted)
+					if (docCount > 0 && mIsFirstConverted)
 					{
                         prog1.Position = 100;
-                        prog1.Text = "ドキュメント変換中・・・" + prog1.Position.ToString() + "%";
+                        prog1.Text = Constants.CONVERTING_INFO + prog1.Position.ToString() + "%";
 						mIsFirstConverted = false;
 					}
 				}
@@ -819,10 +819,10 @@ namespace CryptionTool
 			try
 			{
 				#region DocConvertment
-				if (!"変換しない".Equals(conData.TransformType))
+				if (!Constants.NOT_CONVERT.Equals(conData.TransformType))
 				{
-					FileConvertion object1 = new FileConvertion(conData.TransformType, allPrinters);
-					printerExists = object1.CheckPrinterExists();
+					FileConvertion fileConvertor = new FileConvertion(conData.TransformType, allPrinters);
+					printerExists = fileConvertor.CheckPrinterExists();
 					if (!printerExists)
 					{
 						printerExists = false;
@@ -890,7 +890,7 @@ namespace CryptionTool
 				{
 					if (ki.EncryptionKeyType == null || ki.EncryptionKeyType.Equals("1"))
 					{
-						ki.EncryptionKey = GetKeyByCategoryAndItem(ki.Category, ki.ItemName, "次回復号用暗号キーを指定してください", ref encryptKey);
+						ki.EncryptionKey = GetKeyByCategoryAndItem(ki.Category, ki.ItemName, Constants.EXE_PASSWORD_TITLE, ref encryptKey);
 					}
 					else
 					{
@@ -906,7 +906,7 @@ namespace CryptionTool
 				{
 					if (ki.EncryptionKeyType == null || "1".Equals(ki.EncryptionKeyType))
 					{
-						ki.EncryptionKey = GetKeyByCategoryAndItem(ki.Category, ki.ItemName, "次回暗号化用暗号キーを指定してください", ref encryptKey);
+						ki.EncryptionKey = GetKeyByCategoryAndItem(ki.Category, ki.ItemName, Constants.ZIP_PASSWORD_TITLE, ref encryptKey);
 					}
 					else
 					{
@@ -944,7 +944,7 @@ namespace CryptionTool
 					box.Show("Korkamuy Encryption", CTMessage.MESSAGE112, 1, "e");
 					if (isRemote)
 					{
-						IntPtr ptrWnd = FindWindow(null, "DataDrain");
+						IntPtr ptrWnd = FindWindow(null, Constants.DATADRAIN_TITLE);
 
 						PostMessage(ptrWnd, WM_USER_RESULT, 0, 0);
 					}
@@ -994,14 +994,14 @@ namespace CryptionTool
 				//ファイル・フォルダ情報を保存する
 				if (NeedCansa(ki.Category))
 				{
-					string savePath = SaveKansaFileInfos("savefileinfo", ki.EncryptionKey, delFolders);
-					if (!"OK".Equals(savePath))
+					string saveResult = SaveKansaFileInfos(Constants.SAVE_FILE_INFO, ki.EncryptionKey, delFolders);
+					if (!Constants.TOCLIENT_SUCCESS_FLAG.Equals(saveResult))
 					{
 						DeleteFile(delFolders);
-						if (!"CANCEL".Equals(savePath) && !isRemote)
+						if (!Constants.CANCEL.Equals(saveResult) && !isRemote)
 						{
 							cbox = new CTMessageBox2();
-							cbox.Show("Korkamuy Encryption", savePath, 1, "i");
+							cbox.Show("Korkamuy Encryption", saveResult, 1, "i");
 						}
 						trialCnt = productCnt + trialCnt;
 						productCnt = 0;
@@ -1016,7 +1016,7 @@ namespace CryptionTool
 				{
 					if (areaTypes.Count > 0 && rdoOutHcf.Checked && !isRemote)
 					{
-						string areainfo = BuildAreaChangeInfo2(areaTypes);
+						string areainfo = BuildAreaChangeMessage(areaTypes);
 						CTMessageBox3 msbox3 = new CTMessageBox3();
 						msbox3.Show(areainfo);
 					}
@@ -1042,7 +1042,7 @@ namespace CryptionTool
 						{
 							CryptionData cd = new CryptionData(CryptionData.ServiceProviderEnum.TripleDES, Constants.XML_CRYPTION_KEY);
 							encryptKey = cd.EncryptText(encryptKey);
-							WriteRegisterKey("NEXT_ENCRYPT_KEY_" + ki.Category + "_" + ki.ItemName, encryptKey);
+							WriteRegisterKey(Constants.ITEMNAME_PRIFIX + ki.Category + "_" + ki.ItemName, encryptKey);
 						}
 
 					}
@@ -1051,8 +1051,7 @@ namespace CryptionTool
 			catch (Exception e)
 			{
                 cbox = new CTMessageBox2();
-                string msg = CTMessage.MESSAGE103;
-                cbox.Show("Korkamuy Encryption", msg, 1, "e");
+                cbox.Show("Korkamuy Encryption", CTMessage.MESSAGE103, 1, "e");
             }
 			finally
 			{

@@ -33,7 +33,7 @@ namespace CryptionTool
 			string tempBasePath = null;
 			string tempSavePath = null;
 			string msgText = null;
-			string quality = null;
+			string transformType = null;
 			string[] tempFiles = null;
 			Hashtable htConvFiles = null;
 			NodeInfo ni = null;
@@ -65,7 +65,7 @@ namespace CryptionTool
 				}
 
 				// 変換後のキーワード
-				quality = conData.TransformType;
+				transformType = conData.TransformType;
 				
 				// 変換後、変換前のファイル格納変数
 				htConvFiles = new Hashtable();
@@ -143,13 +143,13 @@ namespace CryptionTool
 									continue;
 								}
 								tempFiles = Directory.GetFileSystemEntries(tempBasePath);
-								if (!"変換しない".Equals(quality))
+								if (!Constants.NOT_CONVERT.Equals(transformType))
 								{
 									if (hasPrinter)
 									{
 										tempSavePath = GetTempBasePath();
 										// Office Doc zToConvert PDF or XPS.
-										if(!ConvertDocuments(tempBasePath, tempSavePath, tempFiles, ref htConvFiles, quality, ref failureCnt))
+										if(!ConvertDocuments(tempBasePath, tempSavePath, tempFiles, ref htConvFiles, transformType, ref failureCnt))
 										{
 											stopFlg = true;
 											return;
@@ -215,7 +215,7 @@ namespace CryptionTool
 									if (focusChg && ni != null)
 									{
 										//狂乱処理対象ファイルが複合化された場合、出力先情報を収集する
-										areaChangeInfo.Add(BuildAreaChangeInfo1(entry.Key.ToString(), ni.Category, ni.ItemName, ki.Category, ki.ItemName));
+										areaChangeInfo.Add(BuildFileAreaChangeInfo(entry.Key.ToString(), ni.Category, ni.ItemName, ki.Category, ki.ItemName));
 									}
 								}
 								else
@@ -226,14 +226,14 @@ namespace CryptionTool
 							}
 							else
 							{
-								if (!"変換しない".Equals(quality))
+								if (!Constants.NOT_CONVERT.Equals(transformType))
 								{
 									if (hasPrinter)
 									{
 										tempSavePath = GetTempBasePath();
 										// Office Doc zToConvert PDF or XPS.
 										string[] tempFiles1 = {entry.Key.ToString()};
-										if(!ConvertDocuments(basePath, tempSavePath, tempFiles1, ref htConvFiles, quality, ref failureCnt))
+										if(!ConvertDocuments(basePath, tempSavePath, tempFiles1, ref htConvFiles, transformType, ref failureCnt))
 										{
 											stopFlg = true;
 											return;
@@ -419,13 +419,13 @@ namespace CryptionTool
 											continue;
 										}
 										tempFiles = Directory.GetFileSystemEntries(tempBasePath);
-										if (!"変換しない".Equals(quality))
+										if (!Constants.NOT_CONVERT.Equals(transformType))
 										{
 											if (hasPrinter)
 											{
 												tempSavePath = GetTempBasePath();
 												// Office Doc zToConvert PDF or XPS
-												if(!ConvertDocuments(tempBasePath, tempSavePath, tempFiles, ref htConvFiles, quality, ref failureCnt))
+												if(!ConvertDocuments(tempBasePath, tempSavePath, tempFiles, ref htConvFiles, transformType, ref failureCnt))
 												{
 													stopFlg = true;
 													return;
@@ -492,7 +492,7 @@ namespace CryptionTool
 											if (focusChg && ni != null)
 											{
 												//狂乱処理対象ファイルが複合化された場合、出力先情報を収集する
-												areaChangeInfo.Add(BuildAreaChangeInfo1(entry.Key.ToString(), ni.Category, ni.ItemName, ki.Category, ki.ItemName));
+												areaChangeInfo.Add(BuildFileAreaChangeInfo(entry.Key.ToString(), ni.Category, ni.ItemName, ki.Category, ki.ItemName));
 											}
 										}
 										else
@@ -504,14 +504,14 @@ namespace CryptionTool
 									}
 									else
 									{
-										if (!"変換しない".Equals(quality))
+										if (!Constants.NOT_CONVERT.Equals(transformType))
 										{
 											if (hasPrinter)
 											{
 												tempSavePath = GetTempBasePath();
 												// Office Doc zToConvert PDF OR XPS
 												string[] tempFiles1 = { files[i] };
-												if(!ConvertDocuments(basePath, tempSavePath, tempFiles1, ref htConvFiles, quality, ref failureCnt))
+												if(!ConvertDocuments(basePath, tempSavePath, tempFiles1, ref htConvFiles, transformType, ref failureCnt))
 												{
 													stopFlg = true;
 													return;
@@ -596,14 +596,14 @@ namespace CryptionTool
 							{
 								// 保存先のフルパスファイル名を取得する
 								alignedName = GetFileName(entry.Key.ToString(), entry.Value.ToString(), savePath);
-								if (!"変換しない".Equals(quality))
+								if (!Constants.NOT_CONVERT.Equals(transformType))
 								{
 									if (hasPrinter)
 									{
 										tempSavePath = GetTempBasePath();
 										// Office Doc zToConvert PDF.
 										string[] tempFiles1 = { entry.Key.ToString() };
-										if(!ConvertDocuments(basePath, tempSavePath, tempFiles1, ref htConvFiles, quality, ref failureCnt))
+										if(!ConvertDocuments(basePath, tempSavePath, tempFiles1, ref htConvFiles, transformType, ref failureCnt))
 										{
 											stopFlg = true;
 											return;
@@ -660,7 +660,7 @@ namespace CryptionTool
 			}
 		}
 
-		private string BuildAreaChangeInfo1(string file, string cate1, string item1, string cate2, string item2)
+		private string BuildFileAreaChangeInfo(string file, string cate1, string item1, string cate2, string item2)
 		{
 			string dest = null;
 			dest = file + Environment.NewLine;
@@ -672,7 +672,7 @@ namespace CryptionTool
 			return dest;
 		}
 
-		private string BuildAreaChangeInfo2(ArrayList list)
+		private string BuildAreaChangeMessage(ArrayList list)
 		{
 			string str = null;
 			str = CTMessage.MESSAGE117 + Environment.NewLine + Environment.NewLine;
@@ -707,8 +707,8 @@ namespace CryptionTool
 			string[] files = null;
 			string fileSource = null;
 			string tempBasePath = null;
-			ArrayList files2 = new ArrayList();
-            ArrayList directories2 = new ArrayList();
+			ArrayList targetFiles = new ArrayList();
+            ArrayList targetDirectories = new ArrayList();
 
 			if (htFiles == null || htFiles.Count == 0)
 			{
@@ -741,11 +741,11 @@ namespace CryptionTool
             if (!"1".Equals(conData.CompressFolder))
             {
                 //全ファイルをファイルエントリにして取得する
-                files2 = ArrayList.Adapter(GetAllFiles(files));
+                targetFiles = ArrayList.Adapter(GetAllFiles(files));
             }
             else
             {
-                GetFilesAndDirectories(files, ref files2, ref directories2);
+                GetFilesAndDirectories(files, ref targetFiles, ref targetDirectories);
             }
 			
 			if (fileCnt > 1)
@@ -758,12 +758,12 @@ namespace CryptionTool
 			}
 
 			// 暗号化処理
-			for (int i = 0; i < files2.Count; i++)
+			for (int i = 0; i < targetFiles.Count; i++)
 			{
 				try
 				{
                     if (stopFlg) return;
-					if (IsEncryptedFile(files2[i].ToString()))
+					if (IsEncryptedFile(targetFiles[i].ToString()))
 					{
 						tempBasePath = GetTempBasePath();
 						if (!Directory.Exists(tempBasePath))
@@ -773,7 +773,7 @@ namespace CryptionTool
 						// 複合化処理を実行する
 						allsizeTemp = allSize;
 						cursizeTemp = curSize;
-						bool decrypted = DecryptOneFileForTempUse(files2[i].ToString(), fileSource, tempBasePath, false, null);
+						bool decrypted = DecryptOneFileForTempUse(targetFiles[i].ToString(), fileSource, tempBasePath, false, null);
 						allSize = allsizeTemp;
 						curSize = cursizeTemp;
 						if (!decrypted)
@@ -781,13 +781,13 @@ namespace CryptionTool
 							continue;
 						}
 						files = Directory.GetFileSystemEntries(tempBasePath);
-						string alignedName = GetFileName(files2[i].ToString(), fileSource, savePath);
+						string alignedName = GetFileName(targetFiles[i].ToString(), fileSource, savePath);
 						if (File.Exists(files[0]))
 						{
 							if (CompressFileToZipArchive(files[0], tempBasePath, alignedName, ki.EncryptionKey, hasPrinter))
 							{
 								successCnt++;
-								alFiles.Add(files2[i].ToString());
+								alFiles.Add(targetFiles[i].ToString());
 								alEnFiles.Add(alignedName);
 								resultFiles.Add(alignedName);
 							}
@@ -801,7 +801,7 @@ namespace CryptionTool
 							if (CompressDirectoryToZipArchive(files[0], tempBasePath, alignedName, ki.EncryptionKey, hasPrinter))
 							{
 								successCnt++;
-								alFiles.Add(files2[i].ToString());
+								alFiles.Add(targetFiles[i].ToString());
 								alEnFiles.Add(alignedName);
 								resultFiles.Add(alignedName);
 							}
@@ -813,11 +813,11 @@ namespace CryptionTool
 						continue;
 					}
 
-					string alignedName1 = GetFileName(files2[i].ToString(), fileSource, savePath);
-					if (CompressFileToZipArchive(files2[i].ToString(), fileSource, alignedName1, ki.EncryptionKey, hasPrinter))
+					string alignedName1 = GetFileName(targetFiles[i].ToString(), fileSource, savePath);
+					if (CompressFileToZipArchive(targetFiles[i].ToString(), fileSource, alignedName1, ki.EncryptionKey, hasPrinter))
 					{
 						successCnt++;
-						alFiles.Add(files2[i].ToString());
+						alFiles.Add(targetFiles[i].ToString());
 						alEnFiles.Add(alignedName1);
 						resultFiles.Add(alignedName1);
 					}
@@ -838,15 +838,15 @@ namespace CryptionTool
 			}
 
 			// フォルダの暗号処理
-			for (int i = 0; i < directories2.Count; i++)
+			for (int i = 0; i < targetDirectories.Count; i++)
 			{
                 if (stopFlg) return;
 
-				string alignedName = GetFileName(directories2[i].ToString(), fileSource, savePath);
-				if (CompressDirectoryToZipArchive(directories2[i].ToString(), fileSource, alignedName, ki.EncryptionKey, hasPrinter))
+				string alignedName = GetFileName(targetDirectories[i].ToString(), fileSource, savePath);
+				if (CompressDirectoryToZipArchive(targetDirectories[i].ToString(), fileSource, alignedName, ki.EncryptionKey, hasPrinter))
 				{
 					successCnt++;
-					alFiles.Add(directories2[i].ToString());
+					alFiles.Add(targetDirectories[i].ToString());
 					alEnFiles.Add(alignedName);
 					resultFiles.Add(alignedName);
 				}
@@ -864,7 +864,7 @@ namespace CryptionTool
 			string updatedUrl = null;
 			string[] files = null;
 			CTMessageBox2 ctMsgBox = null;
-			string[] categories = null;
+			string[] entries = null;
 
 			// EXE/ZIPの暗号化は認証を行わない
 			if ("EXE".Equals(conData.OutputType.ToUpper()) || "ZIP".Equals(conData.OutputType.ToUpper()))
@@ -887,9 +887,9 @@ namespace CryptionTool
 				return -1;
 			}
 
-			categories = new string[htFiles.Count];
-			htFiles.Keys.CopyTo(categories, 0);
-			files = GetAllFiles(categories);
+			entries = new string[htFiles.Count];
+			htFiles.Keys.CopyTo(entries, 0);
+			files = GetAllFiles(entries);
 			string strAuth = Authentication(updatedUrl, keyInfo.Category, keyInfo.ItemName, files, "02");
 
 			if ("DN".Equals(strAuth))
@@ -1005,12 +1005,12 @@ namespace CryptionTool
 		/// <summary>
 		/// キー修正画面を作る
 		/// </summary>
-		/// <param name="catagoryName"></param>
+		/// <param name="categoryName"></param>
 		/// <param name="itemName"></param>
 		/// <param name="title"></param>
 		/// <param name="nextKey"></param>
 		/// <returns></returns>
-		private string GetKeyByCategoryAndItem(string catagoryName, string itemName, string title, ref string nextKey)
+		private string GetKeyByCategoryAndItem(string categoryName, string itemName, string title, ref string nextKey)
 		{
 			CryptionData cd = null;
 			string enNextKey = null;
@@ -1018,8 +1018,8 @@ namespace CryptionTool
 
 			try
 			{
-				enNextKey = ReadRegisterKey("NEXT_ENCRYPT_KEY_" + 
-					catagoryName + "_" + itemName);
+				enNextKey = ReadRegisterKey(Constants.ITEMNAME_PRIFIX + 
+					categoryName + "_" + itemName);
 				keyModifyForm = new KeyModifyForm(title);
 				if (enNextKey == null)
 				{
@@ -1083,9 +1083,9 @@ namespace CryptionTool
 					start += 14;
 				}
 				ni = new NodeInfo();
-				ni.Category = GetStringFromByte(catAndItemBytes, start, 100);
-				start += 100;
-				ni.ItemName = GetStringFromByte(catAndItemBytes, start, 100);
+				ni.Category = GetStringFromByte(catAndItemBytes, start, Constants.CATEGORY_NAME_LENGTH);
+				start += Constants.CATEGORY_NAME_LENGTH;
+				ni.ItemName = GetStringFromByte(catAndItemBytes, start, Constants.ITEM_NAME_LENGTH);
 				if (string.Empty.Equals(ni.Category))
 				{
 					ni.Category = " ";
@@ -1220,7 +1220,7 @@ namespace CryptionTool
 				this.Hide();
 				this.ShowInTaskbar = false;
 				//自アプリケーションのハンドルをレジストリに記憶する
-				WriteRegisterKey("MAINFORM_HANDLE", 
+				WriteRegisterKey(Constants.MAINFORM_HANDLEKEY, 
 					Convert.ToString((int)this.Handle));
 			}
 			catch (Exception)
@@ -1237,7 +1237,7 @@ namespace CryptionTool
 			CryptionData cdUsers = null;
 			MemoryStream streamInfo = null;
 			XmlDocument xmlUsers = null;
-            XmlDocument xmlTemp2 = null;
+            XmlDocument xmlTemp = null;
 
             byte[] loadContent = null;
             try
@@ -1258,18 +1258,18 @@ namespace CryptionTool
 
 				//導入されたバージョンになっていないならば、
 				//レジストリに書き込んでいるデータを合併する
-				byte[] localData = ReadRegisterKey1("IMPORT_USER_INFO");
+				byte[] localData = ReadRegisterKey1(Constants.IMPORT_USER_INFO);
 				if (localData != null)
 				{
 					localData = cdUsers.DecryptByteArray(localData);
-					xmlTemp2 = new XmlDocument();
+					xmlTemp = new XmlDocument();
 					streamInfo = new MemoryStream(localData);
-					xmlTemp2.Load(streamInfo);
+					xmlTemp.Load(streamInfo);
 					//xmlTempの情報を優先して、２つのXmlDocument合併する
-					xmlUsers = this.MergeLocalXmlDocument(xmlUsers, xmlTemp2);
+					xmlUsers = this.MergeLocalXmlDocument(xmlUsers, xmlTemp);
 				}
 
-				byte[] newCategories = ReadRegisterKey1("ADD_CATEGORY_INFO");
+				byte[] newCategories = ReadRegisterKey1(Constants.ADD_CATEGORY_INFO);
 				if (newCategories != null)
 				{
 					newCategories = cdUsers.DecryptByteArray(newCategories);
