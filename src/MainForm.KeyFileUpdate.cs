@@ -86,7 +86,7 @@ namespace CryptionTool
 
 					userInfo = DecryptUserInfo(docStream, "", ref XmlEncryptedKeyInHeader, ref XmlEncryptedKeyInWSheet);
 					
-					if ("ZIPPEDBYHNS".Equals(XmlEncryptedKeyInHeader))
+					if (Constants.ZIP_FLAG.Equals(XmlEncryptedKeyInHeader))
 					{
 						userInfo = FileCompressor.UnpackData(userInfo, ref  XmlEncryptedKeyInWSheet);//COR压缩包解压64
 					}

@@ -718,7 +718,7 @@ namespace CryptionTool
                     }
                     stream = File.OpenRead(info);
                     bytes = this.DecryptUserInfo(stream, info, ref typeInfo, ref endDate);
-                    if ("ZIPPEDBYHNS".Equals(typeInfo))
+                    if (Constants.ZIP_FLAG.Equals(typeInfo))
                     {
                         bytes = FileCompressor.UnpackData(bytes, ref endDate);
                     }
