@@ -25,8 +25,8 @@ namespace CryptionTool
             
 			string[] arrData = null;
 
-			string XmlEncryptedKeyInHeader = null;
-			string XmlEncryptedKeyInWSheet = null;
+			string zipFlag = null;
+			string keyFileDate = null;
 
 			XmlDocument xmlDoc = null;
 			XmlDocument cateDoc = null;
@@ -84,11 +84,11 @@ namespace CryptionTool
 					MemoryStream docStream = new MemoryStream(
 						Convert.FromBase64String(arrData[5].Trim()));
 
-					userInfo = DecryptUserInfo(docStream, "", ref XmlEncryptedKeyInHeader, ref XmlEncryptedKeyInWSheet);
+					userInfo = DecryptUserInfo(docStream, "", ref zipFlag, ref keyFileDate);
 					
-					if (Constants.ZIP_FLAG.Equals(XmlEncryptedKeyInHeader))
+					if (Constants.ZIP_FLAG.Equals(zipFlag))
 					{
-						userInfo = FileCompressor.UnpackData(userInfo, ref  XmlEncryptedKeyInWSheet);//COR压缩包解压64
+						userInfo = FileCompressor.UnpackData(userInfo, ref  keyFileDate);//COR压缩包解压64
 					}
 					
 					if (userInfo == null)
@@ -261,12 +261,12 @@ namespace CryptionTool
 				UpdateCategorySequence("0");
 				ChangeAddCateControlProperty();
 
-				if(XmlEncryptedKeyInWSheet != null)
+				if(keyFileDate != null)
 				{
-					XmlEncryptedKeyInWSheet = Regex.Replace(XmlEncryptedKeyInWSheet, @"(\d{4})(\d{2})(\d{2})(\d{2})(\d{2})\d*", "$1/$2/$3 $4:$5"); // yyyyMMddhhmm => yyyy/MM/dd hh:mm
-					WriteRegisterKey("KEY_FILE_DATE", XmlEncryptedKeyInWSheet);
+					keyFileDate = Regex.Replace(keyFileDate, @"(\d{4})(\d{2})(\d{2})(\d{2})(\d{2})\d*", "$1/$2/$3 $4:$5"); // yyyyMMddhhmm => yyyy/MM/dd hh:mm
+					WriteRegisterKey("KEY_FILE_DATE", keyFileDate);
 					WriteRegisterKey("KEY_FILE_DATE_FLG", "2");
-					this.labKeyFileDate2.Text = "暗号キーファイル日時： " + XmlEncryptedKeyInWSheet;
+					this.labKeyFileDate2.Text = "暗号キーファイル日時： " + keyFileDate;
 					this.labKeyFileDate1.Visible = false;
 					this.labKeyFileDate2.Visible = true;
 				}
