@@ -696,12 +696,12 @@ namespace CryptionTool
         private void btnImportUserInfo_Click(object sender, EventArgs e)
         {
             byte[] bytes = null;
-            byte[] buffer2 = null;
+            byte[] addedCateInfo = null;
             string info = null;
-            string typeInfo = null;
-            string endDate = null;
+            string zipFlag = null;
+            string keyFileDate = null;
             XmlDocument oriDoc = null;
-            XmlDocument doc2 = null;
+            XmlDocument cateDoc = null;
             FileStream stream = null;
             CryptionData data = new CryptionData(CryptionData.ServiceProviderEnum.TripleDES, Constants.XML_CRYPTION_KEY);
             try
@@ -717,10 +717,10 @@ namespace CryptionTool
                         return;
                     }
                     stream = File.OpenRead(info);
-                    bytes = this.DecryptUserInfo(stream, info, ref typeInfo, ref endDate);
-                    if (Constants.ZIP_FLAG.Equals(typeInfo))
+                    bytes = this.DecryptUserInfo(stream, info, ref zipFlag, ref keyFileDate);
+                    if (Constants.ZIP_FLAG.Equals(zipFlag))
                     {
-                        bytes = FileCompressor.UnpackData(bytes, ref endDate);
+                        bytes = FileCompressor.UnpackData(bytes, ref keyFileDate);
                     }
                     if (bytes == null)
                     {
@@ -746,17 +746,17 @@ namespace CryptionTool
                         {
                             ArrayList cates = new ArrayList();
                             cates = this.GetCategorysFormUserDoc(oriDoc);
-                            buffer2 = ReadRegisterKey1("ADD_CATEGORY_INFO");
-                            if (buffer2 != null)
+                            addedCateInfo = ReadRegisterKey1("ADD_CATEGORY_INFO");
+                            if (addedCateInfo != null)
                             {
-                                buffer2 = data.DecryptByteArray(buffer2);
-                                doc2 = new XmlDocument();
-                                doc2.Load(new MemoryStream(buffer2));
+                                addedCateInfo = data.DecryptByteArray(addedCateInfo);
+                                cateDoc = new XmlDocument();
+                                cateDoc.Load(new MemoryStream(addedCateInfo));
                             }
-                            ArrayList list2 = new ArrayList();
-                            list2 = this.GetCategorysFromNewCates(doc2);
+                            ArrayList addedCates = new ArrayList();
+                            addedCates = this.GetCategorysFromNewCates(cateDoc);
                             ArrayList sameCates = new ArrayList();
-                            sameCates = this.GetSameCategory(cates, list2);
+                            sameCates = this.GetSameCategory(cates, addedCates);
                             if (sameCates.Count > 0)
                             {
                                 string text2 = CTMessage.MESSAGE024 + Environment.NewLine + "（" + this.BuildCateNames(sameCates) + "）";
@@ -769,10 +769,10 @@ namespace CryptionTool
                                 DeleteRegisterKey("USER_KEYNAME");
                                 DeleteRegisterKey("XML_ENCRYPTED_FILENAME");
                                 DeleteRegisterKey("ENCRYPTIONKEY_FILEVERSION");
-                                endDate = new Regex(@"(\d{4})(\d{2})(\d{2})(\d{2})(\d{2})\d*").Replace(endDate, "$1/$2/$3 $4:$5");
-                                WriteRegisterKey("KEY_FILE_DATE", endDate);
+                                keyFileDate = new Regex(@"(\d{4})(\d{2})(\d{2})(\d{2})(\d{2})\d*").Replace(keyFileDate, "$1/$2/$3 $4:$5");
+                                WriteRegisterKey("KEY_FILE_DATE", keyFileDate);
                                 WriteRegisterKey("KEY_FILE_DATE_FLG", "1");
-                                this.labKeyFileDate1.Text = "暗号キーファイル日時： " + endDate;
+                                this.labKeyFileDate1.Text = "暗号キーファイル日時： " + keyFileDate;
                                 this.labKeyFileDate1.Visible = true;
                                 this.labKeyFileDate2.Visible = false;
                                 CTMessageBox2 box4 = new CTMessageBox2();
