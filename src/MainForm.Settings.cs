@@ -111,20 +111,20 @@ namespace CryptionTool
 
         private void SetDefaultValues()
         {
-            string s = null;
-            string str2 = null;
-            string str3 = null;
-            string str4 = null;
+            string encPath = null;
+            string decPath = null;
+            string operationType = null;
+            string currentCategory = null;
             string strOutputType = null;
-            string str6 = null;
-            string str7 = null;
-            string str8 = null;
-            string str9 = null;
-            string str10 = null;
-            string str11 = null;
-            string str12 = null;
-            string str13 = null;
-            string str14 = null;
+            string enSamePath = null;
+            string enDelete = null;
+            string decSamePath = null;
+            string decDelete = null;
+            string formWidth = null;
+            string formHeight = null;
+            string eachEncryption = null;
+            string pack = null;
+            string algorithm = null;
             string formatType = null;
             try
             {
@@ -137,33 +137,33 @@ namespace CryptionTool
                 this.cboUrl.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
                 this.btnSelNewCaFile.Anchor = AnchorStyles.Top | AnchorStyles.Right;
                 this.btnAdd.Anchor = AnchorStyles.Top | AnchorStyles.Right;
-                s = ReadRegisterKey("DEFAULT_ENCRYPTION_PATH");
-                str2 = ReadRegisterKey("DEFAULT_DECRYPTION_PATH");
-                if ((s != null) && !s.Equals(""))
+                encPath = ReadRegisterKey("DEFAULT_ENCRYPTION_PATH");
+                decPath = ReadRegisterKey("DEFAULT_DECRYPTION_PATH");
+                if ((encPath != null) && !encPath.Equals(""))
                 {
-                    this.txtDefaultEnPath.Text = s;
+                    this.txtDefaultEnPath.Text = encPath;
                 }
                 else
                 {
                     this.txtDefaultEnPath.Text = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
                 }
-                if ((str2 != null) && !str2.Equals(""))
+                if ((decPath != null) && !decPath.Equals(""))
                 {
-                    this.txtPath.Text = str2;
+                    this.txtPath.Text = decPath;
                 }
                 else
                 {
                     this.txtPath.Text = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
                 }
-                str3 = ReadRegisterKey("OPERATION_TYPE");
-                string str15 = singleUserXmlDoc.DocumentElement.Attributes.GetNamedItem("USER_NAME").Value.Trim();
-                str4 = GetCurrentCategory(str15);
-                if ((str4 != null) && !str4.Equals(string.Empty))
+                operationType = ReadRegisterKey("OPERATION_TYPE");
+                string userName = singleUserXmlDoc.DocumentElement.Attributes.GetNamedItem("USER_NAME").Value.Trim();
+                currentCategory = GetCurrentCategory(userName);
+                if ((currentCategory != null) && !currentCategory.Equals(string.Empty))
                 {
                     int num;
                     for (num = 0; num < this.tclEncryption.TabPages.Count; num++)
                     {
-                        if (this.tclEncryption.TabPages[num].Text.Equals(str4))
+                        if (this.tclEncryption.TabPages[num].Text.Equals(currentCategory))
                         {
                             this.tclEncryption.Selected -= new TabControlEventHandler(this.tclEncryption_Selected);
                             this.tclEncryption.SelectedTab = this.tclEncryption.TabPages[num];
@@ -181,28 +181,28 @@ namespace CryptionTool
                 {
                     this.UpdateCategoryName();
                 }
-                if (str3 != null)
+                if (operationType != null)
                 {
                     for (int i = 0; i < this.tabControl1.TabPages.Count; i++)
                     {
-                        if (this.tabControl1.TabPages[i].Text.Equals(str3))
+                        if (this.tabControl1.TabPages[i].Text.Equals(operationType))
                         {
                             this.tabControl1.SelectedTab = this.tabControl1.TabPages[i];
                             break;
                         }
                     }
                 }
-                if (str4 == null)
+                if (currentCategory == null)
                 {
                     this.rdoOutHcf.Checked = true;
                 }
                 else
                 {
-                    strOutputType = GetOutputType(str15, str4);
+                    strOutputType = GetOutputType(userName, currentCategory);
                     this.SetOutputType(strOutputType);
                 }
-                str6 = ReadRegisterKey("RDO_ENCRYPT_SAME_PATH");
-                if ((str6 != null) && str6.ToLower().Equals("true"))
+                enSamePath = ReadRegisterKey("RDO_ENCRYPT_SAME_PATH");
+                if ((enSamePath != null) && enSamePath.ToLower().Equals("true"))
                 {
                     this.rdoEnSamePath.Checked = true;
                 }
@@ -210,8 +210,8 @@ namespace CryptionTool
                 {
                     this.rdoEnModifyPath.Checked = true;
                 }
-                str7 = ReadRegisterKey("RDO_ENCRYPT_DELETE");
-                if ((str7 != null) && str7.ToLower().Equals("true"))
+                enDelete = ReadRegisterKey("RDO_ENCRYPT_DELETE");
+                if ((enDelete != null) && enDelete.ToLower().Equals("true"))
                 {
                     this.rdoEnDelete.Checked = true;
                 }
@@ -219,8 +219,8 @@ namespace CryptionTool
                 {
                     this.rdoEnRemain.Checked = true;
                 }
-                str8 = ReadRegisterKey("RDO_DECRYPT_SAME_PATH");
-                if ((str8 != null) && str8.ToLower().Equals("true"))
+                decSamePath = ReadRegisterKey("RDO_DECRYPT_SAME_PATH");
+                if ((decSamePath != null) && decSamePath.ToLower().Equals("true"))
                 {
                     this.rdoSamePath.Checked = true;
                 }
@@ -228,8 +228,8 @@ namespace CryptionTool
                 {
                     this.rdoModifyPath.Checked = true;
                 }
-                str9 = ReadRegisterKey("RDO_DECRYPT_DELETE");
-                if ((str9 != null) && str9.ToLower().Equals("true"))
+                decDelete = ReadRegisterKey("RDO_DECRYPT_DELETE");
+                if ((decDelete != null) && decDelete.ToLower().Equals("true"))
                 {
                     this.rdoDelete.Checked = true;
                 }
@@ -267,18 +267,18 @@ namespace CryptionTool
                         }
                     }
                 }
-                str10 = ReadRegisterKey("FORM_WIDTH");
-                str11 = ReadRegisterKey("FORM_HEIGHT");
-                if ((str10 != null) && !str10.Trim().Equals(string.Empty))
+                formWidth = ReadRegisterKey("FORM_WIDTH");
+                formHeight = ReadRegisterKey("FORM_HEIGHT");
+                if ((formWidth != null) && !formWidth.Trim().Equals(string.Empty))
                 {
-                    base.Width = int.Parse(str10);
+                    base.Width = int.Parse(formWidth);
                 }
-                if ((str11 != null) && !str11.Trim().Equals(string.Empty))
+                if ((formHeight != null) && !formHeight.Trim().Equals(string.Empty))
                 {
-                    base.Height = int.Parse(str11);
+                    base.Height = int.Parse(formHeight);
                 }
-                str12 = ReadRegisterKey("RDO_EACH_ENCRYPTION");
-                if ((str12 != null) && str12.ToLower().Equals("true"))
+                eachEncryption = ReadRegisterKey("RDO_EACH_ENCRYPTION");
+                if ((eachEncryption != null) && eachEncryption.ToLower().Equals("true"))
                 {
                     this.rdoEachCryption.Checked = true;
                 }
@@ -286,8 +286,8 @@ namespace CryptionTool
                 {
                     this.rdoOneCryption.Checked = true;
                 }
-                str13 = ReadRegisterKey("CHK_PACK");
-                if ((str13 != null) && str13.ToLower().Equals("true"))
+                pack = ReadRegisterKey("CHK_PACK");
+                if ((pack != null) && pack.ToLower().Equals("true"))
                 {
                     this.chkPack.Checked = true;
                 }
@@ -295,22 +295,22 @@ namespace CryptionTool
                 {
                     this.chkPack.Checked = false;
                 }
-                str14 = ReadRegisterKey("CRYPTION_ALGORITHM");
-                if (str14 != null)
+                algorithm = ReadRegisterKey("CRYPTION_ALGORITHM");
+                if (algorithm != null)
                 {
-                    if (this.GetAlgorithm(str14) == CryptionData.ServiceProviderEnum.DES)
+                    if (this.GetAlgorithm(algorithm) == CryptionData.ServiceProviderEnum.DES)
                     {
                         this.cboSelAlgorithm.SelectedIndex = 3;
                     }
-                    else if (this.GetAlgorithm(str14) == CryptionData.ServiceProviderEnum.RC2)
+                    else if (this.GetAlgorithm(algorithm) == CryptionData.ServiceProviderEnum.RC2)
                     {
                         this.cboSelAlgorithm.SelectedIndex = 2;
                     }
-                    else if (this.GetAlgorithm(str14) == CryptionData.ServiceProviderEnum.TripleDES)
+                    else if (this.GetAlgorithm(algorithm) == CryptionData.ServiceProviderEnum.TripleDES)
                     {
                         this.cboSelAlgorithm.SelectedIndex = 1;
                     }
-                    else if (this.GetAlgorithm(str14) == CryptionData.ServiceProviderEnum.Rijndael)
+                    else if (this.GetAlgorithm(algorithm) == CryptionData.ServiceProviderEnum.Rijndael)
                     {
                         this.cboSelAlgorithm.SelectedIndex = 0;
                     }
@@ -338,29 +338,29 @@ namespace CryptionTool
                 }
                 this.cboFormat.SelectedText = " ";
                 this.btnChangeUser.Enabled = false;
-                string str17 = ReadRegisterKey("FORM_LOCATION_X");
-                string str18 = ReadRegisterKey("FORM_LOCATION_Y");
-                if ((str17 != null) && (str18 != null))
+                string locationX = ReadRegisterKey("FORM_LOCATION_X");
+                string locationY = ReadRegisterKey("FORM_LOCATION_Y");
+                if ((locationX != null) && (locationY != null))
                 {
-                    base.Location = new Point(int.Parse(str17), int.Parse(str18));
+                    base.Location = new Point(int.Parse(locationX), int.Parse(locationY));
                 }
                 ArrayList registerKeyValues = ReadURLs("HISTORY_URL");
                 this.SetUrls(registerKeyValues, this.cboUrl);
                 registerKeyValues = ReadURLs("KANSA_URL");
                 this.SetUrls(registerKeyValues, this.cboCansaUrl);
-                string str19 = ReadRegisterKey("KEY_FILE_DATE_FLG");
-                string str20 = ReadRegisterKey("KEY_FILE_DATE");
-                if ((str19 != null) && (str20 != null))
+                string keyFileDateFlg = ReadRegisterKey("KEY_FILE_DATE_FLG");
+                string keyFileDate = ReadRegisterKey("KEY_FILE_DATE");
+                if ((keyFileDateFlg != null) && (keyFileDate != null))
                 {
-                    if (str19.Equals("1"))
+                    if (keyFileDateFlg.Equals("1"))
                     {
-                        this.labKeyFileDate1.Text = "暗号キーファイル日時： " + str20;
+                        this.labKeyFileDate1.Text = "暗号キーファイル日時： " + keyFileDate;
                         this.labKeyFileDate1.Visible = true;
                         this.labKeyFileDate2.Visible = false;
                     }
                     else
                     {
-                        this.labKeyFileDate2.Text = "暗号キーファイル日時： " + str20;
+                        this.labKeyFileDate2.Text = "暗号キーファイル日時： " + keyFileDate;
                         this.labKeyFileDate2.Visible = true;
                         this.labKeyFileDate1.Visible = false;
                     }
@@ -370,18 +370,18 @@ namespace CryptionTool
                     this.labKeyFileDate1.Visible = false;
                     this.labKeyFileDate2.Visible = false;
                 }
-                string str21 = ReadRegisterKey("LAST_UPDATE_TIME");
-                if (str21 != null)
+                string lastUpdateTime = ReadRegisterKey("LAST_UPDATE_TIME");
+                if (lastUpdateTime != null)
                 {
                     this.label8.Visible = true;
-                    this.label8.Text = "最終問合せ日時： " + str21;
+                    this.label8.Text = "最終問合せ日時： " + lastUpdateTime;
                 }
                 else
                 {
                     this.label8.Visible = false;
                 }
-                string str22 = ReadRegisterKey("AUTO_UPDATE_FLG");
-                if ((str22 == null) || "0".Equals(str22))
+                string autoUpdateFlg = ReadRegisterKey("AUTO_UPDATE_FLG");
+                if ((autoUpdateFlg == null) || "0".Equals(autoUpdateFlg))
                 {
                     this.chkAutoUpdateState.Checked = false;
                 }
@@ -389,8 +389,8 @@ namespace CryptionTool
                 {
                     this.chkAutoUpdateState.Checked = true;
                 }
-                string str23 = ReadRegisterKey("UPDATE_UID");
-                if (str23 == null)
+                string updateUid = ReadRegisterKey("UPDATE_UID");
+                if (updateUid == null)
                 {
                     this.btnDelAuthUid.Enabled = false;
                 }
