@@ -667,17 +667,17 @@ namespace CryptionTool
         private string GetMachineCode()
         {
             string processorID = string.Empty;
-            string str2 = string.Empty;
+            string harddiskID = string.Empty;
             MachineCode code = new MachineCode();
             for (processorID = code.GetProcessorID(); processorID.Equals(string.Empty); processorID = code.GetProcessorID())
             {
                 Thread.Sleep(0x3e8);
             }
-            for (str2 = code.GetHarddiskID(); str2.Equals(string.Empty); str2 = code.GetHarddiskID())
+            for (harddiskID = code.GetHarddiskID(); harddiskID.Equals(string.Empty); harddiskID = code.GetHarddiskID())
             {
                 Thread.Sleep(0x3e8);
             }
-            return (processorID + Environment.NewLine + str2);
+            return (processorID + Environment.NewLine + harddiskID);
         }
 
         private void cboSelAlgorithm_SelectedIndexChanged(object sender, EventArgs e)
