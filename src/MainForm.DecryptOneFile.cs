@@ -35,9 +35,9 @@ namespace CryptionTool
 		{
 			string publicKey;   //[0:14]    ("ENCRYPTEDBYHNS")
 			byte[] keys;          //[0:232]   (Key information)
-			string ks3;               // [0:100]          (Category)
-			string ks4;     // [100:100]        (Item Name)
-			string ks5;     // [200:8]          (Key Starting Date)
+			string category;               // [0:100]          (Category)
+			string itemName;     // [100:100]        (Item Name)
+			string keyStartDate;     // [200:8]          (Key Starting Date)
 			byte[] dataByteA = null;     // [232:n]          (Decrypted Data)
 			byte[] dataByteADecrypt;     // [232:blocksize]          (Encryption Data)
 			string time1;	//[232:14]()
@@ -168,11 +168,11 @@ namespace CryptionTool
 						}
 				}
 
-				ks3 = GetStringFromByte(keys, intTmp, 100);
+				category = GetStringFromByte(keys, intTmp, 100);
 				intTmp = intTmp + 100;
-				ks4 = GetStringFromByte(keys, intTmp, 100);
+				itemName = GetStringFromByte(keys, intTmp, 100);
 				intTmp = intTmp + 100;
-				ks5 = GetStringFromByte(keys, intTmp, 8);
+				keyStartDate = GetStringFromByte(keys, intTmp, 8);
 				intTmp = intTmp + 8;
 
 				bool isDES = true;
@@ -184,7 +184,7 @@ namespace CryptionTool
 
 				long fPosAfterGetKey = fileTmp.Position;
 
-				if (ks3.Trim().Equals("") && ks4.Trim().Equals(""))
+				if (category.Trim().Equals("") && itemName.Trim().Equals(""))
 				{
 					isDES = false;
 					ArrayList keys_ziptemp_AESNew = getAllSettingKey();
@@ -263,9 +263,9 @@ namespace CryptionTool
 				{
 					//1. KeyInfo
 					KeyInfo inKey = new KeyInfo();
-					inKey.Category = ks3;
-					inKey.ItemName = ks4;
-					inKey.KeyStartDate = ks5;
+					inKey.Category = category;
+					inKey.ItemName = itemName;
+					inKey.KeyStartDate = keyStartDate;
 
 					ki = GetInputKey(inKey);
 
