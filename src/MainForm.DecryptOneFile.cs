@@ -69,7 +69,7 @@ namespace CryptionTool
 			string ZipFileTmp = null;
 
 			bool isSkipFile = false;
-			bool isRuuningFile = false;
+			bool isRunningFile = false;
 			bool isReDecryptionData = false;
 
 			try
@@ -88,7 +88,7 @@ namespace CryptionTool
 					CTMessageBox2 msgBox = new CTMessageBox2();
 					string errMsssage = CTMessage.MESSAGE016 + System.Environment.NewLine + "(" + fileName + ")";
 					msgBox.Show("Dordavik Encryption", errMsssage, 1, "e");
-					isRuuningFile = true;
+					isRunningFile = true;
 					deleteFile.Remove(rootFile);
 					return -1;
 				}
@@ -97,7 +97,7 @@ namespace CryptionTool
 					CTMessageBox2 msgBox = new CTMessageBox2();
 					string errMsssage = CTMessage.MESSAGE001 + System.Environment.NewLine + "(" + fileName + ")";
 					msgBox.Show("Dordavik Encryption", errMsssage, 1, "e");
-					isRuuningFile = true;
+					isRunningFile = true;
 					deleteFile.Remove(rootFile);
 					return -1;
 				}
@@ -112,7 +112,7 @@ namespace CryptionTool
 					CTMessageBox2 msgBox = new CTMessageBox2();
 					string errMsssage = CTMessage.MESSAGE201 + System.Environment.NewLine + "(" + fileName + ")";
 					msgBox.Show("Dordavik Encryption", errMsssage, 1, "e");
-					isRuuningFile = true;
+					isRunningFile = true;
 					return -1;
 				}
 
@@ -134,7 +134,7 @@ namespace CryptionTool
 							CTMessageBox2 msgBox = new CTMessageBox2();
 							string errMsssage = CTMessage.MESSAGE231 + System.Environment.NewLine + "(" + fileName + ")";
 							msgBox.Show("Dordavik Encryption", errMsssage, 1, "e");
-							isRuuningFile = true;
+							isRunningFile = true;
 							return -1;
 						}
 					case 4:
@@ -143,7 +143,7 @@ namespace CryptionTool
 							CTMessageBox2 msgBox = new CTMessageBox2();
 							string errMsssage = CTMessage.MESSAGE232 + System.Environment.NewLine + "(" + fileName + ")";
 							msgBox.Show("Dordavik Encryption", errMsssage, 1, "e");
-							isRuuningFile = true;
+							isRunningFile = true;
 							return -1;
 						}
 					case 5:
@@ -163,7 +163,7 @@ namespace CryptionTool
 							CTMessageBox2 msgBox = new CTMessageBox2();
 							string errMsssage = CTMessage.MESSAGE204 + System.Environment.NewLine + "(" + fileName + ")";
 							msgBox.Show("Dordavik Encryption", errMsssage, 1, "e");
-							isRuuningFile = true;
+							isRunningFile = true;
 							return -1;
 						}
 				}
@@ -253,7 +253,7 @@ namespace CryptionTool
 					}
 					if (inputWrong)
 					{
-						isRuuningFile = true;
+						isRunningFile = true;
 						deleteFile.Remove(rootFile);
 						return -1;
 					}
@@ -282,7 +282,7 @@ namespace CryptionTool
 
 					if (encryptionKey.Equals(""))
 					{
-						isRuuningFile = true;
+						isRunningFile = true;
 						deleteFile.Remove(rootFile);
 						return -1;
 					}
@@ -297,7 +297,7 @@ namespace CryptionTool
 					dataByteA = cd.DecryptByteArray(dataByteA);
 					if (dataByteA == null)
 					{
-						isRuuningFile = true;
+						isRunningFile = true;
 						deleteFile.Remove(rootFile);
 						return -1;
 					}
@@ -514,7 +514,7 @@ namespace CryptionTool
 								CTMessageBox2 msgBox = new CTMessageBox2();
 								string errMsssage = CTMessage.MESSAGE221 + System.Environment.NewLine + "(" + fileName + ")";
 								msgBox.Show("Dordavik Encryption", errMsssage, 1, "e");
-								isRuuningFile = true;
+								isRunningFile = true;
 								deleteFile.Remove(rootFile);
 								System.IO.File.Delete(ZipFileTmp);
 								return -1;
@@ -524,7 +524,7 @@ namespace CryptionTool
 								CTMessageBox2 msgBox = new CTMessageBox2();
 								String errMsssage = CTMessage.MESSAGE222;
 								msgBox.Show("Dordavik Encryption", errMsssage, 1, "e");
-								isRuuningFile = true;
+								isRunningFile = true;
 								deleteFile.Remove(rootFile);
 								System.IO.File.Delete(ZipFileTmp);
 								return -1;
@@ -594,7 +594,7 @@ namespace CryptionTool
 					outPath = CombinePath(outFile, fileInfo);
 					if (!IsPathUnder(outFile, outPath))
 					{
-						isRuuningFile = true;
+						isRunningFile = true;
 						deleteFile.Remove(rootFile);
 						return -1;
 					}
@@ -619,7 +619,7 @@ namespace CryptionTool
 							CTMessageBox2 msgBox = new CTMessageBox2();
 							string errMsssage = CTMessage.MESSAGE221 + System.Environment.NewLine + "(" + fileName + ")";
 							msgBox.Show("Dordavik Encryption", errMsssage, 1, "e");
-							isRuuningFile = true;
+							isRunningFile = true;
 							deleteFile.Remove(rootFile);
 							return -1;
 						}
@@ -628,7 +628,7 @@ namespace CryptionTool
 							CTMessageBox2 msgBox = new CTMessageBox2();
 							String errMsssage = CTMessage.MESSAGE222;
 							msgBox.Show("Dordavik Encryption", errMsssage, 1, "e");
-							isRuuningFile = true;
+							isRunningFile = true;
 							deleteFile.Remove(rootFile);
 							System.IO.File.Delete(ZipFileTmp);
 							return -1;
@@ -646,7 +646,7 @@ namespace CryptionTool
 								if (isReDecryptionData)
 								{
 									decNotDeleteFile.Add(outPath);
-									isRuuningFile = true;
+									isRunningFile = true;
 								}
 								isSkipFile = true;
 								deleteFile.Remove(rootFile);
@@ -667,7 +667,7 @@ namespace CryptionTool
 									deleteFile.Remove(rootFile);
 									if (isReDecryptionData)
 									{
-										isRuuningFile = true;
+										isRunningFile = true;
 										decNotDeleteFile.Add(outPath);
 									}
 									return -1;
@@ -680,7 +680,7 @@ namespace CryptionTool
 									deleteFile.Remove(rootFile);
 									if (isReDecryptionData)
 									{
-										isRuuningFile = true;
+										isRunningFile = true;
 										decNotDeleteFile.Add(outPath);
 									}
 									return -1;
@@ -699,7 +699,7 @@ namespace CryptionTool
 						CTMessageBox2 msgBox = new CTMessageBox2();
 						string errMsssage = CTMessage.MESSAGE002 + System.Environment.NewLine + "(" + outPath + ")";
 						msgBox.Show("Dordavik Encryption", errMsssage, 1, "e");
-						isRuuningFile = true;
+						isRunningFile = true;
 						deleteFile.Remove(rootFile);
 						return -1;
 					}
@@ -708,7 +708,7 @@ namespace CryptionTool
 						CTMessageBox2 msgBox = new CTMessageBox2();
 						string errMsssage = CTMessage.MESSAGE002 + System.Environment.NewLine + "(" + Path.GetDirectoryName(outPath) + ")";
 						msgBox.Show("Dordavik Encryption", errMsssage, 1, "e");
-						isRuuningFile = true;
+						isRunningFile = true;
 						deleteFile.Remove(rootFile);
 						return -1;
 					}
@@ -722,7 +722,7 @@ namespace CryptionTool
 						CTMessageBox2 msgBox = new CTMessageBox2();
 						string errMsssage = CTMessage.MESSAGE001 + System.Environment.NewLine + "(" + outPath + ")";
 						msgBox.Show("Dordavik Encryption", errMsssage, 1, "e");
-						isRuuningFile = true;
+						isRunningFile = true;
 						deleteFile.Remove(rootFile);
 						return -1;
 					}
@@ -844,7 +844,7 @@ namespace CryptionTool
 				{
 					File.Delete(ZipFileTmp);
 				}
-				if (File.Exists(outPath) && !isSkipFile && !isRuuningFile && !stopFlg)
+				if (File.Exists(outPath) && !isSkipFile && !isRunningFile && !stopFlg)
 				{
 				File.SetCreationTime(outPath, createDateTime);
 				File.SetLastWriteTime(outPath, modifyDateTime);
@@ -854,7 +854,7 @@ namespace CryptionTool
 				{
 					File.Delete(fileName);
 				}
-				if (!isRuuningFile && IsReDecryption(outPath) && !isRemote)
+				if (!isRunningFile && IsReDecryption(outPath) && !isRemote)
 				{
 						reDecryptionFile.Add(outPath);
 						decRootFiles.Add(rootFile);
