@@ -86,8 +86,8 @@ namespace CryptionTool
 				catch (UnauthorizedAccessException)
 				{
 					CTMessageBox2 msgBox = new CTMessageBox2();
-					string errMsssage = CTMessage.MESSAGE016 + System.Environment.NewLine + "(" + fileName + ")";
-					msgBox.Show("Dordavik Encryption", errMsssage, 1, "e");
+					string errMessage = CTMessage.MESSAGE016 + System.Environment.NewLine + "(" + fileName + ")";
+					msgBox.Show("Dordavik Encryption", errMessage, 1, "e");
 					isRunningFile = true;
 					deleteFile.Remove(rootFile);
 					return -1;
@@ -95,8 +95,8 @@ namespace CryptionTool
 				catch (System.IO.IOException)
 				{
 					CTMessageBox2 msgBox = new CTMessageBox2();
-					string errMsssage = CTMessage.MESSAGE001 + System.Environment.NewLine + "(" + fileName + ")";
-					msgBox.Show("Dordavik Encryption", errMsssage, 1, "e");
+					string errMessage = CTMessage.MESSAGE001 + System.Environment.NewLine + "(" + fileName + ")";
+					msgBox.Show("Dordavik Encryption", errMessage, 1, "e");
 					isRunningFile = true;
 					deleteFile.Remove(rootFile);
 					return -1;
@@ -110,8 +110,8 @@ namespace CryptionTool
 				if (!publicKey.Equals("ENCRYPTEDBYHNS"))
 				{
 					CTMessageBox2 msgBox = new CTMessageBox2();
-					string errMsssage = CTMessage.MESSAGE201 + System.Environment.NewLine + "(" + fileName + ")";
-					msgBox.Show("Dordavik Encryption", errMsssage, 1, "e");
+					string errMessage = CTMessage.MESSAGE201 + System.Environment.NewLine + "(" + fileName + ")";
+					msgBox.Show("Dordavik Encryption", errMessage, 1, "e");
 					isRunningFile = true;
 					return -1;
 				}
@@ -132,8 +132,8 @@ namespace CryptionTool
 						//data for version changed another app.
 						{
 							CTMessageBox2 msgBox = new CTMessageBox2();
-							string errMsssage = CTMessage.MESSAGE231 + System.Environment.NewLine + "(" + fileName + ")";
-							msgBox.Show("Dordavik Encryption", errMsssage, 1, "e");
+							string errMessage = CTMessage.MESSAGE231 + System.Environment.NewLine + "(" + fileName + ")";
+							msgBox.Show("Dordavik Encryption", errMessage, 1, "e");
 							isRunningFile = true;
 							return -1;
 						}
@@ -141,8 +141,8 @@ namespace CryptionTool
 						//this installed app's version is older than this file data
 						{
 							CTMessageBox2 msgBox = new CTMessageBox2();
-							string errMsssage = CTMessage.MESSAGE232 + System.Environment.NewLine + "(" + fileName + ")";
-							msgBox.Show("Dordavik Encryption", errMsssage, 1, "e");
+							string errMessage = CTMessage.MESSAGE232 + System.Environment.NewLine + "(" + fileName + ")";
+							msgBox.Show("Dordavik Encryption", errMessage, 1, "e");
 							isRunningFile = true;
 							return -1;
 						}
@@ -161,8 +161,8 @@ namespace CryptionTool
 						//Exception
 						{
 							CTMessageBox2 msgBox = new CTMessageBox2();
-							string errMsssage = CTMessage.MESSAGE204 + System.Environment.NewLine + "(" + fileName + ")";
-							msgBox.Show("Dordavik Encryption", errMsssage, 1, "e");
+							string errMessage = CTMessage.MESSAGE204 + System.Environment.NewLine + "(" + fileName + ")";
+							msgBox.Show("Dordavik Encryption", errMessage, 1, "e");
 							isRunningFile = true;
 							return -1;
 						}
@@ -512,8 +512,8 @@ namespace CryptionTool
 							if (filename.Equals("NG"))
 							{
 								CTMessageBox2 msgBox = new CTMessageBox2();
-								string errMsssage = CTMessage.MESSAGE221 + System.Environment.NewLine + "(" + fileName + ")";
-								msgBox.Show("Dordavik Encryption", errMsssage, 1, "e");
+								string errMessage = CTMessage.MESSAGE221 + System.Environment.NewLine + "(" + fileName + ")";
+								msgBox.Show("Dordavik Encryption", errMessage, 1, "e");
 								isRunningFile = true;
 								deleteFile.Remove(rootFile);
 								System.IO.File.Delete(ZipFileTmp);
@@ -522,8 +522,8 @@ namespace CryptionTool
 							else if (filename.Equals("DN"))
 							{
 								CTMessageBox2 msgBox = new CTMessageBox2();
-								String errMsssage = CTMessage.MESSAGE222;
-								msgBox.Show("Dordavik Encryption", errMsssage, 1, "e");
+								String errMessage = CTMessage.MESSAGE222;
+								msgBox.Show("Dordavik Encryption", errMessage, 1, "e");
 								isRunningFile = true;
 								deleteFile.Remove(rootFile);
 								System.IO.File.Delete(ZipFileTmp);
@@ -617,8 +617,8 @@ namespace CryptionTool
 						if (retVal.Equals("NG"))
 						{
 							CTMessageBox2 msgBox = new CTMessageBox2();
-							string errMsssage = CTMessage.MESSAGE221 + System.Environment.NewLine + "(" + fileName + ")";
-							msgBox.Show("Dordavik Encryption", errMsssage, 1, "e");
+							string errMessage = CTMessage.MESSAGE221 + System.Environment.NewLine + "(" + fileName + ")";
+							msgBox.Show("Dordavik Encryption", errMessage, 1, "e");
 							isRunningFile = true;
 							deleteFile.Remove(rootFile);
 							return -1;
@@ -626,8 +626,8 @@ namespace CryptionTool
 						else if (retVal.Equals("DN"))
 						{
 							CTMessageBox2 msgBox = new CTMessageBox2();
-							String errMsssage = CTMessage.MESSAGE222;
-							msgBox.Show("Dordavik Encryption", errMsssage, 1, "e");
+							String errMessage = CTMessage.MESSAGE222;
+							msgBox.Show("Dordavik Encryption", errMessage, 1, "e");
 							isRunningFile = true;
 							deleteFile.Remove(rootFile);
 							System.IO.File.Delete(ZipFileTmp);
@@ -697,8 +697,8 @@ namespace CryptionTool
 					if (IsReadOnly(outPath))
 					{
 						CTMessageBox2 msgBox = new CTMessageBox2();
-						string errMsssage = CTMessage.MESSAGE002 + System.Environment.NewLine + "(" + outPath + ")";
-						msgBox.Show("Dordavik Encryption", errMsssage, 1, "e");
+						string errMessage = CTMessage.MESSAGE002 + System.Environment.NewLine + "(" + outPath + ")";
+						msgBox.Show("Dordavik Encryption", errMessage, 1, "e");
 						isRunningFile = true;
 						deleteFile.Remove(rootFile);
 						return -1;
@@ -706,8 +706,8 @@ namespace CryptionTool
 					if (IsReadOnlyDir(Path.GetDirectoryName(outPath)))
 					{
 						CTMessageBox2 msgBox = new CTMessageBox2();
-						string errMsssage = CTMessage.MESSAGE002 + System.Environment.NewLine + "(" + Path.GetDirectoryName(outPath) + ")";
-						msgBox.Show("Dordavik Encryption", errMsssage, 1, "e");
+						string errMessage = CTMessage.MESSAGE002 + System.Environment.NewLine + "(" + Path.GetDirectoryName(outPath) + ")";
+						msgBox.Show("Dordavik Encryption", errMessage, 1, "e");
 						isRunningFile = true;
 						deleteFile.Remove(rootFile);
 						return -1;
@@ -720,8 +720,8 @@ namespace CryptionTool
 					catch
 					{
 						CTMessageBox2 msgBox = new CTMessageBox2();
-						string errMsssage = CTMessage.MESSAGE001 + System.Environment.NewLine + "(" + outPath + ")";
-						msgBox.Show("Dordavik Encryption", errMsssage, 1, "e");
+						string errMessage = CTMessage.MESSAGE001 + System.Environment.NewLine + "(" + outPath + ")";
+						msgBox.Show("Dordavik Encryption", errMessage, 1, "e");
 						isRunningFile = true;
 						deleteFile.Remove(rootFile);
 						return -1;
@@ -803,8 +803,8 @@ namespace CryptionTool
 				else
 				{
 					CTMessageBox2 msgBox = new CTMessageBox2();
-					string errMsssage = CTMessage.MESSAGE205 + System.Environment.NewLine + "(" + fileName + ")";
-					DialogResult dr = msgBox.Show("Dordavik Encryption", errMsssage, 2, "q");
+					string errMessage = CTMessage.MESSAGE205 + System.Environment.NewLine + "(" + fileName + ")";
+					DialogResult dr = msgBox.Show("Dordavik Encryption", errMessage, 2, "q");
 					if (dr == DialogResult.Yes && !isReDecryption)
 					{
 						deleteFile.Add(fileName);
@@ -815,8 +815,8 @@ namespace CryptionTool
 			catch (System.IO.PathTooLongException)
 			{
 				CTMessageBox2 msgBox = new CTMessageBox2();
-				string errMsssage = CTMessage.MESSAGE014;
-				msgBox.Show("Dordavik Encryption", errMsssage, 1, "e");
+				string errMessage = CTMessage.MESSAGE014;
+				msgBox.Show("Dordavik Encryption", errMessage, 1, "e");
 				deleteFile.Remove(rootFile);
 				return -1;
 			}
@@ -1139,8 +1139,8 @@ namespace CryptionTool
 			catch (UnauthorizedAccessException)
 			{
 				CTMessageBox2 msgBox = new CTMessageBox2();
-				string errMsssage = CTMessage.MESSAGE016 + System.Environment.NewLine + "(" + file + ")";
-				msgBox.Show("Dordavik Encryption", errMsssage, 1, "e");
+				string errMessage = CTMessage.MESSAGE016 + System.Environment.NewLine + "(" + file + ")";
+				msgBox.Show("Dordavik Encryption", errMessage, 1, "e");
 				decryptionFailureCnt++;
 				return -1;
 			}
