@@ -522,8 +522,7 @@ namespace CryptionTool
 							else if (filename.Equals("DN"))
 							{
 								CTMessageBox2 msgBox = new CTMessageBox2();
-								String errMessage = CTMessage.MESSAGE222;
-								msgBox.Show("Dordavik Encryption", errMessage, 1, "e");
+								msgBox.Show("Dordavik Encryption", CTMessage.MESSAGE222, 1, "e");
 								isRunningFile = true;
 								deleteFile.Remove(rootFile);
 								System.IO.File.Delete(ZipFileTmp);
@@ -626,8 +625,7 @@ namespace CryptionTool
 						else if (retVal.Equals("DN"))
 						{
 							CTMessageBox2 msgBox = new CTMessageBox2();
-							String errMessage = CTMessage.MESSAGE222;
-							msgBox.Show("Dordavik Encryption", errMessage, 1, "e");
+							msgBox.Show("Dordavik Encryption", CTMessage.MESSAGE222, 1, "e");
 							isRunningFile = true;
 							deleteFile.Remove(rootFile);
 							System.IO.File.Delete(ZipFileTmp);
@@ -815,8 +813,7 @@ namespace CryptionTool
 			catch (System.IO.PathTooLongException)
 			{
 				CTMessageBox2 msgBox = new CTMessageBox2();
-				string errMessage = CTMessage.MESSAGE014;
-				msgBox.Show("Dordavik Encryption", errMessage, 1, "e");
+				msgBox.Show("Dordavik Encryption", CTMessage.MESSAGE014, 1, "e");
 				deleteFile.Remove(rootFile);
 				return -1;
 			}
