@@ -495,11 +495,11 @@ namespace CryptionTool
 						//Authentication if isAuthentication is true
 						if (isAuthorization || (publicKey3.Equals("AU")))
 						{
-							string[] ttt2 = GetZipFileFullPath(outPath, ZipFileTmp);
+							string[] authFiles = GetZipFileFullPath(outPath, ZipFileTmp);
 
 							String auType = "01";
 							string authority;
-							string filename;
+							string retVal;
 							if (isAuthorization)
 							{
 								authority = updateUrl;
@@ -508,8 +508,8 @@ namespace CryptionTool
 							{
 								authority = inputZipFile;
 							}
-							filename = Authentication(authority, ki.Category, ki.ItemName, ttt2, auType);
-							if (filename.Equals("NG"))
+							retVal = Authentication(authority, ki.Category, ki.ItemName, authFiles, auType);
+							if (retVal.Equals("NG"))
 							{
 								CTMessageBox2 msgBox = new CTMessageBox2();
 								string errMessage = CTMessage.MESSAGE221 + System.Environment.NewLine + "(" + fileName + ")";
@@ -519,7 +519,7 @@ namespace CryptionTool
 								System.IO.File.Delete(ZipFileTmp);
 								return -1;
 							}
-							else if (filename.Equals("DN"))
+							else if (retVal.Equals("DN"))
 							{
 								CTMessageBox2 msgBox = new CTMessageBox2();
 								msgBox.Show("Dordavik Encryption", CTMessage.MESSAGE222, 1, "e");
@@ -610,9 +610,9 @@ namespace CryptionTool
 						{
 							authority = inputZipFile;
 						}
-						string[] aaa = new string[] { outPath };
+						string[] authFiles = new string[] { outPath };
 						String auType = "01";
-						string retVal = Authentication(authority, ki.Category, ki.ItemName, aaa, auType);
+						string retVal = Authentication(authority, ki.Category, ki.ItemName, authFiles, auType);
 						if (retVal.Equals("NG"))
 						{
 							CTMessageBox2 msgBox = new CTMessageBox2();
