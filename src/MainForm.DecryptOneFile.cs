@@ -58,9 +58,9 @@ namespace CryptionTool
 			string outFile = null;
 
 			KeyInfo ki = null;
-			string publicKey3 = null;
+			string authFlag = null;
 
-			string inputZipFile = null;
+			string authUrl = null;
 
 			FileStream fileTmp = null;
 			FileStream fileOut = null;
@@ -344,10 +344,10 @@ namespace CryptionTool
 				//has password
 				int pwLen = 0;
 
-				publicKey3 = "";
-				publicKey3 = GetStringFromByte(dataByteA, 0, 2);
-				publicKey3 = publicKey3.Trim();
-				if (publicKey3.Equals("AU"))
+				authFlag = "";
+				authFlag = GetStringFromByte(dataByteA, 0, 2);
+				authFlag = authFlag.Trim();
+				if (authFlag.Equals("AU"))
 				{
 					intTmp = 2;
 
@@ -366,7 +366,7 @@ namespace CryptionTool
 					byte[] pwDataByte = new byte[pwLen];
 					fileTmp.Read(pwDataByte, 0, pwLen);
 					pwDataByte = cd.DecryptByteArray(pwDataByte);
-					inputZipFile = Encoding.Default.GetString(pwDataByte);
+					authUrl = Encoding.Default.GetString(pwDataByte);
 				}
 				else
 				{
@@ -493,7 +493,7 @@ namespace CryptionTool
 						fileOut.Close();
 
 						//Authentication if isAuthentication is true
-						if (isAuthorization || (publicKey3.Equals("AU")))
+						if (isAuthorization || (authFlag.Equals("AU")))
 						{
 							string[] authFiles = GetZipFileFullPath(outPath, ZipFileTmp);
 
@@ -506,7 +506,7 @@ namespace CryptionTool
 							}
 							else
 							{
-								authority = inputZipFile;
+								authority = authUrl;
 							}
 							retVal = Authentication(authority, ki.Category, ki.ItemName, authFiles, auType);
 							if (retVal.Equals("NG"))
@@ -599,7 +599,7 @@ namespace CryptionTool
 					}
 
 					//Authentication if isAuthentication is true
-					if (isAuthorization || (publicKey3.Equals("AU")))
+					if (isAuthorization || (authFlag.Equals("AU")))
 					{
 						string authority;
 						if (isAuthorization)
@@ -608,7 +608,7 @@ namespace CryptionTool
 						}
 						else
 						{
-							authority = inputZipFile;
+							authority = authUrl;
 						}
 						string[] authFiles = new string[] { outPath };
 						String auType = "01";
