@@ -107,7 +107,7 @@ namespace CryptionTool
 				readSize = fileTmp.Read(keys, 0, 232);
 
 				publicKey = GetStringFromByte(keys, 0, 14);
-				if (!publicKey.Equals("ENCRYPTEDBYHNS"))
+				if (!publicKey.Equals(Constants.ENCRYPT_FLAG))
 				{
 					CTMessageBox2 msgBox = new CTMessageBox2();
 					string errMessage = CTMessage.MESSAGE201 + System.Environment.NewLine + "(" + fileName + ")";
@@ -347,7 +347,7 @@ namespace CryptionTool
 				authFlag = "";
 				authFlag = GetStringFromByte(dataByteA, 0, 2);
 				authFlag = authFlag.Trim();
-				if (authFlag.Equals("AU"))
+				if (authFlag.Equals(Constants.AUTH_FLAG))
 				{
 					intTmp = 2;
 
@@ -383,7 +383,7 @@ namespace CryptionTool
 				intTmp = intTmp + 14;
 				modifyTime = GetStringFromByte(dataByteA, intTmp, 14);
 				intTmp = intTmp + 14;
-				folderFlg = GetStringFromByte(dataByteA, intTmp, "ZIPPEDBYHNS".Length);
+				folderFlg = GetStringFromByte(dataByteA, intTmp, Constants.ZIP_FLAG.Length);
 				Application.DoEvents();
 				if (stopFlg)
 				{
@@ -404,7 +404,7 @@ namespace CryptionTool
 
 				if ("0".Equals(time2) || compareRet >= 0)
 				{
-					if (folderFlg.Equals("ZIPPEDBYHNS"))
+					if (folderFlg.Equals(Constants.ZIP_FLAG))
 					{
 						if (!tempDecryption)
 						{
@@ -485,7 +485,7 @@ namespace CryptionTool
 								prog2.Refresh();
 								if (isRemote)
 								{
-									SendEncOrDecProgress("DataDrainProgressBar", pos);
+									SendEncOrDecProgress(Constants.PROG_TITLE, pos);
 								}
 							}
 						}
@@ -493,7 +493,7 @@ namespace CryptionTool
 						fileOut.Close();
 
 						//Authentication if isAuthentication is true
-						if (isAuthorization || (authFlag.Equals("AU")))
+						if (isAuthorization || (authFlag.Equals(Constants.AUTH_FLAG)))
 						{
 							string[] authFiles = GetZipFileFullPath(outPath, ZipFileTmp);
 
@@ -599,7 +599,7 @@ namespace CryptionTool
 					}
 
 					//Authentication if isAuthentication is true
-					if (isAuthorization || (authFlag.Equals("AU")))
+					if (isAuthorization || (authFlag.Equals(Constants.AUTH_FLAG)))
 					{
 						string authority;
 						if (isAuthorization)
@@ -765,7 +765,7 @@ namespace CryptionTool
 							prog2.Refresh();
 							if (isRemote)
 							{
-								SendEncOrDecProgress("DataDrainProgressBar", pos);
+								SendEncOrDecProgress(Constants.PROG_TITLE, pos);
 							}
 						}
 					}
@@ -898,16 +898,16 @@ namespace CryptionTool
 			try
 			{
 				//2. is "<FILE VERSION>"
-				string prefix = GetStringFromByte(inData, base_pos, "<FILE VERSION>".Length);
-				if (!prefix.Equals("<FILE VERSION>"))
+				string prefix = GetStringFromByte(inData, base_pos, Constants.FILE_VERSION_B.Length);
+				if (!prefix.Equals(Constants.FILE_VERSION_B))
 				{
 					return 0;
 				}
-				base_pos = base_pos + "<FILE VERSION>".Length;
+				base_pos = base_pos + Constants.FILE_VERSION_B.Length;
 
 				//3. is "</FILE VERSION>"
 				string aFewData = GetStringFromByte(inData, base_pos, inData.Length - base_pos);
-				int idx = aFewData.IndexOf("</FILE VERSION>");
+				int idx = aFewData.IndexOf(Constants.FILE_VERSION_E);
 				if (idx <= 0 || idx > inData.Length)
 				{
 					return 1;
@@ -922,7 +922,7 @@ namespace CryptionTool
 				}
 
 				string productversion = Assembly.GetExecutingAssembly().GetName().Version.ToString();
-				int headSize = "<FILE VERSION>".Length + idx + "</FILE VERSION>".Length;
+				int headSize = Constants.FILE_VERSION_B.Length + idx + Constants.FILE_VERSION_E.Length;
 
 				//6. is digest valid
 				byte[] verDigest = GetSubByte(inData, 14 + headSize, 16);
@@ -1046,7 +1046,7 @@ namespace CryptionTool
 					publicKeyTmp = new byte[14];
 					Array.Copy(data, 0, publicKeyTmp, 0, 14);
 					publicKeyPara = System.Text.Encoding.Default.GetString(publicKeyTmp);
-					if (publicKeyPara.Equals("ENCRYPTEDBYHNS"))
+					if (publicKeyPara.Equals(Constants.ENCRYPT_FLAG))
 					{
 						return true;
 					}
@@ -1073,7 +1073,7 @@ namespace CryptionTool
 				fRead.Read(data, 0, 14);
 
 				string publicKeyPara = System.Text.Encoding.Default.GetString(data);
-				if (publicKeyPara.Equals("ENCRYPTEDBYHNS"))
+				if (publicKeyPara.Equals(Constants.ENCRYPT_FLAG))
 				{
 					return true;
 				}
