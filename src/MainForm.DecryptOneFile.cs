@@ -187,18 +187,18 @@ namespace CryptionTool
 				if (category.Trim().Equals("") && itemName.Trim().Equals(""))
 				{
 					isDES = false;
-					ArrayList keys_ziptemp_AESNew = getAllSettingKey();
+					ArrayList settingKeys = getAllSettingKey();
 					bool pwdWrong = false;
-					if (keys_ziptemp_AESNew == null || keys_ziptemp_AESNew.Count == 0)
+					if (settingKeys == null || settingKeys.Count == 0)
 					{
 						pwdWrong = true;
 					}
 					else
 					{
 						pwdWrong = true;
-						for (int jj = 0; jj < keys_ziptemp_AESNew.Count; jj++)
+						for (int jj = 0; jj < settingKeys.Count; jj++)
 						{
-							encryptionKey = (string)keys_ziptemp_AESNew[jj];
+							encryptionKey = (string)settingKeys[jj];
 							fileTmp.Position = fPosAfterGetKey;
 							dataByteA = new Byte[576];
 							readSize = fileTmp.Read(dataByteA, 0, 576);
@@ -875,16 +875,16 @@ namespace CryptionTool
 			{
 				return null;
 			}
-			ArrayList keys_ziptemp_AESNew = new ArrayList();
+			ArrayList settingKeys = new ArrayList();
 			for (int s = 0; s < allNodes.Count; s++)
 			{
 				NodeInfo nodeinfo = (NodeInfo)allNodes[s];
 				if (nodeinfo.ExeEncryptionKey != null && !nodeinfo.ExeEncryptionKey.Trim().Equals("") && nodeinfo.EncryptionKeyType.Equals("2"))
 				{
-					keys_ziptemp_AESNew.Add(nodeinfo.ExeEncryptionKey.Trim());
+					settingKeys.Add(nodeinfo.ExeEncryptionKey.Trim());
 				}
 			}
-			return keys_ziptemp_AESNew;
+			return settingKeys;
 		}
 		/// <summary>
 		/// check file version
