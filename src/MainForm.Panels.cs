@@ -564,7 +564,7 @@ namespace CryptionTool
 			string[] categories = null;
 			NodeInfo[] nodes = null;
 			int index = -1;
-			int nodessCnt = 0;
+			int nodesCnt = 0;
 			int nodesWidth = 0;
 			int nodesHeight = 0;
 			int childSizeWidth = 0;
@@ -590,8 +590,8 @@ namespace CryptionTool
 					continue;
 				}
 
-				nodessCnt = nodes.Length;
-				childSize = new int[nodessCnt][];
+				nodesCnt = nodes.Length;
+				childSize = new int[nodesCnt][];
 
 				#region パネルサイズ計算
 			//  パネルに割り当てるサイズの計算
@@ -601,7 +601,7 @@ namespace CryptionTool
 				// childSizeWidth becomes the sum of the natural widths, and childSizeHeight,
 				// despite its name, becomes the largest natural width. Each item is at least 40
 				// wide, so the divisions below never divide by zero.
-				for (int j=0 ; j<nodessCnt ; j++)
+				for (int j=0 ; j<nodesCnt ; j++)
 				{
 					childSize[j] = CountPanelSize(nodes[j]);
 					childSizeWidth += childSize[j][0];
@@ -613,7 +613,7 @@ namespace CryptionTool
 
 				// Sets the parent panels height and width size. 
 				// Caluclates the width size of Panel to draw.
-				nodesWidth = this.tclEncryption.Size.Width - 25 - 25 - ((nodessCnt - 1) * 10);
+				nodesWidth = this.tclEncryption.Size.Width - 25 - 25 - ((nodesCnt - 1) * 10);
 				// nodesWidth is the width left for the panels after 25-pixel margins and 10-pixel
 				// gaps. nodesHeight leaves 25 pixels above and 50 below.
 				nodesHeight = this.tclEncryption.Size.Height - 25 - 50;
@@ -645,7 +645,7 @@ namespace CryptionTool
 				#endregion
 				x = 25;
 				y = 25;
-				for (int j=0 ; j<nodessCnt ; j++)
+				for (int j=0 ; j<nodesCnt ; j++)
 				{
 					// Panels are looked up by category and item name, and items without a matching
 					// panel are skipped.
@@ -708,7 +708,7 @@ namespace CryptionTool
 			NodeInfo node = null;
 			int no = 0;
 			int index = -1;
-			int nodessCnt = 0;
+			int nodesCnt = 0;
 			int nodesWidth = 0;
 			int nodesHeight = 0;
 			int x = 0;
@@ -740,24 +740,24 @@ namespace CryptionTool
 			{
 				return;
 			}
-			nodessCnt = childNodes.Length;
-			childSize = new int[nodessCnt][];
+			nodesCnt = childNodes.Length;
+			childSize = new int[nodesCnt][];
 
 			#region パネルサイズ計算
 			childSizeWidth = 0;
-			for (int j=0 ; j<nodessCnt ; j++)
+			for (int j=0 ; j<nodesCnt ; j++)
 			{
 				childSize[j] = CountPanelSize(childNodes[j]);
 				childSizeWidth += childSize[j][0];
 			}
 
-			nodesWidth = this.pSet[no].Size.Width - 25 - 25 - ((nodessCnt - 1) * 10);
+			nodesWidth = this.pSet[no].Size.Width - 25 - 25 - ((nodesCnt - 1) * 10);
 			nodesHeight = this.pSet[no].Size.Height - 25 - 25;
 			#endregion
 			
 			x = 25;
 			y = 25;
-			for (int n=0 ; n<nodessCnt ; n++)
+			for (int n=0 ; n<nodesCnt ; n++)
 			{
 				index = GetPanelIndex(childNodes[n]);
 				if (index > -1)
@@ -812,7 +812,7 @@ namespace CryptionTool
 			NodeInfo node = null;
 			int no = 0;
 			int index = -1;
-			int nodessCnt = 0;
+			int nodesCnt = 0;
 			int nodesWidth = 0;
 			int nodesHeight = 0;
 			int x = 0;
@@ -838,16 +838,16 @@ namespace CryptionTool
 			{
 				return;
 			}
-			nodessCnt = childNodes.Length;
+			nodesCnt = childNodes.Length;
 			
 			#region パネルサイズ計算
 			nodesWidth = this.pSet[no].Size.Width - 25 - 25;
-			nodesHeight = (this.pSet[no].Size.Height - 25 - 25 - ((nodessCnt - 1) * 10)) / nodessCnt;
+			nodesHeight = (this.pSet[no].Size.Height - 25 - 25 - ((nodesCnt - 1) * 10)) / nodesCnt;
 			#endregion
 			
 			x = 25;
 			y = 25;
-			for (int n=0 ; n<nodessCnt ; n++)
+			for (int n=0 ; n<nodesCnt ; n++)
 			{
 				index = GetPanelIndex(childNodes[n]);
 				if (index > -1)
