@@ -227,7 +227,7 @@ namespace CryptionTool
 					labSet[pCnt].Font = new Font("MS PGothic", 8.25f, FontStyle.Regular, GraphicsUnit.Point, ((System.Byte)(128)));
 				}
 				// The size of label is changed large (A user wants to click).
-				labSet[pCnt].Size = new Size(pSet[pCnt].Size.Width - 5 - (int)borderWidth, pSet[pCnt].Size.Height - 5 - (int)borderWidth);
+				labSet[pCnt].Size = new Size(pSet[pCnt].Size.Width - 5 - borderWidth, pSet[pCnt].Size.Height - 5 - borderWidth);
 				// The label covers almost the whole panel and would hide the panel's own mouse
 				// events, so it gets its own handlers that forward to the panel with the same
 				// index.
@@ -349,7 +349,7 @@ namespace CryptionTool
 						labSet[pCnt].Font = new Font("MS PGothic", 8.25f, FontStyle.Regular, GraphicsUnit.Point, ((System.Byte)(128)));
 					}
 					// The size of label is changed large (A user wants to click).
-					labSet[pCnt].Size = new Size(pSet[pCnt].Size.Width - 5 - (int)borderWidth, pSet[pCnt].Size.Height - 5 - (int)borderWidth);
+					labSet[pCnt].Size = new Size(pSet[pCnt].Size.Width - 5 - borderWidth, pSet[pCnt].Size.Height - 5 - borderWidth);
 					labSet[pCnt].MouseDown += new System.Windows.Forms.MouseEventHandler(this.LabelArea_MouseDown);
 					labSet[pCnt].MouseEnter += new System.EventHandler(this.LabelArea_MouseEnter);
 					labSet[pCnt].MouseLeave += new System.EventHandler(this.LabelArea_MouseLeave);
@@ -424,7 +424,7 @@ namespace CryptionTool
 						labSet[pCnt].Font = new Font("MS PGothic", 8.25f, FontStyle.Regular, GraphicsUnit.Point, ((System.Byte)(128)));
 					}
 					// The size of label is changed large (A user wants to click).
-					labSet[pCnt].Size = new Size(pSet[pCnt].Size.Width - 5 - (int)borderWidth, pSet[pCnt].Size.Height - 5 - (int)borderWidth);
+					labSet[pCnt].Size = new Size(pSet[pCnt].Size.Width - 5 - borderWidth, pSet[pCnt].Size.Height - 5 - borderWidth);
 					labSet[pCnt].Location = new Point(5, 5);
 					labSet[pCnt].MouseDown += new System.Windows.Forms.MouseEventHandler(this.LabelArea_MouseDown);
 					labSet[pCnt].MouseEnter += new System.EventHandler(this.LabelArea_MouseEnter);
@@ -661,7 +661,7 @@ namespace CryptionTool
 						// A panel with children keeps only a 20-pixel label strip at the top so
 						// its child panels stay reachable. A leaf's label is widened again below
 						// to cover the whole panel.
-						labSet[index].Size = new Size(pSet[index].Size.Width - 5 - (int)borderWidth, 20);
+						labSet[index].Size = new Size(pSet[index].Size.Width - 5 - borderWidth, 20);
 						ni1 = GetChildNodes(dispUserXmlDoc, nodes[j]);
 						// The row or column layout is chosen with the same test DrawOnePanel used,
 						// so the refit matches how the children were first placed.
@@ -688,7 +688,7 @@ namespace CryptionTool
 						}
 						else
 							{
-								labSet[index].Size = new Size(pSet[index].Size.Width - 5 - (int)borderWidth, pSet[index].Size.Height - 5 - (int)borderWidth);
+								labSet[index].Size = new Size(pSet[index].Size.Width - 5 - borderWidth, pSet[index].Size.Height - 5 - borderWidth);
 						}
 					}
 				}
@@ -769,7 +769,7 @@ namespace CryptionTool
 					pSet[index].Location = new Point(x,y);
 					pSet[index].ClientSize = new Size(childSize[n][0] * nodesWidth / childSizeWidth, nodesHeight);
 					// Rather than sender.
-					labSet[index].Size = new Size(pSet[index].Size.Width - 5 - (int)borderWidth, 20);
+					labSet[index].Size = new Size(pSet[index].Size.Width - 5 - borderWidth, 20);
 					ni1 = GetChildNodes(dispUserXmlDoc, childNodes[n]);
 					hiddenNodeFlag = false;
 					if (ni1 != null)
@@ -794,7 +794,7 @@ namespace CryptionTool
 					}
 					else
 					{
-						labSet[index].Size = new Size(pSet[index].Size.Width - 5 - (int)borderWidth, pSet[index].Size.Height - 5 - (int)borderWidth);
+						labSet[index].Size = new Size(pSet[index].Size.Width - 5 - borderWidth, pSet[index].Size.Height - 5 - borderWidth);
 					}
 				}
 			}
@@ -858,7 +858,7 @@ namespace CryptionTool
 					}
 					pSet[index].Location = new Point(x,y);
 					pSet[index].ClientSize = new Size(nodesWidth, nodesHeight);
-					labSet[index].Size = new Size(pSet[index].Size.Width - 5 - (int)borderWidth, pSet[index].Size.Height - 5 - (int)borderWidth);
+					labSet[index].Size = new Size(pSet[index].Size.Width - 5 - borderWidth, pSet[index].Size.Height - 5 - borderWidth);
 				}
 			}
 		}
