@@ -213,7 +213,7 @@ namespace CryptionTool
 				// a fixed suffix appended to their label text.
 				if (childNodes[i].DisableDecrypt.ToLower().Equals("true") == true)
 				{
-					labSet[pCnt].Text = labSet[pCnt].Text + "(自己復号不可)";
+					labSet[pCnt].Text = labSet[pCnt].Text + Constants.DISABLE_DECRYPTED;
 				}
 				labSet[pCnt].Location = new Point(5, 5);
 				// IsAuthorization may be null. Only a case-insensitive "true" makes the label
@@ -337,7 +337,7 @@ namespace CryptionTool
 					labSet[pCnt].Text = childNodes[i].ItemName;
 					if (childNodes[i].DisableDecrypt.ToLower().Equals("true") == true)
 					{
-						labSet[pCnt].Text = labSet[pCnt].Text + "(自己復号不可)";
+						labSet[pCnt].Text = labSet[pCnt].Text + Constants.DISABLE_DECRYPTED;
 					}
 					labSet[pCnt].Location = new Point(5, 5);
 					if ((childNodes[i].IsAuthorization != null) && (childNodes[i].IsAuthorization.ToLower().Equals("true") == true))
@@ -413,7 +413,7 @@ namespace CryptionTool
 					labSet[pCnt].Text = childNodes[i].ItemName.Trim();
 					if (childNodes[i].DisableDecrypt.ToLower().Equals("true") == true)
 					{
-						labSet[pCnt].Text = labSet[pCnt].Text + "(自己復号不可)";
+						labSet[pCnt].Text = labSet[pCnt].Text + Constants.DISABLE_DECRYPTED;
 					}
 					if ((childNodes[i].IsAuthorization != null) && (childNodes[i].IsAuthorization.ToLower().Equals("true") == true))
 					{
