@@ -1190,8 +1190,7 @@ namespace CryptionTool
 						if (ms == null)
 						{
 							CTMessageBox2 ctmb =new CTMessageBox2();
-							string Message = CTMessage.MESSAGE109;
-							ctmb.Show("Dordavik Encryption", Message, 1, "e");
+							ctmb.Show("Dordavik Encryption", CTMessage.MESSAGE109, 1, "e");
 							return;
 						}
 						msBytes = ms.ToArray();
@@ -1229,8 +1228,7 @@ namespace CryptionTool
 					catch (Exception)
 					{
 						CTMessageBox2 ctmb =new CTMessageBox2();
-						string Message = CTMessage.MESSAGE110;
-						ctmb.Show("Dordavik Encryption", Message, 1, "e");
+						ctmb.Show("Dordavik Encryption", CTMessage.MESSAGE110, 1, "e");
 						return;
 					}
 					finally
