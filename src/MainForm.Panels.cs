@@ -571,7 +571,7 @@ namespace CryptionTool
 			int[][] childSize = null;
 			int x = 0;
 			int y = 0;
-			int childSizeHeight = 0;
+			int childSizeMaxWidth = 0;
 			NodeInfo[] ni1 = null;// Child* node
 			NodeInfo[] ni2 = null;// GrandChild* node
 			bool hiddenNodeFlag = false;
@@ -597,17 +597,17 @@ namespace CryptionTool
 			//  パネルに割り当てるサイズの計算
 			//  各アイテムの幅・高さは一定と考える 
 				childSizeWidth = 0;
-				childSizeHeight = 0;
-				// childSizeWidth becomes the sum of the natural widths, and childSizeHeight,
-				// despite its name, becomes the largest natural width. Each item is at least 40
+				childSizeMaxWidth = 0;
+				// childSizeWidth becomes the sum of the natural widths, and childSizeMaxWidth
+				// becomes the largest natural width. Each item is at least 40
 				// wide, so the divisions below never divide by zero.
 				for (int j=0 ; j<nodesCnt ; j++)
 				{
 					childSize[j] = CountPanelSize(nodes[j]);
 					childSizeWidth += childSize[j][0];
-					if (childSize[j][0] > childSizeHeight)
+					if (childSize[j][0] > childSizeMaxWidth)
 					{
-						childSizeHeight = childSize[j][0];
+						childSizeMaxWidth = childSize[j][0];
 					}
 				}
 
@@ -618,24 +618,24 @@ namespace CryptionTool
 				// gaps. nodesHeight leaves 25 pixels above and 50 below.
 				nodesHeight = this.tclEncryption.Size.Height - 25 - 50;
 				// Expand size of panel.
-				if ((initWidth[i] >= childSizeHeight * nodesWidth / childSizeWidth)
+				if ((initWidth[i] >= childSizeMaxWidth * nodesWidth / childSizeWidth)
 					& (initHeight[i] >= nodesHeight))
 				{
-					// childSizeHeight * nodesWidth / childSizeWidth is the width the widest panel
+					// childSizeMaxWidth * nodesWidth / childSizeWidth is the width the widest panel
 					// would get. When that falls below its natural width, the total is raised so
 					// that this panel keeps exactly initWidth. Example: widths 90 and 240 in a
 					// 300-wide control give nodesWidth 240 and a scaled width of 174, so
 					// nodesWidth becomes 240 * 330 / 240 = 330 and the panels keep 90 and 240. In
 					// a 500-wide control nodesWidth stays at 440, giving widths of 120 and 320.
-					nodesWidth = initWidth[i] * childSizeWidth / childSizeHeight;
+					nodesWidth = initWidth[i] * childSizeWidth / childSizeMaxWidth;
 					nodesHeight = initHeight[i];
 				}
-				else if ((initWidth[i] >= childSizeHeight * nodesWidth / childSizeWidth)
+				else if ((initWidth[i] >= childSizeMaxWidth * nodesWidth / childSizeWidth)
 					& (initHeight[i] < nodesHeight))
 				{
-					nodesWidth = initWidth[i] * childSizeWidth / childSizeHeight;
+					nodesWidth = initWidth[i] * childSizeWidth / childSizeMaxWidth;
 				}
-				else if ((initWidth[i] < childSizeHeight * nodesWidth / childSizeWidth)
+				else if ((initWidth[i] < childSizeMaxWidth * nodesWidth / childSizeWidth)
 					& (initHeight[i] >= nodesHeight))
 				{
 					// When only the height falls short, only it is raised to the natural height.
