@@ -572,8 +572,8 @@ namespace CryptionTool
 			int x = 0;
 			int y = 0;
 			int childSizeMaxWidth = 0;
-			NodeInfo[] ni1 = null;// Child* node
-			NodeInfo[] ni2 = null;// GrandChild* node
+			NodeInfo[] childNodes = null;
+			NodeInfo[] grandChildNodes = null;
 			bool hiddenNodeFlag = false;
 
 			categories = GetCategories(dispUserXmlDoc);
@@ -662,16 +662,16 @@ namespace CryptionTool
 						// its child panels stay reachable. A leaf's label is widened again below
 						// to cover the whole panel.
 						labSet[index].Size = new Size(pSet[index].Size.Width - 5 - borderWidth, 20);
-						ni1 = GetChildNodes(dispUserXmlDoc, nodes[j]);
+						childNodes = GetChildNodes(dispUserXmlDoc, nodes[j]);
 						// The row or column layout is chosen with the same test DrawOnePanel used,
 						// so the refit matches how the children were first placed.
 						hiddenNodeFlag = false;
-						if (ni1 != null)
+						if (childNodes != null)
 						{
-							for(int k=0 ; k<ni1.Length ; k++)
+							for(int k=0 ; k<childNodes.Length ; k++)
 							{
-								ni2 = GetChildNodes(dispUserXmlDoc, ni1[k]);
-								if (ni2 != null)
+								grandChildNodes = GetChildNodes(dispUserXmlDoc, childNodes[k]);
+								if (grandChildNodes != null)
 								{
 									hiddenNodeFlag = true;
 									break;
@@ -715,8 +715,8 @@ namespace CryptionTool
 			int y = 0;
 			int childSizeWidth = 0;
 			int[][] childSize = null;
-			NodeInfo[] ni1 = null;// Child* node
-			NodeInfo[] ni2 = null;// GrandChild* node
+			NodeInfo[] grandChildNodes = null;
+			NodeInfo[] greatGrandChildNodes = null;
 			bool hiddenNodeFlag = false;
 
 			this.ModifyTPPosition();
@@ -770,14 +770,14 @@ namespace CryptionTool
 					pSet[index].ClientSize = new Size(childSize[n][0] * nodesWidth / childSizeWidth, nodesHeight);
 					// Rather than sender.
 					labSet[index].Size = new Size(pSet[index].Size.Width - 5 - borderWidth, 20);
-					ni1 = GetChildNodes(dispUserXmlDoc, childNodes[n]);
+					grandChildNodes = GetChildNodes(dispUserXmlDoc, childNodes[n]);
 					hiddenNodeFlag = false;
-					if (ni1 != null)
+					if (grandChildNodes != null)
 					{
-						for(int m=0 ; m<ni1.Length ; m++)
+						for(int m=0 ; m<grandChildNodes.Length ; m++)
 						{
-							ni2 = GetChildNodes(dispUserXmlDoc, ni1[m]);
-							if (ni2 != null)
+							greatGrandChildNodes = GetChildNodes(dispUserXmlDoc, grandChildNodes[m]);
+							if (greatGrandChildNodes != null)
 							{
 								hiddenNodeFlag = true;
 								break;
