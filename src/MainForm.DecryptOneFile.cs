@@ -1153,15 +1153,15 @@ namespace CryptionTool
 		/// <returns></returns>
 		private KeyInfo GetInputKey(KeyInfo ki)
 		{
-			int inputKeyCnt = 0;
+			int chk = 0;
 			KeyInfo keyinfo = null;
 
 			try
 			{
-				inputKeyCnt = allInputKeys.Count;
-				if (inputKeyCnt > 0)
+				chk = allInputKeys.Count;
+				if (chk > 0)
 				{
-					for (int i = 0; i < inputKeyCnt; i++)
+					for (int i = 0; i < chk; i++)
 					{
 						keyinfo = (KeyInfo)allInputKeys[i];
 						if (keyinfo.Category.Equals(ki.Category) && keyinfo.ItemName.Equals(ki.ItemName) && keyinfo.KeyStartDate.Equals(ki.KeyStartDate))
