@@ -1190,7 +1190,8 @@ namespace CryptionTool
 						if (ms == null)
 						{
 							CTMessageBox2 ctmb =new CTMessageBox2();
-							ctmb.Show("Dordavik Encryption", CTMessage.MESSAGE109, 1, "e");
+							string Message = CTMessage.MESSAGE109;
+							ctmb.Show("Dordavik Encryption", Message, 1, "e");
 							return;
 						}
 						msBytes = ms.ToArray();
@@ -1228,7 +1229,8 @@ namespace CryptionTool
 					catch (Exception)
 					{
 						CTMessageBox2 ctmb =new CTMessageBox2();
-						ctmb.Show("Dordavik Encryption", CTMessage.MESSAGE110, 1, "e");
+						string Message = CTMessage.MESSAGE110;
+						ctmb.Show("Dordavik Encryption", Message, 1, "e");
 						return;
 					}
 					finally
