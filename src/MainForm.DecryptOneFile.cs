@@ -33,7 +33,7 @@ namespace CryptionTool
 		/// </returns>
 		private int DecryptOneFile(String fileName, String basePath , ref ArrayList deleteFile, Boolean isReDecryption, String rootFile, Boolean tempDecryption, String outTempPath)
 		{
-			string encryptFlag;   //[0:14]    ("ENCRYPTEDBYHNS")
+			string publicKey;   //[0:14]    ("ENCRYPTEDBYHNS")
 			byte[] keys;          //[0:232]   (Key information)
 			string category;               // [0:100]          (Category)
 			string itemName;     // [100:100]        (Item Name)
@@ -106,8 +106,8 @@ namespace CryptionTool
 				keys = new Byte[232];
 				readSize = fileTmp.Read(keys, 0, 232);
 
-				encryptFlag = GetStringFromByte(keys, 0, 14);
-				if (!encryptFlag.Equals(Constants.ENCRYPT_FLAG))
+				publicKey = GetStringFromByte(keys, 0, 14);
+				if (!publicKey.Equals(Constants.ENCRYPT_FLAG))
 				{
 					CTMessageBox2 msgBox = new CTMessageBox2();
 					string errMessage = CTMessage.MESSAGE201 + System.Environment.NewLine + "(" + fileName + ")";
