@@ -35,9 +35,9 @@ namespace CryptionTool
 		{
 			string publicKey;   //[0:14]    ("ENCRYPTEDBYHNS")
 			byte[] keys;          //[0:232]   (Key information)
-			string ks3;               // [0:100]          (Category)
-			string ks4;     // [100:100]        (Item Name)
-			string ks5;     // [200:8]          (Key Starting Date)
+			string category;               // [0:100]          (Category)
+			string itemName;     // [100:100]        (Item Name)
+			string keyStartDate;     // [200:8]          (Key Starting Date)
 			byte[] dataByteA = null;     // [232:n]          (Decrypted Data)
 			byte[] dataByteADecrypt;     // [232:blocksize]          (Encryption Data)
 			string time1;	//[232:14]()
@@ -58,9 +58,9 @@ namespace CryptionTool
 			string outFile = null;
 
 			KeyInfo ki = null;
-			string publicKey3 = null;
+			string authFlag = null;
 
-			string inputZipFile = null;
+			string authUrl = null;
 
 			FileStream fileTmp = null;
 			FileStream fileOut = null;
@@ -69,7 +69,7 @@ namespace CryptionTool
 			string ZipFileTmp = null;
 
 			bool isSkipFile = false;
-			bool isRuuningFile = false;
+			bool isRunningFile = false;
 			bool isReDecryptionData = false;
 
 			try
@@ -86,18 +86,18 @@ namespace CryptionTool
 				catch (UnauthorizedAccessException)
 				{
 					CTMessageBox2 msgBox = new CTMessageBox2();
-					string errMsssage = CTMessage.MESSAGE016 + System.Environment.NewLine + "(" + fileName + ")";
-					msgBox.Show("Dordavik Encryption", errMsssage, 1, "e");
-					isRuuningFile = true;
+					string errMessage = CTMessage.MESSAGE016 + System.Environment.NewLine + "(" + fileName + ")";
+					msgBox.Show("Dordavik Encryption", errMessage, 1, "e");
+					isRunningFile = true;
 					deleteFile.Remove(rootFile);
 					return -1;
 				}
 				catch (System.IO.IOException)
 				{
 					CTMessageBox2 msgBox = new CTMessageBox2();
-					string errMsssage = CTMessage.MESSAGE001 + System.Environment.NewLine + "(" + fileName + ")";
-					msgBox.Show("Dordavik Encryption", errMsssage, 1, "e");
-					isRuuningFile = true;
+					string errMessage = CTMessage.MESSAGE001 + System.Environment.NewLine + "(" + fileName + ")";
+					msgBox.Show("Dordavik Encryption", errMessage, 1, "e");
+					isRunningFile = true;
 					deleteFile.Remove(rootFile);
 					return -1;
 				}
@@ -107,12 +107,12 @@ namespace CryptionTool
 				readSize = fileTmp.Read(keys, 0, 232);
 
 				publicKey = GetStringFromByte(keys, 0, 14);
-				if (!publicKey.Equals("ENCRYPTEDBYHNS"))
+				if (!publicKey.Equals(Constants.ENCRYPT_FLAG))
 				{
 					CTMessageBox2 msgBox = new CTMessageBox2();
-					string errMsssage = CTMessage.MESSAGE201 + System.Environment.NewLine + "(" + fileName + ")";
-					msgBox.Show("Dordavik Encryption", errMsssage, 1, "e");
-					isRuuningFile = true;
+					string errMessage = CTMessage.MESSAGE201 + System.Environment.NewLine + "(" + fileName + ")";
+					msgBox.Show("Dordavik Encryption", errMessage, 1, "e");
+					isRunningFile = true;
 					return -1;
 				}
 
@@ -132,18 +132,18 @@ namespace CryptionTool
 						//data for version changed another app.
 						{
 							CTMessageBox2 msgBox = new CTMessageBox2();
-							string errMsssage = CTMessage.MESSAGE231 + System.Environment.NewLine + "(" + fileName + ")";
-							msgBox.Show("Dordavik Encryption", errMsssage, 1, "e");
-							isRuuningFile = true;
+							string errMessage = CTMessage.MESSAGE231 + System.Environment.NewLine + "(" + fileName + ")";
+							msgBox.Show("Dordavik Encryption", errMessage, 1, "e");
+							isRunningFile = true;
 							return -1;
 						}
 					case 4:
 						//this installed app's version is older than this file data
 						{
 							CTMessageBox2 msgBox = new CTMessageBox2();
-							string errMsssage = CTMessage.MESSAGE232 + System.Environment.NewLine + "(" + fileName + ")";
-							msgBox.Show("Dordavik Encryption", errMsssage, 1, "e");
-							isRuuningFile = true;
+							string errMessage = CTMessage.MESSAGE232 + System.Environment.NewLine + "(" + fileName + ")";
+							msgBox.Show("Dordavik Encryption", errMessage, 1, "e");
+							isRunningFile = true;
 							return -1;
 						}
 					case 5:
@@ -161,18 +161,18 @@ namespace CryptionTool
 						//Exception
 						{
 							CTMessageBox2 msgBox = new CTMessageBox2();
-							string errMsssage = CTMessage.MESSAGE204 + System.Environment.NewLine + "(" + fileName + ")";
-							msgBox.Show("Dordavik Encryption", errMsssage, 1, "e");
-							isRuuningFile = true;
+							string errMessage = CTMessage.MESSAGE204 + System.Environment.NewLine + "(" + fileName + ")";
+							msgBox.Show("Dordavik Encryption", errMessage, 1, "e");
+							isRunningFile = true;
 							return -1;
 						}
 				}
 
-				ks3 = GetStringFromByte(keys, intTmp, 100);
+				category = GetStringFromByte(keys, intTmp, 100);
 				intTmp = intTmp + 100;
-				ks4 = GetStringFromByte(keys, intTmp, 100);
+				itemName = GetStringFromByte(keys, intTmp, 100);
 				intTmp = intTmp + 100;
-				ks5 = GetStringFromByte(keys, intTmp, 8);
+				keyStartDate = GetStringFromByte(keys, intTmp, 8);
 				intTmp = intTmp + 8;
 
 				bool isDES = true;
@@ -184,21 +184,21 @@ namespace CryptionTool
 
 				long fPosAfterGetKey = fileTmp.Position;
 
-				if (ks3.Trim().Equals("") && ks4.Trim().Equals(""))
+				if (category.Trim().Equals("") && itemName.Trim().Equals(""))
 				{
 					isDES = false;
-					ArrayList keys_ziptemp_AESNew = getAllSettingKey();
+					ArrayList settingKeys = getAllSettingKey();
 					bool pwdWrong = false;
-					if (keys_ziptemp_AESNew == null || keys_ziptemp_AESNew.Count == 0)
+					if (settingKeys == null || settingKeys.Count == 0)
 					{
 						pwdWrong = true;
 					}
 					else
 					{
 						pwdWrong = true;
-						for (int jj = 0; jj < keys_ziptemp_AESNew.Count; jj++)
+						for (int jj = 0; jj < settingKeys.Count; jj++)
 						{
-							encryptionKey = (string)keys_ziptemp_AESNew[jj];
+							encryptionKey = (string)settingKeys[jj];
 							fileTmp.Position = fPosAfterGetKey;
 							dataByteA = new Byte[576];
 							readSize = fileTmp.Read(dataByteA, 0, 576);
@@ -253,7 +253,7 @@ namespace CryptionTool
 					}
 					if (inputWrong)
 					{
-						isRuuningFile = true;
+						isRunningFile = true;
 						deleteFile.Remove(rootFile);
 						return -1;
 					}
@@ -263,9 +263,9 @@ namespace CryptionTool
 				{
 					//1. KeyInfo
 					KeyInfo inKey = new KeyInfo();
-					inKey.Category = ks3;
-					inKey.ItemName = ks4;
-					inKey.KeyStartDate = ks5;
+					inKey.Category = category;
+					inKey.ItemName = itemName;
+					inKey.KeyStartDate = keyStartDate;
 
 					ki = GetInputKey(inKey);
 
@@ -282,7 +282,7 @@ namespace CryptionTool
 
 					if (encryptionKey.Equals(""))
 					{
-						isRuuningFile = true;
+						isRunningFile = true;
 						deleteFile.Remove(rootFile);
 						return -1;
 					}
@@ -297,7 +297,7 @@ namespace CryptionTool
 					dataByteA = cd.DecryptByteArray(dataByteA);
 					if (dataByteA == null)
 					{
-						isRuuningFile = true;
+						isRunningFile = true;
 						deleteFile.Remove(rootFile);
 						return -1;
 					}
@@ -344,10 +344,10 @@ namespace CryptionTool
 				//has password
 				int pwLen = 0;
 
-				publicKey3 = "";
-				publicKey3 = GetStringFromByte(dataByteA, 0, 2);
-				publicKey3 = publicKey3.Trim();
-				if (publicKey3.Equals("AU"))
+				authFlag = "";
+				authFlag = GetStringFromByte(dataByteA, 0, 2);
+				authFlag = authFlag.Trim();
+				if (authFlag.Equals(Constants.AUTH_FLAG))
 				{
 					intTmp = 2;
 
@@ -366,7 +366,7 @@ namespace CryptionTool
 					byte[] pwDataByte = new byte[pwLen];
 					fileTmp.Read(pwDataByte, 0, pwLen);
 					pwDataByte = cd.DecryptByteArray(pwDataByte);
-					inputZipFile = Encoding.Default.GetString(pwDataByte);
+					authUrl = Encoding.Default.GetString(pwDataByte);
 				}
 				else
 				{
@@ -383,7 +383,7 @@ namespace CryptionTool
 				intTmp = intTmp + 14;
 				modifyTime = GetStringFromByte(dataByteA, intTmp, 14);
 				intTmp = intTmp + 14;
-				folderFlg = GetStringFromByte(dataByteA, intTmp, "ZIPPEDBYHNS".Length);
+				folderFlg = GetStringFromByte(dataByteA, intTmp, Constants.ZIP_FLAG.Length);
 				Application.DoEvents();
 				if (stopFlg)
 				{
@@ -404,7 +404,7 @@ namespace CryptionTool
 
 				if ("0".Equals(time2) || compareRet >= 0)
 				{
-					if (folderFlg.Equals("ZIPPEDBYHNS"))
+					if (folderFlg.Equals(Constants.ZIP_FLAG))
 					{
 						if (!tempDecryption)
 						{
@@ -485,7 +485,7 @@ namespace CryptionTool
 								prog2.Refresh();
 								if (isRemote)
 								{
-									SendEncOrDecProgress("DataDrainProgressBar", pos);
+									SendEncOrDecProgress(Constants.PROG_TITLE, pos);
 								}
 							}
 						}
@@ -493,38 +493,37 @@ namespace CryptionTool
 						fileOut.Close();
 
 						//Authentication if isAuthentication is true
-						if (isAuthorization || (publicKey3.Equals("AU")))
+						if (isAuthorization || (authFlag.Equals(Constants.AUTH_FLAG)))
 						{
-							string[] ttt2 = GetZipFileFullPath(outPath, ZipFileTmp);
+							string[] authFiles = GetZipFileFullPath(outPath, ZipFileTmp);
 
 							String auType = "01";
 							string authority;
-							string filename;
+							string retVal;
 							if (isAuthorization)
 							{
 								authority = updateUrl;
 							}
 							else
 							{
-								authority = inputZipFile;
+								authority = authUrl;
 							}
-							filename = Authentication(authority, ki.Category, ki.ItemName, ttt2, auType);
-							if (filename.Equals("NG"))
+							retVal = Authentication(authority, ki.Category, ki.ItemName, authFiles, auType);
+							if (retVal.Equals("NG"))
 							{
 								CTMessageBox2 msgBox = new CTMessageBox2();
-								string errMsssage = CTMessage.MESSAGE221 + System.Environment.NewLine + "(" + fileName + ")";
-								msgBox.Show("Dordavik Encryption", errMsssage, 1, "e");
-								isRuuningFile = true;
+								string errMessage = CTMessage.MESSAGE221 + System.Environment.NewLine + "(" + fileName + ")";
+								msgBox.Show("Dordavik Encryption", errMessage, 1, "e");
+								isRunningFile = true;
 								deleteFile.Remove(rootFile);
 								System.IO.File.Delete(ZipFileTmp);
 								return -1;
 							}
-							else if (filename.Equals("DN"))
+							else if (retVal.Equals("DN"))
 							{
 								CTMessageBox2 msgBox = new CTMessageBox2();
-								String errMsssage = CTMessage.MESSAGE222;
-								msgBox.Show("Dordavik Encryption", errMsssage, 1, "e");
-								isRuuningFile = true;
+								msgBox.Show("Dordavik Encryption", CTMessage.MESSAGE222, 1, "e");
+								isRunningFile = true;
 								deleteFile.Remove(rootFile);
 								System.IO.File.Delete(ZipFileTmp);
 								return -1;
@@ -594,13 +593,13 @@ namespace CryptionTool
 					outPath = CombinePath(outFile, fileInfo);
 					if (!IsPathUnder(outFile, outPath))
 					{
-						isRuuningFile = true;
+						isRunningFile = true;
 						deleteFile.Remove(rootFile);
 						return -1;
 					}
 
 					//Authentication if isAuthentication is true
-					if (isAuthorization || (publicKey3.Equals("AU")))
+					if (isAuthorization || (authFlag.Equals(Constants.AUTH_FLAG)))
 					{
 						string authority;
 						if (isAuthorization)
@@ -609,26 +608,25 @@ namespace CryptionTool
 						}
 						else
 						{
-							authority = inputZipFile;
+							authority = authUrl;
 						}
-						string[] aaa = new string[] { outPath };
+						string[] authFiles = new string[] { outPath };
 						String auType = "01";
-						string retVal = Authentication(authority, ki.Category, ki.ItemName, aaa, auType);
+						string retVal = Authentication(authority, ki.Category, ki.ItemName, authFiles, auType);
 						if (retVal.Equals("NG"))
 						{
 							CTMessageBox2 msgBox = new CTMessageBox2();
-							string errMsssage = CTMessage.MESSAGE221 + System.Environment.NewLine + "(" + fileName + ")";
-							msgBox.Show("Dordavik Encryption", errMsssage, 1, "e");
-							isRuuningFile = true;
+							string errMessage = CTMessage.MESSAGE221 + System.Environment.NewLine + "(" + fileName + ")";
+							msgBox.Show("Dordavik Encryption", errMessage, 1, "e");
+							isRunningFile = true;
 							deleteFile.Remove(rootFile);
 							return -1;
 						}
 						else if (retVal.Equals("DN"))
 						{
 							CTMessageBox2 msgBox = new CTMessageBox2();
-							String errMsssage = CTMessage.MESSAGE222;
-							msgBox.Show("Dordavik Encryption", errMsssage, 1, "e");
-							isRuuningFile = true;
+							msgBox.Show("Dordavik Encryption", CTMessage.MESSAGE222, 1, "e");
+							isRunningFile = true;
 							deleteFile.Remove(rootFile);
 							System.IO.File.Delete(ZipFileTmp);
 							return -1;
@@ -646,7 +644,7 @@ namespace CryptionTool
 								if (isReDecryptionData)
 								{
 									decNotDeleteFile.Add(outPath);
-									isRuuningFile = true;
+									isRunningFile = true;
 								}
 								isSkipFile = true;
 								deleteFile.Remove(rootFile);
@@ -667,7 +665,7 @@ namespace CryptionTool
 									deleteFile.Remove(rootFile);
 									if (isReDecryptionData)
 									{
-										isRuuningFile = true;
+										isRunningFile = true;
 										decNotDeleteFile.Add(outPath);
 									}
 									return -1;
@@ -680,7 +678,7 @@ namespace CryptionTool
 									deleteFile.Remove(rootFile);
 									if (isReDecryptionData)
 									{
-										isRuuningFile = true;
+										isRunningFile = true;
 										decNotDeleteFile.Add(outPath);
 									}
 									return -1;
@@ -697,18 +695,18 @@ namespace CryptionTool
 					if (IsReadOnly(outPath))
 					{
 						CTMessageBox2 msgBox = new CTMessageBox2();
-						string errMsssage = CTMessage.MESSAGE002 + System.Environment.NewLine + "(" + outPath + ")";
-						msgBox.Show("Dordavik Encryption", errMsssage, 1, "e");
-						isRuuningFile = true;
+						string errMessage = CTMessage.MESSAGE002 + System.Environment.NewLine + "(" + outPath + ")";
+						msgBox.Show("Dordavik Encryption", errMessage, 1, "e");
+						isRunningFile = true;
 						deleteFile.Remove(rootFile);
 						return -1;
 					}
 					if (IsReadOnlyDir(Path.GetDirectoryName(outPath)))
 					{
 						CTMessageBox2 msgBox = new CTMessageBox2();
-						string errMsssage = CTMessage.MESSAGE002 + System.Environment.NewLine + "(" + Path.GetDirectoryName(outPath) + ")";
-						msgBox.Show("Dordavik Encryption", errMsssage, 1, "e");
-						isRuuningFile = true;
+						string errMessage = CTMessage.MESSAGE002 + System.Environment.NewLine + "(" + Path.GetDirectoryName(outPath) + ")";
+						msgBox.Show("Dordavik Encryption", errMessage, 1, "e");
+						isRunningFile = true;
 						deleteFile.Remove(rootFile);
 						return -1;
 					}
@@ -720,9 +718,9 @@ namespace CryptionTool
 					catch
 					{
 						CTMessageBox2 msgBox = new CTMessageBox2();
-						string errMsssage = CTMessage.MESSAGE001 + System.Environment.NewLine + "(" + outPath + ")";
-						msgBox.Show("Dordavik Encryption", errMsssage, 1, "e");
-						isRuuningFile = true;
+						string errMessage = CTMessage.MESSAGE001 + System.Environment.NewLine + "(" + outPath + ")";
+						msgBox.Show("Dordavik Encryption", errMessage, 1, "e");
+						isRunningFile = true;
 						deleteFile.Remove(rootFile);
 						return -1;
 					}
@@ -767,7 +765,7 @@ namespace CryptionTool
 							prog2.Refresh();
 							if (isRemote)
 							{
-								SendEncOrDecProgress("DataDrainProgressBar", pos);
+								SendEncOrDecProgress(Constants.PROG_TITLE, pos);
 							}
 						}
 					}
@@ -803,8 +801,8 @@ namespace CryptionTool
 				else
 				{
 					CTMessageBox2 msgBox = new CTMessageBox2();
-					string errMsssage = CTMessage.MESSAGE205 + System.Environment.NewLine + "(" + fileName + ")";
-					DialogResult dr = msgBox.Show("Dordavik Encryption", errMsssage, 2, "q");
+					string errMessage = CTMessage.MESSAGE205 + System.Environment.NewLine + "(" + fileName + ")";
+					DialogResult dr = msgBox.Show("Dordavik Encryption", errMessage, 2, "q");
 					if (dr == DialogResult.Yes && !isReDecryption)
 					{
 						deleteFile.Add(fileName);
@@ -815,8 +813,7 @@ namespace CryptionTool
 			catch (System.IO.PathTooLongException)
 			{
 				CTMessageBox2 msgBox = new CTMessageBox2();
-				string errMsssage = CTMessage.MESSAGE014;
-				msgBox.Show("Dordavik Encryption", errMsssage, 1, "e");
+				msgBox.Show("Dordavik Encryption", CTMessage.MESSAGE014, 1, "e");
 				deleteFile.Remove(rootFile);
 				return -1;
 			}
@@ -844,7 +841,7 @@ namespace CryptionTool
 				{
 					File.Delete(ZipFileTmp);
 				}
-				if (File.Exists(outPath) && !isSkipFile && !isRuuningFile && !stopFlg)
+				if (File.Exists(outPath) && !isSkipFile && !isRunningFile && !stopFlg)
 				{
 				File.SetCreationTime(outPath, createDateTime);
 				File.SetLastWriteTime(outPath, modifyDateTime);
@@ -854,7 +851,7 @@ namespace CryptionTool
 				{
 					File.Delete(fileName);
 				}
-				if (!isRuuningFile && IsReDecryption(outPath) && !isRemote)
+				if (!isRunningFile && IsReDecryption(outPath) && !isRemote)
 				{
 						reDecryptionFile.Add(outPath);
 						decRootFiles.Add(rootFile);
@@ -878,16 +875,16 @@ namespace CryptionTool
 			{
 				return null;
 			}
-			ArrayList keys_ziptemp_AESNew = new ArrayList();
+			ArrayList settingKeys = new ArrayList();
 			for (int s = 0; s < allNodes.Count; s++)
 			{
 				NodeInfo nodeinfo = (NodeInfo)allNodes[s];
 				if (nodeinfo.ExeEncryptionKey != null && !nodeinfo.ExeEncryptionKey.Trim().Equals("") && nodeinfo.EncryptionKeyType.Equals("2"))
 				{
-					keys_ziptemp_AESNew.Add(nodeinfo.ExeEncryptionKey.Trim());
+					settingKeys.Add(nodeinfo.ExeEncryptionKey.Trim());
 				}
 			}
-			return keys_ziptemp_AESNew;
+			return settingKeys;
 		}
 		/// <summary>
 		/// check file version
@@ -901,16 +898,16 @@ namespace CryptionTool
 			try
 			{
 				//2. is "<FILE VERSION>"
-				string prefix = GetStringFromByte(inData, base_pos, "<FILE VERSION>".Length);
-				if (!prefix.Equals("<FILE VERSION>"))
+				string prefix = GetStringFromByte(inData, base_pos, Constants.FILE_VERSION_B.Length);
+				if (!prefix.Equals(Constants.FILE_VERSION_B))
 				{
 					return 0;
 				}
-				base_pos = base_pos + "<FILE VERSION>".Length;
+				base_pos = base_pos + Constants.FILE_VERSION_B.Length;
 
 				//3. is "</FILE VERSION>"
 				string aFewData = GetStringFromByte(inData, base_pos, inData.Length - base_pos);
-				int idx = aFewData.IndexOf("</FILE VERSION>");
+				int idx = aFewData.IndexOf(Constants.FILE_VERSION_E);
 				if (idx <= 0 || idx > inData.Length)
 				{
 					return 1;
@@ -925,7 +922,7 @@ namespace CryptionTool
 				}
 
 				string productversion = Assembly.GetExecutingAssembly().GetName().Version.ToString();
-				int headSize = "<FILE VERSION>".Length + idx + "</FILE VERSION>".Length;
+				int headSize = Constants.FILE_VERSION_B.Length + idx + Constants.FILE_VERSION_E.Length;
 
 				//6. is digest valid
 				byte[] verDigest = GetSubByte(inData, 14 + headSize, 16);
@@ -1049,7 +1046,7 @@ namespace CryptionTool
 					publicKeyTmp = new byte[14];
 					Array.Copy(data, 0, publicKeyTmp, 0, 14);
 					publicKeyPara = System.Text.Encoding.Default.GetString(publicKeyTmp);
-					if (publicKeyPara.Equals("ENCRYPTEDBYHNS"))
+					if (publicKeyPara.Equals(Constants.ENCRYPT_FLAG))
 					{
 						return true;
 					}
@@ -1076,7 +1073,7 @@ namespace CryptionTool
 				fRead.Read(data, 0, 14);
 
 				string publicKeyPara = System.Text.Encoding.Default.GetString(data);
-				if (publicKeyPara.Equals("ENCRYPTEDBYHNS"))
+				if (publicKeyPara.Equals(Constants.ENCRYPT_FLAG))
 				{
 					return true;
 				}
@@ -1139,8 +1136,8 @@ namespace CryptionTool
 			catch (UnauthorizedAccessException)
 			{
 				CTMessageBox2 msgBox = new CTMessageBox2();
-				string errMsssage = CTMessage.MESSAGE016 + System.Environment.NewLine + "(" + file + ")";
-				msgBox.Show("Dordavik Encryption", errMsssage, 1, "e");
+				string errMessage = CTMessage.MESSAGE016 + System.Environment.NewLine + "(" + file + ")";
+				msgBox.Show("Dordavik Encryption", errMessage, 1, "e");
 				decryptionFailureCnt++;
 				return -1;
 			}

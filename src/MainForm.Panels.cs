@@ -213,7 +213,7 @@ namespace CryptionTool
 				// a fixed suffix appended to their label text.
 				if (childNodes[i].DisableDecrypt.ToLower().Equals("true") == true)
 				{
-					labSet[pCnt].Text = labSet[pCnt].Text + "(自己復号不可)";
+					labSet[pCnt].Text = labSet[pCnt].Text + Constants.DISABLE_DECRYPTED;
 				}
 				labSet[pCnt].Location = new Point(5, 5);
 				// IsAuthorization may be null. Only a case-insensitive "true" makes the label
@@ -227,7 +227,7 @@ namespace CryptionTool
 					labSet[pCnt].Font = new Font("MS PGothic", 8.25f, FontStyle.Regular, GraphicsUnit.Point, ((System.Byte)(128)));
 				}
 				// The size of label is changed large (A user wants to click).
-				labSet[pCnt].Size = new Size(pSet[pCnt].Size.Width - 5 - (int)borderWidth, pSet[pCnt].Size.Height - 5 - (int)borderWidth);
+				labSet[pCnt].Size = new Size(pSet[pCnt].Size.Width - 5 - borderWidth, pSet[pCnt].Size.Height - 5 - borderWidth);
 				// The label covers almost the whole panel and would hide the panel's own mouse
 				// events, so it gets its own handlers that forward to the panel with the same
 				// index.
@@ -337,7 +337,7 @@ namespace CryptionTool
 					labSet[pCnt].Text = childNodes[i].ItemName;
 					if (childNodes[i].DisableDecrypt.ToLower().Equals("true") == true)
 					{
-						labSet[pCnt].Text = labSet[pCnt].Text + "(自己復号不可)";
+						labSet[pCnt].Text = labSet[pCnt].Text + Constants.DISABLE_DECRYPTED;
 					}
 					labSet[pCnt].Location = new Point(5, 5);
 					if ((childNodes[i].IsAuthorization != null) && (childNodes[i].IsAuthorization.ToLower().Equals("true") == true))
@@ -349,7 +349,7 @@ namespace CryptionTool
 						labSet[pCnt].Font = new Font("MS PGothic", 8.25f, FontStyle.Regular, GraphicsUnit.Point, ((System.Byte)(128)));
 					}
 					// The size of label is changed large (A user wants to click).
-					labSet[pCnt].Size = new Size(pSet[pCnt].Size.Width - 5 - (int)borderWidth, pSet[pCnt].Size.Height - 5 - (int)borderWidth);
+					labSet[pCnt].Size = new Size(pSet[pCnt].Size.Width - 5 - borderWidth, pSet[pCnt].Size.Height - 5 - borderWidth);
 					labSet[pCnt].MouseDown += new System.Windows.Forms.MouseEventHandler(this.LabelArea_MouseDown);
 					labSet[pCnt].MouseEnter += new System.EventHandler(this.LabelArea_MouseEnter);
 					labSet[pCnt].MouseLeave += new System.EventHandler(this.LabelArea_MouseLeave);
@@ -413,7 +413,7 @@ namespace CryptionTool
 					labSet[pCnt].Text = childNodes[i].ItemName.Trim();
 					if (childNodes[i].DisableDecrypt.ToLower().Equals("true") == true)
 					{
-						labSet[pCnt].Text = labSet[pCnt].Text + "(自己復号不可)";
+						labSet[pCnt].Text = labSet[pCnt].Text + Constants.DISABLE_DECRYPTED;
 					}
 					if ((childNodes[i].IsAuthorization != null) && (childNodes[i].IsAuthorization.ToLower().Equals("true") == true))
 					{
@@ -424,7 +424,7 @@ namespace CryptionTool
 						labSet[pCnt].Font = new Font("MS PGothic", 8.25f, FontStyle.Regular, GraphicsUnit.Point, ((System.Byte)(128)));
 					}
 					// The size of label is changed large (A user wants to click).
-					labSet[pCnt].Size = new Size(pSet[pCnt].Size.Width - 5 - (int)borderWidth, pSet[pCnt].Size.Height - 5 - (int)borderWidth);
+					labSet[pCnt].Size = new Size(pSet[pCnt].Size.Width - 5 - borderWidth, pSet[pCnt].Size.Height - 5 - borderWidth);
 					labSet[pCnt].Location = new Point(5, 5);
 					labSet[pCnt].MouseDown += new System.Windows.Forms.MouseEventHandler(this.LabelArea_MouseDown);
 					labSet[pCnt].MouseEnter += new System.EventHandler(this.LabelArea_MouseEnter);
@@ -564,16 +564,16 @@ namespace CryptionTool
 			string[] categories = null;
 			NodeInfo[] nodes = null;
 			int index = -1;
-			int nodessCnt = 0;
+			int nodesCnt = 0;
 			int nodesWidth = 0;
 			int nodesHeight = 0;
 			int childSizeWidth = 0;
 			int[][] childSize = null;
 			int x = 0;
 			int y = 0;
-			int childSizeHeight = 0;
-			NodeInfo[] ni1 = null;// Child* node
-			NodeInfo[] ni2 = null;// GrandChild* node
+			int childSizeMaxWidth = 0;
+			NodeInfo[] childNodes = null;
+			NodeInfo[] grandChildNodes = null;
 			bool hiddenNodeFlag = false;
 
 			categories = GetCategories(dispUserXmlDoc);
@@ -590,52 +590,52 @@ namespace CryptionTool
 					continue;
 				}
 
-				nodessCnt = nodes.Length;
-				childSize = new int[nodessCnt][];
+				nodesCnt = nodes.Length;
+				childSize = new int[nodesCnt][];
 
 				#region パネルサイズ計算
 			//  パネルに割り当てるサイズの計算
 			//  各アイテムの幅・高さは一定と考える 
 				childSizeWidth = 0;
-				childSizeHeight = 0;
-				// childSizeWidth becomes the sum of the natural widths, and childSizeHeight,
-				// despite its name, becomes the largest natural width. Each item is at least 40
+				childSizeMaxWidth = 0;
+				// childSizeWidth becomes the sum of the natural widths, and childSizeMaxWidth
+				// becomes the largest natural width. Each item is at least 40
 				// wide, so the divisions below never divide by zero.
-				for (int j=0 ; j<nodessCnt ; j++)
+				for (int j=0 ; j<nodesCnt ; j++)
 				{
 					childSize[j] = CountPanelSize(nodes[j]);
 					childSizeWidth += childSize[j][0];
-					if (childSize[j][0] > childSizeHeight)
+					if (childSize[j][0] > childSizeMaxWidth)
 					{
-						childSizeHeight = childSize[j][0];
+						childSizeMaxWidth = childSize[j][0];
 					}
 				}
 
 				// Sets the parent panels height and width size. 
 				// Caluclates the width size of Panel to draw.
-				nodesWidth = this.tclEncryption.Size.Width - 25 - 25 - ((nodessCnt - 1) * 10);
+				nodesWidth = this.tclEncryption.Size.Width - 25 - 25 - ((nodesCnt - 1) * 10);
 				// nodesWidth is the width left for the panels after 25-pixel margins and 10-pixel
 				// gaps. nodesHeight leaves 25 pixels above and 50 below.
 				nodesHeight = this.tclEncryption.Size.Height - 25 - 50;
 				// Expand size of panel.
-				if ((initWidth[i] >= childSizeHeight * nodesWidth / childSizeWidth)
+				if ((initWidth[i] >= childSizeMaxWidth * nodesWidth / childSizeWidth)
 					& (initHeight[i] >= nodesHeight))
 				{
-					// childSizeHeight * nodesWidth / childSizeWidth is the width the widest panel
+					// childSizeMaxWidth * nodesWidth / childSizeWidth is the width the widest panel
 					// would get. When that falls below its natural width, the total is raised so
 					// that this panel keeps exactly initWidth. Example: widths 90 and 240 in a
 					// 300-wide control give nodesWidth 240 and a scaled width of 174, so
 					// nodesWidth becomes 240 * 330 / 240 = 330 and the panels keep 90 and 240. In
 					// a 500-wide control nodesWidth stays at 440, giving widths of 120 and 320.
-					nodesWidth = initWidth[i] * childSizeWidth / childSizeHeight;
+					nodesWidth = initWidth[i] * childSizeWidth / childSizeMaxWidth;
 					nodesHeight = initHeight[i];
 				}
-				else if ((initWidth[i] >= childSizeHeight * nodesWidth / childSizeWidth)
+				else if ((initWidth[i] >= childSizeMaxWidth * nodesWidth / childSizeWidth)
 					& (initHeight[i] < nodesHeight))
 				{
-					nodesWidth = initWidth[i] * childSizeWidth / childSizeHeight;
+					nodesWidth = initWidth[i] * childSizeWidth / childSizeMaxWidth;
 				}
-				else if ((initWidth[i] < childSizeHeight * nodesWidth / childSizeWidth)
+				else if ((initWidth[i] < childSizeMaxWidth * nodesWidth / childSizeWidth)
 					& (initHeight[i] >= nodesHeight))
 				{
 					// When only the height falls short, only it is raised to the natural height.
@@ -645,7 +645,7 @@ namespace CryptionTool
 				#endregion
 				x = 25;
 				y = 25;
-				for (int j=0 ; j<nodessCnt ; j++)
+				for (int j=0 ; j<nodesCnt ; j++)
 				{
 					// Panels are looked up by category and item name, and items without a matching
 					// panel are skipped.
@@ -661,17 +661,17 @@ namespace CryptionTool
 						// A panel with children keeps only a 20-pixel label strip at the top so
 						// its child panels stay reachable. A leaf's label is widened again below
 						// to cover the whole panel.
-						labSet[index].Size = new Size(pSet[index].Size.Width - 5 - (int)borderWidth, 20);
-						ni1 = GetChildNodes(dispUserXmlDoc, nodes[j]);
+						labSet[index].Size = new Size(pSet[index].Size.Width - 5 - borderWidth, 20);
+						childNodes = GetChildNodes(dispUserXmlDoc, nodes[j]);
 						// The row or column layout is chosen with the same test DrawOnePanel used,
 						// so the refit matches how the children were first placed.
 						hiddenNodeFlag = false;
-						if (ni1 != null)
+						if (childNodes != null)
 						{
-							for(int k=0 ; k<ni1.Length ; k++)
+							for(int k=0 ; k<childNodes.Length ; k++)
 							{
-								ni2 = GetChildNodes(dispUserXmlDoc, ni1[k]);
-								if (ni2 != null)
+								grandChildNodes = GetChildNodes(dispUserXmlDoc, childNodes[k]);
+								if (grandChildNodes != null)
 								{
 									hiddenNodeFlag = true;
 									break;
@@ -688,7 +688,7 @@ namespace CryptionTool
 						}
 						else
 							{
-								labSet[index].Size = new Size(pSet[index].Size.Width - 5 - (int)borderWidth, pSet[index].Size.Height - 5 - (int)borderWidth);
+								labSet[index].Size = new Size(pSet[index].Size.Width - 5 - borderWidth, pSet[index].Size.Height - 5 - borderWidth);
 						}
 					}
 				}
@@ -708,15 +708,15 @@ namespace CryptionTool
 			NodeInfo node = null;
 			int no = 0;
 			int index = -1;
-			int nodessCnt = 0;
+			int nodesCnt = 0;
 			int nodesWidth = 0;
 			int nodesHeight = 0;
 			int x = 0;
 			int y = 0;
 			int childSizeWidth = 0;
 			int[][] childSize = null;
-			NodeInfo[] ni1 = null;// Child* node
-			NodeInfo[] ni2 = null;// GrandChild* node
+			NodeInfo[] grandChildNodes = null;
+			NodeInfo[] greatGrandChildNodes = null;
 			bool hiddenNodeFlag = false;
 
 			this.ModifyTPPosition();
@@ -740,24 +740,24 @@ namespace CryptionTool
 			{
 				return;
 			}
-			nodessCnt = childNodes.Length;
-			childSize = new int[nodessCnt][];
+			nodesCnt = childNodes.Length;
+			childSize = new int[nodesCnt][];
 
 			#region パネルサイズ計算
 			childSizeWidth = 0;
-			for (int j=0 ; j<nodessCnt ; j++)
+			for (int j=0 ; j<nodesCnt ; j++)
 			{
 				childSize[j] = CountPanelSize(childNodes[j]);
 				childSizeWidth += childSize[j][0];
 			}
 
-			nodesWidth = this.pSet[no].Size.Width - 25 - 25 - ((nodessCnt - 1) * 10);
+			nodesWidth = this.pSet[no].Size.Width - 25 - 25 - ((nodesCnt - 1) * 10);
 			nodesHeight = this.pSet[no].Size.Height - 25 - 25;
 			#endregion
 			
 			x = 25;
 			y = 25;
-			for (int n=0 ; n<nodessCnt ; n++)
+			for (int n=0 ; n<nodesCnt ; n++)
 			{
 				index = GetPanelIndex(childNodes[n]);
 				if (index > -1)
@@ -769,15 +769,15 @@ namespace CryptionTool
 					pSet[index].Location = new Point(x,y);
 					pSet[index].ClientSize = new Size(childSize[n][0] * nodesWidth / childSizeWidth, nodesHeight);
 					// Rather than sender.
-					labSet[index].Size = new Size(pSet[index].Size.Width - 5 - (int)borderWidth, 20);
-					ni1 = GetChildNodes(dispUserXmlDoc, childNodes[n]);
+					labSet[index].Size = new Size(pSet[index].Size.Width - 5 - borderWidth, 20);
+					grandChildNodes = GetChildNodes(dispUserXmlDoc, childNodes[n]);
 					hiddenNodeFlag = false;
-					if (ni1 != null)
+					if (grandChildNodes != null)
 					{
-						for(int m=0 ; m<ni1.Length ; m++)
+						for(int m=0 ; m<grandChildNodes.Length ; m++)
 						{
-							ni2 = GetChildNodes(dispUserXmlDoc, ni1[m]);
-							if (ni2 != null)
+							greatGrandChildNodes = GetChildNodes(dispUserXmlDoc, grandChildNodes[m]);
+							if (greatGrandChildNodes != null)
 							{
 								hiddenNodeFlag = true;
 								break;
@@ -794,7 +794,7 @@ namespace CryptionTool
 					}
 					else
 					{
-						labSet[index].Size = new Size(pSet[index].Size.Width - 5 - (int)borderWidth, pSet[index].Size.Height - 5 - (int)borderWidth);
+						labSet[index].Size = new Size(pSet[index].Size.Width - 5 - borderWidth, pSet[index].Size.Height - 5 - borderWidth);
 					}
 				}
 			}
@@ -812,7 +812,7 @@ namespace CryptionTool
 			NodeInfo node = null;
 			int no = 0;
 			int index = -1;
-			int nodessCnt = 0;
+			int nodesCnt = 0;
 			int nodesWidth = 0;
 			int nodesHeight = 0;
 			int x = 0;
@@ -838,16 +838,16 @@ namespace CryptionTool
 			{
 				return;
 			}
-			nodessCnt = childNodes.Length;
+			nodesCnt = childNodes.Length;
 			
 			#region パネルサイズ計算
 			nodesWidth = this.pSet[no].Size.Width - 25 - 25;
-			nodesHeight = (this.pSet[no].Size.Height - 25 - 25 - ((nodessCnt - 1) * 10)) / nodessCnt;
+			nodesHeight = (this.pSet[no].Size.Height - 25 - 25 - ((nodesCnt - 1) * 10)) / nodesCnt;
 			#endregion
 			
 			x = 25;
 			y = 25;
-			for (int n=0 ; n<nodessCnt ; n++)
+			for (int n=0 ; n<nodesCnt ; n++)
 			{
 				index = GetPanelIndex(childNodes[n]);
 				if (index > -1)
@@ -858,7 +858,7 @@ namespace CryptionTool
 					}
 					pSet[index].Location = new Point(x,y);
 					pSet[index].ClientSize = new Size(nodesWidth, nodesHeight);
-					labSet[index].Size = new Size(pSet[index].Size.Width - 5 - (int)borderWidth, pSet[index].Size.Height - 5 - (int)borderWidth);
+					labSet[index].Size = new Size(pSet[index].Size.Width - 5 - borderWidth, pSet[index].Size.Height - 5 - borderWidth);
 				}
 			}
 		}
