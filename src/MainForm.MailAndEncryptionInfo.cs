@@ -142,7 +142,7 @@ namespace CryptionTool
 				mMutex.Release();
 			}
 
-			IntPtr hwnd = (IntPtr)Convert.ToInt32(ReadRegisterKey("MAINFORM_HANDLE"));
+			IntPtr hwnd = (IntPtr)Convert.ToInt32(ReadRegisterKey(Constants.MAINFORM_HANDLEKEY));
 			ShowWindow(hwnd,5); 
 			SetForegroundWindow(hwnd);
 			PostMessage(btnSendMail.Handle, 245, IntPtr.Zero, IntPtr.Zero);
@@ -293,7 +293,7 @@ namespace CryptionTool
 						labSet[index].Text = node.ItemNameForDisplay;
 						if(node.DisableDecrypt.ToLower().Equals("true"))
 						{
-							labSet[index].Text = labSet[index].Text + "(自己復号不可)";
+							labSet[index].Text = labSet[index].Text + Constants.DISABLE_DECRYPTED;
 						}
 					}
 					else
@@ -301,7 +301,7 @@ namespace CryptionTool
 						labSet[index].Text = node.ItemName;
 						if(node.DisableDecrypt.ToLower().Equals("true"))
 						{
-							labSet[index].Text = labSet[index].Text + "(自己復号不可)";
+							labSet[index].Text = labSet[index].Text + Constants.DISABLE_DECRYPTED;
 						}
 					}
 					i = SaveEncryptionInfo(node);
@@ -352,7 +352,7 @@ namespace CryptionTool
 						labSet[i].Text = displayText.Trim();
 						if(node.DisableDecrypt.ToLower().Equals("true"))
 						{
-							labSet[i].Text = labSet[i].Text + "(自己復号不可)";
+							labSet[i].Text = labSet[i].Text + Constants.DISABLE_DECRYPTED;
 						}
 					}
 					if(node.IsAuthorization != null && node.IsAuthorization.ToLower().Equals("true"))
@@ -905,7 +905,7 @@ namespace CryptionTool
 				downloadURL = url;
 				httpREQ = (HttpWebRequest)WebRequest.Create(downloadURL.Trim());
 				httpREQ.Timeout = 60000;
-				httpREQ.Headers.Add("DOWNLOAD_AUTHORIZATION_FLAG",requestType);
+				httpREQ.Headers.Add(Constants.DOWNLOAD_AUTHORIZATION_FLAG,requestType);
 				httpREQ.Headers.Add("AUTH_CATAGORY_NAME",StringToBase64(cataName));
 				httpREQ.Headers.Add("AUTH_ITEM_NAME",StringToBase64(itemName));
 				String userName = singleUserXmlDoc.DocumentElement.Attributes.GetNamedItem("USER_NAME").Value.Trim();
@@ -922,14 +922,14 @@ namespace CryptionTool
 				if(!"ok".Equals(httpRES.StatusCode.ToString().ToLower()))
 				{
 					httpRES.Close();
-					uid = ReadRegisterKey("UPDATE_UID");
-					pwd = ReadRegisterKey("UPDATE_PWD");
+					uid = ReadRegisterKey(Constants.UPDATE_UID);
+					pwd = ReadRegisterKey(Constants.UPDATE_PWD);
 					if(uid == null || pwd == null)
 						return "DN";
 					myNetworkCredential = new NetworkCredential(cd.DecryptText(uid),cd.DecryptText(pwd));
 					httpREQ = (HttpWebRequest)WebRequest.Create(downloadURL.Trim());
 					httpREQ.Timeout = 60000;
-					httpREQ.Headers.Add("DOWNLOAD_AUTHORIZATION_FLAG",requestType);
+					httpREQ.Headers.Add(Constants.DOWNLOAD_AUTHORIZATION_FLAG,requestType);
 					httpREQ.Headers.Add("AUTH_CATAGORY_NAME",StringToBase64(cataName));
 					httpREQ.Headers.Add("AUTH_ITEM_NAME",StringToBase64(itemName));
 					httpREQ.Headers.Add("AUTH_USERNAME",StringToBase64(userName));
