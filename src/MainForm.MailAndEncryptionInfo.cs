@@ -37,8 +37,7 @@ namespace CryptionTool
 				if(command.ToLower().IndexOf("msimn") <= 0)
 				{
 					CTMessageBox2 ctMsg = new CTMessageBox2();
-					string outMessage = CTMessage.MESSAGE111;
-					ctMsg.Show("Dordavik Encryption",outMessage,1,"e");
+					ctMsg.Show("Dordavik Encryption",CTMessage.MESSAGE111,1,"e");
 					return;
 				}
 
@@ -54,8 +53,7 @@ namespace CryptionTool
 				if(hwnd == IntPtr.Zero)
 				{
 					CTMessageBox2 ctMsg = new CTMessageBox2();
-					string outMessage = CTMessage.MESSAGE110;
-					ctMsg.Show("Dordavik Encryption",outMessage,1,"e");
+					ctMsg.Show("Dordavik Encryption",CTMessage.MESSAGE110,1,"e");
 					return;
 				}
 
@@ -69,8 +67,7 @@ namespace CryptionTool
 			else
 			{
 				CTMessageBox2 ctMsg = new CTMessageBox2();
-				string outMessage = CTMessage.MESSAGE111;
-				ctMsg.Show("Dordavik Encryption",outMessage,1,"e");
+				ctMsg.Show("Dordavik Encryption",CTMessage.MESSAGE111,1,"e");
 			}
 		}
 		private void SendMail(string subject,string body)
@@ -88,8 +85,7 @@ namespace CryptionTool
 				if(command.ToLower().IndexOf("msimn") <= 0)
 				{
 					CTMessageBox2 ctMsg = new CTMessageBox2();
-					string outMessage = CTMessage.MESSAGE111;
-					ctMsg.Show("Dordavik Encryption",outMessage,1,"e");
+					ctMsg.Show("Dordavik Encryption",CTMessage.MESSAGE111,1,"e");
 					return;
 				}
 
@@ -105,8 +101,7 @@ namespace CryptionTool
 				if(hwnd == IntPtr.Zero)
 				{
 					CTMessageBox2 ctMsg = new CTMessageBox2();
-					string outMessage = CTMessage.MESSAGE110;
-					ctMsg.Show("Dordavik Encryption",outMessage,1,"e");
+					ctMsg.Show("Dordavik Encryption",CTMessage.MESSAGE110,1,"e");
 					return;
 				}
 				
@@ -125,8 +120,7 @@ namespace CryptionTool
 			else
 			{
 				CTMessageBox2 ctMsg = new CTMessageBox2();
-				string outMessage = CTMessage.MESSAGE111;
-				ctMsg.Show("Dordavik Encryption",outMessage,1,"e");
+				ctMsg.Show("Dordavik Encryption",CTMessage.MESSAGE111,1,"e");
 			}
 		}
 		
@@ -176,8 +170,7 @@ namespace CryptionTool
 			if(hwnd == IntPtr.Zero)
 			{
 				CTMessageBox2 ctMsg = new CTMessageBox2();
-				string outMessage = CTMessage.MESSAGE110;
-				ctMsg.Show("Dordavik Encryption",outMessage,1,"e");
+				ctMsg.Show("Dordavik Encryption",CTMessage.MESSAGE110,1,"e");
 				return;
 			}
 
@@ -408,7 +401,6 @@ namespace CryptionTool
 		{
 			XmlDocument xd = null;
 			byte[] encryptedInfo = null;
-			int ret = 0;
 
 			try
 			{
@@ -419,9 +411,7 @@ namespace CryptionTool
 					encryptedInfo = cd.DecryptByteArray(encryptedInfo);
 					xd = new XmlDocument();
 					xd.Load(new MemoryStream(encryptedInfo));
-					ret = GetEncryptionInfo(xd,nodes);
-
-					return ret;
+					return GetEncryptionInfo(xd,nodes);
 				}
 				return -1;
 			}
