@@ -146,10 +146,10 @@ namespace CryptionTool
 		{
 			if(encryptedFiles != null && encryptedFiles.Count > 0)
 			{
-				SendMail1(null,(string[])(encryptedFiles.ToArray(typeof(string))));
+				SendMailWithoutClientCheck(null,(string[])(encryptedFiles.ToArray(typeof(string))));
 			}
 		}
-		private void SendMail1(string subject,string[] files)
+		private void SendMailWithoutClientCheck(string subject,string[] files)
 		{
 
 			if(subject == null)
