@@ -225,10 +225,10 @@ namespace CryptionTool
 			string application = ToShortPathName(Application.ExecutablePath) + " \"%1\"";
 			using (RegistryKey key = Registry.CurrentUser.OpenSubKey(fileExtSubKey + "CRYPTIONTOOL"))
 			{
-				RegistryKey key2 = key.OpenSubKey("Shell\\Open\\Command",true);
-				string str = (string)key2.GetValue("","");
-				if(!str.Equals(application))
-					key2.SetValue("",application );
+				RegistryKey commandKey = key.OpenSubKey("Shell\\Open\\Command",true);
+				string registered = (string)commandKey.GetValue("","");
+				if(!registered.Equals(application))
+					commandKey.SetValue("",application );
 			}
 		}
 
@@ -239,11 +239,11 @@ namespace CryptionTool
 			GetShortPathName(longName, s, iSize);
 			return s.ToString();
 		}
-		private static string ToLongPathName(string longName)
+		private static string ToLongPathName(string shortName)
 		{
 			StringBuilder s = new StringBuilder(1000);
 			uint iSize = (uint)s.Capacity;
-			GetLongPathName(longName, s, iSize);
+			GetLongPathName(shortName, s, iSize);
 			return s.ToString();
 		}
 		#endregion
@@ -257,7 +257,7 @@ namespace CryptionTool
 		{
 			int index = -1;
 			NodeInfo node = null;
-			int i = -1;
+			int ret = -1;
 			try
 			{
 				clearBorderStyle();
@@ -297,8 +297,8 @@ namespace CryptionTool
 							labSet[index].Text = labSet[index].Text + Constants.DISABLE_DECRYPTED;
 						}
 					}
-					i = SaveEncryptionInfo(node);
-					if(i != 0)
+					ret = SaveEncryptionInfo(node);
+					if(ret != 0)
 					{
 						CTMessageBox2 ctMsg = new CTMessageBox2();
 						ctMsg.Show("Dordavik Encryption",CTMessage.MESSAGE011,1,"e");
@@ -776,7 +776,7 @@ namespace CryptionTool
 			int path1Pos = 0;
 			int path2Pos = 0;
 			int pathLen = 0;
-			bool tmpFlag = true;
+			bool sameSoFar = true;
 
 			file1 = file1.Trim();
 			file2 = file2.Trim();
@@ -814,14 +814,14 @@ namespace CryptionTool
 					}
 					else
 					{
-						tmpFlag = false;
+						sameSoFar = false;
 					}
 				}
 				else
 				{
-					tmpFlag = false;
+					sameSoFar = false;
 				}
-				if(!tmpFlag)
+				if(!sameSoFar)
 				{
 					break;
 				}
