@@ -30,7 +30,7 @@ namespace CryptionTool
 		/// Shared by reference with the caller. If it is still null, OK creates a new list, and
 		/// GetPlainTextExtension then returns that list.
 		/// </summary>
-		private System.Collections.ArrayList allEnxtension;
+		private System.Collections.ArrayList allExtension;
 		
 		
 		
@@ -169,7 +169,7 @@ namespace CryptionTool
 		/// <param name="allExt"></param>
 		public void SetPlainTextExtension(ArrayList allExt)
 		{
-			allEnxtension = allExt;
+			allExtension = allExt;
 		}
 		/// <summary>
 		/// 拡張子のListを取得
@@ -177,7 +177,7 @@ namespace CryptionTool
 		/// <returns></returns>
 		public ArrayList GetPlainTextExtension()
 		{
-			return allEnxtension;
+			return allExtension;
 		}
 
 		private void btnAdd_Click(object sender, System.EventArgs e)
@@ -235,14 +235,14 @@ namespace CryptionTool
 
 		private void btnOK_Click(object sender, System.EventArgs e)
 		{
-			if(allEnxtension == null){
-				allEnxtension = new ArrayList();
+			if(allExtension == null){
+				allExtension = new ArrayList();
 			}
 			// Clearing and refilling the existing list, rather than assigning a new one, is what
 			// updates the list the caller holds.
-			allEnxtension.Clear();
+			allExtension.Clear();
 			for(int i = 0;i<listBox1.Items.Count;i++){
-				allEnxtension.Add(listBox1.Items[i].ToString());
+				allExtension.Add(listBox1.Items[i].ToString());
 			}
 			this.DialogResult = DialogResult.OK;
 			this.Close();
@@ -273,9 +273,9 @@ namespace CryptionTool
 			btnDelete.Enabled = false;
 			btnOK.Enabled = true;
 			btnCancel.Enabled = true;
-			if(allEnxtension != null && allEnxtension.Count >0){
-				for(int i = 0;i<allEnxtension.Count;i++){
-					listBox1.Items.Add((String)allEnxtension[i]);
+			if(allExtension != null && allExtension.Count >0){
+				for(int i = 0;i<allExtension.Count;i++){
+					listBox1.Items.Add((String)allExtension[i]);
 				}
 				btnUpdate.Enabled = true;
 				btnDelete.Enabled = true;
