@@ -194,8 +194,7 @@ namespace CryptionTool
 			// listed.
 			if(listBox1.Items.Contains(line)){
 				CTMessageBox2 msgBox = new CTMessageBox2();
-				String msg = CTMessage.MESSAGE501;
-				msgBox.Show("Dordavik Encryption",msg,1,"e");
+				msgBox.Show("Dordavik Encryption",CTMessage.MESSAGE501,1,"e");
 				return;
 			}
 			listBox1.Items.Add(line);
@@ -218,8 +217,7 @@ namespace CryptionTool
 				// item's own text again also shows the duplicate message.
 				if(listBox1.Items.Contains(line)){
 					CTMessageBox2 msgBox = new CTMessageBox2();
-					String msg = CTMessage.MESSAGE501;
-					msgBox.Show("Dordavik Encryption",msg,1,"e");
+					msgBox.Show("Dordavik Encryption",CTMessage.MESSAGE501,1,"e");
 					return;
 				}		
 				listBox1.Items[selectedIndex] = line;
