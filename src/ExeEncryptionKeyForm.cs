@@ -321,8 +321,7 @@ namespace CryptionTool
 				// stays unchanged, and the dialog stays open with focus on the key box.
 				if(txtEnKey.Text.Trim().Equals("")){
 					CTMessageBox2 form = new CTMessageBox2();
-					string msg = CryptionTool.CTMessage.MESSAGE122;
-					form.Show("Dordavik Encryption", msg, 1, "e");
+					form.Show("Dordavik Encryption", CryptionTool.CTMessage.MESSAGE122, 1, "e");
 					this.txtEnKey.Focus();
 					return;
 				}
