@@ -179,11 +179,11 @@ namespace CryptionTool
 
 			this.Text = title;
 			this.lblMessage.Text = text;
-			if ("e".Equals(icon))
+			if (IMG_ERROR.Equals(icon))
 			{
 				this.picIcon.Image = SystemIcons.Error.ToBitmap();
 			}
-			else if ("i".Equals(icon))
+			else if (IMG_INFORMATION.Equals(icon))
 			{
 				this.picIcon.Image = SystemIcons.Information.ToBitmap();
 			}
@@ -233,10 +233,10 @@ namespace CryptionTool
 			switch (type)
 			{
 				case MessageBoxTypes.Error:
-					icon = "e";
+					icon = IMG_ERROR;
 					break;
 				case MessageBoxTypes.Information:
-					icon = "i";
+					icon = IMG_INFORMATION;
 					break;
 				case MessageBoxTypes.Question:
 					icon = "q";
