@@ -13,8 +13,8 @@ namespace CryptionTool
     public class DraggableTabControl : TabControl
     {
 		private System.ComponentModel.Container components = null;
-		private TabPage tp1 = null;
-		private TabPage tp2 = null;
+		private TabPage lastOverTab = null;
+		private TabPage curOverTab = null;
         public DraggableTabControl()
         {
 			// この呼び出しは、Windows.Forms フォーム デザイナで必要です。
@@ -58,15 +58,15 @@ namespace CryptionTool
             clientPoint = this.PointToClient(clientPoint);
 
             TabPage over = GetTabPageByTab(clientPoint);
-            bool expChk = false;
-            tp2 = over;
-            if (tp2 != tp1)
+            bool overChanged = false;
+            curOverTab = over;
+            if (curOverTab != lastOverTab)
             {
-                tp1 = tp2;
-                expChk = true;
+                lastOverTab = curOverTab;
+                overChanged = true;
             }
 
-            if (over != null && expChk != false)
+            if (over != null && overChanged != false)
             {
                 //掴んだTabPageがドロップ操作可能なデータか調べ、
                 //ドロップ操作可能ならドロップ場所を示す。
@@ -75,7 +75,7 @@ namespace CryptionTool
                 e.Effect = DragDropEffects.Move;
                 
 				
-				over = this.tp1;
+				over = this.lastOverTab;
 				
                 if (e.Data.GetDataPresent(typeof(TabPage)))
                 {
@@ -96,7 +96,7 @@ namespace CryptionTool
 
                         this.SelectedTab = dragged;
 						
-						expChk = false;
+						overChanged = false;
 
 
                     }
@@ -144,7 +144,7 @@ namespace CryptionTool
                 Point pt = new Point(e.X, e.Y);
 
                 TabPage tab = GetTabPageByTab(pt);
-                this.tp1 = tab;
+                this.lastOverTab = tab;
 
                 if (tab != null)
                 {
