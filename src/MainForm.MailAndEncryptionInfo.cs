@@ -37,8 +37,7 @@ namespace CryptionTool
 				if(command.ToLower().IndexOf("msimn") <= 0)
 				{
 					CTMessageBox2 ctMsg = new CTMessageBox2();
-					string outMessage = CTMessage.MESSAGE111;
-					ctMsg.Show("Dordavik Encryption",outMessage,1,"e");
+					ctMsg.Show("Dordavik Encryption",CTMessage.MESSAGE111,1,"e");
 					return;
 				}
 
@@ -54,8 +53,7 @@ namespace CryptionTool
 				if(hwnd == IntPtr.Zero)
 				{
 					CTMessageBox2 ctMsg = new CTMessageBox2();
-					string outMessage = CTMessage.MESSAGE110;
-					ctMsg.Show("Dordavik Encryption",outMessage,1,"e");
+					ctMsg.Show("Dordavik Encryption",CTMessage.MESSAGE110,1,"e");
 					return;
 				}
 
@@ -69,8 +67,7 @@ namespace CryptionTool
 			else
 			{
 				CTMessageBox2 ctMsg = new CTMessageBox2();
-				string outMessage = CTMessage.MESSAGE111;
-				ctMsg.Show("Dordavik Encryption",outMessage,1,"e");
+				ctMsg.Show("Dordavik Encryption",CTMessage.MESSAGE111,1,"e");
 			}
 		}
 		private void SendMail(string subject,string body)
@@ -88,8 +85,7 @@ namespace CryptionTool
 				if(command.ToLower().IndexOf("msimn") <= 0)
 				{
 					CTMessageBox2 ctMsg = new CTMessageBox2();
-					string outMessage = CTMessage.MESSAGE111;
-					ctMsg.Show("Dordavik Encryption",outMessage,1,"e");
+					ctMsg.Show("Dordavik Encryption",CTMessage.MESSAGE111,1,"e");
 					return;
 				}
 
@@ -105,8 +101,7 @@ namespace CryptionTool
 				if(hwnd == IntPtr.Zero)
 				{
 					CTMessageBox2 ctMsg = new CTMessageBox2();
-					string outMessage = CTMessage.MESSAGE110;
-					ctMsg.Show("Dordavik Encryption",outMessage,1,"e");
+					ctMsg.Show("Dordavik Encryption",CTMessage.MESSAGE110,1,"e");
 					return;
 				}
 				
@@ -125,8 +120,7 @@ namespace CryptionTool
 			else
 			{
 				CTMessageBox2 ctMsg = new CTMessageBox2();
-				string outMessage = CTMessage.MESSAGE111;
-				ctMsg.Show("Dordavik Encryption",outMessage,1,"e");
+				ctMsg.Show("Dordavik Encryption",CTMessage.MESSAGE111,1,"e");
 			}
 		}
 		
@@ -142,7 +136,7 @@ namespace CryptionTool
 				mMutex.Release();
 			}
 
-			IntPtr hwnd = (IntPtr)Convert.ToInt32(ReadRegisterKey("MAINFORM_HANDLE"));
+			IntPtr hwnd = (IntPtr)Convert.ToInt32(ReadRegisterKey(Constants.MAINFORM_HANDLEKEY));
 			ShowWindow(hwnd,5); 
 			SetForegroundWindow(hwnd);
 			PostMessage(btnSendMail.Handle, 245, IntPtr.Zero, IntPtr.Zero);
@@ -152,10 +146,10 @@ namespace CryptionTool
 		{
 			if(encryptedFiles != null && encryptedFiles.Count > 0)
 			{
-				SendMail1(null,(string[])(encryptedFiles.ToArray(typeof(string))));
+				SendMailWithoutClientCheck(null,(string[])(encryptedFiles.ToArray(typeof(string))));
 			}
 		}
-		private void SendMail1(string subject,string[] files)
+		private void SendMailWithoutClientCheck(string subject,string[] files)
 		{
 
 			if(subject == null)
@@ -176,8 +170,7 @@ namespace CryptionTool
 			if(hwnd == IntPtr.Zero)
 			{
 				CTMessageBox2 ctMsg = new CTMessageBox2();
-				string outMessage = CTMessage.MESSAGE110;
-				ctMsg.Show("Dordavik Encryption",outMessage,1,"e");
+				ctMsg.Show("Dordavik Encryption",CTMessage.MESSAGE110,1,"e");
 				return;
 			}
 
@@ -232,10 +225,10 @@ namespace CryptionTool
 			string application = ToShortPathName(Application.ExecutablePath) + " \"%1\"";
 			using (RegistryKey key = Registry.CurrentUser.OpenSubKey(fileExtSubKey + "CRYPTIONTOOL"))
 			{
-				RegistryKey key2 = key.OpenSubKey("Shell\\Open\\Command",true);
-				string str = (string)key2.GetValue("","");
-				if(!str.Equals(application))
-					key2.SetValue("",application );
+				RegistryKey commandKey = key.OpenSubKey("Shell\\Open\\Command",true);
+				string registered = (string)commandKey.GetValue("","");
+				if(!registered.Equals(application))
+					commandKey.SetValue("",application );
 			}
 		}
 
@@ -246,11 +239,11 @@ namespace CryptionTool
 			GetShortPathName(longName, s, iSize);
 			return s.ToString();
 		}
-		private static string ToLongPathName(string longName)
+		private static string ToLongPathName(string shortName)
 		{
 			StringBuilder s = new StringBuilder(1000);
 			uint iSize = (uint)s.Capacity;
-			GetLongPathName(longName, s, iSize);
+			GetLongPathName(shortName, s, iSize);
 			return s.ToString();
 		}
 		#endregion
@@ -264,7 +257,7 @@ namespace CryptionTool
 		{
 			int index = -1;
 			NodeInfo node = null;
-			int i = -1;
+			int ret = -1;
 			try
 			{
 				clearBorderStyle();
@@ -293,7 +286,7 @@ namespace CryptionTool
 						labSet[index].Text = node.ItemNameForDisplay;
 						if(node.DisableDecrypt.ToLower().Equals("true"))
 						{
-							labSet[index].Text = labSet[index].Text + "(自己復号不可)";
+							labSet[index].Text = labSet[index].Text + Constants.DISABLE_DECRYPTED;
 						}
 					}
 					else
@@ -301,11 +294,11 @@ namespace CryptionTool
 						labSet[index].Text = node.ItemName;
 						if(node.DisableDecrypt.ToLower().Equals("true"))
 						{
-							labSet[index].Text = labSet[index].Text + "(自己復号不可)";
+							labSet[index].Text = labSet[index].Text + Constants.DISABLE_DECRYPTED;
 						}
 					}
-					i = SaveEncryptionInfo(node);
-					if(i != 0)
+					ret = SaveEncryptionInfo(node);
+					if(ret != 0)
 					{
 						CTMessageBox2 ctMsg = new CTMessageBox2();
 						ctMsg.Show("Dordavik Encryption",CTMessage.MESSAGE011,1,"e");
@@ -352,7 +345,7 @@ namespace CryptionTool
 						labSet[i].Text = displayText.Trim();
 						if(node.DisableDecrypt.ToLower().Equals("true"))
 						{
-							labSet[i].Text = labSet[i].Text + "(自己復号不可)";
+							labSet[i].Text = labSet[i].Text + Constants.DISABLE_DECRYPTED;
 						}
 					}
 					if(node.IsAuthorization != null && node.IsAuthorization.ToLower().Equals("true"))
@@ -408,7 +401,6 @@ namespace CryptionTool
 		{
 			XmlDocument xd = null;
 			byte[] encryptedInfo = null;
-			int ret = 0;
 
 			try
 			{
@@ -419,9 +411,7 @@ namespace CryptionTool
 					encryptedInfo = cd.DecryptByteArray(encryptedInfo);
 					xd = new XmlDocument();
 					xd.Load(new MemoryStream(encryptedInfo));
-					ret = GetEncryptionInfo(xd,nodes);
-
-					return ret;
+					return GetEncryptionInfo(xd,nodes);
 				}
 				return -1;
 			}
@@ -786,7 +776,7 @@ namespace CryptionTool
 			int path1Pos = 0;
 			int path2Pos = 0;
 			int pathLen = 0;
-			bool tmpFlag = true;
+			bool sameSoFar = true;
 
 			file1 = file1.Trim();
 			file2 = file2.Trim();
@@ -824,14 +814,14 @@ namespace CryptionTool
 					}
 					else
 					{
-						tmpFlag = false;
+						sameSoFar = false;
 					}
 				}
 				else
 				{
-					tmpFlag = false;
+					sameSoFar = false;
 				}
-				if(!tmpFlag)
+				if(!sameSoFar)
 				{
 					break;
 				}
@@ -905,7 +895,7 @@ namespace CryptionTool
 				downloadURL = url;
 				httpREQ = (HttpWebRequest)WebRequest.Create(downloadURL.Trim());
 				httpREQ.Timeout = 60000;
-				httpREQ.Headers.Add("DOWNLOAD_AUTHORIZATION_FLAG",requestType);
+				httpREQ.Headers.Add(Constants.DOWNLOAD_AUTHORIZATION_FLAG,requestType);
 				httpREQ.Headers.Add("AUTH_CATAGORY_NAME",StringToBase64(cataName));
 				httpREQ.Headers.Add("AUTH_ITEM_NAME",StringToBase64(itemName));
 				String userName = singleUserXmlDoc.DocumentElement.Attributes.GetNamedItem("USER_NAME").Value.Trim();
@@ -922,14 +912,14 @@ namespace CryptionTool
 				if(!"ok".Equals(httpRES.StatusCode.ToString().ToLower()))
 				{
 					httpRES.Close();
-					uid = ReadRegisterKey("UPDATE_UID");
-					pwd = ReadRegisterKey("UPDATE_PWD");
+					uid = ReadRegisterKey(Constants.UPDATE_UID);
+					pwd = ReadRegisterKey(Constants.UPDATE_PWD);
 					if(uid == null || pwd == null)
 						return "DN";
 					myNetworkCredential = new NetworkCredential(cd.DecryptText(uid),cd.DecryptText(pwd));
 					httpREQ = (HttpWebRequest)WebRequest.Create(downloadURL.Trim());
 					httpREQ.Timeout = 60000;
-					httpREQ.Headers.Add("DOWNLOAD_AUTHORIZATION_FLAG",requestType);
+					httpREQ.Headers.Add(Constants.DOWNLOAD_AUTHORIZATION_FLAG,requestType);
 					httpREQ.Headers.Add("AUTH_CATAGORY_NAME",StringToBase64(cataName));
 					httpREQ.Headers.Add("AUTH_ITEM_NAME",StringToBase64(itemName));
 					httpREQ.Headers.Add("AUTH_USERNAME",StringToBase64(userName));
