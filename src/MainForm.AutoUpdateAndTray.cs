@@ -216,7 +216,7 @@ namespace CryptionTool
                 {
                     MemoryStream ms = new MemoryStream(Convert.FromBase64String(arrData[5].Trim()));
                     content = DecryptUserInfo(ms, string.Empty, ref versionFlg, ref fileDate);
-                    if ("ZIPPEDBYHNS".Equals(versionFlg))
+                    if (Constants.ZIP_FLAG.Equals(versionFlg))
                     {
                         content = FileCompressor.UnpackData(content, ref fileDate);
                     }
