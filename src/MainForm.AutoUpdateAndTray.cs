@@ -508,7 +508,7 @@ namespace CryptionTool
                             }                            
                             else
                             {
-                                arrSequence[i] = GetOrderedCategory1(arrSequence[i].ToString(), cateArray) + "\t" + curUser;
+                                arrSequence[i] = GetOrderedCategoryByTabOrder(arrSequence[i].ToString(), cateArray) + "\t" + curUser;
                             }
                             break;
                         }
@@ -569,7 +569,7 @@ namespace CryptionTool
             return string.Join("\t", (string[])newCates.ToArray(typeof(string)));
         }
 
-        private string GetOrderedCategory1(string cates, ArrayList orderCates)
+        private string GetOrderedCategoryByTabOrder(string cates, ArrayList orderCates)
         {
             string newCates = null;
             string[] cateArray = null;
