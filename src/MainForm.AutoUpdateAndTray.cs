@@ -682,18 +682,18 @@ namespace CryptionTool
 		#region ExecuteKey
 		private void SetExeUserKey(ref NodeInfo ni)
 		{
-			NodeInfo no=null;
+			NodeInfo node=null;
 			if(allNodes!=null)
 			{
 				for(int i=0;i < allNodes.Count;i++)
 				{
-					no=(NodeInfo)allNodes[i];
-					if(ni.Category.Equals(no.Category)&& ni.ItemName.Equals(no.ItemName))
+					node=(NodeInfo)allNodes[i];
+					if(ni.Category.Equals(node.Category)&& ni.ItemName.Equals(node.ItemName))
 					{
-						ni.ExeEncryptionKey=no.ExeEncryptionKey;
-						ni.EncrypedExeFileId=no.EncrypedExeFileId;
-						ni.EncryptionKeyType=no.EncryptionKeyType;
-						ni.EncrypedExeFileIdValue=no.EncrypedExeFileIdValue;
+						ni.ExeEncryptionKey=node.ExeEncryptionKey;
+						ni.EncrypedExeFileId=node.EncrypedExeFileId;
+						ni.EncryptionKeyType=node.EncryptionKeyType;
+						ni.EncrypedExeFileIdValue=node.EncrypedExeFileIdValue;
 						break;
 					}
 				}
@@ -971,14 +971,14 @@ namespace CryptionTool
 			HttpWebResponse rs=null;
 			string kansaUrl=null;
 			string uid=null;
-			string paswd=null;
+			string password=null;
 			NetworkCredential nwc=null;
 			Hashtable ht=null;
 			Stream sw=null;
 			string[] user=null;
 			byte[] sendData = null;
 			string ret=null;
-			string userTmp=null;
+			string userName=null;
 			try
 			{
 				CryptionData cryptionData = new CryptionData(CryptionData.ServiceProviderEnum.TripleDES, Constants.XML_CRYPTION_KEY);
@@ -989,13 +989,13 @@ namespace CryptionTool
 					return "監査用URLを設定してください。";
 				}
 				kansaUrl=kansas[0].ToString();
-			    userTmp=singleUserXmlDoc.DocumentElement.Attributes.GetNamedItem("USER_NAME").Value.Trim();
+			    userName=singleUserXmlDoc.DocumentElement.Attributes.GetNamedItem("USER_NAME").Value.Trim();
 				
 				//Send Kansa HistoryInfo
 				ht=new Hashtable();
                 ht.Add("FLAG", flg);
                 ht.Add("KANSA_ENCRYPTION_KEY", cryptionData.EncryptText(pwd));
-				ht.Add("FILE_INFO", GetFileInfo(list,userTmp));
+				ht.Add("FILE_INFO", GetFileInfo(list,userName));
 	            
 				
 				sendData = SerializeHashtable(ht);
@@ -1040,10 +1040,10 @@ namespace CryptionTool
 					
 					//Create Credential
 					uid=ReadRegisterKey("KANSA_USER");
-					paswd=ReadRegisterKey("KANSA_PWD");
-					if(uid!=null && paswd!=null)
+					password=ReadRegisterKey("KANSA_PWD");
+					if(uid!=null && password!=null)
 					{
-						nwc=new NetworkCredential(cryptionData.DecryptText(uid), cryptionData.DecryptText(paswd));
+						nwc=new NetworkCredential(cryptionData.DecryptText(uid), cryptionData.DecryptText(password));
 						rs.Close();
 						//Send Request
 						rs=GetWebResponse(rq, nwc.GetCredential(new Uri(kansaUrl), string.Empty));
@@ -1075,15 +1075,15 @@ namespace CryptionTool
 					sw.Close();
 					
 					uid=user[0];
-					paswd=user[1];
-					if(uid!=null && paswd!=null)
+					password=user[1];
+					if(uid!=null && password!=null)
 					{
-						nwc=new NetworkCredential(uid, paswd);
+						nwc=new NetworkCredential(uid, password);
 						rs.Close();
 						rs=GetWebResponse(rq, nwc.GetCredential(new Uri(kansaUrl), string.Empty));
 					}
 					WriteRegisterKey("KANSA_USER",cryptionData.EncryptText(uid));
-					WriteRegisterKey("KANSA_PWD",cryptionData.EncryptText(paswd));
+					WriteRegisterKey("KANSA_PWD",cryptionData.EncryptText(password));
 				}
 				
 				using(sw=rs.GetResponseStream())
