@@ -977,7 +977,6 @@ namespace CryptionTool
 			Stream sw=null;
 			string[] user=null;
 			byte[] sendData = null;
-			string ret=null;
 			string userName=null;
 			try
 			{
@@ -1099,20 +1098,16 @@ namespace CryptionTool
                     {
                         if ("OK".Equals(ht["RESPONSE_FLAG"]))
                         {
-							ret="OK";
-							return ret;
+							return "OK";
 						}
-						ret=ht["ERROR_MESSAGE"].ToString();
-						return ret;
+						return ht["ERROR_MESSAGE"].ToString();
 					}
                 }
-				ret="暗号ファイル情報の保存処理が失敗しました。";
-				return ret;
+				return "暗号ファイル情報の保存処理が失敗しました。";
 			}
 			catch(Exception)
 			{
-				ret="暗号ファイル情報の保存処理が失敗しました。";
-				return ret;
+				return "暗号ファイル情報の保存処理が失敗しました。";
 			}
 		}
 		
