@@ -889,7 +889,7 @@ namespace CryptionTool
 					foreach(XmlNode node in nodeList)
 					{
 						element=(XmlElement)node;
-						element.SetAttribute("Local","TRUE");
+						element.SetAttribute(Constants.LOCAL,"TRUE");
 					}
 				}
 			}
@@ -905,7 +905,7 @@ namespace CryptionTool
 		{
 			string kansaFlg=null;
 			string local=null;
-			kansaFlg=GetPropertyValue(allUsersXmlDoc.DocumentElement,"KansaStatus");
+			kansaFlg=GetPropertyValue(allUsersXmlDoc.DocumentElement,Constants.KANSA_STATUS);
 			if(kansaFlg==null||!"ON".Equals(kansaFlg.ToUpper()))
 			{
 				return false;
@@ -919,7 +919,7 @@ namespace CryptionTool
 				return true;
 			}
 			
-			local=GetPropertyValue(singleUserXmlDoc.DocumentElement,"Local");
+			local=GetPropertyValue(singleUserXmlDoc.DocumentElement,Constants.LOCAL);
 			if(local==null||!"TRUE".Equals(local))
 			{
 				return false;
@@ -992,9 +992,9 @@ namespace CryptionTool
 				
 				//Send Kansa HistoryInfo
 				ht=new Hashtable();
-                ht.Add("FLAG", flg);
-                ht.Add("KANSA_ENCRYPTION_KEY", cryptionData.EncryptText(pwd));
-				ht.Add("FILE_INFO", GetFileInfo(list,userName));
+                ht.Add(Constants.FLAG, flg);
+                ht.Add(Constants.KANSA_ENCRYPTION_KEY, cryptionData.EncryptText(pwd));
+				ht.Add(Constants.FILE_INFO, GetFileInfo(list,userName));
 	            
 				
 				sendData = SerializeHashtable(ht);
@@ -1057,7 +1057,7 @@ namespace CryptionTool
 					if(user==null||user.Length!=2)
 					{
 						rs.Close();
-						return "CANCEL";
+						return Constants.CANCEL;
 					}
 					
 					//Authentication Fail
@@ -1094,13 +1094,13 @@ namespace CryptionTool
 					}
 					
 					rs.Close();
-					if (ht.Contains("RESPONSE_FLAG"))
+					if (ht.Contains(Constants.TOCLIENT_RESPONSE_FLAG))
                     {
-                        if ("OK".Equals(ht["RESPONSE_FLAG"]))
+                        if (Constants.TOCLIENT_SUCCESS_FLAG.Equals(ht[Constants.TOCLIENT_RESPONSE_FLAG]))
                         {
 							return "OK";
 						}
-						return ht["ERROR_MESSAGE"].ToString();
+						return ht[Constants.TOCLIENT_ERROR_MESSAGE].ToString();
 					}
                 }
 				return "暗号ファイル情報の保存処理が失敗しました。";
