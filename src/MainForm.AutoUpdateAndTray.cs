@@ -785,7 +785,7 @@ namespace CryptionTool
                 notifyIcon.Icon=new Icon(GetType(),"App.ico");
 				notifyIcon.ContextMenuStrip=trayMenu;
 
-                notifyIcon.Text = "Dordavik Encryption";
+                notifyIcon.Text = Constants.FORM_TITLE;
                 notifyIcon.DoubleClick+=new EventHandler(notifyIcon_DoubleClick);
 				
                 WriteRegisterKey("MAINFORM_HANDLE", Convert.ToString((int)(this.Handle)));
