@@ -23,7 +23,7 @@ namespace CryptionTool
         {
             ArrayList files_info = null;
             string file_info = null;
-            FileInfo filename = null;
+            FileInfo file = null;
 
             try
             {
@@ -37,12 +37,12 @@ namespace CryptionTool
 
                 for (int i = 0; i < files.Count; i++)
                 {
-                    filename = new FileInfo(files[i].ToString());
+                    file = new FileInfo(files[i].ToString());
                     file_info = hash.GetHash(HashType.MD5, files[i].ToString());
-                    file_info = file_info + "\t" + filename.Name;
-                    file_info = file_info + "\t" + Convert.ToString(filename.Length);
+                    file_info = file_info + "\t" + file.Name;
+                    file_info = file_info + "\t" + Convert.ToString(file.Length);
                     file_info = file_info + "\t" + creator;
-                    file_info = file_info + "\t" + filename.CreationTime.ToString("yyyy-MM-dd HH:mm:ss");
+                    file_info = file_info + "\t" + file.CreationTime.ToString("yyyy-MM-dd HH:mm:ss");
 
                     files_info.Add(file_info);
                 }
@@ -297,9 +297,9 @@ namespace CryptionTool
                 }
 
                 //入力ファイルに対して、カプセル化処理を施す必要があるかどうか
-                string okFlag1 = CanBeRead(tempFile);
+                string readFlag = CanBeRead(tempFile);
 
-                if ("-1".Equals(okFlag1))
+                if ("-1".Equals(readFlag))
                 {
                     if (fileCnt > 1)
                     {
@@ -329,7 +329,7 @@ namespace CryptionTool
                 }
 
                 //入力ファイルに対して、カプセル化処理を施す必要があるかどうか
-                if ("-2".Equals(okFlag1))
+                if ("-2".Equals(readFlag))
                 {
                     if (fileCnt > 1)
                     {
@@ -414,10 +414,10 @@ namespace CryptionTool
         {
             Hashtable htable = null;
             String tempBasePath = null;
-            System.String[] entry = null;
+            System.String[] files = null;
             System.String folderName = null;
             System.String okFlag = null; ;
-            System.String temp = null;
+            System.String unreadableFile = null;
             Ionic.Zip.ZipEntry ze = null;
             String msg = null;
             CTMessageBox2 cmb = null;
@@ -426,13 +426,13 @@ namespace CryptionTool
             try
             {
                 //入力のフォルダが正常かどうか
-                okFlag = CanBeRead(dir, ref temp);
+                okFlag = CanBeRead(dir, ref unreadableFile);
                 if ("-1".Equals(okFlag))
                 {
                     if (fileCnt > 1)
                     {
                         msg = CTMessage.MESSAGE001 + Environment.NewLine
-                            + CTMessage.MESSAGE000 + Environment.NewLine + "(" + temp + ")";
+                            + CTMessage.MESSAGE000 + Environment.NewLine + "(" + unreadableFile + ")";
 
                         cmb = new CTMessageBox2();
 
@@ -448,7 +448,7 @@ namespace CryptionTool
                     else
                     {
                         msg = CTMessage.MESSAGE001 + Environment.NewLine
-                            + "(" + temp + ")";
+                            + "(" + unreadableFile + ")";
 
                         cmb = new CTMessageBox2();
 
@@ -462,7 +462,7 @@ namespace CryptionTool
                     if (fileCnt > 1)
                     {
                         msg = CTMessage.MESSAGE016 + Environment.NewLine
-                            + CTMessage.MESSAGE000 + Environment.NewLine + "(" + temp + ")";
+                            + CTMessage.MESSAGE000 + Environment.NewLine + "(" + unreadableFile + ")";
 
                         cmb = new CTMessageBox2();
 
@@ -478,7 +478,7 @@ namespace CryptionTool
                     else
                     {
                         msg = CTMessage.MESSAGE016 + Environment.NewLine
-                            + "(" + temp + ")";
+                            + "(" + unreadableFile + ")";
 
                         cmb = new CTMessageBox2();
 
@@ -602,7 +602,7 @@ namespace CryptionTool
                 }
 
                 //入力フォルダ以下のパスを取得する
-                entry = System.IO.Directory.GetFiles(dir, "*", System.IO.SearchOption.AllDirectories);
+                files = System.IO.Directory.GetFiles(dir, "*", System.IO.SearchOption.AllDirectories);
 
                 ArrayList remainsFiles = GetAllFilesWithoutReadPrivilege(dir);
 
@@ -632,20 +632,20 @@ namespace CryptionTool
                         }
                     }
 
-                    for (int i = 0; i < entry.Length; i++)
+                    for (int i = 0; i < files.Length; i++)
                     {
                         if (stopFlg)
                         {
                             return false;
                         }
 
-                        if (remainsFiles.Contains(entry[i])) 
+                        if (remainsFiles.Contains(files[i])) 
                         {
                             continue;
                         }
 
                         //登録パスを取得する
-                        folderName = System.IO.Path.GetDirectoryName(entry[i]);
+                        folderName = System.IO.Path.GetDirectoryName(files[i]);
                         if (!folderName.EndsWith("\\"))
                         {
                             folderName = folderName.PadRight((folderName.Length + 1), '\\');
@@ -659,16 +659,16 @@ namespace CryptionTool
                         folderName = folderName.Remove(0, basePath.Length);
 
                         //ファイルを登録する
-                        if (htable != null && htable.Contains(entry[i]))
+                        if (htable != null && htable.Contains(files[i]))
                         {
-                            if (htable[entry[i]] != null)
+                            if (htable[files[i]] != null)
                             {
-                                zip.AddFile(htable[entry[i]].ToString(), folderName);
+                                zip.AddFile(htable[files[i]].ToString(), folderName);
                             }
                         }
                         else
                         {
-                            zip.AddFile(entry[i], folderName);
+                            zip.AddFile(files[i], folderName);
                         }
                     }
 
@@ -945,22 +945,22 @@ namespace CryptionTool
         private static string GetFullPath(string path)
         {
             string currentPath = null;
-            string absolutPath = null;
+            string absolutePath = null;
 
             currentPath = Environment.CurrentDirectory;
 
             if (!System.IO.Path.IsPathRooted(path))
             {
-                absolutPath = Regex.Replace(currentPath, @"\\*$", "") + "\\" + Regex.Replace(path, @"^\\*", "");
+                absolutePath = Regex.Replace(currentPath, @"\\*$", "") + "\\" + Regex.Replace(path, @"^\\*", "");
             }
             else
             {
-                absolutPath = path;
+                absolutePath = path;
             }
 
             //最後の"\\"は削除する
-            absolutPath = absolutPath.TrimEnd("\\".ToCharArray());
-            return absolutPath;
+            absolutePath = absolutePath.TrimEnd("\\".ToCharArray());
+            return absolutePath;
         }
 
         private void InitializeConData(bool isEnc)
