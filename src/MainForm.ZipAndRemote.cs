@@ -269,7 +269,7 @@ namespace CryptionTool
                 }
 
                 //文書変換の要否チェック
-                if (!"変換しない".Equals(conData.TransformType))
+                if (!Constants.NOT_CONVERT.Equals(conData.TransformType))
                 {
                     //文書変換に使用する仮想プリンタが存在しない場合、変換しない。
                     if (hasPrinter)
@@ -586,7 +586,7 @@ namespace CryptionTool
                     System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(savename));
                 }
 
-                if (!"変換しない".Equals(conData.TransformType))
+                if (!Constants.NOT_CONVERT.Equals(conData.TransformType))
                 {
                     if (hasPrinter)
                     {
@@ -1032,7 +1032,7 @@ namespace CryptionTool
                 encFormat = ReadRegisterKey("CONVERT_TYPE");
                 if (string.IsNullOrEmpty(encFormat))
                 {
-                    conData.TransformType = "変換しない";
+                    conData.TransformType = Constants.NOT_CONVERT;
                 }
                 else
                 {
@@ -1064,7 +1064,7 @@ namespace CryptionTool
             if (isRemote && isEnc)
             {
                 conData.OutputType = "HCF";
-                conData.TransformType = "変換しない";
+                conData.TransformType = Constants.NOT_CONVERT;
                 conData.EncSavePath = cd.EncSavePath;
                 conData.DecSavePath = cd.DecSavePath;
                 conData.DeleteFile = "1";
@@ -1076,7 +1076,7 @@ namespace CryptionTool
             else if (isRemote && !isEnc)
             {
                 conData.OutputType = "HCF";
-                conData.TransformType = "変換しない";
+                conData.TransformType = Constants.NOT_CONVERT;
                 conData.EncSavePath = cd.EncSavePath;
                 conData.DecSavePath = cd.DecSavePath;
                 
@@ -1122,7 +1122,7 @@ namespace CryptionTool
                         encFormat = ReadRegisterKey("CONVERT_TYPE");
                         if (string.IsNullOrEmpty(encFormat))
                         {
-                            conData.TransformType = "変換しない";
+                            conData.TransformType = Constants.NOT_CONVERT;
                         }
                         else
                         {
@@ -1131,11 +1131,11 @@ namespace CryptionTool
                     }
                     else if ("MDI".Equals(cd.TransformType.ToUpper()))
                     {
-                        conData.TransformType = GetVirtualPrinterName("Microsoft Office Document Image Writer Driver");
+                        conData.TransformType = GetVirtualPrinterName(Constants.MDI_PRINTER);
                     }
                     else if ("XPS".Equals(cd.TransformType.ToUpper()))
                     {
-                        conData.TransformType = GetVirtualPrinterName("Microsoft XPS Document Writer");
+                        conData.TransformType = GetVirtualPrinterName(Constants.XPS_PRINTER);
                     }
                     else
                     {
