@@ -179,7 +179,7 @@ namespace CryptionTool
             byte[] content = null;
             byte[] newCateContent = null;
             string[] arrData = null;
-            string versionFlg = null;
+            string zipFlag = null;
             string fileDate = null;
             string downUser = null;
             XmlDocument oldXmlDoc = null;
@@ -215,8 +215,8 @@ namespace CryptionTool
                 else if ("1".Equals(arrData[1]))
                 {
                     MemoryStream ms = new MemoryStream(Convert.FromBase64String(arrData[5].Trim()));
-                    content = DecryptUserInfo(ms, string.Empty, ref versionFlg, ref fileDate);
-                    if (Constants.ZIP_FLAG.Equals(versionFlg))
+                    content = DecryptUserInfo(ms, string.Empty, ref zipFlag, ref fileDate);
+                    if (Constants.ZIP_FLAG.Equals(zipFlag))
                     {
                         content = FileCompressor.UnpackData(content, ref fileDate);
                     }
@@ -340,15 +340,15 @@ namespace CryptionTool
         private void tclEncryption_Selected(object sender, TabControlEventArgs e)
         {
             string user = null;
-            string category = null;
+            string outType = null;
 
             try
             {
                 UpdateCategoryName();
 
                 user = singleUserXmlDoc.DocumentElement.Attributes.GetNamedItem("USER_NAME").Value.Trim();
-                category = GetOutputType(user, tclEncryption.SelectedTab.Text);
-                SetOutputType(category);
+                outType = GetOutputType(user, tclEncryption.SelectedTab.Text);
+                SetOutputType(outType);
             }
             catch (Exception)
             {
@@ -366,8 +366,8 @@ namespace CryptionTool
 
         private void SetOutputType(string outputType)
         {
-            string zipfile = CombinePath(Path.GetDirectoryName(Application.ExecutablePath), "DotNetZip.dll");
-            if (!File.Exists(zipfile))
+            string zipDll = CombinePath(Path.GetDirectoryName(Application.ExecutablePath), "DotNetZip.dll");
+            if (!File.Exists(zipDll))
             {
                 rdoOutZip.Visible = false;
             }
@@ -386,7 +386,7 @@ namespace CryptionTool
             else if ("2".Equals(outputType))
             {
                 rdoOutZip.Checked = true;
-                if (!File.Exists(zipfile))
+                if (!File.Exists(zipDll))
                 {
                     rdoOutHcf.Checked = true;
                 } 
