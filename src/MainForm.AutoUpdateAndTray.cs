@@ -805,10 +805,10 @@ namespace CryptionTool
 		
 		private void trayMenuItem1_Click(object sender, EventArgs e)
         {
-            showMainform();
+            RestoreFromTray();
 		}
 
-        private void showMainform()
+        private void RestoreFromTray()
         {
             try
             {
@@ -858,7 +858,7 @@ namespace CryptionTool
 			}
             if(message.Msg==WM_SHOW_MAINFORM)
             {
-				showMainform();
+				RestoreFromTray();
 			}
             if (message.Msg == WM_SYSCOMMAND && (int) message.WParam == SC_CLOSE) 
 			{      
