@@ -179,7 +179,7 @@ namespace CryptionTool
             byte[] content = null;
             byte[] newCateContent = null;
             string[] arrData = null;
-            string versionFlg = null;
+            string zipFlag = null;
             string fileDate = null;
             string downUser = null;
             XmlDocument oldXmlDoc = null;
@@ -215,8 +215,8 @@ namespace CryptionTool
                 else if ("1".Equals(arrData[1]))
                 {
                     MemoryStream ms = new MemoryStream(Convert.FromBase64String(arrData[5].Trim()));
-                    content = DecryptUserInfo(ms, string.Empty, ref versionFlg, ref fileDate);
-                    if ("ZIPPEDBYHNS".Equals(versionFlg))
+                    content = DecryptUserInfo(ms, string.Empty, ref zipFlag, ref fileDate);
+                    if (Constants.ZIP_FLAG.Equals(zipFlag))
                     {
                         content = FileCompressor.UnpackData(content, ref fileDate);
                     }
@@ -340,15 +340,15 @@ namespace CryptionTool
         private void tclEncryption_Selected(object sender, TabControlEventArgs e)
         {
             string user = null;
-            string category = null;
+            string outType = null;
 
             try
             {
                 UpdateCategoryName();
 
                 user = singleUserXmlDoc.DocumentElement.Attributes.GetNamedItem("USER_NAME").Value.Trim();
-                category = GetOutputType(user, tclEncryption.SelectedTab.Text);
-                SetOutputType(category);
+                outType = GetOutputType(user, tclEncryption.SelectedTab.Text);
+                SetOutputType(outType);
             }
             catch (Exception)
             {
@@ -366,8 +366,8 @@ namespace CryptionTool
 
         private void SetOutputType(string outputType)
         {
-            string zipfile = CombinePath(Path.GetDirectoryName(Application.ExecutablePath), "DotNetZip.dll");
-            if (!File.Exists(zipfile))
+            string zipDll = CombinePath(Path.GetDirectoryName(Application.ExecutablePath), "DotNetZip.dll");
+            if (!File.Exists(zipDll))
             {
                 rdoOutZip.Visible = false;
             }
@@ -386,7 +386,7 @@ namespace CryptionTool
             else if ("2".Equals(outputType))
             {
                 rdoOutZip.Checked = true;
-                if (!File.Exists(zipfile))
+                if (!File.Exists(zipDll))
                 {
                     rdoOutHcf.Checked = true;
                 } 
@@ -508,7 +508,7 @@ namespace CryptionTool
                             }                            
                             else
                             {
-                                arrSequence[i] = GetOrderedCategory1(arrSequence[i].ToString(), cateArray) + "\t" + curUser;
+                                arrSequence[i] = GetOrderedCategoryByTabOrder(arrSequence[i].ToString(), cateArray) + "\t" + curUser;
                             }
                             break;
                         }
@@ -569,7 +569,7 @@ namespace CryptionTool
             return string.Join("\t", (string[])newCates.ToArray(typeof(string)));
         }
 
-        private string GetOrderedCategory1(string cates, ArrayList orderCates)
+        private string GetOrderedCategoryByTabOrder(string cates, ArrayList orderCates)
         {
             string newCates = null;
             string[] cateArray = null;
@@ -682,18 +682,18 @@ namespace CryptionTool
 		#region ExecuteKey
 		private void SetExeUserKey(ref NodeInfo ni)
 		{
-			NodeInfo no=null;
+			NodeInfo node=null;
 			if(allNodes!=null)
 			{
 				for(int i=0;i < allNodes.Count;i++)
 				{
-					no=(NodeInfo)allNodes[i];
-					if(ni.Category.Equals(no.Category)&& ni.ItemName.Equals(no.ItemName))
+					node=(NodeInfo)allNodes[i];
+					if(ni.Category.Equals(node.Category)&& ni.ItemName.Equals(node.ItemName))
 					{
-						ni.ExeEncryptionKey=no.ExeEncryptionKey;
-						ni.EncrypedExeFileId=no.EncrypedExeFileId;
-						ni.EncryptionKeyType=no.EncryptionKeyType;
-						ni.EncrypedExeFileIdValue=no.EncrypedExeFileIdValue;
+						ni.ExeEncryptionKey=node.ExeEncryptionKey;
+						ni.EncrypedExeFileId=node.EncrypedExeFileId;
+						ni.EncryptionKeyType=node.EncryptionKeyType;
+						ni.EncrypedExeFileIdValue=node.EncrypedExeFileIdValue;
 						break;
 					}
 				}
@@ -785,7 +785,7 @@ namespace CryptionTool
                 notifyIcon.Icon=new Icon(GetType(),"App.ico");
 				notifyIcon.ContextMenuStrip=trayMenu;
 
-                notifyIcon.Text = "Dordavik Encryption";
+                notifyIcon.Text = Constants.FORM_TITLE;
                 notifyIcon.DoubleClick+=new EventHandler(notifyIcon_DoubleClick);
 				
                 WriteRegisterKey("MAINFORM_HANDLE", Convert.ToString((int)(this.Handle)));
@@ -805,10 +805,10 @@ namespace CryptionTool
 		
 		private void trayMenuItem1_Click(object sender, EventArgs e)
         {
-            showMainform();
+            RestoreFromTray();
 		}
 
-        private void showMainform()
+        private void RestoreFromTray()
         {
             try
             {
@@ -858,7 +858,7 @@ namespace CryptionTool
 			}
             if(message.Msg==WM_SHOW_MAINFORM)
             {
-				showMainform();
+				RestoreFromTray();
 			}
             if (message.Msg == WM_SYSCOMMAND && (int) message.WParam == SC_CLOSE) 
 			{      
@@ -889,7 +889,7 @@ namespace CryptionTool
 					foreach(XmlNode node in nodeList)
 					{
 						element=(XmlElement)node;
-						element.SetAttribute("Local","TRUE");
+						element.SetAttribute(Constants.LOCAL,"TRUE");
 					}
 				}
 			}
@@ -905,7 +905,7 @@ namespace CryptionTool
 		{
 			string kansaFlg=null;
 			string local=null;
-			kansaFlg=GetPropertyValue(allUsersXmlDoc.DocumentElement,"KansaStatus");
+			kansaFlg=GetPropertyValue(allUsersXmlDoc.DocumentElement,Constants.KANSA_STATUS);
 			if(kansaFlg==null||!"ON".Equals(kansaFlg.ToUpper()))
 			{
 				return false;
@@ -919,7 +919,7 @@ namespace CryptionTool
 				return true;
 			}
 			
-			local=GetPropertyValue(singleUserXmlDoc.DocumentElement,"Local");
+			local=GetPropertyValue(singleUserXmlDoc.DocumentElement,Constants.LOCAL);
 			if(local==null||!"TRUE".Equals(local))
 			{
 				return false;
@@ -971,14 +971,13 @@ namespace CryptionTool
 			HttpWebResponse rs=null;
 			string kansaUrl=null;
 			string uid=null;
-			string paswd=null;
+			string password=null;
 			NetworkCredential nwc=null;
 			Hashtable ht=null;
 			Stream sw=null;
 			string[] user=null;
 			byte[] sendData = null;
-			string ret=null;
-			string userTmp=null;
+			string userName=null;
 			try
 			{
 				CryptionData cryptionData = new CryptionData(CryptionData.ServiceProviderEnum.TripleDES, Constants.XML_CRYPTION_KEY);
@@ -989,13 +988,13 @@ namespace CryptionTool
 					return "監査用URLを設定してください。";
 				}
 				kansaUrl=kansas[0].ToString();
-			    userTmp=singleUserXmlDoc.DocumentElement.Attributes.GetNamedItem("USER_NAME").Value.Trim();
+			    userName=singleUserXmlDoc.DocumentElement.Attributes.GetNamedItem("USER_NAME").Value.Trim();
 				
 				//Send Kansa HistoryInfo
 				ht=new Hashtable();
-                ht.Add("FLAG", flg);
-                ht.Add("KANSA_ENCRYPTION_KEY", cryptionData.EncryptText(pwd));
-				ht.Add("FILE_INFO", GetFileInfo(list,userTmp));
+                ht.Add(Constants.FLAG, flg);
+                ht.Add(Constants.KANSA_ENCRYPTION_KEY, cryptionData.EncryptText(pwd));
+				ht.Add(Constants.FILE_INFO, GetFileInfo(list,userName));
 	            
 				
 				sendData = SerializeHashtable(ht);
@@ -1040,10 +1039,10 @@ namespace CryptionTool
 					
 					//Create Credential
 					uid=ReadRegisterKey("KANSA_USER");
-					paswd=ReadRegisterKey("KANSA_PWD");
-					if(uid!=null && paswd!=null)
+					password=ReadRegisterKey("KANSA_PWD");
+					if(uid!=null && password!=null)
 					{
-						nwc=new NetworkCredential(cryptionData.DecryptText(uid), cryptionData.DecryptText(paswd));
+						nwc=new NetworkCredential(cryptionData.DecryptText(uid), cryptionData.DecryptText(password));
 						rs.Close();
 						//Send Request
 						rs=GetWebResponse(rq, nwc.GetCredential(new Uri(kansaUrl), string.Empty));
@@ -1058,7 +1057,7 @@ namespace CryptionTool
 					if(user==null||user.Length!=2)
 					{
 						rs.Close();
-						return "CANCEL";
+						return Constants.CANCEL;
 					}
 					
 					//Authentication Fail
@@ -1075,15 +1074,15 @@ namespace CryptionTool
 					sw.Close();
 					
 					uid=user[0];
-					paswd=user[1];
-					if(uid!=null && paswd!=null)
+					password=user[1];
+					if(uid!=null && password!=null)
 					{
-						nwc=new NetworkCredential(uid, paswd);
+						nwc=new NetworkCredential(uid, password);
 						rs.Close();
 						rs=GetWebResponse(rq, nwc.GetCredential(new Uri(kansaUrl), string.Empty));
 					}
 					WriteRegisterKey("KANSA_USER",cryptionData.EncryptText(uid));
-					WriteRegisterKey("KANSA_PWD",cryptionData.EncryptText(paswd));
+					WriteRegisterKey("KANSA_PWD",cryptionData.EncryptText(password));
 				}
 				
 				using(sw=rs.GetResponseStream())
@@ -1095,24 +1094,20 @@ namespace CryptionTool
 					}
 					
 					rs.Close();
-					if (ht.Contains("RESPONSE_FLAG"))
+					if (ht.Contains(Constants.TOCLIENT_RESPONSE_FLAG))
                     {
-                        if ("OK".Equals(ht["RESPONSE_FLAG"]))
+                        if (Constants.TOCLIENT_SUCCESS_FLAG.Equals(ht[Constants.TOCLIENT_RESPONSE_FLAG]))
                         {
-							ret="OK";
-							return ret;
+							return "OK";
 						}
-						ret=ht["ERROR_MESSAGE"].ToString();
-						return ret;
+						return ht[Constants.TOCLIENT_ERROR_MESSAGE].ToString();
 					}
                 }
-				ret="暗号ファイル情報の保存処理が失敗しました。";
-				return ret;
+				return "暗号ファイル情報の保存処理が失敗しました。";
 			}
 			catch(Exception)
 			{
-				ret="暗号ファイル情報の保存処理が失敗しました。";
-				return ret;
+				return "暗号ファイル情報の保存処理が失敗しました。";
 			}
 		}
 		
