@@ -316,7 +316,7 @@ namespace CryptionTool
         private void cboFormat_SelectedIndexChanged(object sender, EventArgs e)
         {
             // The selection is saved under CONVERT_TYPE every time it changes.
-            WriteRegisterKey("CONVERT_TYPE", cboFormat.Text);
+            WriteRegisterKey(Constants.CONVERT_TYPE, cboFormat.Text);
         }
 
 		#region 暗号化関連の操作
@@ -396,11 +396,11 @@ namespace CryptionTool
 					StringBuilder sb = new StringBuilder();
 					// The marker lines let DecryptText find the Base64 block even when other text
 					// surrounds it.
-					sb.Append("[ENCRYPTION CONTENT START FLAG]");
+					sb.Append(Constants.CLIPBOARD_CRYPTIONDATA_BEGIN);
 					sb.Append(Environment.NewLine);
 					sb.Append(outputText);
 					sb.Append(Environment.NewLine);
-					sb.Append("[ENCRYPTION CONTENT END FLAG]");
+					sb.Append(Constants.CLIPBOARD_CRYPTIONDATA_END);
 
                     //クリップボードに書きます
                     Clipboard.SetDataObject(sb.ToString());
@@ -611,11 +611,11 @@ namespace CryptionTool
 
 					//テキストを作成して
 					StringBuilder sb = new StringBuilder();
-					sb.Append("[ENCRYPTION CONTENT START FLAG]");
+					sb.Append(Constants.CLIPBOARD_CRYPTIONDATA_BEGIN);
 					sb.Append(Environment.NewLine);
 					sb.Append(outputText);
 					sb.Append(Environment.NewLine);
-					sb.Append("[ENCRYPTION CONTENT END FLAG]");
+					sb.Append(Constants.CLIPBOARD_CRYPTIONDATA_END);
 					// The bar is stopped before SendMail so the UI is not left showing progress
 					// while the mail is prepared.
 					StopProgressBar();
@@ -671,7 +671,7 @@ namespace CryptionTool
 				try
 				{
 					//	暗号文章を認識
-					Spoint = text1.IndexOf("[ENCRYPTION CONTENT START FLAG]",0);
+					Spoint = text1.IndexOf(Constants.CLIPBOARD_CRYPTIONDATA_BEGIN,0);
 					if(Spoint < 0)
 					{
 						Spoint = 0;
@@ -682,12 +682,12 @@ namespace CryptionTool
 						{
 							befText = text1.Substring(0,Spoint);
 						}
-						Spoint += "[ENCRYPTION CONTENT START FLAG]".Length;
+						Spoint += Constants.CLIPBOARD_CRYPTIONDATA_BEGIN.Length;
 					}
 					// If there is no end marker, the block runs to the end of the text. For
 					// example, "Hi [START]\nQUJD\n[END] bye" gives befText "Hi ", a Base64 block
 					// "QUJD" after trimming, and trailing text "bye".
-					Epoint = text1.IndexOf("[ENCRYPTION CONTENT END FLAG]",0);
+					Epoint = text1.IndexOf(Constants.CLIPBOARD_CRYPTIONDATA_END,0);
 					if(Epoint < 0)
 					{
 						Epoint = textLength;
@@ -697,14 +697,14 @@ namespace CryptionTool
 
 					// The same marker is searched again, this time to move past it, so the text
 					// after the block can be cut out.
-					Epoint = text1.IndexOf("[ENCRYPTION CONTENT END FLAG]",0);
+					Epoint = text1.IndexOf(Constants.CLIPBOARD_CRYPTIONDATA_END,0);
 					if(Epoint < 0)
 					{
 						Epoint = textLength;
 					}
 					else
 					{
-						Epoint += "[ENCRYPTION CONTENT END FLAG]".Length;
+						Epoint += Constants.CLIPBOARD_CRYPTIONDATA_END.Length;
 					}
 
 					if(Epoint < textLength)
@@ -772,7 +772,7 @@ namespace CryptionTool
 				}
 				else
 				{    
-					Spoint = aftText.IndexOf("[ENCRYPTION CONTENT START FLAG]",0);
+					Spoint = aftText.IndexOf(Constants.CLIPBOARD_CRYPTIONDATA_BEGIN,0);
 					if(Spoint < 0)
 					{
 						decFlg = true;
@@ -825,7 +825,7 @@ namespace CryptionTool
 				// The first 14 bytes must be the ASCII marker that EncryptData writes at the start
 				// of its outer header.
 				strTemp = GetStringFromByte(bt,0,14);
-				if(!strTemp.Equals("ENCRYPTEDBYHNS"))
+				if(!strTemp.Equals(Constants.ENCRYPT_FLAG))
 				{
 					CTMessageBox2 cm1 = new CTMessageBox2();
 					string s = CTMessage.MESSAGE209;
@@ -842,17 +842,17 @@ namespace CryptionTool
 				//14
 				sp += 14;
 				//100
-				category = GetStringFromByte(bt,sp,100);
+				category = GetStringFromByte(bt,sp,Constants.CATEGORY_NAME_LENGTH);
 
 				sp += 100;
 				//100
-				itemname = GetStringFromByte(bt,sp,100);
+				itemname = GetStringFromByte(bt,sp,Constants.ITEM_NAME_LENGTH);
 				sp += 100;
 				//8
 				strKey = GetStringFromByte(bt,sp,8);
 				sp += 8;
 				//10
-				strTemp = GetStringFromByte(bt,sp,10);
+				strTemp = GetStringFromByte(bt,sp,Constants.ALGORITHM_TYPE_LENGTH);
 				sp += 10;
 				// Everything after the 232-byte header is ciphertext.
 				emarkContent = GetSubByte(bt,sp,bt.Length);
@@ -966,7 +966,7 @@ namespace CryptionTool
                 sp += 512;
                 sp += 14;
                 sp += 14;
-                sp += "ZIPPEDBYHNS".Length;
+                sp += Constants.ZIP_FLAG.Length;
 
 				contentByte = GetSubByte(emarkContent,sp, emarkContent.Length);
 
@@ -1033,7 +1033,7 @@ namespace CryptionTool
 				// header at 570 bytes, as DecryptClipBoardText expects.
 				if(headInfo[0] == null)
 				{
-					headInfo[0] = new string(' ',512);
+					headInfo[0] = new string(' ',Constants.FILENAME_LENGTH);
 				}
 				if(headInfo[1] == null)
 				{
@@ -1043,9 +1043,9 @@ namespace CryptionTool
 				{
 					headInfo[2] = new string(' ',14);
 				}
-				if(headInfo[3] == null || !headInfo[3].Equals("ZIPPEDBYHNS"))
+				if(headInfo[3] == null || !headInfo[3].Equals(Constants.ZIP_FLAG))
 				{
-					headInfo[3] = new string(' ',11);
+					headInfo[3] = new string(' ',Constants.ZIP_FLAG.Length);
 				}
 
 				//ヘッダーを作ります
@@ -1059,7 +1059,7 @@ namespace CryptionTool
 				totalMs.Write(b,0,b.Length);
 				totalMs.Flush();
 
-				b = AppendSpace(headInfo[0],512);
+				b = AppendSpace(headInfo[0],Constants.FILENAME_LENGTH);
 				totalMs.Write(b,0,b.Length);
 				totalMs.Flush();
 
@@ -1071,7 +1071,7 @@ namespace CryptionTool
 				totalMs.Write(b,0,b.Length);
 				totalMs.Flush();
 
-				b = AppendSpace(headInfo[3],"ZIPPEDBYHNS".Length);
+				b = AppendSpace(headInfo[3],Constants.ZIP_FLAG.Length);
 				totalMs.Write(b,0,b.Length);
 				totalMs.Flush();
 
@@ -1096,7 +1096,7 @@ namespace CryptionTool
 
 				// Plaintext is cut into 4096-byte chunks; only the last chunk may be shorter. Each
 				// chunk's ciphertext is what the decrypt side reads in 4104 or 4112-byte steps.
-				int iStrMax = 4096;
+				int iStrMax = Constants.ENCRYPTION_BLOCK_SIZE;
 				while(true)
 				{
 					//DoEvents処理
@@ -1135,15 +1135,15 @@ namespace CryptionTool
 				// copied after it. The final stream is longer than anything written before, so no
 				// stale bytes remain.
 				totalMs.Position = 0;
-				b = Encoding.Default.GetBytes("ENCRYPTEDBYHNS");
+				b = Encoding.Default.GetBytes(Constants.ENCRYPT_FLAG);
 				totalMs.Write(b,0,b.Length);
 				totalMs.Flush();
 
-				b = AppendSpace(ki.Category,100);
+				b = AppendSpace(ki.Category,Constants.CATEGORY_NAME_LENGTH);
 				totalMs.Write(b,0,b.Length);
 				totalMs.Flush();
 
-				b = AppendSpace(ki.ItemName,100);
+				b = AppendSpace(ki.ItemName,Constants.ITEM_NAME_LENGTH);
 				totalMs.Write(b,0,b.Length);
 				totalMs.Flush();
 
@@ -1151,7 +1151,7 @@ namespace CryptionTool
 				totalMs.Write(b,0,b.Length);
 				totalMs.Flush();
 
-				b = AppendSpace(conData.Algorithm,10);
+				b = AppendSpace(conData.Algorithm,Constants.ALGORITHM_TYPE_LENGTH);
 				totalMs.Write(b,0,b.Length);
 				totalMs.Flush();
 
