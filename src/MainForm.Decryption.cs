@@ -429,7 +429,7 @@ namespace CryptionTool
                     string openCheckedState2 = null;
                     // OPEN_CHK defaults to true; only a stored value of false, in any letter case,
                     // unchecks the open option.
-                    openCheckedState2 = ReadRegisterKey("OPEN_CHK");
+                    openCheckedState2 = ReadRegisterKey(Constants.OPEN_CHK);
                     if (openCheckedState2 != null) {
                         if (openCheckedState2.ToLower().Equals("false")) {
                             openCheckedState = false;
@@ -459,11 +459,11 @@ namespace CryptionTool
                                 OpenDirectory(info.OpenedFileName);
                             }
                         }
-                        WriteRegisterKey("OPEN_CHK", true);
+                        WriteRegisterKey(Constants.OPEN_CHK, true);
                     }
                     else if (decryptionSuccessCnt > 0)
                     {
-                        WriteRegisterKey("OPEN_CHK", false);
+                        WriteRegisterKey(Constants.OPEN_CHK, false);
                     }
                 }
 
@@ -501,7 +501,7 @@ namespace CryptionTool
                     {
                         isWriteSuccess = WriteRegisterKey("DecResult", result);
                     }
-                    SendEncOrDecProgress("DataDrainProgressBar", 100);
+                    SendEncOrDecProgress(Constants.PROG_TITLE, 100);
                 }
                 // Shared state is reset on every exit, including stops and errors. The window is
                 // restored, the all-yes and all-no answers are dropped, multi-file mode returns to
