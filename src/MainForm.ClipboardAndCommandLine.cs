@@ -407,8 +407,7 @@ namespace CryptionTool
 
 					StopProgressBar();
 					CTMessageBox2 cm1 = new CTMessageBox2();
-					string s = CTMessage.MESSAGE105;
-					cm1.Show("Dordavik Encryption", s, MessageBoxButtons.OK, MessageBoxTypes.Information);
+					cm1.Show("Dordavik Encryption", CTMessage.MESSAGE105, MessageBoxButtons.OK, MessageBoxTypes.Information);
 				}
                 //サポートCB
 				else if(data.GetDataPresent(DataFormats.FileDrop) && data.GetDataPresent(DataFormats.FileDrop))
@@ -428,8 +427,7 @@ namespace CryptionTool
 			{
 				StopProgressBar();
 				CTMessageBox2 cm1 = new CTMessageBox2();
-				string s = CTMessage.MESSAGE103;
-				cm1.Show("Dordavik Encryption", s, MessageBoxButtons.OK, MessageBoxTypes.Error);
+				cm1.Show("Dordavik Encryption", CTMessage.MESSAGE103, MessageBoxButtons.OK, MessageBoxTypes.Error);
 			}
 		}
 
@@ -512,8 +510,7 @@ namespace CryptionTool
 							// the application exits.
 							Clipboard.SetDataObject(decryptText,true);
 							CTMessageBox2 cm1 = new CTMessageBox2();
-							string s = CTMessage.MESSAGE206;
-							cm1.Show("Dordavik Encryption", s, MessageBoxButtons.OK, MessageBoxTypes.Information);
+							cm1.Show("Dordavik Encryption", CTMessage.MESSAGE206, MessageBoxButtons.OK, MessageBoxTypes.Information);
                             StopDecProgressBar();
 						}
 					}
@@ -528,8 +525,7 @@ namespace CryptionTool
 						// DecryptText turns any internal failure into a plain Exception, which
 						// lands here as MESSAGE209.
 						CTMessageBox2 cm1 = new CTMessageBox2();
-						string s = CTMessage.MESSAGE209;
-						cm1.Show("Dordavik Encryption", s, MessageBoxButtons.OK, MessageBoxTypes.Error);
+						cm1.Show("Dordavik Encryption", CTMessage.MESSAGE209, MessageBoxButtons.OK, MessageBoxTypes.Error);
 						return;
 					}
 				}
@@ -635,8 +631,7 @@ namespace CryptionTool
 			{
 				StopProgressBar();
 				CTMessageBox2 cm1 = new CTMessageBox2();
-				string s = CTMessage.MESSAGE103;
-				cm1.Show("Dordavik Encryption", s, MessageBoxButtons.OK, MessageBoxTypes.Error);
+				cm1.Show("Dordavik Encryption", CTMessage.MESSAGE103, MessageBoxButtons.OK, MessageBoxTypes.Error);
 			}
 		}
 
@@ -721,8 +716,7 @@ namespace CryptionTool
 					catch(Exception)
 					{
 						CTMessageBox2 cm1 = new CTMessageBox2();
-						string s = CTMessage.MESSAGE209;
-						cm1.Show("Dordavik Encryption", s, MessageBoxButtons.OK, MessageBoxTypes.Error);
+						cm1.Show("Dordavik Encryption", CTMessage.MESSAGE209, MessageBoxButtons.OK, MessageBoxTypes.Error);
                         decError = true;
 					}
 
@@ -747,8 +741,7 @@ namespace CryptionTool
 				catch(Exception)
 				{
 					CTMessageBox2 cm1 = new CTMessageBox2();
-					string s = CTMessage.MESSAGE210;
-					cm1.Show("Dordavik Encryption", s, MessageBoxButtons.OK, MessageBoxTypes.Error);
+					cm1.Show("Dordavik Encryption", CTMessage.MESSAGE210, MessageBoxButtons.OK, MessageBoxTypes.Error);
 					decError = true;
 				}
 
@@ -828,8 +821,7 @@ namespace CryptionTool
 				if(!strTemp.Equals(Constants.ENCRYPT_FLAG))
 				{
 					CTMessageBox2 cm1 = new CTMessageBox2();
-					string s = CTMessage.MESSAGE209;
-					cm1.Show("Dordavik Encryption", s, MessageBoxButtons.OK, MessageBoxTypes.Error);
+					cm1.Show("Dordavik Encryption", CTMessage.MESSAGE209, MessageBoxButtons.OK, MessageBoxTypes.Error);
 					cancelFlag = -1;
 					return "";
 				}
@@ -1206,8 +1198,7 @@ namespace CryptionTool
 					// Dropped text is refused with MESSAGE109; clipboard text is decrypted through
 					// the menu.
 					CTMessageBox2 cm1 = new CTMessageBox2();
-					string s = CTMessage.MESSAGE109;
-					cm1.Show("Dordavik Encryption", s, MessageBoxButtons.OK, MessageBoxTypes.Error);
+					cm1.Show("Dordavik Encryption", CTMessage.MESSAGE109, MessageBoxButtons.OK, MessageBoxTypes.Error);
 				}
             }
             catch
