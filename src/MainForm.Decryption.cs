@@ -109,7 +109,7 @@ namespace CryptionTool
                 StartDecProgressBar();
 
                 allSize = getAllSizeNew(files);// 復号ファイルの総バイト数（精度の問題から大きめに算出）
-                string outBaseDir = null;
+                string zipRootFile = null;
                 #endregion
 
                 #region --- メイン処理 ---
@@ -329,7 +329,7 @@ namespace CryptionTool
                         zippedFileCnt = zipFiles.Length;
 
                         ArrayList unpackFiles = new ArrayList(); //解凍したファイル情報.復号失敗したのはここ入ってない.
-                        outBaseDir = (String)decZipRootFiles[j];
+                        zipRootFile = (String)decZipRootFiles[j];
                         // Zipファイル復号
                         FileCompressor.UnpackZipFile((String)decZipFile[j], (String)decZipBasePath[j], this.prog2, ref unpackFiles, ref decNotDeleteFile);
                         System.IO.File.Delete((String)decZipFile[j]); // 復号済みの一時ファイルを削除
@@ -341,7 +341,7 @@ namespace CryptionTool
                         decryptionFailureCnt += decryptFailCntInFile;
                         if (decryptFailCntInFile > 0)
                         {
-                            decDeleteFile.Remove(outBaseDir); //削除しない
+                            decDeleteFile.Remove(zipRootFile); //削除しない
                         }
                         // 処理中止なら
                         if (MainForm.stopFlg)
@@ -364,14 +364,14 @@ namespace CryptionTool
                                 if (!this.decNotDeleteFile.Contains(temp)) // 復号失敗ファイルではないなら、再復号の材料になるので
                                 { 
                                     reDecryptionFile.Add(temp); //再復号対象リストに保存
-                                    decRootFiles.Add(outBaseDir); //再復号対象ファイルに対応する親ファイルは保存
+                                    decRootFiles.Add(zipRootFile); //再復号対象ファイルに対応する親ファイルは保存
                                 }
                             }
                             else
                             { //再復号じゃないなら自分だけで開けます
-                                // Files that need no further pass are recorded against outBaseDir
+                                // Files that need no further pass are recorded against zipRootFile
                                 // for the open step at the end.
-                                SetOpenFile(temp, outBaseDir);
+                                SetOpenFile(temp, zipRootFile);
                             }
                         }
                         decryptionSuccessCnt += decryptSuccessCntInFile;
