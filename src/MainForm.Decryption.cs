@@ -426,12 +426,12 @@ namespace CryptionTool
                     CTMessageBox2 box = new CTMessageBox2();
                     box.SetSuccessCnt(decryptionSuccessCnt);
                     bool openCheckedState = true;
-                    string openCheckedState2 = null;
+                    string openChkValue = null;
                     // OPEN_CHK defaults to true; only a stored value of false, in any letter case,
                     // unchecks the open option.
-                    openCheckedState2 = ReadRegisterKey(Constants.OPEN_CHK);
-                    if (openCheckedState2 != null) {
-                        if (openCheckedState2.ToLower().Equals("false")) {
+                    openChkValue = ReadRegisterKey(Constants.OPEN_CHK);
+                    if (openChkValue != null) {
+                        if (openChkValue.ToLower().Equals("false")) {
                             openCheckedState = false;
                         }
                     }
