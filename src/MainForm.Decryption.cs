@@ -522,8 +522,8 @@ namespace CryptionTool
             // FileInfo.Extension keeps the leading dot, and only the file side is lowercased. So
             // Report.XPS gives .xps, which matches only if the constant is written in lower case
             // with its dot.
-            FileInfo fininfo = new FileInfo(fn);
-            if (fininfo.Extension.ToLower().Equals(Constants.XPS_EXTENSION))
+            FileInfo fileInfo = new FileInfo(fn);
+            if (fileInfo.Extension.ToLower().Equals(Constants.XPS_EXTENSION))
             {
                 return true;
             }
@@ -543,9 +543,9 @@ namespace CryptionTool
             long cntSize = 0;
             // Sums the uncompressed size of every entry. An empty archive gives 0, and a file
             // DotNetZip cannot read throws to the caller's catch.
-            using (ZipFile cunZipFile = ZipFile.Read(fileName))
+            using (ZipFile zip = ZipFile.Read(fileName))
             {
-                foreach (Ionic.Zip.ZipEntry entry in cunZipFile)
+                foreach (Ionic.Zip.ZipEntry entry in zip)
                 {
                     cntSize += entry.UncompressedSize;
                 }
@@ -557,10 +557,10 @@ namespace CryptionTool
         private bool isMultiEntry(String fileName)
         {
             bool isMulti = false;
-            using (ZipFile cunZipFile = ZipFile.Read(fileName))
+            using (ZipFile zip = ZipFile.Read(fileName))
             {
                 // True only with more than one entry; one entry or none gives false.
-                if (cunZipFile.Count > 1)
+                if (zip.Count > 1)
                 {
                     isMulti = true;
                 }
