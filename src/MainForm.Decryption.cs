@@ -383,7 +383,7 @@ namespace CryptionTool
                 {
                     // Both lists are copied to arrays before being cleared, because the recursive
                     // call refills the same shared lists.
-                    String[] files2 = (String[])reDecryptionFile.ToArray(Type.GetType("System.String"));
+                    String[] reDecryptTargets = (String[])reDecryptionFile.ToArray(Type.GetType("System.String"));
                     rootFiles = (String[])decRootFiles.ToArray(Type.GetType("System.String"));
 
                     // 再復号対象ファイルリストをクリア
@@ -398,7 +398,7 @@ namespace CryptionTool
                     // that finds nothing left to re-decrypt.
                     InitializeConData(false);
                     // 再復号メソッド呼び出し
-                    DecryptFiles(files2, true, rootFiles);
+                    DecryptFiles(reDecryptTargets, true, rootFiles);
 
                 }
                 else
@@ -760,11 +760,11 @@ namespace CryptionTool
                     // Each queued file gets its own recursive call, with the shared lists cleared
                     // before it; the arrays hold the snapshot. The return values of these calls
                     // are ignored, so this method returns true whenever its own file succeeded.
-                    String[] files2 = (String[])reDecryptionFile.ToArray(Type.GetType("System.String"));
-                    String[] rootfiles2 = (String[])decRootFiles.ToArray(Type.GetType("System.String"));
+                    String[] reDecryptTargets = (String[])reDecryptionFile.ToArray(Type.GetType("System.String"));
+                    String[] reDecryptRoots = (String[])decRootFiles.ToArray(Type.GetType("System.String"));
 
                     // 再復号メソッド呼び出し
-                    for (int i = 0; i < files2.Length; i++)
+                    for (int i = 0; i < reDecryptTargets.Length; i++)
                     {
                         // 再復号対象ファイルリストをクリア
                         reDecryptionFile.Clear();
@@ -772,7 +772,7 @@ namespace CryptionTool
                         decZipRootFiles.Clear();
                         decZipFile.Clear();
                         decZipBasePath.Clear();
-                        DecryptOneFileForTempUse(files2[i], inBaseDir, outBaseDir, true, rootfiles2[i]);
+                        DecryptOneFileForTempUse(reDecryptTargets[i], inBaseDir, outBaseDir, true, reDecryptRoots[i]);
 
                     }
 
