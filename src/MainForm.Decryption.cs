@@ -674,11 +674,10 @@ namespace CryptionTool
                 #region ---1ファイル復号処理---
                 if (System.IO.File.Exists(inFile))
                 {
-                    String parentPath = inBaseDir;
                     // DecryptOneFile is called with true and outBaseDir as the output folder. Only
                     // results 1 and 0 continue; every other code, including -9 for a stop, returns
                     // false.
-                    int result = DecryptOneFile(inFile, parentPath, ref decDeleteFile, isReDecryption, rootFile, true, outBaseDir);
+                    int result = DecryptOneFile(inFile, inBaseDir, ref decDeleteFile, isReDecryption, rootFile, true, outBaseDir);
                     if (result != 1 && result != 0) //内部から呼ばれるマルチからのことを考慮する
                     {
                         return false;
