@@ -172,7 +172,7 @@ namespace CryptionTool
 			// value is read from its value line and then removed together with its trailing
 			// newline. For example, "/c\nA\n/i\nB\nC:\x.txt\n" gives category A, item B and the
 			// single path C:\x.txt.
-			string cflag = null;
+			string categoryName = null;
 			string itemName = null;
 			try
 			{
@@ -189,19 +189,19 @@ namespace CryptionTool
 				}
 
 				//暗号化/複合化
-				cflag = Regex.Match(paras,@"/c\n(.+)",RegexOptions.IgnoreCase).Groups[1].Value;
+				categoryName = Regex.Match(paras,@"/c\n(.+)",RegexOptions.IgnoreCase).Groups[1].Value;
 				itemName = Regex.Match(paras,@"/i\n(.+)",RegexOptions.IgnoreCase).Groups[1].Value;
 
                 // A missing category or item turns the call into decryption, and any value that
                 // was given is dropped.
-                if (string.IsNullOrEmpty(cflag) || string.IsNullOrEmpty(itemName))
+                if (string.IsNullOrEmpty(categoryName) || string.IsNullOrEmpty(itemName))
 				{
 					isEncryption = false;
 				}
 				else
 				{
 					isEncryption = true;
-					ni.Category = cflag;
+					ni.Category = categoryName;
 					ni.ItemName = itemName;
 				}
 				// The removal pattern needs a newline after the value, so a switch value on the
@@ -230,44 +230,44 @@ namespace CryptionTool
 				// further down, depending on isEncryption.
 				paras = Regex.Replace(paras,@"/(s|savepath)\n(.+)\n",string.Empty,RegexOptions.IgnoreCase);
 
-				string dflag = null;
+				string deleteFlag = null;
 				// Flag switches take no value, so each is recorded as "1" when present and as null
 				// when absent.
 				mth = Regex.Match(paras,@"/(d|deletefile)\n",RegexOptions.IgnoreCase);
 				if(mth.Success)
 				{
-					dflag = "1";
+					deleteFlag = "1";
 					paras = Regex.Replace(paras,@"/(d|deletefile)\n",string.Empty,RegexOptions.IgnoreCase);
 				}
 				else
 				{
-					dflag = null;
+					deleteFlag = null;
 				}
 
 				//フォルダを圧縮するか
-				string zflag = null;
+				string compressFolderFlag = null;
 				mth = Regex.Match(paras,@"/(cd|compressdirectory)\n",RegexOptions.IgnoreCase);
 				if(mth.Success)
 				{
-					zflag = "1";
+					compressFolderFlag = "1";
 					paras = Regex.Replace(paras,@"/(cd|compressdirectory)\n",string.Empty,RegexOptions.IgnoreCase);
 				}
 				else
 				{
-					zflag = null;
+					compressFolderFlag = null;
 				}
 
 				//ファイルを圧縮するか
-				string zpflag = null;
+				string compressFileFlag = null;
 				mth = Regex.Match(paras,@"/(cf|compressfile)\n",RegexOptions.IgnoreCase);
 				if(mth.Success)
 				{
-					zpflag = "1";
+					compressFileFlag = "1";
 					paras = Regex.Replace(paras,@"/(cf|compressfile)\n",string.Empty,RegexOptions.IgnoreCase);
 				}
 				else
 				{
-					zpflag = null;
+					compressFileFlag = null;
 				}
 
 				//アルゴリズム
@@ -289,9 +289,9 @@ namespace CryptionTool
 				// switches hold null.
 				cd.OutputType = otype;
 				cd.TransformType = ttype;
-				cd.DeleteFile = dflag;
-				cd.CompressFolder = zflag;
-				cd.CompressFile = zpflag;
+				cd.DeleteFile = deleteFlag;
+				cd.CompressFolder = compressFolderFlag;
+				cd.CompressFile = compressFileFlag;
 				cd.Algorithm = alg;
 				cd.Filename = fname;
 				if(isEncryption)
