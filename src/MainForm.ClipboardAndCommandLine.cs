@@ -642,7 +642,7 @@ namespace CryptionTool
 		/// <returns>文章</returns>
 		private string DecryptText(string text)
 		{
-			byte[] dataTostr = null;
+			byte[] encryptedBytes = null;
 			string text1;
 			int Spoint = 0;
 			int Epoint = 0;
@@ -651,7 +651,7 @@ namespace CryptionTool
 			string befText = "";
 			string aftText = "";
 			int textLength = 0;
-            bool decFlg = false;
+            bool lastBlock = false;
             bool decError = false;
             
 			try
@@ -711,7 +711,7 @@ namespace CryptionTool
 					{
 						// Invalid Base64 shows MESSAGE209 and marks an error, so decryption is
 						// skipped.
-						dataTostr = System.Convert.FromBase64String(encryData.Trim());
+						encryptedBytes = System.Convert.FromBase64String(encryData.Trim());
 					}
 					catch(Exception)
 					{
@@ -724,7 +724,7 @@ namespace CryptionTool
                     if (!decError)
                     {
                         //　複合化
-                        plainText = DecryptClipBoardText(dataTostr, ref cancelFlg);
+                        plainText = DecryptClipBoardText(encryptedBytes, ref cancelFlg);
                         if (cancelFlg != 0)
                         {
                             decError = true;
@@ -761,18 +761,18 @@ namespace CryptionTool
 				// plain trailing text is appended as it is.
 				if(aftText.Equals(""))
 				{
-					decFlg = true;
+					lastBlock = true;
 				}
 				else
 				{    
 					Spoint = aftText.IndexOf(Constants.CLIPBOARD_CRYPTIONDATA_BEGIN,0);
 					if(Spoint < 0)
 					{
-						decFlg = true;
+						lastBlock = true;
 					}
 				}
 				
-				if(decFlg == false)
+				if(lastBlock == false)
 				{
 					string afterText = DecryptText(aftText);
 					if(afterText != null)
