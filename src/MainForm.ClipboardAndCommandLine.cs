@@ -804,7 +804,7 @@ namespace CryptionTool
 			string strTemp;
 			string category = null;
 			string itemname = null;
-			string strKey = null;
+			string keyStartDate = null;
 			byte[] emarkContent = null;
 			byte[] contentByte = null;
 			
@@ -830,7 +830,7 @@ namespace CryptionTool
 				// match the ciphertext length EncryptData produces for each 4096-byte plaintext
 				// chunk, 4104 by default and 4112 for Rijndael, or the chunk boundaries will not
 				// line up.
-				int everyJoinLength = 4104;
+				int cryptChunkLength = 4104;
 				//14
 				sp += 14;
 				//100
@@ -841,7 +841,7 @@ namespace CryptionTool
 				itemname = GetStringFromByte(bt,sp,Constants.ITEM_NAME_LENGTH);
 				sp += 100;
 				//8
-				strKey = GetStringFromByte(bt,sp,8);
+				keyStartDate = GetStringFromByte(bt,sp,8);
 				sp += 8;
 				//10
 				strTemp = GetStringFromByte(bt,sp,Constants.ALGORITHM_TYPE_LENGTH);
@@ -851,7 +851,7 @@ namespace CryptionTool
 
 				ki.Category = category;
 				ki.ItemName = itemname;
-				ki.KeyStartDate = strKey;
+				ki.KeyStartDate = keyStartDate;
 				// The category, item and key start date from the header are used to look up a key
 				// entered earlier.
 				inKi = GetInputKey(ki);
@@ -884,7 +884,7 @@ namespace CryptionTool
 				// chunk size.
 				if(providerType == CryptionData.ServiceProviderEnum.Rijndael)
 				{
-					everyJoinLength = 4112;
+					cryptChunkLength = 4112;
 				}
 				byte[] baCrypt = null;
 				int currentLength = 0;
@@ -901,7 +901,7 @@ namespace CryptionTool
 					{
 						return null;
 					}
-					baCrypt = GetSubByte(emarkContent,currentPos,everyJoinLength);
+					baCrypt = GetSubByte(emarkContent,currentPos,cryptChunkLength);
 					currentLength = baCrypt.Length;
 					currentPos += currentLength;
 					if(currentLength == 0)
