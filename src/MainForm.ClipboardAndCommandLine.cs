@@ -1016,7 +1016,7 @@ namespace CryptionTool
 			byte[] b;
 			string headingText = null;
 
-			int offset = 0;
+			int readLength = 0;
 
 			try
 			{
@@ -1088,7 +1088,7 @@ namespace CryptionTool
 
 				// Plaintext is cut into 4096-byte chunks; only the last chunk may be shorter. Each
 				// chunk's ciphertext is what the decrypt side reads in 4104 or 4112-byte steps.
-				int iStrMax = Constants.ENCRYPTION_BLOCK_SIZE;
+				int chunkSize = Constants.ENCRYPTION_BLOCK_SIZE;
 				while(true)
 				{
 					//DoEvents処理
@@ -1099,16 +1099,16 @@ namespace CryptionTool
 						return null;
 					}
 
-					baStr = GetSubByte(bTemp,(int)curSize,iStrMax);
-					offset = baStr.Length;
-					if(offset == 0)
+					baStr = GetSubByte(bTemp,(int)curSize,chunkSize);
+					readLength = baStr.Length;
+					if(readLength == 0)
 						break;
 					//暗号化
 					baCrypt = cd.EncryptByteArray(baStr);
 					totalMs.Write(baCrypt,0,baCrypt.Length);
 					totalMs.Flush();
 
-					curSize += offset;
+					curSize += readLength;
 					int relAllSize = 0;
 					// For example, with a 10000-byte buffer the first 4096-byte chunk gives 40
 					// percent.
