@@ -172,7 +172,7 @@ namespace CryptionTool
 			// value is read from its value line and then removed together with its trailing
 			// newline. For example, "/c\nA\n/i\nB\nC:\x.txt\n" gives category A, item B and the
 			// single path C:\x.txt.
-			string cflag = null;
+			string categoryName = null;
 			string itemName = null;
 			try
 			{
@@ -189,19 +189,19 @@ namespace CryptionTool
 				}
 
 				//暗号化/複合化
-				cflag = Regex.Match(paras,@"/c\n(.+)",RegexOptions.IgnoreCase).Groups[1].Value;
+				categoryName = Regex.Match(paras,@"/c\n(.+)",RegexOptions.IgnoreCase).Groups[1].Value;
 				itemName = Regex.Match(paras,@"/i\n(.+)",RegexOptions.IgnoreCase).Groups[1].Value;
 
                 // A missing category or item turns the call into decryption, and any value that
                 // was given is dropped.
-                if (string.IsNullOrEmpty(cflag) || string.IsNullOrEmpty(itemName))
+                if (string.IsNullOrEmpty(categoryName) || string.IsNullOrEmpty(itemName))
 				{
 					isEncryption = false;
 				}
 				else
 				{
 					isEncryption = true;
-					ni.Category = cflag;
+					ni.Category = categoryName;
 					ni.ItemName = itemName;
 				}
 				// The removal pattern needs a newline after the value, so a switch value on the
@@ -230,44 +230,44 @@ namespace CryptionTool
 				// further down, depending on isEncryption.
 				paras = Regex.Replace(paras,@"/(s|savepath)\n(.+)\n",string.Empty,RegexOptions.IgnoreCase);
 
-				string dflag = null;
+				string deleteFlag = null;
 				// Flag switches take no value, so each is recorded as "1" when present and as null
 				// when absent.
 				mth = Regex.Match(paras,@"/(d|deletefile)\n",RegexOptions.IgnoreCase);
 				if(mth.Success)
 				{
-					dflag = "1";
+					deleteFlag = "1";
 					paras = Regex.Replace(paras,@"/(d|deletefile)\n",string.Empty,RegexOptions.IgnoreCase);
 				}
 				else
 				{
-					dflag = null;
+					deleteFlag = null;
 				}
 
 				//フォルダを圧縮するか
-				string zflag = null;
+				string compressFolderFlag = null;
 				mth = Regex.Match(paras,@"/(cd|compressdirectory)\n",RegexOptions.IgnoreCase);
 				if(mth.Success)
 				{
-					zflag = "1";
+					compressFolderFlag = "1";
 					paras = Regex.Replace(paras,@"/(cd|compressdirectory)\n",string.Empty,RegexOptions.IgnoreCase);
 				}
 				else
 				{
-					zflag = null;
+					compressFolderFlag = null;
 				}
 
 				//ファイルを圧縮するか
-				string zpflag = null;
+				string compressFileFlag = null;
 				mth = Regex.Match(paras,@"/(cf|compressfile)\n",RegexOptions.IgnoreCase);
 				if(mth.Success)
 				{
-					zpflag = "1";
+					compressFileFlag = "1";
 					paras = Regex.Replace(paras,@"/(cf|compressfile)\n",string.Empty,RegexOptions.IgnoreCase);
 				}
 				else
 				{
-					zpflag = null;
+					compressFileFlag = null;
 				}
 
 				//アルゴリズム
@@ -289,9 +289,9 @@ namespace CryptionTool
 				// switches hold null.
 				cd.OutputType = otype;
 				cd.TransformType = ttype;
-				cd.DeleteFile = dflag;
-				cd.CompressFolder = zflag;
-				cd.CompressFile = zpflag;
+				cd.DeleteFile = deleteFlag;
+				cd.CompressFolder = compressFolderFlag;
+				cd.CompressFile = compressFileFlag;
 				cd.Algorithm = alg;
 				cd.Filename = fname;
 				if(isEncryption)
@@ -316,7 +316,7 @@ namespace CryptionTool
         private void cboFormat_SelectedIndexChanged(object sender, EventArgs e)
         {
             // The selection is saved under CONVERT_TYPE every time it changes.
-            WriteRegisterKey("CONVERT_TYPE", cboFormat.Text);
+            WriteRegisterKey(Constants.CONVERT_TYPE, cboFormat.Text);
         }
 
 		#region 暗号化関連の操作
@@ -396,19 +396,18 @@ namespace CryptionTool
 					StringBuilder sb = new StringBuilder();
 					// The marker lines let DecryptText find the Base64 block even when other text
 					// surrounds it.
-					sb.Append("[ENCRYPTION CONTENT START FLAG]");
+					sb.Append(Constants.CLIPBOARD_CRYPTIONDATA_BEGIN);
 					sb.Append(Environment.NewLine);
 					sb.Append(outputText);
 					sb.Append(Environment.NewLine);
-					sb.Append("[ENCRYPTION CONTENT END FLAG]");
+					sb.Append(Constants.CLIPBOARD_CRYPTIONDATA_END);
 
                     //クリップボードに書きます
                     Clipboard.SetDataObject(sb.ToString());
 
 					StopProgressBar();
 					CTMessageBox2 cm1 = new CTMessageBox2();
-					string s = CTMessage.MESSAGE105;
-					cm1.Show("Dordavik Encryption", s, MessageBoxButtons.OK, MessageBoxTypes.Information);
+					cm1.Show("Dordavik Encryption", CTMessage.MESSAGE105, MessageBoxButtons.OK, MessageBoxTypes.Information);
 				}
                 //サポートCB
 				else if(data.GetDataPresent(DataFormats.FileDrop) && data.GetDataPresent(DataFormats.FileDrop))
@@ -428,8 +427,7 @@ namespace CryptionTool
 			{
 				StopProgressBar();
 				CTMessageBox2 cm1 = new CTMessageBox2();
-				string s = CTMessage.MESSAGE103;
-				cm1.Show("Dordavik Encryption", s, MessageBoxButtons.OK, MessageBoxTypes.Error);
+				cm1.Show("Dordavik Encryption", CTMessage.MESSAGE103, MessageBoxButtons.OK, MessageBoxTypes.Error);
 			}
 		}
 
@@ -512,8 +510,7 @@ namespace CryptionTool
 							// the application exits.
 							Clipboard.SetDataObject(decryptText,true);
 							CTMessageBox2 cm1 = new CTMessageBox2();
-							string s = CTMessage.MESSAGE206;
-							cm1.Show("Dordavik Encryption", s, MessageBoxButtons.OK, MessageBoxTypes.Information);
+							cm1.Show("Dordavik Encryption", CTMessage.MESSAGE206, MessageBoxButtons.OK, MessageBoxTypes.Information);
                             StopDecProgressBar();
 						}
 					}
@@ -528,8 +525,7 @@ namespace CryptionTool
 						// DecryptText turns any internal failure into a plain Exception, which
 						// lands here as MESSAGE209.
 						CTMessageBox2 cm1 = new CTMessageBox2();
-						string s = CTMessage.MESSAGE209;
-						cm1.Show("Dordavik Encryption", s, MessageBoxButtons.OK, MessageBoxTypes.Error);
+						cm1.Show("Dordavik Encryption", CTMessage.MESSAGE209, MessageBoxButtons.OK, MessageBoxTypes.Error);
 						return;
 					}
 				}
@@ -611,11 +607,11 @@ namespace CryptionTool
 
 					//テキストを作成して
 					StringBuilder sb = new StringBuilder();
-					sb.Append("[ENCRYPTION CONTENT START FLAG]");
+					sb.Append(Constants.CLIPBOARD_CRYPTIONDATA_BEGIN);
 					sb.Append(Environment.NewLine);
 					sb.Append(outputText);
 					sb.Append(Environment.NewLine);
-					sb.Append("[ENCRYPTION CONTENT END FLAG]");
+					sb.Append(Constants.CLIPBOARD_CRYPTIONDATA_END);
 					// The bar is stopped before SendMail so the UI is not left showing progress
 					// while the mail is prepared.
 					StopProgressBar();
@@ -635,8 +631,7 @@ namespace CryptionTool
 			{
 				StopProgressBar();
 				CTMessageBox2 cm1 = new CTMessageBox2();
-				string s = CTMessage.MESSAGE103;
-				cm1.Show("Dordavik Encryption", s, MessageBoxButtons.OK, MessageBoxTypes.Error);
+				cm1.Show("Dordavik Encryption", CTMessage.MESSAGE103, MessageBoxButtons.OK, MessageBoxTypes.Error);
 			}
 		}
 
@@ -647,7 +642,7 @@ namespace CryptionTool
 		/// <returns>文章</returns>
 		private string DecryptText(string text)
 		{
-			byte[] dataTostr = null;
+			byte[] encryptedBytes = null;
 			string text1;
 			int Spoint = 0;
 			int Epoint = 0;
@@ -656,7 +651,7 @@ namespace CryptionTool
 			string befText = "";
 			string aftText = "";
 			int textLength = 0;
-            bool decFlg = false;
+            bool lastBlock = false;
             bool decError = false;
             
 			try
@@ -671,7 +666,7 @@ namespace CryptionTool
 				try
 				{
 					//	暗号文章を認識
-					Spoint = text1.IndexOf("[ENCRYPTION CONTENT START FLAG]",0);
+					Spoint = text1.IndexOf(Constants.CLIPBOARD_CRYPTIONDATA_BEGIN,0);
 					if(Spoint < 0)
 					{
 						Spoint = 0;
@@ -682,12 +677,12 @@ namespace CryptionTool
 						{
 							befText = text1.Substring(0,Spoint);
 						}
-						Spoint += "[ENCRYPTION CONTENT START FLAG]".Length;
+						Spoint += Constants.CLIPBOARD_CRYPTIONDATA_BEGIN.Length;
 					}
 					// If there is no end marker, the block runs to the end of the text. For
 					// example, "Hi [START]\nQUJD\n[END] bye" gives befText "Hi ", a Base64 block
 					// "QUJD" after trimming, and trailing text "bye".
-					Epoint = text1.IndexOf("[ENCRYPTION CONTENT END FLAG]",0);
+					Epoint = text1.IndexOf(Constants.CLIPBOARD_CRYPTIONDATA_END,0);
 					if(Epoint < 0)
 					{
 						Epoint = textLength;
@@ -697,14 +692,14 @@ namespace CryptionTool
 
 					// The same marker is searched again, this time to move past it, so the text
 					// after the block can be cut out.
-					Epoint = text1.IndexOf("[ENCRYPTION CONTENT END FLAG]",0);
+					Epoint = text1.IndexOf(Constants.CLIPBOARD_CRYPTIONDATA_END,0);
 					if(Epoint < 0)
 					{
 						Epoint = textLength;
 					}
 					else
 					{
-						Epoint += "[ENCRYPTION CONTENT END FLAG]".Length;
+						Epoint += Constants.CLIPBOARD_CRYPTIONDATA_END.Length;
 					}
 
 					if(Epoint < textLength)
@@ -716,13 +711,12 @@ namespace CryptionTool
 					{
 						// Invalid Base64 shows MESSAGE209 and marks an error, so decryption is
 						// skipped.
-						dataTostr = System.Convert.FromBase64String(encryData.Trim());
+						encryptedBytes = System.Convert.FromBase64String(encryData.Trim());
 					}
 					catch(Exception)
 					{
 						CTMessageBox2 cm1 = new CTMessageBox2();
-						string s = CTMessage.MESSAGE209;
-						cm1.Show("Dordavik Encryption", s, MessageBoxButtons.OK, MessageBoxTypes.Error);
+						cm1.Show("Dordavik Encryption", CTMessage.MESSAGE209, MessageBoxButtons.OK, MessageBoxTypes.Error);
                         decError = true;
 					}
 
@@ -730,7 +724,7 @@ namespace CryptionTool
                     if (!decError)
                     {
                         //　複合化
-                        plainText = DecryptClipBoardText(dataTostr, ref cancelFlg);
+                        plainText = DecryptClipBoardText(encryptedBytes, ref cancelFlg);
                         if (cancelFlg != 0)
                         {
                             decError = true;
@@ -747,8 +741,7 @@ namespace CryptionTool
 				catch(Exception)
 				{
 					CTMessageBox2 cm1 = new CTMessageBox2();
-					string s = CTMessage.MESSAGE210;
-					cm1.Show("Dordavik Encryption", s, MessageBoxButtons.OK, MessageBoxTypes.Error);
+					cm1.Show("Dordavik Encryption", CTMessage.MESSAGE210, MessageBoxButtons.OK, MessageBoxTypes.Error);
 					decError = true;
 				}
 
@@ -768,18 +761,18 @@ namespace CryptionTool
 				// plain trailing text is appended as it is.
 				if(aftText.Equals(""))
 				{
-					decFlg = true;
+					lastBlock = true;
 				}
 				else
 				{    
-					Spoint = aftText.IndexOf("[ENCRYPTION CONTENT START FLAG]",0);
+					Spoint = aftText.IndexOf(Constants.CLIPBOARD_CRYPTIONDATA_BEGIN,0);
 					if(Spoint < 0)
 					{
-						decFlg = true;
+						lastBlock = true;
 					}
 				}
 				
-				if(decFlg == false)
+				if(lastBlock == false)
 				{
 					string afterText = DecryptText(aftText);
 					if(afterText != null)
@@ -811,7 +804,7 @@ namespace CryptionTool
 			string strTemp;
 			string category = null;
 			string itemname = null;
-			string strKey = null;
+			string keyStartDate = null;
 			byte[] emarkContent = null;
 			byte[] contentByte = null;
 			
@@ -825,11 +818,10 @@ namespace CryptionTool
 				// The first 14 bytes must be the ASCII marker that EncryptData writes at the start
 				// of its outer header.
 				strTemp = GetStringFromByte(bt,0,14);
-				if(!strTemp.Equals("ENCRYPTEDBYHNS"))
+				if(!strTemp.Equals(Constants.ENCRYPT_FLAG))
 				{
 					CTMessageBox2 cm1 = new CTMessageBox2();
-					string s = CTMessage.MESSAGE209;
-					cm1.Show("Dordavik Encryption", s, MessageBoxButtons.OK, MessageBoxTypes.Error);
+					cm1.Show("Dordavik Encryption", CTMessage.MESSAGE209, MessageBoxButtons.OK, MessageBoxTypes.Error);
 					cancelFlag = -1;
 					return "";
 				}
@@ -838,28 +830,28 @@ namespace CryptionTool
 				// match the ciphertext length EncryptData produces for each 4096-byte plaintext
 				// chunk, 4104 by default and 4112 for Rijndael, or the chunk boundaries will not
 				// line up.
-				int everyJoinLength = 4104;
+				int cryptChunkLength = 4104;
 				//14
 				sp += 14;
 				//100
-				category = GetStringFromByte(bt,sp,100);
+				category = GetStringFromByte(bt,sp,Constants.CATEGORY_NAME_LENGTH);
 
 				sp += 100;
 				//100
-				itemname = GetStringFromByte(bt,sp,100);
+				itemname = GetStringFromByte(bt,sp,Constants.ITEM_NAME_LENGTH);
 				sp += 100;
 				//8
-				strKey = GetStringFromByte(bt,sp,8);
+				keyStartDate = GetStringFromByte(bt,sp,8);
 				sp += 8;
 				//10
-				strTemp = GetStringFromByte(bt,sp,10);
+				strTemp = GetStringFromByte(bt,sp,Constants.ALGORITHM_TYPE_LENGTH);
 				sp += 10;
 				// Everything after the 232-byte header is ciphertext.
 				emarkContent = GetSubByte(bt,sp,bt.Length);
 
 				ki.Category = category;
 				ki.ItemName = itemname;
-				ki.KeyStartDate = strKey;
+				ki.KeyStartDate = keyStartDate;
 				// The category, item and key start date from the header are used to look up a key
 				// entered earlier.
 				inKi = GetInputKey(ki);
@@ -892,7 +884,7 @@ namespace CryptionTool
 				// chunk size.
 				if(providerType == CryptionData.ServiceProviderEnum.Rijndael)
 				{
-					everyJoinLength = 4112;
+					cryptChunkLength = 4112;
 				}
 				byte[] baCrypt = null;
 				int currentLength = 0;
@@ -909,7 +901,7 @@ namespace CryptionTool
 					{
 						return null;
 					}
-					baCrypt = GetSubByte(emarkContent,currentPos,everyJoinLength);
+					baCrypt = GetSubByte(emarkContent,currentPos,cryptChunkLength);
 					currentLength = baCrypt.Length;
 					currentPos += currentLength;
 					if(currentLength == 0)
@@ -966,7 +958,7 @@ namespace CryptionTool
                 sp += 512;
                 sp += 14;
                 sp += 14;
-                sp += "ZIPPEDBYHNS".Length;
+                sp += Constants.ZIP_FLAG.Length;
 
 				contentByte = GetSubByte(emarkContent,sp, emarkContent.Length);
 
@@ -1024,7 +1016,7 @@ namespace CryptionTool
 			byte[] b;
 			string headingText = null;
 
-			int offset = 0;
+			int readLength = 0;
 
 			try
 			{
@@ -1033,7 +1025,7 @@ namespace CryptionTool
 				// header at 570 bytes, as DecryptClipBoardText expects.
 				if(headInfo[0] == null)
 				{
-					headInfo[0] = new string(' ',512);
+					headInfo[0] = new string(' ',Constants.FILENAME_LENGTH);
 				}
 				if(headInfo[1] == null)
 				{
@@ -1043,9 +1035,9 @@ namespace CryptionTool
 				{
 					headInfo[2] = new string(' ',14);
 				}
-				if(headInfo[3] == null || !headInfo[3].Equals("ZIPPEDBYHNS"))
+				if(headInfo[3] == null || !headInfo[3].Equals(Constants.ZIP_FLAG))
 				{
-					headInfo[3] = new string(' ',11);
+					headInfo[3] = new string(' ',Constants.ZIP_FLAG.Length);
 				}
 
 				//ヘッダーを作ります
@@ -1059,7 +1051,7 @@ namespace CryptionTool
 				totalMs.Write(b,0,b.Length);
 				totalMs.Flush();
 
-				b = AppendSpace(headInfo[0],512);
+				b = AppendSpace(headInfo[0],Constants.FILENAME_LENGTH);
 				totalMs.Write(b,0,b.Length);
 				totalMs.Flush();
 
@@ -1071,7 +1063,7 @@ namespace CryptionTool
 				totalMs.Write(b,0,b.Length);
 				totalMs.Flush();
 
-				b = AppendSpace(headInfo[3],"ZIPPEDBYHNS".Length);
+				b = AppendSpace(headInfo[3],Constants.ZIP_FLAG.Length);
 				totalMs.Write(b,0,b.Length);
 				totalMs.Flush();
 
@@ -1096,7 +1088,7 @@ namespace CryptionTool
 
 				// Plaintext is cut into 4096-byte chunks; only the last chunk may be shorter. Each
 				// chunk's ciphertext is what the decrypt side reads in 4104 or 4112-byte steps.
-				int iStrMax = 4096;
+				int chunkSize = Constants.ENCRYPTION_BLOCK_SIZE;
 				while(true)
 				{
 					//DoEvents処理
@@ -1107,16 +1099,16 @@ namespace CryptionTool
 						return null;
 					}
 
-					baStr = GetSubByte(bTemp,(int)curSize,iStrMax);
-					offset = baStr.Length;
-					if(offset == 0)
+					baStr = GetSubByte(bTemp,(int)curSize,chunkSize);
+					readLength = baStr.Length;
+					if(readLength == 0)
 						break;
 					//暗号化
 					baCrypt = cd.EncryptByteArray(baStr);
 					totalMs.Write(baCrypt,0,baCrypt.Length);
 					totalMs.Flush();
 
-					curSize += offset;
+					curSize += readLength;
 					int relAllSize = 0;
 					// For example, with a 10000-byte buffer the first 4096-byte chunk gives 40
 					// percent.
@@ -1135,15 +1127,15 @@ namespace CryptionTool
 				// copied after it. The final stream is longer than anything written before, so no
 				// stale bytes remain.
 				totalMs.Position = 0;
-				b = Encoding.Default.GetBytes("ENCRYPTEDBYHNS");
+				b = Encoding.Default.GetBytes(Constants.ENCRYPT_FLAG);
 				totalMs.Write(b,0,b.Length);
 				totalMs.Flush();
 
-				b = AppendSpace(ki.Category,100);
+				b = AppendSpace(ki.Category,Constants.CATEGORY_NAME_LENGTH);
 				totalMs.Write(b,0,b.Length);
 				totalMs.Flush();
 
-				b = AppendSpace(ki.ItemName,100);
+				b = AppendSpace(ki.ItemName,Constants.ITEM_NAME_LENGTH);
 				totalMs.Write(b,0,b.Length);
 				totalMs.Flush();
 
@@ -1151,7 +1143,7 @@ namespace CryptionTool
 				totalMs.Write(b,0,b.Length);
 				totalMs.Flush();
 
-				b = AppendSpace(conData.Algorithm,10);
+				b = AppendSpace(conData.Algorithm,Constants.ALGORITHM_TYPE_LENGTH);
 				totalMs.Write(b,0,b.Length);
 				totalMs.Flush();
 
@@ -1206,8 +1198,7 @@ namespace CryptionTool
 					// Dropped text is refused with MESSAGE109; clipboard text is decrypted through
 					// the menu.
 					CTMessageBox2 cm1 = new CTMessageBox2();
-					string s = CTMessage.MESSAGE109;
-					cm1.Show("Dordavik Encryption", s, MessageBoxButtons.OK, MessageBoxTypes.Error);
+					cm1.Show("Dordavik Encryption", CTMessage.MESSAGE109, MessageBoxButtons.OK, MessageBoxTypes.Error);
 				}
             }
             catch

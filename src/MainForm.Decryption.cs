@@ -109,7 +109,7 @@ namespace CryptionTool
                 StartDecProgressBar();
 
                 allSize = getAllSizeNew(files);// 復号ファイルの総バイト数（精度の問題から大きめに算出）
-                string outBaseDir = null;
+                string zipRootFile = null;
                 #endregion
 
                 #region --- メイン処理 ---
@@ -329,7 +329,7 @@ namespace CryptionTool
                         zippedFileCnt = zipFiles.Length;
 
                         ArrayList unpackFiles = new ArrayList(); //解凍したファイル情報.復号失敗したのはここ入ってない.
-                        outBaseDir = (String)decZipRootFiles[j];
+                        zipRootFile = (String)decZipRootFiles[j];
                         // Zipファイル復号
                         FileCompressor.UnpackZipFile((String)decZipFile[j], (String)decZipBasePath[j], this.prog2, ref unpackFiles, ref decNotDeleteFile);
                         System.IO.File.Delete((String)decZipFile[j]); // 復号済みの一時ファイルを削除
@@ -341,7 +341,7 @@ namespace CryptionTool
                         decryptionFailureCnt += decryptFailCntInFile;
                         if (decryptFailCntInFile > 0)
                         {
-                            decDeleteFile.Remove(outBaseDir); //削除しない
+                            decDeleteFile.Remove(zipRootFile); //削除しない
                         }
                         // 処理中止なら
                         if (MainForm.stopFlg)
@@ -364,14 +364,14 @@ namespace CryptionTool
                                 if (!this.decNotDeleteFile.Contains(temp)) // 復号失敗ファイルではないなら、再復号の材料になるので
                                 { 
                                     reDecryptionFile.Add(temp); //再復号対象リストに保存
-                                    decRootFiles.Add(outBaseDir); //再復号対象ファイルに対応する親ファイルは保存
+                                    decRootFiles.Add(zipRootFile); //再復号対象ファイルに対応する親ファイルは保存
                                 }
                             }
                             else
                             { //再復号じゃないなら自分だけで開けます
-                                // Files that need no further pass are recorded against outBaseDir
+                                // Files that need no further pass are recorded against zipRootFile
                                 // for the open step at the end.
-                                SetOpenFile(temp, outBaseDir);
+                                SetOpenFile(temp, zipRootFile);
                             }
                         }
                         decryptionSuccessCnt += decryptSuccessCntInFile;
@@ -383,7 +383,7 @@ namespace CryptionTool
                 {
                     // Both lists are copied to arrays before being cleared, because the recursive
                     // call refills the same shared lists.
-                    String[] files2 = (String[])reDecryptionFile.ToArray(Type.GetType("System.String"));
+                    String[] reDecryptTargets = (String[])reDecryptionFile.ToArray(Type.GetType("System.String"));
                     rootFiles = (String[])decRootFiles.ToArray(Type.GetType("System.String"));
 
                     // 再復号対象ファイルリストをクリア
@@ -398,7 +398,7 @@ namespace CryptionTool
                     // that finds nothing left to re-decrypt.
                     InitializeConData(false);
                     // 再復号メソッド呼び出し
-                    DecryptFiles(files2, true, rootFiles);
+                    DecryptFiles(reDecryptTargets, true, rootFiles);
 
                 }
                 else
@@ -426,12 +426,12 @@ namespace CryptionTool
                     CTMessageBox2 box = new CTMessageBox2();
                     box.SetSuccessCnt(decryptionSuccessCnt);
                     bool openCheckedState = true;
-                    string openCheckedState2 = null;
+                    string openChkValue = null;
                     // OPEN_CHK defaults to true; only a stored value of false, in any letter case,
                     // unchecks the open option.
-                    openCheckedState2 = ReadRegisterKey("OPEN_CHK");
-                    if (openCheckedState2 != null) {
-                        if (openCheckedState2.ToLower().Equals("false")) {
+                    openChkValue = ReadRegisterKey(Constants.OPEN_CHK);
+                    if (openChkValue != null) {
+                        if (openChkValue.ToLower().Equals("false")) {
                             openCheckedState = false;
                         }
                     }
@@ -459,11 +459,11 @@ namespace CryptionTool
                                 OpenDirectory(info.OpenedFileName);
                             }
                         }
-                        WriteRegisterKey("OPEN_CHK", true);
+                        WriteRegisterKey(Constants.OPEN_CHK, true);
                     }
                     else if (decryptionSuccessCnt > 0)
                     {
-                        WriteRegisterKey("OPEN_CHK", false);
+                        WriteRegisterKey(Constants.OPEN_CHK, false);
                     }
                 }
 
@@ -501,7 +501,7 @@ namespace CryptionTool
                     {
                         isWriteSuccess = WriteRegisterKey("DecResult", result);
                     }
-                    SendEncOrDecProgress("DataDrainProgressBar", 100);
+                    SendEncOrDecProgress(Constants.PROG_TITLE, 100);
                 }
                 // Shared state is reset on every exit, including stops and errors. The window is
                 // restored, the all-yes and all-no answers are dropped, multi-file mode returns to
@@ -522,8 +522,8 @@ namespace CryptionTool
             // FileInfo.Extension keeps the leading dot, and only the file side is lowercased. So
             // Report.XPS gives .xps, which matches only if the constant is written in lower case
             // with its dot.
-            FileInfo fininfo = new FileInfo(fn);
-            if (fininfo.Extension.ToLower().Equals(Constants.XPS_EXTENSION))
+            FileInfo fileInfo = new FileInfo(fn);
+            if (fileInfo.Extension.ToLower().Equals(Constants.XPS_EXTENSION))
             {
                 return true;
             }
@@ -543,9 +543,9 @@ namespace CryptionTool
             long cntSize = 0;
             // Sums the uncompressed size of every entry. An empty archive gives 0, and a file
             // DotNetZip cannot read throws to the caller's catch.
-            using (ZipFile cunZipFile = ZipFile.Read(fileName))
+            using (ZipFile zip = ZipFile.Read(fileName))
             {
-                foreach (Ionic.Zip.ZipEntry entry in cunZipFile)
+                foreach (Ionic.Zip.ZipEntry entry in zip)
                 {
                     cntSize += entry.UncompressedSize;
                 }
@@ -557,10 +557,10 @@ namespace CryptionTool
         private bool isMultiEntry(String fileName)
         {
             bool isMulti = false;
-            using (ZipFile cunZipFile = ZipFile.Read(fileName))
+            using (ZipFile zip = ZipFile.Read(fileName))
             {
                 // True only with more than one entry; one entry or none gives false.
-                if (cunZipFile.Count > 1)
+                if (zip.Count > 1)
                 {
                     isMulti = true;
                 }
@@ -674,11 +674,10 @@ namespace CryptionTool
                 #region ---1ファイル復号処理---
                 if (System.IO.File.Exists(inFile))
                 {
-                    String parentPath = inBaseDir;
                     // DecryptOneFile is called with true and outBaseDir as the output folder. Only
                     // results 1 and 0 continue; every other code, including -9 for a stop, returns
                     // false.
-                    int result = DecryptOneFile(inFile, parentPath, ref decDeleteFile, isReDecryption, rootFile, true, outBaseDir);
+                    int result = DecryptOneFile(inFile, inBaseDir, ref decDeleteFile, isReDecryption, rootFile, true, outBaseDir);
                     if (result != 1 && result != 0) //内部から呼ばれるマルチからのことを考慮する
                     {
                         return false;
@@ -760,11 +759,11 @@ namespace CryptionTool
                     // Each queued file gets its own recursive call, with the shared lists cleared
                     // before it; the arrays hold the snapshot. The return values of these calls
                     // are ignored, so this method returns true whenever its own file succeeded.
-                    String[] files2 = (String[])reDecryptionFile.ToArray(Type.GetType("System.String"));
-                    String[] rootfiles2 = (String[])decRootFiles.ToArray(Type.GetType("System.String"));
+                    String[] reDecryptTargets = (String[])reDecryptionFile.ToArray(Type.GetType("System.String"));
+                    String[] reDecryptRoots = (String[])decRootFiles.ToArray(Type.GetType("System.String"));
 
                     // 再復号メソッド呼び出し
-                    for (int i = 0; i < files2.Length; i++)
+                    for (int i = 0; i < reDecryptTargets.Length; i++)
                     {
                         // 再復号対象ファイルリストをクリア
                         reDecryptionFile.Clear();
@@ -772,7 +771,7 @@ namespace CryptionTool
                         decZipRootFiles.Clear();
                         decZipFile.Clear();
                         decZipBasePath.Clear();
-                        DecryptOneFileForTempUse(files2[i], inBaseDir, outBaseDir, true, rootfiles2[i]);
+                        DecryptOneFileForTempUse(reDecryptTargets[i], inBaseDir, outBaseDir, true, reDecryptRoots[i]);
 
                     }
 
