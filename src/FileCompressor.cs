@@ -105,7 +105,7 @@ namespace CryptionTool
 								String msg1 = CTMessage.MESSAGE016+System.Environment.NewLine+
 									CTMessage.MESSAGE000+System.Environment.NewLine+
 									"("+alFiles[i].ToString()+")";
-								System.Windows.Forms.DialogResult result1 = msgBox.Show("Dordavik Encryption",msg1,2,"q");
+								System.Windows.Forms.DialogResult result1 = msgBox.Show(Constants.FORM_TITLE,msg1,2,"q");
 								if(result1.Equals(DialogResult.No)){
 									MainForm.StopFlg = true;
 									return;
@@ -118,7 +118,7 @@ namespace CryptionTool
 							{
 								String msg1 = CTMessage.MESSAGE016+System.Environment.NewLine+
 									"("+alFiles[i].ToString()+")";
-								msgBox.Show("Dordavik Encryption",msg1,1,"e");
+								msgBox.Show(Constants.FORM_TITLE,msg1,1,"e");
 								return;
 							}
 						}
@@ -128,7 +128,7 @@ namespace CryptionTool
 								String msg1 = CTMessage.MESSAGE001+System.Environment.NewLine+
 											 CTMessage.MESSAGE000+System.Environment.NewLine+
 											 "("+alFiles[i].ToString()+")";
-								System.Windows.Forms.DialogResult result1 = msgBox.Show("Dordavik Encryption",msg1,2,"q");
+								System.Windows.Forms.DialogResult result1 = msgBox.Show(Constants.FORM_TITLE,msg1,2,"q");
 								if(result1.Equals(DialogResult.No)){
 									MainForm.StopFlg = true;
 									return;
@@ -139,7 +139,7 @@ namespace CryptionTool
 							else{
 								String msg1 = CTMessage.MESSAGE001+System.Environment.NewLine+
 									          "("+alFiles[i].ToString()+")";
-								msgBox.Show("Dordavik Encryption",msg1,1,"e");
+								msgBox.Show(Constants.FORM_TITLE,msg1,1,"e");
 								return;
 							}
 						}finally{
@@ -241,7 +241,7 @@ namespace CryptionTool
 								String msg1 = CTMessage.MESSAGE016+System.Environment.NewLine+
 									CTMessage.MESSAGE000+System.Environment.NewLine+
 									"("+file+")";
-								System.Windows.Forms.DialogResult result1 = msgBox.Show("Dordavik Encryption",msg1,2,"q");
+								System.Windows.Forms.DialogResult result1 = msgBox.Show(Constants.FORM_TITLE,msg1,2,"q");
 								if(result1 == DialogResult.No){
 									MainForm.StopFlg = true;
 								}
@@ -251,7 +251,7 @@ namespace CryptionTool
 						{
 							String msg1 = CTMessage.MESSAGE016+System.Environment.NewLine+
 								"("+file+")";
-							msgBox.Show("Dordavik Encryption",msg1,1,"e");
+							msgBox.Show(Constants.FORM_TITLE,msg1,1,"e");
 						}
 						return false;
 					}
@@ -266,7 +266,7 @@ namespace CryptionTool
 							String msg1 = CTMessage.MESSAGE001+System.Environment.NewLine+
 								CTMessage.MESSAGE000+System.Environment.NewLine+
 								"("+file+")";
-							System.Windows.Forms.DialogResult result1 = msgBox.Show("Dordavik Encryption",msg1,2,"q");
+							System.Windows.Forms.DialogResult result1 = msgBox.Show(Constants.FORM_TITLE,msg1,2,"q");
 							if(result1.Equals(DialogResult.No)){
 								MainForm.StopFlg = true;
 							}
@@ -276,7 +276,7 @@ namespace CryptionTool
 					{
 						String msg1 = CTMessage.MESSAGE001+System.Environment.NewLine+
 							"("+file+")";
-						msgBox.Show("Dordavik Encryption",msg1,1,"e");
+						msgBox.Show(Constants.FORM_TITLE,msg1,1,"e");
 					}
 					return false;
 				}
