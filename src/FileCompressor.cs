@@ -47,7 +47,7 @@ namespace CryptionTool
 			{
 				newZip = new FileStream(zipName,FileMode.Create);
 				writer = new ZipWriter(newZip);
-				method = (byte)4;
+				method = ZipConstants.DEFLATE;
 				writer.Method = method;
 				writer.WriteSuperHeader(0, method, compressLevel);
 				ArrayList alFiles = new ArrayList(); 
@@ -289,7 +289,7 @@ namespace CryptionTool
 
 				newZip = new FileStream(zipFile,FileMode.Create);
 				writer = new ZipWriter(newZip);
-				method = (byte)4;
+				method = ZipConstants.DEFLATE;
 				writer.Method = method;
 				writer.WriteSuperHeader(0, method, compressLevel);
 
