@@ -102,11 +102,11 @@ namespace CryptionTool
 							// go on, or answer No to set StopFlg, which also ends later work. With
 							// a single file, an error is shown and packing ends.
 							if(MainForm.FileCnt > 1){
-								String msg1 = CTMessage.MESSAGE016+System.Environment.NewLine+
+								String msg = CTMessage.MESSAGE016+System.Environment.NewLine+
 									CTMessage.MESSAGE000+System.Environment.NewLine+
 									"("+alFiles[i].ToString()+")";
-								System.Windows.Forms.DialogResult result1 = msgBox.Show(Constants.FORM_TITLE,msg1,2,"q");
-								if(result1.Equals(DialogResult.No)){
+								System.Windows.Forms.DialogResult result = msgBox.Show(Constants.FORM_TITLE,msg,2,"q");
+								if(result.Equals(DialogResult.No)){
 									MainForm.StopFlg = true;
 									return;
 								}else
@@ -116,20 +116,20 @@ namespace CryptionTool
 							}
 							else
 							{
-								String msg1 = CTMessage.MESSAGE016+System.Environment.NewLine+
+								String msg = CTMessage.MESSAGE016+System.Environment.NewLine+
 									"("+alFiles[i].ToString()+")";
-								msgBox.Show(Constants.FORM_TITLE,msg1,1,"e");
+								msgBox.Show(Constants.FORM_TITLE,msg,1,"e");
 								return;
 							}
 						}
 						catch(IOException)
 						{
 							if(MainForm.FileCnt > 1){
-								String msg1 = CTMessage.MESSAGE001+System.Environment.NewLine+
+								String msg = CTMessage.MESSAGE001+System.Environment.NewLine+
 											 CTMessage.MESSAGE000+System.Environment.NewLine+
 											 "("+alFiles[i].ToString()+")";
-								System.Windows.Forms.DialogResult result1 = msgBox.Show(Constants.FORM_TITLE,msg1,2,"q");
-								if(result1.Equals(DialogResult.No)){
+								System.Windows.Forms.DialogResult result = msgBox.Show(Constants.FORM_TITLE,msg,2,"q");
+								if(result.Equals(DialogResult.No)){
 									MainForm.StopFlg = true;
 									return;
 								}else{
@@ -137,9 +137,9 @@ namespace CryptionTool
 								}
 							}
 							else{
-								String msg1 = CTMessage.MESSAGE001+System.Environment.NewLine+
+								String msg = CTMessage.MESSAGE001+System.Environment.NewLine+
 									          "("+alFiles[i].ToString()+")";
-								msgBox.Show(Constants.FORM_TITLE,msg1,1,"e");
+								msgBox.Show(Constants.FORM_TITLE,msg,1,"e");
 								return;
 							}
 						}finally{
@@ -238,20 +238,20 @@ namespace CryptionTool
 					if(!MainForm.isRemote){
 						if(MainForm.FileCnt > 1){
 							if(!MainForm.isRemote){
-								String msg1 = CTMessage.MESSAGE016+System.Environment.NewLine+
+								String msg = CTMessage.MESSAGE016+System.Environment.NewLine+
 									CTMessage.MESSAGE000+System.Environment.NewLine+
 									"("+file+")";
-								System.Windows.Forms.DialogResult result1 = msgBox.Show(Constants.FORM_TITLE,msg1,2,"q");
-								if(result1 == DialogResult.No){
+								System.Windows.Forms.DialogResult result = msgBox.Show(Constants.FORM_TITLE,msg,2,"q");
+								if(result == DialogResult.No){
 									MainForm.StopFlg = true;
 								}
 							}
 						}
 						else
 						{
-							String msg1 = CTMessage.MESSAGE016+System.Environment.NewLine+
+							String msg = CTMessage.MESSAGE016+System.Environment.NewLine+
 								"("+file+")";
-							msgBox.Show(Constants.FORM_TITLE,msg1,1,"e");
+							msgBox.Show(Constants.FORM_TITLE,msg,1,"e");
 						}
 						return false;
 					}
@@ -263,20 +263,20 @@ namespace CryptionTool
 					// single-file job still shows the error.
 					if(MainForm.FileCnt > 1){
 						if(!MainForm.isRemote){
-							String msg1 = CTMessage.MESSAGE001+System.Environment.NewLine+
+							String msg = CTMessage.MESSAGE001+System.Environment.NewLine+
 								CTMessage.MESSAGE000+System.Environment.NewLine+
 								"("+file+")";
-							System.Windows.Forms.DialogResult result1 = msgBox.Show(Constants.FORM_TITLE,msg1,2,"q");
-							if(result1.Equals(DialogResult.No)){
+							System.Windows.Forms.DialogResult result = msgBox.Show(Constants.FORM_TITLE,msg,2,"q");
+							if(result.Equals(DialogResult.No)){
 								MainForm.StopFlg = true;
 							}
 						}
 					}
 					else
 					{
-						String msg1 = CTMessage.MESSAGE001+System.Environment.NewLine+
+						String msg = CTMessage.MESSAGE001+System.Environment.NewLine+
 							"("+file+")";
-						msgBox.Show(Constants.FORM_TITLE,msg1,1,"e");
+						msgBox.Show(Constants.FORM_TITLE,msg,1,"e");
 					}
 					return false;
 				}
