@@ -40,7 +40,7 @@ namespace CryptionTool
 			byte method = 0;
 			ZipEntry entry = null;
 			int count = 0;
-			String logFilePath = null;
+			String sourcePath = null;
 			bool packed = false;
 
 			try 
@@ -76,25 +76,25 @@ namespace CryptionTool
 					if(MainForm.StopFlg){
 						return;
 					}
-					logFilePath = alFiles[i].ToString();
+					sourcePath = alFiles[i].ToString();
 					if(conFiles.ContainsKey(alFiles[i].ToString())){
 						// A null replacement drops this path from the archive without counting it.
 						if(conFiles[alFiles[i].ToString()] == null){
 							continue;
 						}
-						logFilePath = conFiles[alFiles[i].ToString()].ToString();
+						sourcePath = conFiles[alFiles[i].ToString()].ToString();
 					}
 					
 					// Only files are probed; directories go straight to the writer. The stream is
 					// opened just to test readability and is closed in the finally without being
 					// read.
-					if(File.Exists(logFilePath)){
+					if(File.Exists(sourcePath)){
 						System.IO.Stream streamLinkFile = null;
 
 						CTMessageBox2 msgBox = new CTMessageBox2();
 						try
 						{
-							streamLinkFile = File.OpenRead(logFilePath);
+							streamLinkFile = File.OpenRead(sourcePath);
 						}
 						catch(UnauthorizedAccessException)
 						{
@@ -151,7 +151,7 @@ namespace CryptionTool
 					}
 					entry = new ZipEntry();
 					if(conFiles.ContainsKey(alFiles[i].ToString())){
-						entry.RelName = logFilePath.Remove(0, conBasePath.Length);
+						entry.RelName = sourcePath.Remove(0, conBasePath.Length);
 						writer.Add(entry,conBasePath, compressLevel, prog);
 					}
 					else{
