@@ -321,10 +321,10 @@ namespace CryptionTool
 		/// <param name="zipFile"></param>
 		/// <param name="dir"></param>
 		/// <param name="prog"></param>
-		/// <param name="suCnt"></param>
-		/// <param name="medFiles"></param>
+		/// <param name="writtenFiles"></param>
+		/// <param name="keptFiles"></param>
 		/// <returns></returns>
-		public static bool UnpackZipFile(string zipFile, string dir, Framework.Controls.XpProgressBar prog,ref ArrayList suCnt,ref ArrayList medFiles)
+		public static bool UnpackZipFile(string zipFile, string dir, Framework.Controls.XpProgressBar prog,ref ArrayList writtenFiles,ref ArrayList keptFiles)
 		{
 			System.IO.Stream streamHugeFile = null;
 			ZipReader reader = null; 
@@ -334,9 +334,9 @@ namespace CryptionTool
 				streamHugeFile = new FileStream(zipFile, FileMode.Open, FileAccess.Read);
 				reader = new ZipReader(streamHugeFile, Path.GetFileNameWithoutExtension(zipFile));
 				System.Collections.Generic.List<ZipEntry> entries = reader.GetAllEntries();
-				// suCnt and medFiles are handed to ExtractAll by reference. Returning true means
+				// writtenFiles and keptFiles are handed to ExtractAll by reference. Returning true means
 				// only that no exception was raised.
-				reader.ExtractAll(entries, dir ,prog, ref suCnt, ref medFiles);
+				reader.ExtractAll(entries, dir ,prog, ref writtenFiles, ref keptFiles);
 				streamHugeFile.Close();
 				return true;
 			}

@@ -5,7 +5,7 @@
  * Entries are read until the end of the stream, because the count in the super header may never
  * have been written. A header that does not fit the stream throws, so a damaged archive fails as a
  * whole. ExtractAll writes the entries under a folder, asks before overwriting, checks sizes and
- * MD5, restores the times, and reports written files in suCnt and kept files in medFiles.
+ * MD5, restores the times, and reports written files in writtenFiles and kept files in keptFiles.
  */
 using System;
 using System.Collections;
@@ -109,9 +109,9 @@ namespace CryptionTool
 
 		/// <summary>
 		/// 全エントリをdir以下に展開する。
-		/// suCnt: 書き出したファイル、medFiles: 上書きせず残したファイル (追加のみ)
+		/// writtenFiles: 書き出したファイル、keptFiles: 上書きせず残したファイル (追加のみ)
 		/// </summary>
-		public void ExtractAll(List<ZipEntry> entries, string dir, Framework.Controls.XpProgressBar prog, ref ArrayList suCnt, ref ArrayList medFiles)
+		public void ExtractAll(List<ZipEntry> entries, string dir, Framework.Controls.XpProgressBar prog, ref ArrayList writtenFiles, ref ArrayList keptFiles)
 		{
 			List<ZipEntry> dirs = new List<ZipEntry>();
 			List<string> dirPaths = new List<string>();
@@ -149,7 +149,7 @@ namespace CryptionTool
 						{
 							// skip: 既存ファイルは残す
 							if (ret == 3) CTMessageBox.NoAllFlag = true;
-							if (!medFiles.Contains(target)) medFiles.Add(target);
+							if (!keptFiles.Contains(target)) keptFiles.Add(target);
 							continue;
 						}
 					}
@@ -164,11 +164,11 @@ namespace CryptionTool
 					}
 					File.SetCreationTime(target, entry.CreateDateTime);
 					File.SetLastWriteTime(target, entry.UpdateDateTime);
-					suCnt.Add(target);
+					writtenFiles.Add(target);
 				}
 				catch (Exception)
 				{
-					// このエントリだけ失敗 (suCntに入らないので呼出側で失敗件数になる)
+					// このエントリだけ失敗 (writtenFilesに入らないので呼出側で失敗件数になる)
 				}
 			}
 			// フォルダの時刻は中身を書いた後に、深い方から戻す
