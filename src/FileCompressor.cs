@@ -381,7 +381,7 @@ namespace CryptionTool
 					if (strFile != string.Empty) 
 					{
 						zipStream = new DeflateStream(streamHugeFile, CompressionMode.Decompress, false);
-						data = new byte[4096];
+						data = new byte[ZipConstants.COMPRESS_BLOCK_SIZE];
 						while (true)
 						{
 							size = zipStream.Read(data, 0, data.Length);
