@@ -32,14 +32,14 @@ namespace CryptionTool
 
         public void Open(string strFileName)
         {
-            object obj2 = strFileName;
-            object obj3 = true;
+            object fileName = strFileName;
+            object readOnly = true;
             object missing = System.Reflection.Missing.Value;
             object[] args = new object[1];
             this.oDocs = this.ExcelApplication.GetType().InvokeMember("Workbooks", BindingFlags.GetProperty, null, this.ExcelApplication, null, System.Globalization.CultureInfo.InvariantCulture);
             // The arguments map by position to Workbooks.Open: file name, UpdateLinks left as
             // Missing, and ReadOnly set to true.
-            args = new object[] { obj2, missing, obj3 };
+            args = new object[] { fileName, missing, readOnly };
             this.oBook = this.oDocs.GetType().InvokeMember("Open", BindingFlags.InvokeMethod, null, this.oDocs, args);
         }
 
