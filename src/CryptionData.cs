@@ -120,10 +120,10 @@ namespace CryptionTool
 				this.mCryptoService.Key = this.mKey;
 				this.mCryptoService.IV = this.mIV;
 
-				ICryptoTransform enc = this.mCryptoService.CreateDecryptor();
+				ICryptoTransform dec = this.mCryptoService.CreateDecryptor();
 
 				stream = new MemoryStream();
-				decStream = new CryptoStream(stream, enc, CryptoStreamMode.Write);
+				decStream = new CryptoStream(stream, dec, CryptoStreamMode.Write);
 
 				decStream.Write(cryptoByte, 0, cryptoByte.Length);
 				decStream.FlushFinalBlock();
