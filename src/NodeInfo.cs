@@ -28,7 +28,7 @@ namespace CryptionTool
          /// The id and its value below are two independent strings; nothing here ties one to the
          /// other.
          /// </summary>
-         private string encrypedExeFileId;
+         private string encryptedExeFileId;
          private string encryptedExeFileIdValue;
          /// <summary>
          /// Separate from itemName: setting either never updates the other.
@@ -121,11 +121,11 @@ namespace CryptionTool
          {
              get
              {
-                 return encrypedExeFileId;
+                 return encryptedExeFileId;
              }
              set
              {
-                 encrypedExeFileId = value;
+                 encryptedExeFileId = value;
              }
          }
 
