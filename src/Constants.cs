@@ -24,7 +24,7 @@ namespace CryptionTool
 		public const string		RDO_EACH_ENCRYPTION			= "RDO_EACH_ENCRYPTION";
 		public const string		CHK_PACK					= "CHK_PACK";
 	
-		public const string		ITEMNAME_PRIFIX				= "NEXT_ENCRYPT_KEY_";
+		public const string		ITEMNAME_PREFIX				= "NEXT_ENCRYPT_KEY_";
 
 		public const string		CRYPTION_ALGORITHM			= "CRYPTION_ALGORITHM";
 
