@@ -135,7 +135,7 @@ namespace CryptionTool
             {
                 // Null or a string over 65535 characters throws. An empty string is ignored, which
                 // leaves the previous name and length in place.
-                if (value == null || (long)value.Length > 65535L)
+                if (value == null || value.Length > 65535L)
                 {
                     throw new ArgumentOutOfRangeException();
                 }
