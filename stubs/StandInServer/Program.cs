@@ -152,7 +152,8 @@ namespace StandInServer
 				+ " flag=" + (flag ?? "-") + " -> " + rs.StatusCode + " " + note);
 		}
 
-		// Key-file update: the 6 TAB-separated fields that MainForm.7.cs and MainForm.8.cs split.
+		// Key-file update: the 6 TAB-separated fields that MainForm.KeyFileUpdate.cs and
+		// MainForm.AutoUpdateAndTray.cs split.
 		static string KeyFile(HttpListenerRequest rq, HttpListenerResponse rs)
 		{
 			string clientName = HeaderText(rq.Headers["XML_ENCRYPTED_FILENAME"]);
@@ -209,7 +210,7 @@ namespace StandInServer
 			return Send(rs, 200, reply, note);
 		}
 
-		// Authorisation: allow.txt decides (MainForm.14.cs Authentication).
+		// Authorisation: allow.txt decides (MainForm.MailAndEncryptionInfo.cs Authentication).
 		static string Authorise(HttpListenerRequest rq, HttpListenerResponse rs, string flag, byte[] body)
 		{
 			string category, item, user, paths;
@@ -259,7 +260,8 @@ namespace StandInServer
 			return rule == "*" || rule == value;
 		}
 
-		// Audit: a Hashtable in, a Hashtable out (MainForm.8.cs SaveKansaFileInfos, MainForm.9.cs HashtableBinder).
+		// Audit: a Hashtable in, a Hashtable out (MainForm.AutoUpdateAndTray.cs SaveKansaFileInfos,
+		// MainForm.ZipAndRemote.cs HashtableBinder).
 		static string Audit(HttpListenerResponse rs, byte[] body)
 		{
 			Hashtable request = null;
