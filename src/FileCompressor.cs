@@ -40,14 +40,14 @@ namespace CryptionTool
 			byte method = 0;
 			ZipEntry entry = null;
 			int count = 0;
-			String logFilePath = null;
+			String sourcePath = null;
 			bool packed = false;
 
 			try 
 			{
 				newZip = new FileStream(zipName,FileMode.Create);
 				writer = new ZipWriter(newZip);
-				method = (byte)4;
+				method = ZipConstants.DEFLATE;
 				writer.Method = method;
 				writer.WriteSuperHeader(0, method, compressLevel);
 				ArrayList alFiles = new ArrayList(); 
@@ -76,25 +76,25 @@ namespace CryptionTool
 					if(MainForm.StopFlg){
 						return;
 					}
-					logFilePath = alFiles[i].ToString();
+					sourcePath = alFiles[i].ToString();
 					if(conFiles.ContainsKey(alFiles[i].ToString())){
 						// A null replacement drops this path from the archive without counting it.
 						if(conFiles[alFiles[i].ToString()] == null){
 							continue;
 						}
-						logFilePath = conFiles[alFiles[i].ToString()].ToString();
+						sourcePath = conFiles[alFiles[i].ToString()].ToString();
 					}
 					
 					// Only files are probed; directories go straight to the writer. The stream is
 					// opened just to test readability and is closed in the finally without being
 					// read.
-					if(File.Exists(logFilePath)){
+					if(File.Exists(sourcePath)){
 						System.IO.Stream streamLinkFile = null;
 
 						CTMessageBox2 msgBox = new CTMessageBox2();
 						try
 						{
-							streamLinkFile = File.OpenRead(logFilePath);
+							streamLinkFile = File.OpenRead(sourcePath);
 						}
 						catch(UnauthorizedAccessException)
 						{
@@ -102,11 +102,11 @@ namespace CryptionTool
 							// go on, or answer No to set StopFlg, which also ends later work. With
 							// a single file, an error is shown and packing ends.
 							if(MainForm.FileCnt > 1){
-								String msg1 = CTMessage.MESSAGE016+System.Environment.NewLine+
+								String msg = CTMessage.MESSAGE016+System.Environment.NewLine+
 									CTMessage.MESSAGE000+System.Environment.NewLine+
 									"("+alFiles[i].ToString()+")";
-								System.Windows.Forms.DialogResult result1 = msgBox.Show("Dordavik Encryption",msg1,2,"q");
-								if(result1.Equals(DialogResult.No)){
+								System.Windows.Forms.DialogResult result = msgBox.Show(Constants.FORM_TITLE,msg,2,"q");
+								if(result.Equals(DialogResult.No)){
 									MainForm.StopFlg = true;
 									return;
 								}else
@@ -116,20 +116,20 @@ namespace CryptionTool
 							}
 							else
 							{
-								String msg1 = CTMessage.MESSAGE016+System.Environment.NewLine+
+								String msg = CTMessage.MESSAGE016+System.Environment.NewLine+
 									"("+alFiles[i].ToString()+")";
-								msgBox.Show("Dordavik Encryption",msg1,1,"e");
+								msgBox.Show(Constants.FORM_TITLE,msg,1,"e");
 								return;
 							}
 						}
 						catch(IOException)
 						{
 							if(MainForm.FileCnt > 1){
-								String msg1 = CTMessage.MESSAGE001+System.Environment.NewLine+
+								String msg = CTMessage.MESSAGE001+System.Environment.NewLine+
 											 CTMessage.MESSAGE000+System.Environment.NewLine+
 											 "("+alFiles[i].ToString()+")";
-								System.Windows.Forms.DialogResult result1 = msgBox.Show("Dordavik Encryption",msg1,2,"q");
-								if(result1.Equals(DialogResult.No)){
+								System.Windows.Forms.DialogResult result = msgBox.Show(Constants.FORM_TITLE,msg,2,"q");
+								if(result.Equals(DialogResult.No)){
 									MainForm.StopFlg = true;
 									return;
 								}else{
@@ -137,9 +137,9 @@ namespace CryptionTool
 								}
 							}
 							else{
-								String msg1 = CTMessage.MESSAGE001+System.Environment.NewLine+
+								String msg = CTMessage.MESSAGE001+System.Environment.NewLine+
 									          "("+alFiles[i].ToString()+")";
-								msgBox.Show("Dordavik Encryption",msg1,1,"e");
+								msgBox.Show(Constants.FORM_TITLE,msg,1,"e");
 								return;
 							}
 						}finally{
@@ -151,7 +151,7 @@ namespace CryptionTool
 					}
 					entry = new ZipEntry();
 					if(conFiles.ContainsKey(alFiles[i].ToString())){
-						entry.RelName = logFilePath.Remove(0, conBasePath.Length);
+						entry.RelName = sourcePath.Remove(0, conBasePath.Length);
 						writer.Add(entry,conBasePath, compressLevel, prog);
 					}
 					else{
@@ -238,20 +238,20 @@ namespace CryptionTool
 					if(!MainForm.isRemote){
 						if(MainForm.FileCnt > 1){
 							if(!MainForm.isRemote){
-								String msg1 = CTMessage.MESSAGE016+System.Environment.NewLine+
+								String msg = CTMessage.MESSAGE016+System.Environment.NewLine+
 									CTMessage.MESSAGE000+System.Environment.NewLine+
 									"("+file+")";
-								System.Windows.Forms.DialogResult result1 = msgBox.Show("Dordavik Encryption",msg1,2,"q");
-								if(result1 == DialogResult.No){
+								System.Windows.Forms.DialogResult result = msgBox.Show(Constants.FORM_TITLE,msg,2,"q");
+								if(result == DialogResult.No){
 									MainForm.StopFlg = true;
 								}
 							}
 						}
 						else
 						{
-							String msg1 = CTMessage.MESSAGE016+System.Environment.NewLine+
+							String msg = CTMessage.MESSAGE016+System.Environment.NewLine+
 								"("+file+")";
-							msgBox.Show("Dordavik Encryption",msg1,1,"e");
+							msgBox.Show(Constants.FORM_TITLE,msg,1,"e");
 						}
 						return false;
 					}
@@ -263,20 +263,20 @@ namespace CryptionTool
 					// single-file job still shows the error.
 					if(MainForm.FileCnt > 1){
 						if(!MainForm.isRemote){
-							String msg1 = CTMessage.MESSAGE001+System.Environment.NewLine+
+							String msg = CTMessage.MESSAGE001+System.Environment.NewLine+
 								CTMessage.MESSAGE000+System.Environment.NewLine+
 								"("+file+")";
-							System.Windows.Forms.DialogResult result1 = msgBox.Show("Dordavik Encryption",msg1,2,"q");
-							if(result1.Equals(DialogResult.No)){
+							System.Windows.Forms.DialogResult result = msgBox.Show(Constants.FORM_TITLE,msg,2,"q");
+							if(result.Equals(DialogResult.No)){
 								MainForm.StopFlg = true;
 							}
 						}
 					}
 					else
 					{
-						String msg1 = CTMessage.MESSAGE001+System.Environment.NewLine+
+						String msg = CTMessage.MESSAGE001+System.Environment.NewLine+
 							"("+file+")";
-						msgBox.Show("Dordavik Encryption",msg1,1,"e");
+						msgBox.Show(Constants.FORM_TITLE,msg,1,"e");
 					}
 					return false;
 				}
@@ -289,7 +289,7 @@ namespace CryptionTool
 
 				newZip = new FileStream(zipFile,FileMode.Create);
 				writer = new ZipWriter(newZip);
-				method = (byte)4;
+				method = ZipConstants.DEFLATE;
 				writer.Method = method;
 				writer.WriteSuperHeader(0, method, compressLevel);
 
@@ -321,10 +321,10 @@ namespace CryptionTool
 		/// <param name="zipFile"></param>
 		/// <param name="dir"></param>
 		/// <param name="prog"></param>
-		/// <param name="suCnt"></param>
-		/// <param name="medFiles"></param>
+		/// <param name="writtenFiles"></param>
+		/// <param name="keptFiles"></param>
 		/// <returns></returns>
-		public static bool UnpackZipFile(string zipFile, string dir, Framework.Controls.XpProgressBar prog,ref ArrayList suCnt,ref ArrayList medFiles)
+		public static bool UnpackZipFile(string zipFile, string dir, Framework.Controls.XpProgressBar prog,ref ArrayList writtenFiles,ref ArrayList keptFiles)
 		{
 			System.IO.Stream streamHugeFile = null;
 			ZipReader reader = null; 
@@ -334,9 +334,9 @@ namespace CryptionTool
 				streamHugeFile = new FileStream(zipFile, FileMode.Open, FileAccess.Read);
 				reader = new ZipReader(streamHugeFile, Path.GetFileNameWithoutExtension(zipFile));
 				System.Collections.Generic.List<ZipEntry> entries = reader.GetAllEntries();
-				// suCnt and medFiles are handed to ExtractAll by reference. Returning true means
+				// writtenFiles and keptFiles are handed to ExtractAll by reference. Returning true means
 				// only that no exception was raised.
-				reader.ExtractAll(entries, dir ,prog, ref suCnt, ref medFiles);
+				reader.ExtractAll(entries, dir ,prog, ref writtenFiles, ref keptFiles);
 				streamHugeFile.Close();
 				return true;
 			}
@@ -381,7 +381,7 @@ namespace CryptionTool
 					if (strFile != string.Empty) 
 					{
 						zipStream = new DeflateStream(streamHugeFile, CompressionMode.Decompress, false);
-						data = new byte[4096];
+						data = new byte[ZipConstants.COMPRESS_BLOCK_SIZE];
 						while (true)
 						{
 							size = zipStream.Read(data, 0, data.Length);

@@ -1042,7 +1042,7 @@ namespace CryptionTool
 						{
 							CryptionData cd = new CryptionData(CryptionData.ServiceProviderEnum.TripleDES, Constants.XML_CRYPTION_KEY);
 							encryptKey = cd.EncryptText(encryptKey);
-							WriteRegisterKey(Constants.ITEMNAME_PRIFIX + ki.Category + "_" + ki.ItemName, encryptKey);
+							WriteRegisterKey(Constants.ITEMNAME_PREFIX + ki.Category + "_" + ki.ItemName, encryptKey);
 						}
 
 					}

@@ -1018,7 +1018,7 @@ namespace CryptionTool
 
 			try
 			{
-				enNextKey = ReadRegisterKey(Constants.ITEMNAME_PRIFIX + 
+				enNextKey = ReadRegisterKey(Constants.ITEMNAME_PREFIX + 
 					categoryName + "_" + itemName);
 				keyModifyForm = new KeyModifyForm(title);
 				if (enNextKey == null)

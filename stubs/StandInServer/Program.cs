@@ -152,7 +152,8 @@ namespace StandInServer
 				+ " flag=" + (flag ?? "-") + " -> " + rs.StatusCode + " " + note);
 		}
 
-		// Key-file update: the 6 TAB-separated fields that MainForm.KeyFileUpdate.cs and MainForm.AutoUpdateAndTray.cs split.
+		// Key-file update: the 6 TAB-separated fields that MainForm.KeyFileUpdate.cs and
+		// MainForm.AutoUpdateAndTray.cs split.
 		static string KeyFile(HttpListenerRequest rq, HttpListenerResponse rs)
 		{
 			string clientName = HeaderText(rq.Headers["XML_ENCRYPTED_FILENAME"]);
@@ -259,7 +260,8 @@ namespace StandInServer
 			return rule == "*" || rule == value;
 		}
 
-		// Audit: a Hashtable in, a Hashtable out (MainForm.AutoUpdateAndTray.cs SaveKansaFileInfos, MainForm.ZipAndRemote.cs HashtableBinder).
+		// Audit: a Hashtable in, a Hashtable out (MainForm.AutoUpdateAndTray.cs SaveKansaFileInfos,
+		// MainForm.ZipAndRemote.cs HashtableBinder).
 		static string Audit(HttpListenerResponse rs, byte[] body)
 		{
 			Hashtable request = null;
