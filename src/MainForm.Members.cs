@@ -57,7 +57,7 @@ namespace CryptionTool
 		public const int WM_SYSCOMMAND = 0x0112;
 		public const int SC_CLOSE = 0xF060;
 
-		#region whistle connection
+		#region Win32 API
 		/// <summary>
 		/// These three overloads bind the one user32 SendMessage function with different lParam
 		/// types. A string is marshalled as an ANSI null-terminated buffer, an int is passed as is,
