@@ -63,7 +63,7 @@ namespace CryptionTool
                 count = stream.Read(stamp, 0, 232);
 
                 string tmp_stamp = GetStringFromByte(stamp, 0, 14);
-                if (!tmp_stamp.Equals("ENCRYPTEDBYHNS"))
+                if (!tmp_stamp.Equals(Constants.ENCRYPT_FLAG))
                 {
                     CTMessageBox2 MessageBox2 = new CTMessageBox2();
 
@@ -201,7 +201,7 @@ namespace CryptionTool
                 index += 14;
 
                 // 圧縮フラグ
-                zipFlag = GetStringFromByte(array, index, "ZIPPEDBYHNS".Length);
+                zipFlag = GetStringFromByte(array, index, Constants.ZIP_FLAG.Length);
 
                 keyFileDate = encryptionDateStr;
 
@@ -1023,12 +1023,12 @@ namespace CryptionTool
             {
                 fs = new System.IO.FileStream(file, FileMode.Open, FileAccess.Read);
 
-                if (fs.Length > "ENCRYPTEDBYHNS".Length)
+                if (fs.Length > Constants.ENCRYPT_FLAG.Length)
                 {
-                    buff = new byte["ENCRYPTEDBYHNS".Length];
+                    buff = new byte[Constants.ENCRYPT_FLAG.Length];
                     fs.Read(buff, 0, buff.Length);
                     fileBuff = GetStringFromByte(buff, 0, buff.Length);
-                    if ("ENCRYPTEDBYHNS".Equals(fileBuff))
+                    if (Constants.ENCRYPT_FLAG.Equals(fileBuff))
                     {
                         return true;
                     }
