@@ -1057,8 +1057,8 @@ namespace CryptionTool
         {
             HttpWebRequest httpWebRequest = null;
             HttpWebResponse httpWebResponse = null;
-            string value1 = null;
-            string value2 = null;
+            string xmlFileName = null;
+            string keyFileVersion = null;
             string[] userInfo = null;
             MemoryStream ms = null;
             string retSource = null;
@@ -1073,14 +1073,14 @@ namespace CryptionTool
                 progressBar3.Visible = true;
                 cboUrl.Visible = false;
 
-                value1 = ReadRegisterKey("XML_ENCRYPTED_FILENAME");
-                value2 = ReadRegisterKey("ENCRYPTIONKEY_FILEVERSION");
+                xmlFileName = ReadRegisterKey("XML_ENCRYPTED_FILENAME");
+                keyFileVersion = ReadRegisterKey("ENCRYPTIONKEY_FILEVERSION");
 
                 httpWebRequest = (HttpWebRequest)HttpWebRequest.Create(cboUrl.Text.Trim());
                 httpWebRequest.Timeout = 60000;
                 httpWebRequest.Headers.Add("DOWNLOAD_AUTHORIZATION_FLAG", "00");
-                httpWebRequest.Headers.Add("XML_ENCRYPTED_FILENAME", des.DecryptText(value1));
-                httpWebRequest.Headers.Add("ENCRYPTIONKEY_FILEVERSION", des.DecryptText(value2));
+                httpWebRequest.Headers.Add("XML_ENCRYPTED_FILENAME", des.DecryptText(xmlFileName));
+                httpWebRequest.Headers.Add("ENCRYPTIONKEY_FILEVERSION", des.DecryptText(keyFileVersion));
                 httpWebRequest.Headers.Add("ASSEMBLY_VERSION", Assembly.GetExecutingAssembly().GetName().Version.ToString());
 
                 httpWebResponse = GetWebResponse(httpWebRequest, System.Net.CredentialCache.DefaultCredentials);
@@ -1102,8 +1102,8 @@ namespace CryptionTool
                         httpWebRequest = (HttpWebRequest)HttpWebRequest.Create(cboUrl.Text.Trim());
                         httpWebRequest.Timeout = 60000;
                         httpWebRequest.Headers.Add("DOWNLOAD_AUTHORIZATION_FLAG", "00");
-                        httpWebRequest.Headers.Add("XML_ENCRYPTED_FILENAME", des.DecryptText(value1));
-                        httpWebRequest.Headers.Add("ENCRYPTIONKEY_FILEVERSION", des.DecryptText(value2));
+                        httpWebRequest.Headers.Add("XML_ENCRYPTED_FILENAME", des.DecryptText(xmlFileName));
+                        httpWebRequest.Headers.Add("ENCRYPTIONKEY_FILEVERSION", des.DecryptText(keyFileVersion));
                         httpWebRequest.Headers.Add("ASSEMBLY_VERSION", Assembly.GetExecutingAssembly().GetName().Version.ToString());
 
                         httpWebResponse = GetWebResponse(httpWebRequest, accInfo.GetCredential(new Uri(cboUrl.Text.Trim()), ""));
@@ -1143,8 +1143,8 @@ namespace CryptionTool
                         httpWebRequest = (HttpWebRequest)HttpWebRequest.Create(cboUrl.Text.Trim());
                         httpWebRequest.Timeout = 60000;
                         httpWebRequest.Headers.Add("DOWNLOAD_AUTHORIZATION_FLAG", "00");
-                        httpWebRequest.Headers.Add("XML_ENCRYPTED_FILENAME", des.DecryptText(value1));
-                        httpWebRequest.Headers.Add("ENCRYPTIONKEY_FILEVERSION", des.DecryptText(value2));
+                        httpWebRequest.Headers.Add("XML_ENCRYPTED_FILENAME", des.DecryptText(xmlFileName));
+                        httpWebRequest.Headers.Add("ENCRYPTIONKEY_FILEVERSION", des.DecryptText(keyFileVersion));
                         httpWebRequest.Headers.Add("ASSEMBLY_VERSION", Assembly.GetExecutingAssembly().GetName().Version.ToString());
 
                         httpWebResponse = GetWebResponse(httpWebRequest, accInfo.GetCredential(new Uri(cboUrl.Text.Trim()), ""));
