@@ -840,14 +840,14 @@ namespace CryptionTool
 
             ArrayList listEmptyDir = new ArrayList();
 
-            var item_all2 = System.IO.Directory.GetDirectories(file, "*", System.IO.SearchOption.AllDirectories);
+            var allDirs = System.IO.Directory.GetDirectories(file, "*", System.IO.SearchOption.AllDirectories);
 
-            foreach (var item in item_all2)
+            foreach (var item in allDirs)
             {
 
-                var component = System.IO.Directory.GetFileSystemEntries(item, "*");
+                var entries = System.IO.Directory.GetFileSystemEntries(item, "*");
 
-                if (component.Length == 0)
+                if (entries.Length == 0)
                 {
                     listEmptyDir.Add(item);
                 }
