@@ -926,7 +926,7 @@ namespace CryptionTool
         private ArrayList GetAllFilesWithoutReadPrivilege(string dir)
         {
             string[] files = null;
-            string isRead = null;
+            string readResult = null;
             ArrayList tmpFiles = new ArrayList();
 
             if (String.IsNullOrEmpty(dir)
@@ -939,9 +939,9 @@ namespace CryptionTool
 
             for (int i = 0; i < files.Length; i++)
             {
-                isRead = CanBeRead(files[i]);
+                readResult = CanBeRead(files[i]);
 
-                if (!"0".Equals(isRead))
+                if (!"0".Equals(readResult))
                 {
                     tmpFiles.Add(files[i]);
                 }
