@@ -427,22 +427,22 @@ namespace CryptionTool
         /// <summary>
         /// バイト数の足りない部分を半角スペースを挿入する
         /// </summary>
-        /// <param name="sourData">対象データ</param>
+        /// <param name="sourceData">対象データ</param>
         /// <param name="length">設定する長さ</param>
         /// <returns>スペースを挿入したデータ</returns>
-        private byte[] AppendSpace(string sourData, int length)
+        private byte[] AppendSpace(string sourceData, int length)
         {
             byte[] bytedata = null;
 
-            if (sourData == null)
+            if (sourceData == null)
             {
                 bytedata = System.Text.Encoding.Default.GetBytes(new string(' ', length));
                 return bytedata;
             }
 
             bytedata = System.Text.Encoding.Default
-                .GetBytes(sourData + new string(' ', length - System.Text.Encoding.Default
-                .GetBytes(sourData).Length));
+                .GetBytes(sourceData + new string(' ', length - System.Text.Encoding.Default
+                .GetBytes(sourceData).Length));
 
             return bytedata;
         }
