@@ -1232,14 +1232,10 @@ namespace CryptionTool
         /// <returns>レスポンス</returns>
         HttpWebResponse GetWebResponse(HttpWebRequest request, ICredentials credential)
         {
-            HttpWebResponse result = default(HttpWebResponse);
-
             try
             {
                 request.Credentials = credential;
-                result = (HttpWebResponse)request.GetResponse();
-
-                return result;
+                return (HttpWebResponse)request.GetResponse();
             }
             catch (WebException wbExp)
             {
