@@ -651,7 +651,7 @@ namespace CryptionTool {
                         // This name check is exact and case-sensitive, unlike the trimmed
                         // upper-case checks elsewhere; KEY_INFO and other non-ITEM children of the
                         // removed item are dropped.
-                        if("ITEM".Equals((string)cloneNode.Name)) {
+                        if("ITEM".Equals(cloneNode.Name)) {
                             parentNode.PrependChild(cloneNode);
                         }
                     }
