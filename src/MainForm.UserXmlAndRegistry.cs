@@ -335,29 +335,29 @@ namespace CryptionTool {
                         if(ni.ItemName.Equals(GetPropertyValue(xnLeaf,"ITEM_NAME"))) {
                             // SelectNodes("ITEM") returns only direct ITEM children of the matched
                             // item, so deeper items are not listed.
-                            XmlNodeList xnList1 = xnLeaf.SelectNodes("ITEM");
+                            XmlNodeList childItems = xnLeaf.SelectNodes("ITEM");
                             // The array is sized for all direct ITEM children, but children
                             // without attributes are skipped without advancing j, so trailing
                             // slots stay null; for children A, bare B and C the result is [A, C,
                             // null].
-                            arrNi = new NodeInfo[xnList1.Count];
+                            arrNi = new NodeInfo[childItems.Count];
                             j=0;
-                            foreach (XmlNode xnLeaf2 in xnList1) {
-                                if(0 != xnLeaf2.Attributes.Count) { //==0の時は飛ばす
+                            foreach (XmlNode xnChildItem in childItems) {
+                                if(0 != xnChildItem.Attributes.Count) { //==0の時は飛ばす
                                     arrNi[j] = new NodeInfo();
                                     arrNi[j].Category=ni.Category;
-                                    arrNi[j].ItemName=GetPropertyValue(xnLeaf2,"ITEM_NAME");
+                                    arrNi[j].ItemName=GetPropertyValue(xnChildItem,"ITEM_NAME");
                                     arrNi[j].DisableDecrypt="false";
                                     arrNi[j].IsEditable="false";
-                                    for(int i=0;i<xnLeaf2.Attributes.Count;i++) {
-                                        if("DISABLE_DECRYPT".Equals(xnLeaf2.Attributes.Item(i).Name.Trim().ToUpper())) {
+                                    for(int i=0;i<xnChildItem.Attributes.Count;i++) {
+                                        if("DISABLE_DECRYPT".Equals(xnChildItem.Attributes.Item(i).Name.Trim().ToUpper())) {
                                             // Read through GetPropertyValue, so attribute
                                             // spellings such as IsEditable and ISEDITABLE both
                                             // match.
-                                            arrNi[j].DisableDecrypt = GetPropertyValue(xnLeaf2,"DISABLE_DECRYPT");
+                                            arrNi[j].DisableDecrypt = GetPropertyValue(xnChildItem,"DISABLE_DECRYPT");
                                         }
-                                        if("ISEDITABLE".Equals(xnLeaf2.Attributes.Item(i).Name.Trim().ToUpper())) {
-                                            arrNi[j].IsEditable = GetPropertyValue(xnLeaf2,"isEditable");
+                                        if("ISEDITABLE".Equals(xnChildItem.Attributes.Item(i).Name.Trim().ToUpper())) {
+                                            arrNi[j].IsEditable = GetPropertyValue(xnChildItem,"isEditable");
                                         }
                                     }
                                     j++;
@@ -419,9 +419,9 @@ namespace CryptionTool {
                         // Only direct ITEM children of the category are listed, and unlike
                         // RecursionSearchChildNodes, items without attributes still get an entry,
                         // so no slot stays null.
-                        XmlNodeList xnList1 = xn.SelectNodes("ITEM");
-                        arrNi = new NodeInfo[xnList1.Count];
-                        foreach (XmlNode xnLeaf in xnList1) {
+                        XmlNodeList childItems = xn.SelectNodes("ITEM");
+                        arrNi = new NodeInfo[childItems.Count];
+                        foreach (XmlNode xnLeaf in childItems) {
                             arrNi[ctn] = new NodeInfo();
                             arrNi[ctn].Category=category;
                             arrNi[ctn].ItemName=GetPropertyValue(xnLeaf,"ITEM_NAME");
