@@ -379,7 +379,7 @@ namespace CryptionTool {
         private string[] GetCategories(XmlDocument xmlDoc) {
             // One entry per direct child of the root, in document order; non-element children such
             // as comments, and elements without CATEGORY_NAME, give null entries.
-            string[] arrNi=null;
+            string[] categories=null;
             int ctn=0;
 
             try {
@@ -388,15 +388,15 @@ namespace CryptionTool {
                 }
                 XmlNode systemNode = xmlDoc.DocumentElement;
                 XmlNodeList xnl = systemNode.ChildNodes;
-                arrNi =new string[xnl.Count];
+                categories =new string[xnl.Count];
                 foreach(XmlNode xn in xnl) {
-                    arrNi[ctn] = GetPropertyValue(xn,"CATEGORY_NAME");
+                    categories[ctn] = GetPropertyValue(xn,"CATEGORY_NAME");
                     ctn++;
                 }
             } catch (Exception ) {
                 return null;
             }
-            return arrNi;
+            return categories;
         }
         //子ノードのItemNameのリストを取得
         private NodeInfo[] GetChildNodesOfCategory(XmlDocument xmlDoc,string category) {
