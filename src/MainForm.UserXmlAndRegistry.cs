@@ -696,14 +696,14 @@ namespace CryptionTool {
                 strm = asm.GetManifestResourceStream(asmNamespace + ".CryptionKey.xml");
                 using(ms = new MemoryStream()) {
                     using(strm) {
-                        byte[] Buffer;
+                        byte[] buffer;
                         int readlen;
                         // Copies in 1024-byte chunks until Read returns 0; the last pass writes
                         // zero bytes.
                         do {
-                            Buffer = new byte[1024];
-                            readlen = strm.Read(Buffer, 0, 1024);
-                            ms.Write(Buffer, 0, readlen);
+                            buffer = new byte[1024];
+                            readlen = strm.Read(buffer, 0, 1024);
+                            ms.Write(buffer, 0, readlen);
                         } while(readlen != 0);
                     }
                     retData=new byte[ms.Length];
