@@ -63,7 +63,7 @@ namespace CryptionTool
                 count = stream.Read(stamp, 0, 232);
 
                 string tmp_stamp = GetStringFromByte(stamp, 0, 14);
-                if (!tmp_stamp.Equals("ENCRYPTEDBYHNS"))
+                if (!tmp_stamp.Equals(Constants.ENCRYPT_FLAG))
                 {
                     CTMessageBox2 MessageBox2 = new CTMessageBox2();
 
@@ -201,7 +201,7 @@ namespace CryptionTool
                 index += 14;
 
                 // 圧縮フラグ
-                zipFlag = GetStringFromByte(array, index, "ZIPPEDBYHNS".Length);
+                zipFlag = GetStringFromByte(array, index, Constants.ZIP_FLAG.Length);
 
                 keyFileDate = encryptionDateStr;
 
@@ -427,22 +427,22 @@ namespace CryptionTool
         /// <summary>
         /// バイト数の足りない部分を半角スペースを挿入する
         /// </summary>
-        /// <param name="sourData">対象データ</param>
+        /// <param name="sourceData">対象データ</param>
         /// <param name="length">設定する長さ</param>
         /// <returns>スペースを挿入したデータ</returns>
-        private byte[] AppendSpace(string sourData, int length)
+        private byte[] AppendSpace(string sourceData, int length)
         {
             byte[] bytedata = null;
 
-            if (sourData == null)
+            if (sourceData == null)
             {
                 bytedata = System.Text.Encoding.Default.GetBytes(new string(' ', length));
                 return bytedata;
             }
 
             bytedata = System.Text.Encoding.Default
-                .GetBytes(sourData + new string(' ', length - System.Text.Encoding.Default
-                .GetBytes(sourData).Length));
+                .GetBytes(sourceData + new string(' ', length - System.Text.Encoding.Default
+                .GetBytes(sourceData).Length));
 
             return bytedata;
         }
@@ -840,14 +840,14 @@ namespace CryptionTool
 
             ArrayList listEmptyDir = new ArrayList();
 
-            var item_all2 = System.IO.Directory.GetDirectories(file, "*", System.IO.SearchOption.AllDirectories);
+            var allDirs = System.IO.Directory.GetDirectories(file, "*", System.IO.SearchOption.AllDirectories);
 
-            foreach (var item in item_all2)
+            foreach (var item in allDirs)
             {
 
-                var component = System.IO.Directory.GetFileSystemEntries(item, "*");
+                var entries = System.IO.Directory.GetFileSystemEntries(item, "*");
 
-                if (component.Length == 0)
+                if (entries.Length == 0)
                 {
                     listEmptyDir.Add(item);
                 }
@@ -926,7 +926,7 @@ namespace CryptionTool
         private ArrayList GetAllFilesWithoutReadPrivilege(string dir)
         {
             string[] files = null;
-            string isRead = null;
+            string readResult = null;
             ArrayList tmpFiles = new ArrayList();
 
             if (String.IsNullOrEmpty(dir)
@@ -939,9 +939,9 @@ namespace CryptionTool
 
             for (int i = 0; i < files.Length; i++)
             {
-                isRead = CanBeRead(files[i]);
+                readResult = CanBeRead(files[i]);
 
-                if (!"0".Equals(isRead))
+                if (!"0".Equals(readResult))
                 {
                     tmpFiles.Add(files[i]);
                 }
@@ -1023,12 +1023,12 @@ namespace CryptionTool
             {
                 fs = new System.IO.FileStream(file, FileMode.Open, FileAccess.Read);
 
-                if (fs.Length > "ENCRYPTEDBYHNS".Length)
+                if (fs.Length > Constants.ENCRYPT_FLAG.Length)
                 {
-                    buff = new byte["ENCRYPTEDBYHNS".Length];
+                    buff = new byte[Constants.ENCRYPT_FLAG.Length];
                     fs.Read(buff, 0, buff.Length);
                     fileBuff = GetStringFromByte(buff, 0, buff.Length);
-                    if ("ENCRYPTEDBYHNS".Equals(fileBuff))
+                    if (Constants.ENCRYPT_FLAG.Equals(fileBuff))
                     {
                         return true;
                     }
@@ -1057,8 +1057,8 @@ namespace CryptionTool
         {
             HttpWebRequest httpWebRequest = null;
             HttpWebResponse httpWebResponse = null;
-            string value1 = null;
-            string value2 = null;
+            string xmlFileName = null;
+            string keyFileVersion = null;
             string[] userInfo = null;
             MemoryStream ms = null;
             string retSource = null;
@@ -1073,14 +1073,14 @@ namespace CryptionTool
                 progressBar3.Visible = true;
                 cboUrl.Visible = false;
 
-                value1 = ReadRegisterKey("XML_ENCRYPTED_FILENAME");
-                value2 = ReadRegisterKey("ENCRYPTIONKEY_FILEVERSION");
+                xmlFileName = ReadRegisterKey("XML_ENCRYPTED_FILENAME");
+                keyFileVersion = ReadRegisterKey("ENCRYPTIONKEY_FILEVERSION");
 
                 httpWebRequest = (HttpWebRequest)HttpWebRequest.Create(cboUrl.Text.Trim());
                 httpWebRequest.Timeout = 60000;
                 httpWebRequest.Headers.Add("DOWNLOAD_AUTHORIZATION_FLAG", "00");
-                httpWebRequest.Headers.Add("XML_ENCRYPTED_FILENAME", des.DecryptText(value1));
-                httpWebRequest.Headers.Add("ENCRYPTIONKEY_FILEVERSION", des.DecryptText(value2));
+                httpWebRequest.Headers.Add("XML_ENCRYPTED_FILENAME", des.DecryptText(xmlFileName));
+                httpWebRequest.Headers.Add("ENCRYPTIONKEY_FILEVERSION", des.DecryptText(keyFileVersion));
                 httpWebRequest.Headers.Add("ASSEMBLY_VERSION", Assembly.GetExecutingAssembly().GetName().Version.ToString());
 
                 httpWebResponse = GetWebResponse(httpWebRequest, System.Net.CredentialCache.DefaultCredentials);
@@ -1102,8 +1102,8 @@ namespace CryptionTool
                         httpWebRequest = (HttpWebRequest)HttpWebRequest.Create(cboUrl.Text.Trim());
                         httpWebRequest.Timeout = 60000;
                         httpWebRequest.Headers.Add("DOWNLOAD_AUTHORIZATION_FLAG", "00");
-                        httpWebRequest.Headers.Add("XML_ENCRYPTED_FILENAME", des.DecryptText(value1));
-                        httpWebRequest.Headers.Add("ENCRYPTIONKEY_FILEVERSION", des.DecryptText(value2));
+                        httpWebRequest.Headers.Add("XML_ENCRYPTED_FILENAME", des.DecryptText(xmlFileName));
+                        httpWebRequest.Headers.Add("ENCRYPTIONKEY_FILEVERSION", des.DecryptText(keyFileVersion));
                         httpWebRequest.Headers.Add("ASSEMBLY_VERSION", Assembly.GetExecutingAssembly().GetName().Version.ToString());
 
                         httpWebResponse = GetWebResponse(httpWebRequest, accInfo.GetCredential(new Uri(cboUrl.Text.Trim()), ""));
@@ -1143,8 +1143,8 @@ namespace CryptionTool
                         httpWebRequest = (HttpWebRequest)HttpWebRequest.Create(cboUrl.Text.Trim());
                         httpWebRequest.Timeout = 60000;
                         httpWebRequest.Headers.Add("DOWNLOAD_AUTHORIZATION_FLAG", "00");
-                        httpWebRequest.Headers.Add("XML_ENCRYPTED_FILENAME", des.DecryptText(value1));
-                        httpWebRequest.Headers.Add("ENCRYPTIONKEY_FILEVERSION", des.DecryptText(value2));
+                        httpWebRequest.Headers.Add("XML_ENCRYPTED_FILENAME", des.DecryptText(xmlFileName));
+                        httpWebRequest.Headers.Add("ENCRYPTIONKEY_FILEVERSION", des.DecryptText(keyFileVersion));
                         httpWebRequest.Headers.Add("ASSEMBLY_VERSION", Assembly.GetExecutingAssembly().GetName().Version.ToString());
 
                         httpWebResponse = GetWebResponse(httpWebRequest, accInfo.GetCredential(new Uri(cboUrl.Text.Trim()), ""));
@@ -1232,14 +1232,10 @@ namespace CryptionTool
         /// <returns>レスポンス</returns>
         HttpWebResponse GetWebResponse(HttpWebRequest request, ICredentials credential)
         {
-            HttpWebResponse result = default(HttpWebResponse);
-
             try
             {
                 request.Credentials = credential;
-                result = (HttpWebResponse)request.GetResponse();
-
-                return result;
+                return (HttpWebResponse)request.GetResponse();
             }
             catch (WebException wbExp)
             {
