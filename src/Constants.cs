@@ -122,7 +122,7 @@ namespace CryptionTool
 		public const string		CLIPBOARD_CRYPTIONDATA_BEGIN = "[ENCRYPTION CONTENT START FLAG]";
 		public const string		CLIPBOARD_CRYPTIONDATA_END	= "[ENCRYPTION CONTENT END FLAG]";
 		
-		public const string		AUTH_CATAGORY_NAME	= "AUTH_CATAGORY_NAME";
+		public const string		AUTH_CATEGORY_NAME	= "AUTH_CATAGORY_NAME";
 		public const string		AUTH_ITEM_NAME		= "AUTH_ITEM_NAME";
 		public const string		AUTH_USERNAME		= "AUTH_USERNAME";
 		public const string		AUTH_FILENAMES		= "AUTH_FILENAMES";

@@ -229,8 +229,8 @@ namespace CryptionTool
                     oldXmlDoc = new XmlDocument();
                     oldXmlDoc.LoadXml(Encoding.Default.GetString(content));
                     ArrayList oldCates = new ArrayList();
-                    oldCates = GetCategorysFormUserDoc(oldXmlDoc);
-                    newCateContent = ReadRegisterKey1("ADD_CATEGORY_INFO");
+                    oldCates = GetCategoriesFromUserDoc(oldXmlDoc);
+                    newCateContent = ReadRegisterKeyBytes("ADD_CATEGORY_INFO");
                     if (newCateContent != null)
                     {
                         newCateContent = cryptionData.DecryptByteArray(newCateContent);
@@ -238,7 +238,7 @@ namespace CryptionTool
                         newCateXmlDoc.Load(new MemoryStream(newCateContent));
                     }
                     ArrayList newCateArray = new ArrayList();
-                    newCateArray = GetCategorysFromNewCates(newCateXmlDoc);
+                    newCateArray = GetCategoriesFromNewCates(newCateXmlDoc);
                     ArrayList sameCates = new ArrayList();
                     sameCates = GetSameCategory(oldCates, newCateArray);
                     if (sameCates.Count > 0)
@@ -454,7 +454,7 @@ namespace CryptionTool
         {
             try
             {
-                if (CUR_CATE_INDEX == tclEncryption.SelectedIndex)
+                if (curCateIndex == tclEncryption.SelectedIndex)
                 {
                     return;
                 }

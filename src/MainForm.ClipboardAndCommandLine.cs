@@ -5,7 +5,7 @@
  * item, key date and algorithm, and a ciphertext body is built in 4096-byte chunks. The result is
  * Base64-encoded and wrapped in start and end marker lines. DecryptText finds those markers, and
  * DecryptClipBoardText reverses the layout and checks the validity period. All paths share the
- * form's conData, curSize, allSize, stopFlg, isRemote and mMutex fields.
+ * form's conData, curSize, allSize, stopFlg, isRemote and mRunLock fields.
  */
 using System;
 using System.IO;
@@ -94,7 +94,7 @@ namespace CryptionTool
 					//排他用
 					// A zero timeout means this never blocks; if the wait fails, nothing is
 					// encrypted.
-					if(mMutex.WaitOne(0,false))
+					if(mRunLock.WaitOne(0,false))
 					{
 						//暗号プログレスパネル
 						tabControl1.SelectedIndex = 0;
@@ -114,7 +114,7 @@ namespace CryptionTool
                                     CTMessageBox2 cm1 = new CTMessageBox2();
                                     cm1.Show("Dordavik Encryption", "指定したOfficeドキュメント変換フォーマットをサポートしません。",
                                             MessageBoxButtons.OK, MessageBoxTypes.Error);
-                                    mMutex.Release();
+                                    mRunLock.Release();
                                     return;
                                 }
                             }
@@ -122,7 +122,7 @@ namespace CryptionTool
 
                         // Mode "0" is used for plain encryption, while the mail path passes "1".
                         EncryptFilesAndDirectories(ki, (string[])files.ToArray(typeof(string)),"0");
-						mMutex.Release();
+						mRunLock.Release();
 					}
 				}
 				else
@@ -415,11 +415,11 @@ namespace CryptionTool
 					// Files copied to the clipboard go through the same file encryption as the
 					// command line, with mode "0".
 					string[] files = (string[])data.GetData(DataFormats.FileDrop);
-					if(mMutex.WaitOne(0,false))
+					if(mRunLock.WaitOne(0,false))
 					{
 						InitializeConData(true);
 						EncryptFilesAndDirectories(ki, files,"0");
-						mMutex.Release();
+						mRunLock.Release();
 					}
 				}
 			}
@@ -441,11 +441,11 @@ namespace CryptionTool
 			// The list is cleared first, so the check after encryption sees only files produced by
 			// this call.
 			encryptedFiles = null;
-			if(mMutex.WaitOne(0,false))
+			if(mRunLock.WaitOne(0,false))
 			{
 				InitializeConData(true);
 				EncryptFilesAndDirectories(ki, files,"1");
-				mMutex.Release();
+				mRunLock.Release();
 			}
 
 			// When nothing was produced, for example because the mutex wait failed, no mail is

@@ -175,7 +175,7 @@ namespace CryptionTool
                         // deleteUnZipFile queue the archive itself.
                         tempUnzipFile.Clear();
                         zipBasePath = parentPath;
-                        next = -1;
+                        overwriteAnswer = -1;
                         multiEntryFlag = isMultiEntry(files[i]);
                         curUnZipFlag = true;
                         // Keys are tried in order: no password, then every stored key from

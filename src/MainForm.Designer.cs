@@ -241,7 +241,7 @@ namespace CryptionTool
 			this.btnSendMail.TabIndex = 4;
 			this.btnSendMail.Text = "メール送信";
 			this.btnSendMail.Visible = false;
-			this.btnSendMail.Click += new System.EventHandler(this.test_but_Click);
+			this.btnSendMail.Click += new System.EventHandler(this.btnSendMail_Click);
 			// 
 			// label4
 			// 

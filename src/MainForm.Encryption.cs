@@ -644,12 +644,12 @@ namespace CryptionTool
 				}
 				else if (e.Data.GetDataPresent(DataFormats.FileDrop))
 				{
-					if (mMutex.WaitOne(0, false))
+					if (mRunLock.WaitOne(0, false))
 					{
                         InitializeConData(true);
 						files = (string[])e.Data.GetData(DataFormats.FileDrop);
 						EncryptFilesAndDirectories(ki, files, "0");
-						mMutex.Release();
+						mRunLock.Release();
 					}
 				}
 			}

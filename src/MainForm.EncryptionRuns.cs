@@ -1258,7 +1258,7 @@ namespace CryptionTool
 
 				//導入されたバージョンになっていないならば、
 				//レジストリに書き込んでいるデータを合併する
-				byte[] localData = ReadRegisterKey1(Constants.IMPORT_USER_INFO);
+				byte[] localData = ReadRegisterKeyBytes(Constants.IMPORT_USER_INFO);
 				if (localData != null)
 				{
 					localData = cdUsers.DecryptByteArray(localData);
@@ -1269,7 +1269,7 @@ namespace CryptionTool
 					xmlUsers = this.MergeLocalXmlDocument(xmlUsers, xmlTemp);
 				}
 
-				byte[] newCategories = ReadRegisterKey1(Constants.ADD_CATEGORY_INFO);
+				byte[] newCategories = ReadRegisterKeyBytes(Constants.ADD_CATEGORY_INFO);
 				if (newCategories != null)
 				{
 					newCategories = cdUsers.DecryptByteArray(newCategories);

@@ -51,7 +51,7 @@ namespace CryptionTool
 					ctmsg1.Show("Dordavik Encryption"
 						, Encoding.Default.GetString(Convert.FromBase64String(arrData[5]))
 						, 1, "e");
-					StopProgessBar3();
+					StopProgressBar3();
 					return;
 				}
 				CTMessageBox2 ctmsg = new CTMessageBox2();
@@ -66,7 +66,7 @@ namespace CryptionTool
 							, CTMessage.MESSAGE018, 2, "q");
 						if (DialogResult.No.Equals(res1))
 						{
-							StopProgessBar3();
+							StopProgressBar3();
 							WriteRegisterKey("LAST_UPDATE_TIME", updateTime);
 							updateTime = ReadRegisterKey("LAST_UPDATE_TIME");
 							if (updateTime != null)
@@ -96,7 +96,7 @@ namespace CryptionTool
 						CTMessageBox2 ctmsg1 = new CTMessageBox2();
 						String message1 = CTMessage.MESSAGE008;
 						ctmsg1.Show("Dordavik Encryption", message1, 1, "e");
-						StopProgessBar3();
+						StopProgressBar3();
 						return;
 					}
 
@@ -112,14 +112,14 @@ namespace CryptionTool
 						ctmsg = new CTMessageBox2();
 						ctmsg.Show("Dordavik Encryption"
 							, invalidPeriod, 1, "e");
-						StopProgessBar3();
+						StopProgressBar3();
 						return;
 					}
 
 					ArrayList updateCategorys = new ArrayList();
-					updateCategorys = GetCategorysFormUserDoc(xmlDoc);
+					updateCategorys = GetCategoriesFromUserDoc(xmlDoc);
 
-					addedCateInfo = ReadRegisterKey1("ADD_CATEGORY_INFO");
+					addedCateInfo = ReadRegisterKeyBytes("ADD_CATEGORY_INFO");
 
 					if(addedCateInfo != null)
 					{
@@ -130,7 +130,7 @@ namespace CryptionTool
 
 					ArrayList addedCategorys = new ArrayList();
 						
-					addedCategorys = GetCategorysFromNewCates(cateDoc);
+					addedCategorys = GetCategoriesFromNewCates(cateDoc);
 
 					ArrayList sameCategorys = new ArrayList();
 						
@@ -142,7 +142,7 @@ namespace CryptionTool
 						ctmsg = new CTMessageBox2();
 						ctmsg.Show("Dordavik Encryption"
 							, nameOfSameCates, 1, "i");
-						StopProgessBar3();
+						StopProgressBar3();
 						return;
 					}
 
@@ -174,7 +174,7 @@ namespace CryptionTool
 					{
 						this.label8.Visible = false;
 					}
-					StopProgessBar3();
+					StopProgressBar3();
 				}
 			}
 			catch (System.Exception ex)
@@ -182,7 +182,7 @@ namespace CryptionTool
 				CTMessageBox2 ctmsg1 = new CTMessageBox2();
 				string message1 = CTMessage.MESSAGE008;
 				ctmsg1.Show("Dordavik Encryption", message1, 1, "e");
-				StopProgessBar3();
+				StopProgressBar3();
 				return;
 			}
 			
@@ -277,18 +277,18 @@ namespace CryptionTool
 				String message2 = CTMessage.MESSAGE020;
 				ctmsg2.Show("Dordavik Encryption"
 					, message2, 1, "e");
-				StopProgessBar3();
+				StopProgressBar3();
 				return;
 			}
 			CTMessageBox2 ctmsg3 = new CTMessageBox2();
 			String message3 = CTMessage.MESSAGE021;
 			ctmsg3.Show("Dordavik Encryption"
 				, message3, 1, "i");
-			StopProgessBar3();
+			StopProgressBar3();
 			tabControl1.SelectedIndex = 0;
 		}
 
-		private void StopProgessBar3()
+		private void StopProgressBar3()
 		{
 			progressBar3.Visible = false;
 			cboUrl.Visible = true;
@@ -428,7 +428,7 @@ namespace CryptionTool
 					return;
 				}
 
-				input = ReadRegisterKey1("ADD_CATEGORY_INFO");
+				input = ReadRegisterKeyBytes("ADD_CATEGORY_INFO");
 				if(input != null)
 				{
 					input = corDecrypt.DecryptByteArray(input);
@@ -437,16 +437,16 @@ namespace CryptionTool
 				}
 
 				ArrayList cateName1 = new ArrayList();
-				cateName1 = GetCategorysFromNewCates(newDoc);
+				cateName1 = GetCategoriesFromNewCates(newDoc);
 
 				ArrayList cateName2 = new ArrayList();
-				cateName2 = GetCategorysFromNewCates(oldDoc);
+				cateName2 = GetCategoriesFromNewCates(oldDoc);
 				
 				ArrayList alSameCate = new ArrayList();
 				alSameCate = GetSameCategory(cateName1, cateName2);
 
 				ArrayList cateName3 = new ArrayList();
-				cateName3 = GetCategorysFormUserDoc(this.allUsersXmlDoc);
+				cateName3 = GetCategoriesFromUserDoc(this.allUsersXmlDoc);
 				cateName3 = GetDifferentCategory(cateName3, cateName2);
 
 				ArrayList alSameCate2 = new ArrayList();
@@ -613,7 +613,7 @@ namespace CryptionTool
 			return cateDoc2;
 		}
 
-		private ArrayList GetCategorysFormUserDoc(XmlDocument userDoc)
+		private ArrayList GetCategoriesFromUserDoc(XmlDocument userDoc)
 		{
 			String cateName = null;
 
@@ -646,7 +646,7 @@ namespace CryptionTool
 			return catesName;
 		}
 
-		private ArrayList GetCategorysFromNewCates(XmlDocument newDoc)
+		private ArrayList GetCategoriesFromNewCates(XmlDocument newDoc)
 		{
 			ArrayList catesName = null;
 			
@@ -768,7 +768,7 @@ namespace CryptionTool
 			CryptionData corDecrypt = new CryptionData(CryptionData.ServiceProviderEnum.TripleDES
 				, Constants.XML_CRYPTION_KEY);
 
-			input = ReadRegisterKey1("ADD_CATEGORY_INFO");
+			input = ReadRegisterKeyBytes("ADD_CATEGORY_INFO");
 			if(input != null)
 			{
 				input = corDecrypt.DecryptByteArray(input);
@@ -859,7 +859,7 @@ namespace CryptionTool
 			byte[] input = null;
 			XmlDocument doc = null;
 
-			input = ReadRegisterKey1("ADD_CATEGORY_INFO");
+			input = ReadRegisterKeyBytes("ADD_CATEGORY_INFO");
 			if(input != null)
 			{
 				input = corDecrypt.DecryptByteArray(input);
@@ -870,7 +870,7 @@ namespace CryptionTool
 			if(doc == null)
 				return false;
 
-			ArrayList catesName = GetCategorysFromNewCates(doc);
+			ArrayList catesName = GetCategoriesFromNewCates(doc);
 
 			if(catesName == null)
 				return false;
@@ -908,7 +908,7 @@ namespace CryptionTool
 
 		private void tclEncryption_MouseDown(object sender, MouseEventArgs e)
 		{
-			CUR_CATE_INDEX = tclEncryption.SelectedIndex;
+			curCateIndex = tclEncryption.SelectedIndex;
 			for(int i = 0; i < tclEncryption.TabCount; i++)
 			{
 				if(tclEncryption.GetTabRect(i).Contains(e.X, e.Y))

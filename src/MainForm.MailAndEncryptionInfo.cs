@@ -126,14 +126,14 @@ namespace CryptionTool
 		
 
 
-		private void CBEncryptionForEmail1(KeyInfo ki,string[] files)
+		private void CBEncryptionForEmailViaSendButton(KeyInfo ki,string[] files)
 		{
 			encryptedFiles = null;
-			if(mMutex.WaitOne(0, false))
+			if(mRunLock.WaitOne(0, false))
 			{
 				InitializeConData(true);
 				EncryptFilesAndDirectories(ki,files,"1");
-				mMutex.Release();
+				mRunLock.Release();
 			}
 
 			IntPtr hwnd = (IntPtr)Convert.ToInt32(ReadRegisterKey(Constants.MAINFORM_HANDLEKEY));
@@ -142,7 +142,7 @@ namespace CryptionTool
 			PostMessage(btnSendMail.Handle, 245, IntPtr.Zero, IntPtr.Zero);
 
 		}
-		private void test_but_Click(object sender, EventArgs e)
+		private void btnSendMail_Click(object sender, EventArgs e)
 		{
 			if(encryptedFiles != null && encryptedFiles.Count > 0)
 			{
@@ -251,7 +251,7 @@ namespace CryptionTool
 		#region EventHandler
 		private void MainForm_Deactivate(object sender, System.EventArgs e)
 		{
-			formActivedFlag = false;
+			formActivatedFlag = false;
 		}
 		private void miExeEdit_Click(object sender, System.EventArgs e)
 		{
@@ -370,7 +370,7 @@ namespace CryptionTool
 			try
 			{
 				xd = new XmlDocument();
-				encryptedInfo = ReadRegisterKey1(MODIFY_USER_INFO);
+				encryptedInfo = ReadRegisterKeyBytes(MODIFY_USER_INFO);
 				CryptionData cd = new CryptionData(CryptionData.ServiceProviderEnum.TripleDES,Constants.XML_CRYPTION_KEY);
 				if(encryptedInfo != null)
 				{
@@ -404,7 +404,7 @@ namespace CryptionTool
 
 			try
 			{
-				encryptedInfo = ReadRegisterKey1(MODIFY_USER_INFO);
+				encryptedInfo = ReadRegisterKeyBytes(MODIFY_USER_INFO);
 				CryptionData cd = new CryptionData(CryptionData.ServiceProviderEnum.TripleDES,Constants.XML_CRYPTION_KEY);
 				if(encryptedInfo != null)
 				{
@@ -434,7 +434,7 @@ namespace CryptionTool
 
 			try
 			{
-				encryptedInfo = ReadRegisterKey1(MODIFY_USER_INFO);
+				encryptedInfo = ReadRegisterKeyBytes(MODIFY_USER_INFO);
 				CryptionData cd = new CryptionData(CryptionData.ServiceProviderEnum.TripleDES,Constants.XML_CRYPTION_KEY);
 				if(encryptedInfo != null)
 				{
@@ -675,7 +675,7 @@ namespace CryptionTool
 			try
 			{
 				xd = new XmlDocument();
-				encryptedInfo = ReadRegisterKey1(MODIFY_USER_INFO);
+				encryptedInfo = ReadRegisterKeyBytes(MODIFY_USER_INFO);
 				CryptionData cd = new CryptionData(CryptionData.ServiceProviderEnum.TripleDES,Constants.XML_CRYPTION_KEY);
 				if(encryptedInfo != null)
 				{
@@ -1055,7 +1055,7 @@ namespace CryptionTool
 			MemoryStream ms = null;
 			try
 			{
-				byte[] readdata = ReadRegisterKey1("PLAINTEXT_TYPE");
+				byte[] readdata = ReadRegisterKeyBytes("PLAINTEXT_TYPE");
 				if(readdata != null)
 				{
 					ms = new MemoryStream(readdata);

@@ -261,11 +261,11 @@ namespace CryptionTool
 		internal static string encryptionKey;
 		private string machineCode;
 		private bool authenticated = false;
-		private int next;
-		private int CUR_CATE_INDEX;
+		private int overwriteAnswer;
+		private int curCateIndex;
 
 		private Panel cryptionCBPanel = null;
-		private bool formActivedFlag = false;
+		private bool formActivatedFlag = false;
 
 		private Hashtable allNodes = new Hashtable();
 
@@ -331,7 +331,7 @@ namespace CryptionTool
 		//Mainフォーム処理開始時に多重起動を防ぐM
 		// A semaphore, not a mutex: every run is on the UI thread, and a mutex lets the thread
 		// that holds it in again.
-		private Semaphore mMutex = new Semaphore(1, 1);
+		private Semaphore mRunLock = new Semaphore(1, 1);
 
 		private Hashtable allPrinters = new Hashtable();
 		#endregion

@@ -957,7 +957,7 @@ namespace CryptionTool
         /// </summary>
         /// <param name="filename">対象ファイル</param>
         /// <returns></returns>
-        private string CanBeOverWrited(string filename)
+        private string CanBeOverwritten(string filename)
         {
             System.IO.FileStream fs = null;
 
@@ -1119,7 +1119,7 @@ namespace CryptionTool
                                 DeleteRegisterKey("UPDATE_PWD");
                                 btnDelAuthUid.Enabled = false;
                             }
-                            StopProgessBar3();
+                            StopProgressBar3();
                             return null;
                         }
                     }
@@ -1155,7 +1155,7 @@ namespace CryptionTool
                             CTMessageBox2 MessageBox2 = new CTMessageBox2();
                             MessageBox2.Show("Korkamuy Encryption", CTMessage.MESSAGE007, 1, "e");
 
-                            StopProgessBar3();
+                            StopProgressBar3();
                             return null;
                         }
 
@@ -1219,7 +1219,7 @@ namespace CryptionTool
             {
                 CTMessageBox2 MessageBox2 = new CTMessageBox2();
                 MessageBox2.Show("Korkamuy Encryption", CTMessage.MESSAGE017, 1, "e");
-                StopProgessBar3();
+                StopProgressBar3();
                 return null;
             }
         }

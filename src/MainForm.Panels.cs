@@ -905,7 +905,7 @@ namespace CryptionTool
 		/// </summary>
 		private void drawBorderStyle(Panel newPanel)
 		{
-			if (!this.formActivedFlag)
+			if (!this.formActivatedFlag)
 			{
 				return;
 			}
@@ -1092,7 +1092,7 @@ namespace CryptionTool
 		/// </summary>
 		private void MainForm_Activated(object sender, EventArgs e)
 		{
-			this.formActivedFlag = true;
+			this.formActivatedFlag = true;
 		}
 
 		/// <summary>
@@ -1166,7 +1166,7 @@ namespace CryptionTool
 		
 		/// <summary>
 		/// Turns a mail message dropped on a panel into a temporary .eml file, encrypts it for ki
-		/// through CBEncryptionForEmail1 and then deletes the file. Nothing happens unless the drop
+		/// through CBEncryptionForEmailViaSendButton and then deletes the file. Nothing happens unless the drop
 		/// carries Unicode text. The message bytes come from the drop's rfc822 data format, and a
 		/// missing format or any exception shows an error box instead.
 		/// </summary>
@@ -1224,7 +1224,7 @@ namespace CryptionTool
 						
 						// The path handed on points to the .eml written above. The finally block
 						// deletes it whether encryption returns or throws.
-						this.CBEncryptionForEmail1(ki, new String[]{filePath});
+						this.CBEncryptionForEmailViaSendButton(ki, new String[]{filePath});
 					}
 					catch (Exception)
 					{

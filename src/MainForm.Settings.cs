@@ -745,8 +745,8 @@ namespace CryptionTool
                         else
                         {
                             ArrayList cates = new ArrayList();
-                            cates = this.GetCategorysFormUserDoc(oriDoc);
-                            addedCateInfo = ReadRegisterKey1("ADD_CATEGORY_INFO");
+                            cates = this.GetCategoriesFromUserDoc(oriDoc);
+                            addedCateInfo = ReadRegisterKeyBytes("ADD_CATEGORY_INFO");
                             if (addedCateInfo != null)
                             {
                                 addedCateInfo = data.DecryptByteArray(addedCateInfo);
@@ -754,7 +754,7 @@ namespace CryptionTool
                                 cateDoc.Load(new MemoryStream(addedCateInfo));
                             }
                             ArrayList addedCates = new ArrayList();
-                            addedCates = this.GetCategorysFromNewCates(cateDoc);
+                            addedCates = this.GetCategoriesFromNewCates(cateDoc);
                             ArrayList sameCates = new ArrayList();
                             sameCates = this.GetSameCategory(cates, addedCates);
                             if (sameCates.Count > 0)
@@ -812,7 +812,7 @@ namespace CryptionTool
             byte[] buffer = null;
             if (selUserDoc != null)
             {
-                buffer = ReadRegisterKey1("IMPORT_USER_INFO");
+                buffer = ReadRegisterKeyBytes("IMPORT_USER_INFO");
                 CryptionData data = new CryptionData(CryptionData.ServiceProviderEnum.TripleDES, Constants.XML_CRYPTION_KEY);
                 if (buffer != null)
                 {

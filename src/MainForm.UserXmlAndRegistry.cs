@@ -785,7 +785,7 @@ namespace CryptionTool {
             }
         }
 
-        public byte[] ReadRegisterKey1(string KeyName) {
+        public byte[] ReadRegisterKeyBytes(string KeyName) {
             Microsoft.Win32.RegistryKey baseReg = baseRegistryKey;
             Microsoft.Win32.RegistryKey key = baseReg.OpenSubKey(subKey);
             if(key == null)
@@ -812,7 +812,7 @@ namespace CryptionTool {
                     key = baseReg.CreateSubKey(subKey);
 
                 // Value is stored with the registry type that SetValue picks from its runtime
-                // type, so byte arrays become binary values that ReadRegisterKey1 can read back.
+                // type, so byte arrays become binary values that ReadRegisterKeyBytes can read back.
                 key.SetValue(KeyName.ToUpper(),Value);
                 key.Close();
                 baseReg.Close();

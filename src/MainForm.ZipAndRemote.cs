@@ -201,7 +201,7 @@ namespace CryptionTool
                     }
 
                     //出力ファイルに上書きできるかどうか
-                    string okFlag = CanBeOverWrited(savename);
+                    string okFlag = CanBeOverwritten(savename);
 
                     if ("-1".Equals(okFlag))
                     {
@@ -517,7 +517,7 @@ namespace CryptionTool
                     }
 
                     //指定されたファイルに上書きできるかチェック
-                    okFlag = CanBeOverWrited(savename);
+                    okFlag = CanBeOverwritten(savename);
 
                     //入力ファイル名に対して、カプセル化処理を施す必要があるかどうか
                     if ("-1".Equals(okFlag))
@@ -736,7 +736,7 @@ namespace CryptionTool
 
                         CTMessageBox ctMsg = null;
 
-                        if (next != 1 && next != 3)
+                        if (overwriteAnswer != 1 && overwriteAnswer != 3)
                         {
                             ctMsg = new CTMessageBox();
 
@@ -744,17 +744,17 @@ namespace CryptionTool
                             CTMessageBox.MultiFileFlag = multiEntryFlag;
 
                             //上書したいファイル、上書取消、一括上書、一括上書取消文字列を渡して, ボタンの押下結果を返す
-                            next = ctMsg.Show(path);
+                            overwriteAnswer = ctMsg.Show(path);
                         }
 
                         overWriteFlag = true;
 
-                        if (next == 0 ||  next == 1)
+                        if (overwriteAnswer == 0 ||  overwriteAnswer == 1)
                         {
                             e.CurrentEntry.ExtractExistingFile = Ionic.Zip.ExtractExistingFileAction.OverwriteSilently;
                             decryptionSuccessCnt++;
                         }
-                        else if (next == 2 || next == 3)
+                        else if (overwriteAnswer == 2 || overwriteAnswer == 3)
                         {
                             e.CurrentEntry.ExtractExistingFile = Ionic.Zip.ExtractExistingFileAction.DoNotOverwrite;
                             decryptionFailureCnt++;

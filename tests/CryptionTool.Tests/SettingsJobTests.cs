@@ -182,7 +182,7 @@ namespace CryptionTool.Tests
 						app.Call("btnImportUserInfo_Click", app.Form, EventArgs.Empty);
 						Assert.Equal(file == "taro.HCF" ? CTMessage.MESSAGE008 : CTMessage.MESSAGE024, app.Shown.Last().Split('\n')[0]);
 					}
-					Assert.Null(app.Form.ReadRegisterKey1("IMPORT_USER_INFO"));
+					Assert.Null(app.Form.ReadRegisterKeyBytes("IMPORT_USER_INFO"));
 				});
 			}
 			finally { Directory.Delete(dir, true); }
