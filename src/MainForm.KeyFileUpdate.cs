@@ -436,59 +436,59 @@ namespace CryptionTool
 					oldDoc.Load( new MemoryStream(input) );
 				}
 
-				ArrayList cateName1 = new ArrayList();
-				cateName1 = GetCategoriesFromNewCates(newDoc);
+				ArrayList newCateNames = new ArrayList();
+				newCateNames = GetCategoriesFromNewCates(newDoc);
 
-				ArrayList cateName2 = new ArrayList();
-				cateName2 = GetCategoriesFromNewCates(oldDoc);
+				ArrayList addedCateNames = new ArrayList();
+				addedCateNames = GetCategoriesFromNewCates(oldDoc);
 				
-				ArrayList alSameCate = new ArrayList();
-				alSameCate = GetSameCategory(cateName1, cateName2);
+				ArrayList alSameAddedCates = new ArrayList();
+				alSameAddedCates = GetSameCategory(newCateNames, addedCateNames);
 
-				ArrayList cateName3 = new ArrayList();
-				cateName3 = GetCategoriesFromUserDoc(this.allUsersXmlDoc);
-				cateName3 = GetDifferentCategory(cateName3, cateName2);
+				ArrayList userCateNames = new ArrayList();
+				userCateNames = GetCategoriesFromUserDoc(this.allUsersXmlDoc);
+				userCateNames = GetDifferentCategory(userCateNames, addedCateNames);
 
-				ArrayList alSameCate2 = new ArrayList();
-				alSameCate2 = GetSameCategory(cateName1, cateName3);
+				ArrayList alSameUserCates = new ArrayList();
+				alSameUserCates = GetSameCategory(newCateNames, userCateNames);
 
-				if (alSameCate2.Count > 0 && alSameCate.Count > 0)
+				if (alSameUserCates.Count > 0 && alSameAddedCates.Count > 0)
 				{
 					String nameOfSameCates = 
 						CTMessage.MESSAGE022 + Environment.NewLine
-						+  "（" + BuildCateNames(alSameCate2) + "）" 
+						+  "（" + BuildCateNames(alSameUserCates) + "）" 
 						+ Environment.NewLine + Environment.NewLine
 						+ CTMessage.MESSAGE023 + Environment.NewLine + "（" 
-						+ BuildCateNames(alSameCate) + "）";
+						+ BuildCateNames(alSameAddedCates) + "）";
 					ctmsg = new CTMessageBox2();
 					ctmsg.Show("Dordavik Encryption"
 						, nameOfSameCates, 1, "i");
 					return;
 				}
-				else if(alSameCate2.Count > 0)
+				else if(alSameUserCates.Count > 0)
 				{
 					String nameOfSameCates = 
 						CTMessage.MESSAGE022 + Environment.NewLine
-						+  "（" + BuildCateNames(alSameCate2) + "）";
+						+  "（" + BuildCateNames(alSameUserCates) + "）";
 					ctmsg = new CTMessageBox2();
 					ctmsg.Show("Dordavik Encryption"
 						, nameOfSameCates, 1, "i");
 					return;
 				}
-				else if(alSameCate.Count > 0)
+				else if(alSameAddedCates.Count > 0)
 				{
 					String nameOfSameCates = 
 						CTMessage.MESSAGE023 + Environment.NewLine + "（" 
-						+ BuildCateNames(alSameCate) + "）";
+						+ BuildCateNames(alSameAddedCates) + "）";
 					ctmsg = new CTMessageBox2();
 					ctmsg.Show("Dordavik Encryption"
 						, nameOfSameCates, 1, "i");
 					return;
 				}
 				
-				ArrayList cateName = new ArrayList();
-				cateName = GetCategoryName();
-				cateName = GetAllCategory(cateName, cateName1);
+				ArrayList cateNames = new ArrayList();
+				cateNames = GetCategoryName();
+				cateNames = GetAllCategory(cateNames, newCateNames);
 
 				this.allUsersXmlDoc = MergeNewCatesToUsers(this.allUsersXmlDoc, newDoc);
 				newDoc = MergeNewCates(newDoc, oldDoc);
@@ -500,7 +500,7 @@ namespace CryptionTool
 
 				//在singleUserXmlDoc上加入branch权限目录
 				this.singleUserXmlDoc.LoadXml(updatedUserNode.OuterXml);//取当前用户
-				this.singleUserXmlDoc = SortCategories(this.singleUserXmlDoc, cateName);
+				this.singleUserXmlDoc = SortCategories(this.singleUserXmlDoc, cateNames);
 				this.dispUserXmlDoc = new XmlDocument();
 				this.dispUserXmlDoc.LoadXml(this.singleUserXmlDoc.DocumentElement.OuterXml);
 
