@@ -47,8 +47,8 @@ namespace CryptionTool
 				arrData = System.Text.RegularExpressions.Regex.Split(fileContent, "\t");
 				if ("01".Equals(arrData[0]))
 				{
-					CTMessageBox2 ctmsg1 = new CTMessageBox2();
-					ctmsg1.Show("Dordavik Encryption"
+					CTMessageBox2 errBox = new CTMessageBox2();
+					errBox.Show("Dordavik Encryption"
 						, Encoding.Default.GetString(Convert.FromBase64String(arrData[5]))
 						, 1, "e");
 					StopProgressBar3();
@@ -93,9 +93,8 @@ namespace CryptionTool
 					
 					if (userInfo == null)
 					{
-						CTMessageBox2 ctmsg1 = new CTMessageBox2();
-						String message1 = CTMessage.MESSAGE008;
-						ctmsg1.Show("Dordavik Encryption", message1, 1, "e");
+						CTMessageBox2 errBox = new CTMessageBox2();
+						errBox.Show("Dordavik Encryption", CTMessage.MESSAGE008, 1, "e");
 						StopProgressBar3();
 						return;
 					}
@@ -179,9 +178,8 @@ namespace CryptionTool
 			}
 			catch (System.Exception ex)
 			{
-				CTMessageBox2 ctmsg1 = new CTMessageBox2();
-				string message1 = CTMessage.MESSAGE008;
-				ctmsg1.Show("Dordavik Encryption", message1, 1, "e");
+				CTMessageBox2 ctmsg = new CTMessageBox2();
+				ctmsg.Show("Dordavik Encryption", CTMessage.MESSAGE008, 1, "e");
 				StopProgressBar3();
 				return;
 			}
@@ -273,17 +271,15 @@ namespace CryptionTool
 			}
 			catch (Exception ex)
 			{
-				CTMessageBox2 ctmsg2 = new CTMessageBox2();
-				String message2 = CTMessage.MESSAGE020;
-				ctmsg2.Show("Dordavik Encryption"
-					, message2, 1, "e");
+				CTMessageBox2 ctmsg = new CTMessageBox2();
+				ctmsg.Show("Dordavik Encryption"
+					, CTMessage.MESSAGE020, 1, "e");
 				StopProgressBar3();
 				return;
 			}
-			CTMessageBox2 ctmsg3 = new CTMessageBox2();
-			String message3 = CTMessage.MESSAGE021;
-			ctmsg3.Show("Dordavik Encryption"
-				, message3, 1, "i");
+			CTMessageBox2 doneBox = new CTMessageBox2();
+			doneBox.Show("Dordavik Encryption"
+				, CTMessage.MESSAGE021, 1, "i");
 			StopProgressBar3();
 			tabControl1.SelectedIndex = 0;
 		}
