@@ -62,9 +62,9 @@ namespace CryptionTool
 				{
 					if("2".Equals(arrData[1]))
 					{
-						DialogResult res1 = ctmsg.Show("Dordavik Encryption"
+						DialogResult dr = ctmsg.Show("Dordavik Encryption"
 							, CTMessage.MESSAGE018, 2, "q");
-						if (DialogResult.No.Equals(res1))
+						if (DialogResult.No.Equals(dr))
 						{
 							StopProgressBar3();
 							WriteRegisterKey("LAST_UPDATE_TIME", updateTime);
