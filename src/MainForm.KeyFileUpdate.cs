@@ -326,11 +326,11 @@ namespace CryptionTool
 
 			if (urlHistory != null)
 			{
-				string[] str = Regex.Split(urlHistory, Environment.NewLine);
+				string[] urls = Regex.Split(urlHistory, Environment.NewLine);
 
-				for (int i = 0; i < str.Length; ++i)
+				for (int i = 0; i < urls.Length; ++i)
 				{
-					alUrls.Add(str[i].Trim());
+					alUrls.Add(urls[i].Trim());
 				}
 			}
 
