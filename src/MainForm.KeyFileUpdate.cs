@@ -807,8 +807,8 @@ namespace CryptionTool
 			this.dispUserXmlDoc = new XmlDocument();
 			this.dispUserXmlDoc.LoadXml(this.singleUserXmlDoc.DocumentElement.OuterXml);
 
-			XmlNode xtrUsers = this.dispUserXmlDoc.DocumentElement;
-			this.RemoveInvisibleItem(ref xtrUsers);
+			XmlNode dispUserNode = this.dispUserXmlDoc.DocumentElement;
+			this.RemoveInvisibleItem(ref dispUserNode);
 
 			this.CreateEncryptionPage(this.dispUserXmlDoc);
 
