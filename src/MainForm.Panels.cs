@@ -267,7 +267,7 @@ namespace CryptionTool
 			int h = 0;
 			NodeInfo[] childNodes = null;
 			NodeInfo[] grandChildNodes = null;
-			bool hiddenNodeFlag = false;
+			bool childHasChildren = false;
 			int childNodesCnt = 0;
 			// color2 is taken on entry, before any recursion, so all grandchildren of this node
 			// share one colour while deeper levels keep advancing through the palette.
@@ -289,12 +289,12 @@ namespace CryptionTool
 				grandChildNodes = GetChildNodes(dispUserXmlDoc, childNodes[j]);
 				if (grandChildNodes != null)
 				{
-					hiddenNodeFlag = true;
+					childHasChildren = true;
 					break;
 				}
 			}
 			
-			if (hiddenNodeFlag == true)
+			if (childHasChildren == true)
 			{
 				// Example: a parent 240 high gives its children a height of 190 at y = 25.
 				h = size[1] - 25 - 25;
@@ -447,7 +447,7 @@ namespace CryptionTool
 		/// </summary>
 		private int[] CountPanelSize(NodeInfo node)
 		{
-			bool hiddenNodeFlag = false;
+			bool childHasChildren = false;
 			NodeInfo[] childNodes = null;
 			NodeInfo[] grandChildNodes = null;
 			int[] size = new int[2];
@@ -479,13 +479,13 @@ namespace CryptionTool
 				grandChildNodes = GetChildNodes(dispUserXmlDoc, childNodes[i]);
 				if (grandChildNodes != null)
 				{
-					hiddenNodeFlag = true;
+					childHasChildren = true;
 				}
 			}
 			
 			// Example: three leaves give 90 x (25 + 3 * 40 + 2 * 10 + 25) = 90 x 190. Two such
 			// children side by side give (25 + 90 + 10 + 90 + 25) x (25 + 190 + 25) = 240 x 240.
-			if (hiddenNodeFlag == true)
+			if (childHasChildren == true)
 			{
 				nodeWidth = 25;
 				nodeHeight = 25 + childSizeHeight + 25;
@@ -574,7 +574,7 @@ namespace CryptionTool
 			int childSizeMaxWidth = 0;
 			NodeInfo[] childNodes = null;
 			NodeInfo[] grandChildNodes = null;
-			bool hiddenNodeFlag = false;
+			bool childHasChildren = false;
 
 			categories = GetCategories(dispUserXmlDoc);
 			if (categories == null)
@@ -665,7 +665,7 @@ namespace CryptionTool
 						childNodes = GetChildNodes(dispUserXmlDoc, nodes[j]);
 						// The row or column layout is chosen with the same test DrawOnePanel used,
 						// so the refit matches how the children were first placed.
-						hiddenNodeFlag = false;
+						childHasChildren = false;
 						if (childNodes != null)
 						{
 							for(int k=0 ; k<childNodes.Length ; k++)
@@ -673,11 +673,11 @@ namespace CryptionTool
 								grandChildNodes = GetChildNodes(dispUserXmlDoc, childNodes[k]);
 								if (grandChildNodes != null)
 								{
-									hiddenNodeFlag = true;
+									childHasChildren = true;
 									break;
 								}
 							}
-							if (hiddenNodeFlag == true)
+							if (childHasChildren == true)
 							{
 								Panel_Horizon_SizeChanged(pSet[index]);
 							}
@@ -717,7 +717,7 @@ namespace CryptionTool
 			int[][] childSize = null;
 			NodeInfo[] grandChildNodes = null;
 			NodeInfo[] greatGrandChildNodes = null;
-			bool hiddenNodeFlag = false;
+			bool grandChildHasChildren = false;
 
 			this.ModifyTPPosition();
 			// The node is found by reference to the panel and read from allNodes at the same
@@ -771,7 +771,7 @@ namespace CryptionTool
 					// Rather than sender.
 					labSet[index].Size = new Size(pSet[index].Size.Width - 5 - borderWidth, 20);
 					grandChildNodes = GetChildNodes(dispUserXmlDoc, childNodes[n]);
-					hiddenNodeFlag = false;
+					grandChildHasChildren = false;
 					if (grandChildNodes != null)
 					{
 						for(int m=0 ; m<grandChildNodes.Length ; m++)
@@ -779,11 +779,11 @@ namespace CryptionTool
 							greatGrandChildNodes = GetChildNodes(dispUserXmlDoc, grandChildNodes[m]);
 							if (greatGrandChildNodes != null)
 							{
-								hiddenNodeFlag = true;
+								grandChildHasChildren = true;
 								break;
 							}
 						}
-						if (hiddenNodeFlag == true)
+						if (grandChildHasChildren == true)
 						{
 							Panel_Horizon_SizeChanged(pSet[index]);
 						}
