@@ -33,7 +33,7 @@ namespace CryptionTool
 		/// </returns>
 		private int DecryptOneFile(String fileName, String basePath , ref ArrayList deleteFile, Boolean isReDecryption, String rootFile, Boolean tempDecryption, String outTempPath)
 		{
-			string publicKey;   //[0:14]    ("ENCRYPTEDBYHNS")
+			string encryptFlag;   //[0:14]    ("ENCRYPTEDBYHNS")
 			byte[] keys;          //[0:232]   (Key information)
 			string category;               // [0:100]          (Category)
 			string itemName;     // [100:100]        (Item Name)
@@ -106,8 +106,8 @@ namespace CryptionTool
 				keys = new Byte[232];
 				readSize = fileTmp.Read(keys, 0, 232);
 
-				publicKey = GetStringFromByte(keys, 0, 14);
-				if (!publicKey.Equals(Constants.ENCRYPT_FLAG))
+				encryptFlag = GetStringFromByte(keys, 0, 14);
+				if (!encryptFlag.Equals(Constants.ENCRYPT_FLAG))
 				{
 					CTMessageBox2 msgBox = new CTMessageBox2();
 					string errMessage = CTMessage.MESSAGE201 + System.Environment.NewLine + "(" + fileName + ")";
@@ -1039,14 +1039,14 @@ namespace CryptionTool
 
 
 				data = cd.DecryptByteArray(data);
-				byte[] publicKeyTmp;
-				string publicKeyPara;
+				byte[] encryptFlagBytes;
+				string encryptFlag;
 				if (data.Length >= 14)
 				{
-					publicKeyTmp = new byte[14];
-					Array.Copy(data, 0, publicKeyTmp, 0, 14);
-					publicKeyPara = System.Text.Encoding.Default.GetString(publicKeyTmp);
-					if (publicKeyPara.Equals(Constants.ENCRYPT_FLAG))
+					encryptFlagBytes = new byte[14];
+					Array.Copy(data, 0, encryptFlagBytes, 0, 14);
+					encryptFlag = System.Text.Encoding.Default.GetString(encryptFlagBytes);
+					if (encryptFlag.Equals(Constants.ENCRYPT_FLAG))
 					{
 						return true;
 					}
@@ -1072,8 +1072,8 @@ namespace CryptionTool
 				byte[] data = new byte[14];
 				fRead.Read(data, 0, 14);
 
-				string publicKeyPara = System.Text.Encoding.Default.GetString(data);
-				if (publicKeyPara.Equals(Constants.ENCRYPT_FLAG))
+				string encryptFlag = System.Text.Encoding.Default.GetString(data);
+				if (encryptFlag.Equals(Constants.ENCRYPT_FLAG))
 				{
 					return true;
 				}
