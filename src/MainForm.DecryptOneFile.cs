@@ -1153,15 +1153,15 @@ namespace CryptionTool
 		/// <returns></returns>
 		private KeyInfo GetInputKey(KeyInfo ki)
 		{
-			int chk = 0;
+			int inputKeyCnt = 0;
 			KeyInfo keyinfo = null;
 
 			try
 			{
-				chk = allInputKeys.Count;
-				if (chk > 0)
+				inputKeyCnt = allInputKeys.Count;
+				if (inputKeyCnt > 0)
 				{
-					for (int i = 0; i < chk; i++)
+					for (int i = 0; i < inputKeyCnt; i++)
 					{
 						keyinfo = (KeyInfo)allInputKeys[i];
 						if (keyinfo.Category.Equals(ki.Category) && keyinfo.ItemName.Equals(ki.ItemName) && keyinfo.KeyStartDate.Equals(ki.KeyStartDate))
