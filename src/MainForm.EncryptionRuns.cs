@@ -232,8 +232,8 @@ namespace CryptionTool
 									{
 										tempSavePath = GetTempBasePath();
 										// Office Doc zToConvert PDF or XPS.
-										string[] tempFiles1 = {entry.Key.ToString()};
-										if(!ConvertDocuments(basePath, tempSavePath, tempFiles1, ref htConvFiles, transformType, ref failureCnt))
+										string[] filesToConvert = {entry.Key.ToString()};
+										if(!ConvertDocuments(basePath, tempSavePath, filesToConvert, ref htConvFiles, transformType, ref failureCnt))
 										{
 											stopFlg = true;
 											return;
@@ -510,8 +510,8 @@ namespace CryptionTool
 											{
 												tempSavePath = GetTempBasePath();
 												// Office Doc zToConvert PDF OR XPS
-												string[] tempFiles1 = { files[i] };
-												if(!ConvertDocuments(basePath, tempSavePath, tempFiles1, ref htConvFiles, transformType, ref failureCnt))
+												string[] filesToConvert = { files[i] };
+												if(!ConvertDocuments(basePath, tempSavePath, filesToConvert, ref htConvFiles, transformType, ref failureCnt))
 												{
 													stopFlg = true;
 													return;
@@ -602,8 +602,8 @@ namespace CryptionTool
 									{
 										tempSavePath = GetTempBasePath();
 										// Office Doc zToConvert PDF.
-										string[] tempFiles1 = { entry.Key.ToString() };
-										if(!ConvertDocuments(basePath, tempSavePath, tempFiles1, ref htConvFiles, transformType, ref failureCnt))
+										string[] filesToConvert = { entry.Key.ToString() };
+										if(!ConvertDocuments(basePath, tempSavePath, filesToConvert, ref htConvFiles, transformType, ref failureCnt))
 										{
 											stopFlg = true;
 											return;
