@@ -813,13 +813,13 @@ namespace CryptionTool
 						continue;
 					}
 
-					string alignedName1 = GetFileName(targetFiles[i].ToString(), fileSource, savePath);
-					if (CompressFileToZipArchive(targetFiles[i].ToString(), fileSource, alignedName1, ki.EncryptionKey, hasPrinter))
+					string plainSaveName = GetFileName(targetFiles[i].ToString(), fileSource, savePath);
+					if (CompressFileToZipArchive(targetFiles[i].ToString(), fileSource, plainSaveName, ki.EncryptionKey, hasPrinter))
 					{
 						successCnt++;
 						alFiles.Add(targetFiles[i].ToString());
-						alEnFiles.Add(alignedName1);
-						resultFiles.Add(alignedName1);
+						alEnFiles.Add(plainSaveName);
+						resultFiles.Add(plainSaveName);
 					}
 					else
 					{
