@@ -232,8 +232,8 @@ namespace CryptionTool
 									{
 										tempSavePath = GetTempBasePath();
 										// Office Doc zToConvert PDF or XPS.
-										string[] tempFiles1 = {entry.Key.ToString()};
-										if(!ConvertDocuments(basePath, tempSavePath, tempFiles1, ref htConvFiles, transformType, ref failureCnt))
+										string[] filesToConvert = {entry.Key.ToString()};
+										if(!ConvertDocuments(basePath, tempSavePath, filesToConvert, ref htConvFiles, transformType, ref failureCnt))
 										{
 											stopFlg = true;
 											return;
@@ -510,8 +510,8 @@ namespace CryptionTool
 											{
 												tempSavePath = GetTempBasePath();
 												// Office Doc zToConvert PDF OR XPS
-												string[] tempFiles1 = { files[i] };
-												if(!ConvertDocuments(basePath, tempSavePath, tempFiles1, ref htConvFiles, transformType, ref failureCnt))
+												string[] filesToConvert = { files[i] };
+												if(!ConvertDocuments(basePath, tempSavePath, filesToConvert, ref htConvFiles, transformType, ref failureCnt))
 												{
 													stopFlg = true;
 													return;
@@ -602,8 +602,8 @@ namespace CryptionTool
 									{
 										tempSavePath = GetTempBasePath();
 										// Office Doc zToConvert PDF.
-										string[] tempFiles1 = { entry.Key.ToString() };
-										if(!ConvertDocuments(basePath, tempSavePath, tempFiles1, ref htConvFiles, transformType, ref failureCnt))
+										string[] filesToConvert = { entry.Key.ToString() };
+										if(!ConvertDocuments(basePath, tempSavePath, filesToConvert, ref htConvFiles, transformType, ref failureCnt))
 										{
 											stopFlg = true;
 											return;
@@ -813,13 +813,13 @@ namespace CryptionTool
 						continue;
 					}
 
-					string alignedName1 = GetFileName(targetFiles[i].ToString(), fileSource, savePath);
-					if (CompressFileToZipArchive(targetFiles[i].ToString(), fileSource, alignedName1, ki.EncryptionKey, hasPrinter))
+					string plainSaveName = GetFileName(targetFiles[i].ToString(), fileSource, savePath);
+					if (CompressFileToZipArchive(targetFiles[i].ToString(), fileSource, plainSaveName, ki.EncryptionKey, hasPrinter))
 					{
 						successCnt++;
 						alFiles.Add(targetFiles[i].ToString());
-						alEnFiles.Add(alignedName1);
-						resultFiles.Add(alignedName1);
+						alEnFiles.Add(plainSaveName);
+						resultFiles.Add(plainSaveName);
 					}
 					else
 					{
