@@ -409,8 +409,8 @@ namespace CryptionTool
 
         private void ChangeAddCateControlProperty()
         {
-            string str = singleUserXmlDoc.DocumentElement.Attributes.GetNamedItem("USER_NAME").Value.Trim();
-            if ("guest".Equals(str.ToLower()) || "system".Equals(str.ToLower()))
+            string userName = singleUserXmlDoc.DocumentElement.Attributes.GetNamedItem("USER_NAME").Value.Trim();
+            if ("guest".Equals(userName.ToLower()) || "system".Equals(userName.ToLower()))
             {
                 this.txtNewCaFile.Enabled = false;
                 this.btnSelNewCaFile.Enabled = false;
@@ -522,19 +522,19 @@ namespace CryptionTool
 
         private void AuthenticateUser()
         {
-            string[] strArray = null;
+            string[] userInfo = null;
             LoginForm form = new LoginForm();
             WriteRegisterKey("MAINFORM_HANDLE", Convert.ToString(((int)form.Handle)));
-            strArray = form.GetUserInfo();
-            if (strArray == null)
+            userInfo = form.GetUserInfo();
+            if (userInfo == null)
             {
                 userID = null;
                 passwd = null;
             }
             else
             {
-                userID = strArray[0];
-                passwd = strArray[1];
+                userID = userInfo[0];
+                passwd = userInfo[1];
             }
             WriteRegisterKey("MAINFORM_HANDLE", Convert.ToString(((int)base.Handle)));
         }
@@ -611,13 +611,13 @@ namespace CryptionTool
                         WriteRegisterKey("USER_KEYNAME", data.EncryptText(userID + Environment.NewLine + machineCode));
                         WriteRegisterKey("REGISTER_TIME", data.EncryptText(DateTime.Now.ToString("yyyyMMddhhmmss")));
                         this.UpdateCategorySequence("0");
-                        string str5 = this.GetCurrentCategory(userID);
-                        if ((str5 != null) && !str5.Equals(string.Empty))
+                        string currentCategory = this.GetCurrentCategory(userID);
+                        if ((currentCategory != null) && !currentCategory.Equals(string.Empty))
                         {
                             int num;
                             for (num = 0; num < this.tclEncryption.TabPages.Count; num++)
                             {
-                                if (this.tclEncryption.TabPages[num].Text.Equals(str5))
+                                if (this.tclEncryption.TabPages[num].Text.Equals(currentCategory))
                                 {
                                     this.tclEncryption.Selected -= new TabControlEventHandler(this.tclEncryption_Selected);
                                     this.tclEncryption.SelectedIndex = num;
@@ -631,13 +631,13 @@ namespace CryptionTool
                                 this.UpdateCategoryName();
                             }
                         }
-                        if (str5 == null)
+                        if (currentCategory == null)
                         {
                             this.rdoOutHcf.Checked = true;
                         }
                         else
                         {
-                            string strOutputType = this.GetOutputType(userID, str5);
+                            string strOutputType = this.GetOutputType(userID, currentCategory);
                             this.SetOutputType(strOutputType);
                         }
                         this.ChangeAddCateControlProperty();
@@ -697,7 +697,7 @@ namespace CryptionTool
         {
             byte[] bytes = null;
             byte[] addedCateInfo = null;
-            string info = null;
+            string userInfoFile = null;
             string zipFlag = null;
             string keyFileDate = null;
             XmlDocument oriDoc = null;
@@ -708,16 +708,16 @@ namespace CryptionTool
             {
                 try
                 {
-                    info = this.txtUserInfoFile.Text;
-                    if (!File.Exists(info))
+                    userInfoFile = this.txtUserInfoFile.Text;
+                    if (!File.Exists(userInfoFile))
                     {
                         CTMessageBox2 box = new CTMessageBox2();
-                        string str5 = CTMessage.MESSAGE003 + Environment.NewLine + "(" + info + ")";
+                        string str5 = CTMessage.MESSAGE003 + Environment.NewLine + "(" + userInfoFile + ")";
                         box.Show("Dordavik Encryption", str5, CTMessageBox2.BUTTON.OK, "e");
                         return;
                     }
-                    stream = File.OpenRead(info);
-                    bytes = this.DecryptUserInfo(stream, info, ref zipFlag, ref keyFileDate);
+                    stream = File.OpenRead(userInfoFile);
+                    bytes = this.DecryptUserInfo(stream, userInfoFile, ref zipFlag, ref keyFileDate);
                     if (Constants.ZIP_FLAG.Equals(zipFlag))
                     {
                         bytes = FileCompressor.UnpackData(bytes, ref keyFileDate);
