@@ -583,9 +583,8 @@ namespace CryptionTool
             {
                 userID = this.txtUser.Text;
                 passwd = this.txtPasswd.Text;
-                string text = CTMessage.MESSAGE005;
                 CTMessageBox2 box = new CTMessageBox2();
-                DialogResult result = box.Show("Dordavik Encryption", text, CTMessageBox2.BUTTON.YESNO, "q");
+                DialogResult result = box.Show("Dordavik Encryption", CTMessage.MESSAGE005, CTMessageBox2.BUTTON.YESNO, "q");
                 if (result.Equals(DialogResult.No))
                 {
                     this.txtPasswd.Text = "";
@@ -642,8 +641,7 @@ namespace CryptionTool
                         }
                         this.ChangeAddCateControlProperty();
                         CTMessageBox2 box3 = new CTMessageBox2();
-                        string str6 = CTMessage.MESSAGE006;
-                        box3.Show("Dordavik Encryption", str6, CTMessageBox2.BUTTON.OK, "i");
+                        box3.Show("Dordavik Encryption", CTMessage.MESSAGE006, CTMessageBox2.BUTTON.OK, "i");
                         this.txtUser.Text = "";
                         this.txtPasswd.Text = "";
                     }
@@ -651,8 +649,7 @@ namespace CryptionTool
                     {
                         this.txtPasswd.Text = "";
                         CTMessageBox2 box2 = new CTMessageBox2();
-                        string str3 = CTMessage.MESSAGE007;
-                        box2.Show("Dordavik Encryption", str3, CTMessageBox2.BUTTON.OK, "e");
+                        box2.Show("Dordavik Encryption", CTMessage.MESSAGE007, CTMessageBox2.BUTTON.OK, "e");
                         this.txtPasswd.Focus();
                     }
                 }
@@ -712,8 +709,7 @@ namespace CryptionTool
                     if (!File.Exists(userInfoFile))
                     {
                         CTMessageBox2 box = new CTMessageBox2();
-                        string str5 = CTMessage.MESSAGE003 + Environment.NewLine + "(" + userInfoFile + ")";
-                        box.Show("Dordavik Encryption", str5, CTMessageBox2.BUTTON.OK, "e");
+                        box.Show("Dordavik Encryption", CTMessage.MESSAGE003 + Environment.NewLine + "(" + userInfoFile + ")", CTMessageBox2.BUTTON.OK, "e");
                         return;
                     }
                     stream = File.OpenRead(userInfoFile);
@@ -725,15 +721,13 @@ namespace CryptionTool
                     if (bytes == null)
                     {
                         CTMessageBox2 box5 = new CTMessageBox2();
-                        string str6 = CTMessage.MESSAGE008;
-                        box5.Show("Dordavik Encryption", str6, CTMessageBox2.BUTTON.OK, "e");
+                        box5.Show("Dordavik Encryption", CTMessage.MESSAGE008, CTMessageBox2.BUTTON.OK, "e");
                     }
                     else
                     {
                         oriDoc = new XmlDocument();
                         oriDoc.XmlResolver = null;
-                        string xmlstrtemp = Encoding.Default.GetString(bytes);
-                        oriDoc.LoadXml(xmlstrtemp);
+                        oriDoc.LoadXml(Encoding.Default.GetString(bytes));
                         this.AddLocalProperty(oriDoc);
                         string withoutValidPeriod01 = this.GetCatesWithoutValidPeriod01(oriDoc);
                         if (withoutValidPeriod01 != null)
@@ -759,9 +753,8 @@ namespace CryptionTool
                             sameCates = this.GetSameCategory(cates, addedCates);
                             if (sameCates.Count > 0)
                             {
-                                string text2 = CTMessage.MESSAGE024 + Environment.NewLine + "（" + this.BuildCateNames(sameCates) + "）";
                                 CTMessageBox2 box3 = new CTMessageBox2();
-                                box3.Show("Dordavik Encryption", text2, CTMessageBox2.BUTTON.OK, "i");
+                                box3.Show("Dordavik Encryption", CTMessage.MESSAGE024 + Environment.NewLine + "（" + this.BuildCateNames(sameCates) + "）", CTMessageBox2.BUTTON.OK, "i");
                             }
                             else
                             {
@@ -776,8 +769,7 @@ namespace CryptionTool
                                 this.labKeyFileDate1.Visible = true;
                                 this.labKeyFileDate2.Visible = false;
                                 CTMessageBox2 box4 = new CTMessageBox2();
-                                string str7 = CTMessage.MESSAGE009;
-                                box4.Show("Dordavik Encryption", str7, CTMessageBox2.BUTTON.OK, "i");
+                                box4.Show("Dordavik Encryption", CTMessage.MESSAGE009, CTMessageBox2.BUTTON.OK, "i");
                                 this.Close();
                                 Environment.Exit(0);
                             }
@@ -787,8 +779,7 @@ namespace CryptionTool
                 catch (Exception)
                 {
                     CTMessageBox2 box6 = new CTMessageBox2();
-                    string str8 = CTMessage.MESSAGE008;
-                    box6.Show("Dordavik Encryption", str8, CTMessageBox2.BUTTON.OK, "e");
+                    box6.Show("Dordavik Encryption", CTMessage.MESSAGE008, CTMessageBox2.BUTTON.OK, "e");
                 }
             }
             finally
