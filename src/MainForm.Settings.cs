@@ -640,16 +640,16 @@ namespace CryptionTool
                             this.SetOutputType(strOutputType);
                         }
                         this.ChangeAddCateControlProperty();
-                        CTMessageBox2 box3 = new CTMessageBox2();
-                        box3.Show("Dordavik Encryption", CTMessage.MESSAGE006, CTMessageBox2.BUTTON.OK, "i");
+                        CTMessageBox2 doneBox = new CTMessageBox2();
+                        doneBox.Show("Dordavik Encryption", CTMessage.MESSAGE006, CTMessageBox2.BUTTON.OK, "i");
                         this.txtUser.Text = "";
                         this.txtPasswd.Text = "";
                     }
                     else
                     {
                         this.txtPasswd.Text = "";
-                        CTMessageBox2 box2 = new CTMessageBox2();
-                        box2.Show("Dordavik Encryption", CTMessage.MESSAGE007, CTMessageBox2.BUTTON.OK, "e");
+                        CTMessageBox2 errorBox = new CTMessageBox2();
+                        errorBox.Show("Dordavik Encryption", CTMessage.MESSAGE007, CTMessageBox2.BUTTON.OK, "e");
                         this.txtPasswd.Focus();
                     }
                 }
@@ -720,8 +720,8 @@ namespace CryptionTool
                     }
                     if (bytes == null)
                     {
-                        CTMessageBox2 box5 = new CTMessageBox2();
-                        box5.Show("Dordavik Encryption", CTMessage.MESSAGE008, CTMessageBox2.BUTTON.OK, "e");
+                        CTMessageBox2 box = new CTMessageBox2();
+                        box.Show("Dordavik Encryption", CTMessage.MESSAGE008, CTMessageBox2.BUTTON.OK, "e");
                     }
                     else
                     {
@@ -753,8 +753,8 @@ namespace CryptionTool
                             sameCates = this.GetSameCategory(cates, addedCates);
                             if (sameCates.Count > 0)
                             {
-                                CTMessageBox2 box3 = new CTMessageBox2();
-                                box3.Show("Dordavik Encryption", CTMessage.MESSAGE024 + Environment.NewLine + "（" + this.BuildCateNames(sameCates) + "）", CTMessageBox2.BUTTON.OK, "i");
+                                CTMessageBox2 box = new CTMessageBox2();
+                                box.Show("Dordavik Encryption", CTMessage.MESSAGE024 + Environment.NewLine + "（" + this.BuildCateNames(sameCates) + "）", CTMessageBox2.BUTTON.OK, "i");
                             }
                             else
                             {
@@ -768,8 +768,8 @@ namespace CryptionTool
                                 this.labKeyFileDate1.Text = "暗号キーファイル日時： " + keyFileDate;
                                 this.labKeyFileDate1.Visible = true;
                                 this.labKeyFileDate2.Visible = false;
-                                CTMessageBox2 box4 = new CTMessageBox2();
-                                box4.Show("Dordavik Encryption", CTMessage.MESSAGE009, CTMessageBox2.BUTTON.OK, "i");
+                                CTMessageBox2 box = new CTMessageBox2();
+                                box.Show("Dordavik Encryption", CTMessage.MESSAGE009, CTMessageBox2.BUTTON.OK, "i");
                                 this.Close();
                                 Environment.Exit(0);
                             }
@@ -778,8 +778,8 @@ namespace CryptionTool
                 }
                 catch (Exception)
                 {
-                    CTMessageBox2 box6 = new CTMessageBox2();
-                    box6.Show("Dordavik Encryption", CTMessage.MESSAGE008, CTMessageBox2.BUTTON.OK, "e");
+                    CTMessageBox2 box = new CTMessageBox2();
+                    box.Show("Dordavik Encryption", CTMessage.MESSAGE008, CTMessageBox2.BUTTON.OK, "e");
                 }
             }
             finally
