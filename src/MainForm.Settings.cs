@@ -597,8 +597,8 @@ namespace CryptionTool
                     {
                         XmlNode node = this.GetNode(this.allUsersXmlDoc, userID);
                         this.singleUserXmlDoc.LoadXml(node.OuterXml);
-                        ArrayList registerKeyValues = this.ReadCategorySequence();
-                        this.singleUserXmlDoc = this.SortCategories(this.singleUserXmlDoc, registerKeyValues);
+                        ArrayList cateNames = this.ReadCategorySequence();
+                        this.singleUserXmlDoc = this.SortCategories(this.singleUserXmlDoc, cateNames);
                         this.dispUserXmlDoc = new XmlDocument();
                         this.dispUserXmlDoc.LoadXml(this.singleUserXmlDoc.DocumentElement.OuterXml);
                         XmlNode documentElement = this.dispUserXmlDoc.DocumentElement;
