@@ -409,8 +409,8 @@ namespace CryptionTool
 
         private void ChangeAddCateControlProperty()
         {
-            string str = singleUserXmlDoc.DocumentElement.Attributes.GetNamedItem("USER_NAME").Value.Trim();
-            if ("guest".Equals(str.ToLower()) || "system".Equals(str.ToLower()))
+            string userName = singleUserXmlDoc.DocumentElement.Attributes.GetNamedItem("USER_NAME").Value.Trim();
+            if ("guest".Equals(userName.ToLower()) || "system".Equals(userName.ToLower()))
             {
                 this.txtNewCaFile.Enabled = false;
                 this.btnSelNewCaFile.Enabled = false;
@@ -522,19 +522,19 @@ namespace CryptionTool
 
         private void AuthenticateUser()
         {
-            string[] strArray = null;
+            string[] userInfo = null;
             LoginForm form = new LoginForm();
             WriteRegisterKey("MAINFORM_HANDLE", Convert.ToString(((int)form.Handle)));
-            strArray = form.GetUserInfo();
-            if (strArray == null)
+            userInfo = form.GetUserInfo();
+            if (userInfo == null)
             {
                 userID = null;
                 passwd = null;
             }
             else
             {
-                userID = strArray[0];
-                passwd = strArray[1];
+                userID = userInfo[0];
+                passwd = userInfo[1];
             }
             WriteRegisterKey("MAINFORM_HANDLE", Convert.ToString(((int)base.Handle)));
         }
@@ -583,9 +583,8 @@ namespace CryptionTool
             {
                 userID = this.txtUser.Text;
                 passwd = this.txtPasswd.Text;
-                string text = CTMessage.MESSAGE005;
                 CTMessageBox2 box = new CTMessageBox2();
-                DialogResult result = box.Show("Dordavik Encryption", text, CTMessageBox2.BUTTON.YESNO, "q");
+                DialogResult result = box.Show("Dordavik Encryption", CTMessage.MESSAGE005, CTMessageBox2.BUTTON.YESNO, "q");
                 if (result.Equals(DialogResult.No))
                 {
                     this.txtPasswd.Text = "";
@@ -598,8 +597,8 @@ namespace CryptionTool
                     {
                         XmlNode node = this.GetNode(this.allUsersXmlDoc, userID);
                         this.singleUserXmlDoc.LoadXml(node.OuterXml);
-                        ArrayList registerKeyValues = this.ReadCategorySequence();
-                        this.singleUserXmlDoc = this.SortCategories(this.singleUserXmlDoc, registerKeyValues);
+                        ArrayList cateNames = this.ReadCategorySequence();
+                        this.singleUserXmlDoc = this.SortCategories(this.singleUserXmlDoc, cateNames);
                         this.dispUserXmlDoc = new XmlDocument();
                         this.dispUserXmlDoc.LoadXml(this.singleUserXmlDoc.DocumentElement.OuterXml);
                         XmlNode documentElement = this.dispUserXmlDoc.DocumentElement;
@@ -611,13 +610,13 @@ namespace CryptionTool
                         WriteRegisterKey("USER_KEYNAME", data.EncryptText(userID + Environment.NewLine + machineCode));
                         WriteRegisterKey("REGISTER_TIME", data.EncryptText(DateTime.Now.ToString("yyyyMMddhhmmss")));
                         this.UpdateCategorySequence("0");
-                        string str5 = this.GetCurrentCategory(userID);
-                        if ((str5 != null) && !str5.Equals(string.Empty))
+                        string currentCategory = this.GetCurrentCategory(userID);
+                        if ((currentCategory != null) && !currentCategory.Equals(string.Empty))
                         {
                             int num;
                             for (num = 0; num < this.tclEncryption.TabPages.Count; num++)
                             {
-                                if (this.tclEncryption.TabPages[num].Text.Equals(str5))
+                                if (this.tclEncryption.TabPages[num].Text.Equals(currentCategory))
                                 {
                                     this.tclEncryption.Selected -= new TabControlEventHandler(this.tclEncryption_Selected);
                                     this.tclEncryption.SelectedIndex = num;
@@ -631,28 +630,26 @@ namespace CryptionTool
                                 this.UpdateCategoryName();
                             }
                         }
-                        if (str5 == null)
+                        if (currentCategory == null)
                         {
                             this.rdoOutHcf.Checked = true;
                         }
                         else
                         {
-                            string strOutputType = this.GetOutputType(userID, str5);
+                            string strOutputType = this.GetOutputType(userID, currentCategory);
                             this.SetOutputType(strOutputType);
                         }
                         this.ChangeAddCateControlProperty();
-                        CTMessageBox2 box3 = new CTMessageBox2();
-                        string str6 = CTMessage.MESSAGE006;
-                        box3.Show("Dordavik Encryption", str6, CTMessageBox2.BUTTON.OK, "i");
+                        CTMessageBox2 doneBox = new CTMessageBox2();
+                        doneBox.Show("Dordavik Encryption", CTMessage.MESSAGE006, CTMessageBox2.BUTTON.OK, "i");
                         this.txtUser.Text = "";
                         this.txtPasswd.Text = "";
                     }
                     else
                     {
                         this.txtPasswd.Text = "";
-                        CTMessageBox2 box2 = new CTMessageBox2();
-                        string str3 = CTMessage.MESSAGE007;
-                        box2.Show("Dordavik Encryption", str3, CTMessageBox2.BUTTON.OK, "e");
+                        CTMessageBox2 errorBox = new CTMessageBox2();
+                        errorBox.Show("Dordavik Encryption", CTMessage.MESSAGE007, CTMessageBox2.BUTTON.OK, "e");
                         this.txtPasswd.Focus();
                     }
                 }
@@ -697,7 +694,7 @@ namespace CryptionTool
         {
             byte[] bytes = null;
             byte[] addedCateInfo = null;
-            string info = null;
+            string userInfoFile = null;
             string zipFlag = null;
             string keyFileDate = null;
             XmlDocument oriDoc = null;
@@ -708,32 +705,29 @@ namespace CryptionTool
             {
                 try
                 {
-                    info = this.txtUserInfoFile.Text;
-                    if (!File.Exists(info))
+                    userInfoFile = this.txtUserInfoFile.Text;
+                    if (!File.Exists(userInfoFile))
                     {
                         CTMessageBox2 box = new CTMessageBox2();
-                        string str5 = CTMessage.MESSAGE003 + Environment.NewLine + "(" + info + ")";
-                        box.Show("Dordavik Encryption", str5, CTMessageBox2.BUTTON.OK, "e");
+                        box.Show("Dordavik Encryption", CTMessage.MESSAGE003 + Environment.NewLine + "(" + userInfoFile + ")", CTMessageBox2.BUTTON.OK, "e");
                         return;
                     }
-                    stream = File.OpenRead(info);
-                    bytes = this.DecryptUserInfo(stream, info, ref zipFlag, ref keyFileDate);
+                    stream = File.OpenRead(userInfoFile);
+                    bytes = this.DecryptUserInfo(stream, userInfoFile, ref zipFlag, ref keyFileDate);
                     if (Constants.ZIP_FLAG.Equals(zipFlag))
                     {
                         bytes = FileCompressor.UnpackData(bytes, ref keyFileDate);
                     }
                     if (bytes == null)
                     {
-                        CTMessageBox2 box5 = new CTMessageBox2();
-                        string str6 = CTMessage.MESSAGE008;
-                        box5.Show("Dordavik Encryption", str6, CTMessageBox2.BUTTON.OK, "e");
+                        CTMessageBox2 box = new CTMessageBox2();
+                        box.Show("Dordavik Encryption", CTMessage.MESSAGE008, CTMessageBox2.BUTTON.OK, "e");
                     }
                     else
                     {
                         oriDoc = new XmlDocument();
                         oriDoc.XmlResolver = null;
-                        string xmlstrtemp = Encoding.Default.GetString(bytes);
-                        oriDoc.LoadXml(xmlstrtemp);
+                        oriDoc.LoadXml(Encoding.Default.GetString(bytes));
                         this.AddLocalProperty(oriDoc);
                         string withoutValidPeriod01 = this.GetCatesWithoutValidPeriod01(oriDoc);
                         if (withoutValidPeriod01 != null)
@@ -759,9 +753,8 @@ namespace CryptionTool
                             sameCates = this.GetSameCategory(cates, addedCates);
                             if (sameCates.Count > 0)
                             {
-                                string text2 = CTMessage.MESSAGE024 + Environment.NewLine + "（" + this.BuildCateNames(sameCates) + "）";
-                                CTMessageBox2 box3 = new CTMessageBox2();
-                                box3.Show("Dordavik Encryption", text2, CTMessageBox2.BUTTON.OK, "i");
+                                CTMessageBox2 box = new CTMessageBox2();
+                                box.Show("Dordavik Encryption", CTMessage.MESSAGE024 + Environment.NewLine + "（" + this.BuildCateNames(sameCates) + "）", CTMessageBox2.BUTTON.OK, "i");
                             }
                             else
                             {
@@ -775,9 +768,8 @@ namespace CryptionTool
                                 this.labKeyFileDate1.Text = "暗号キーファイル日時： " + keyFileDate;
                                 this.labKeyFileDate1.Visible = true;
                                 this.labKeyFileDate2.Visible = false;
-                                CTMessageBox2 box4 = new CTMessageBox2();
-                                string str7 = CTMessage.MESSAGE009;
-                                box4.Show("Dordavik Encryption", str7, CTMessageBox2.BUTTON.OK, "i");
+                                CTMessageBox2 box = new CTMessageBox2();
+                                box.Show("Dordavik Encryption", CTMessage.MESSAGE009, CTMessageBox2.BUTTON.OK, "i");
                                 this.Close();
                                 Environment.Exit(0);
                             }
@@ -786,9 +778,8 @@ namespace CryptionTool
                 }
                 catch (Exception)
                 {
-                    CTMessageBox2 box6 = new CTMessageBox2();
-                    string str8 = CTMessage.MESSAGE008;
-                    box6.Show("Dordavik Encryption", str8, CTMessageBox2.BUTTON.OK, "e");
+                    CTMessageBox2 box = new CTMessageBox2();
+                    box.Show("Dordavik Encryption", CTMessage.MESSAGE008, CTMessageBox2.BUTTON.OK, "e");
                 }
             }
             finally
