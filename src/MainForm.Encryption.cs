@@ -976,17 +976,6 @@ namespace CryptionTool
 					return;
 				}
 
-				if ("1".Equals(conData.DeleteFile))
-				{
-					DeleteFile(delFiles);
-					foreach (DictionaryEntry de in allDirectories)
-					{
-						if (Directory.Exists(de.Key.ToString()))
-						{
-							DeleteEmptyFolders(de.Key.ToString());
-						}
-					}
-				}
 				encryptedFiles = delFolders;
 
 				#region 後処理
@@ -1006,6 +995,19 @@ namespace CryptionTool
 						trialCnt = productCnt + trialCnt;
 						productCnt = 0;
 						encryptedFiles = null;
+					}
+				}
+
+				// A failed audit (encryptedFiles cleared above) leaves the originals in place.
+				if ("1".Equals(conData.DeleteFile) && encryptedFiles != null)
+				{
+					DeleteFile(delFiles);
+					foreach (DictionaryEntry de in allDirectories)
+					{
+						if (Directory.Exists(de.Key.ToString()))
+						{
+							DeleteEmptyFolders(de.Key.ToString());
+						}
 					}
 				}
 

@@ -162,8 +162,10 @@ namespace CryptionTool.Tests
 
 						server.Dispose();
 						app.Shown.Clear();
+						app.Field<RadioButton>("rdoEnDelete").Checked = true;
 						app.DropOnItem("Quotes", b);
 						Assert.Empty(Directory.GetFiles(dir, "b*.HCF"));
+						Assert.True(File.Exists(b));                    // the audit failed: the original stays
 						Assert.Contains("監査用サーバに接続できません。", app.Shown);
 					});
 				}
